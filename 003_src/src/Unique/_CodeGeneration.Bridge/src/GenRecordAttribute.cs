@@ -1,0 +1,15 @@
+using System;
+
+namespace _CodeGeneration.Bridge
+{
+    [AttributeUsage(
+        AttributeTargets.Class,
+        Inherited = false,
+        AllowMultiple = false)]
+    public sealed class GenRecordAttribute : Attribute
+    {
+        public GenRecordAttribute()
+        {
+        }
+    }
+}

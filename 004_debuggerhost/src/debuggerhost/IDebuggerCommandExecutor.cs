@@ -1,0 +1,7 @@
+namespace DebuggerHost
+{
+    internal interface IDebuggerCommandExecutor
+    {
+        string Execute(string command);
+    }
+}

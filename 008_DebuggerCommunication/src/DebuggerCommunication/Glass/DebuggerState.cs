@@ -1,0 +1,9 @@
+namespace SolvaVex.CloudDebugger.Protocol.Glass
+{
+    public enum DebuggerState
+    {
+        Detached,
+        Breaked,
+        Running
+    }
+}

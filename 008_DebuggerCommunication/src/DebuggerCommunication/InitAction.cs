@@ -1,0 +1,9 @@
+namespace SolvaVex.CloudDebugger.Protocol
+{
+    public enum InitAction
+    {
+        None = 0,
+        Merge,
+        SignUp
+    }
+}

@@ -1,0 +1,8 @@
+namespace SolvaVex.CloudDebugger.Protocol
+{
+    public enum OzAdornmentPosition
+    {
+        Top,
+        Bottom
+    }
+}

@@ -1,0 +1,8 @@
+namespace SolvaVex.CloudDebugger.Protocol.State
+{
+    public enum AppInsightsAnalyticsErrorStateStrategy
+    {
+        ByVersion,
+        ByDeploymentDate
+    }
+}

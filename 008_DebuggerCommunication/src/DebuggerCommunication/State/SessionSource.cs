@@ -1,0 +1,10 @@
+namespace SolvaVex.CloudDebugger.Protocol.State
+{
+    public enum SessionSource
+    {
+        VisualStudio,
+        DumpUpload,
+        ApplicationInsights,
+        CloudDebuggerAgent
+    }
+}

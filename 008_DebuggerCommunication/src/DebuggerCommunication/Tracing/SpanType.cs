@@ -1,0 +1,9 @@
+namespace SolvaVex.CloudDebugger.Protocol.Tracing
+{
+    public enum SpanType
+    {
+        Entry,
+        Exit,
+        Local
+    }
+}

@@ -1,0 +1,38 @@
+namespace SolvaVex.DebuggerSharedPro.Visualizer.Share
+{
+    using System.Collections.Generic;
+    using System.Collections.Immutable;
+    using System.ComponentModel.Composition;
+    using DebuggerShared;
+    using DebuggerShared.Hud;
+    using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
+    using DebuggerShared.Roslyn;
+    using DebuggerShared.Visualizer;
+    using DebuggerShared.Visualizer.Suspendables;
+    using Microsoft.CodeAnalysis;
+    using Microsoft.CodeAnalysis.CSharp.Syntax;
+    using SolvaVex.Infrastructure.ExtensionMethods;
+    using SafeDebuggerShared.Visualizer.Controller;
+
+    [Export, PartCreationPolicy(CreationPolicy.Shared)]
+    internal class ShareController : SimpleHudVisualizationController
+    {
+        [ImportingConstructor]
+        public ShareController(OpenTextViewCollection textViewCollection, DebugController debugController, DelayedDispatcherActionRunner delayedActionRunner, ShareVisualization visualization, VisualizationCoordinatorFactory visualizationCoordinatorFactory, PredictOrchestrator predictOrchestrator) : base(textViewCollection, debugController, delayedActionRunner, visualization, visualizationCoordinatorFactory.GetVisualizationCoordinator(), predictOrchestrator)
+        {
+        }
+
+        protected override bool ShouldBeEnabled(ElviRioSettings s)
+        {
+            return true;
+        }
+
+        protected override IEnumerable<SyntaxNodeOrToken> GetNodes(DebuggerBreakParseData parseData)
+        {
+            if(!(parseData.DebuggedCodeContext is BaseMethodDeclarationSyntax syntax))
+                return ImmutableHashSet<SyntaxNodeOrToken>.Empty;
+
+            return syntax.ToSyntaxNodeOrToken().Enumerate();
+        }
+    }
+}

@@ -1,0 +1,46 @@
+using System.ComponentModel.Composition;
+using DebuggerShared.Commands.Menus;
+using DebuggerShared.Visualizer.ContextActions;
+using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
+
+namespace SolvaVex.DebuggerSharedPro.Commands.Context {
+    /// <summary>
+    ///     <see cref="System.Windows.Controls.MenuItem" /> builder for the <see cref="EditSetterBreakpointContextCommand" />
+    /// </summary>
+    [Export, PartCreationPolicy(CreationPolicy.Shared)]
+    public class EditSetterBreakpointMenuItemBuilder : OzCommandMenuItemBuilder<ExpressionTextAndValue> {
+        #region Constructors and Destructors
+
+        /// <summary>
+        ///     Default constructor
+        /// </summary>
+        /// <param name="command">
+        ///     the command to use
+        /// </param>
+        [ImportingConstructor]
+        public EditSetterBreakpointMenuItemBuilder(EditSetterBreakpointContextCommand command) : base(command) { }
+        #endregion
+
+        /// <summary>
+        ///     Returns the image source of the menu item
+        /// </summary>
+        /// <param name="context">The context of the command invocation</param>
+        /// <returns>The menu item image URI</returns>
+        protected override string GetIcon(ExpressionTextAndValue context) {
+            return "QuickActions_Breakpoint";
+        }
+
+        /// <summary>
+        ///     Returns menu item header
+        /// </summary>
+        /// <param name="context">The context of the command invocation</param>
+        /// <returns>The menu item header text</returns>
+        protected override RichText GetHeader(ExpressionTextAndValue context) {
+            return MenuItemBuilder.MakeHeader("Edit Breakpoint");
+        }
+
+        protected override MenuItemPriority GetPriority(ExpressionTextAndValue context) {
+            return MenuItemPriority.EditCodeMappedBreakpoint;
+        }
+    }
+}

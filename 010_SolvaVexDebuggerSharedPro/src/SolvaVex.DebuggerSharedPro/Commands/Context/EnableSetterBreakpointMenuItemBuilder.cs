@@ -1,0 +1,43 @@
+using System.ComponentModel.Composition;
+using DebuggerShared.Commands.Menus;
+using DebuggerShared.Visualizer.ContextActions;
+using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
+
+namespace SolvaVex.DebuggerSharedPro.Commands.Context {
+    /// <summary>
+    ///     <see cref="System.Windows.Controls.MenuItem" /> builder for the <see cref="EnableSetterBreakpointContextCommand" />
+    ///     command
+    /// </summary>
+    [Export, PartCreationPolicy(CreationPolicy.Shared)]
+    public class EnableSetterBreakpointMenuItemBuilder : OzCommandMenuItemBuilder<ExpressionTextAndValue> {
+        #region Constructors and Destructors
+
+        /// <summary>
+        ///     Default constructor
+        /// </summary>
+        /// <param name="command">
+        ///     the command to use
+        /// </param>
+        [ImportingConstructor]
+        public EnableSetterBreakpointMenuItemBuilder(EnableSetterBreakpointContextCommand command) : base(command) { }
+        #endregion
+
+        /// <summary>
+        ///     Returns the image source of the menu item
+        /// </summary>
+        /// <param name="context">The context of the command invocation</param>
+        /// <returns>The menu item image URI</returns>
+        protected override string GetIcon(ExpressionTextAndValue context) {
+            return "QuickActions_Breakpoint";
+        }
+
+        /// <summary>
+        ///     Returns the header text for the command
+        /// </summary>
+        /// <param name="context">The context of the command invocation</param>
+        /// <returns>The menu item header text</returns>
+        protected override RichText GetHeader(ExpressionTextAndValue context) {
+            return MenuItemBuilder.MakeHeader("Enable Breakpoint");
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SolvaVex.DebuggerSharedPro.Commands.Export
+{
+    public enum ExportFormats
+    {
+        Xml,
+        Json,
+        CSharp,
+        Excel,
+    }
+}

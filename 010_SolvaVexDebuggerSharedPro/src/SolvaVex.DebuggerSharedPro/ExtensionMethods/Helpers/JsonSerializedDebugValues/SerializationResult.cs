@@ -1,0 +1,14 @@
+namespace SolvaVex.DebuggerSharedPro.ExtensionMethods.Helpers.JsonSerializedDebugValues
+{
+    public enum SerializationResult
+    {
+        Completed,
+        Canceled,
+        TimedOut,
+        AllowAllThreadToRunRequired,
+        FailedDueToExceptionInUserCode,
+        TerminatedDueToStackOverflow,
+        TerminatedDuringEvaluation,
+        TerminatedWithErrorDuringEvaluation
+    }
+}

@@ -1,0 +1,10 @@
+namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Model
+{
+    public enum FluentPartEvaluationType
+    {
+        NotSet,
+        Calculated,
+        TimeOut,
+        Error
+    }
+}

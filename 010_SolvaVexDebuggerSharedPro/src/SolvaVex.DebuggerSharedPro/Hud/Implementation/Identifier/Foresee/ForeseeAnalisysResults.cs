@@ -1,0 +1,10 @@
+namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Identifier.Foresee
+{
+    public enum ForeseeAnalisysResult
+    {
+        Success,
+        EnumerableTypeNotSupported,
+        Procces64BitNotSupported,
+        VisualStudio2010And2012And2015NotSupported
+    }
+}

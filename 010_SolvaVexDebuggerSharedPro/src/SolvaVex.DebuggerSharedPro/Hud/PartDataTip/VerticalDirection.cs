@@ -1,0 +1,9 @@
+namespace SolvaVex.DebuggerSharedPro.Hud.PartDataTip
+{
+    public enum VerticalDirection
+    {
+        Top,
+        Bottom,
+        None
+    }
+}

@@ -1,0 +1,9 @@
+namespace SolvaVex.DebuggerSharedPro.Search
+{
+    public enum SearchMode
+    {
+        None,
+        TextSearch,
+        ConditionalSearch
+    }
+}

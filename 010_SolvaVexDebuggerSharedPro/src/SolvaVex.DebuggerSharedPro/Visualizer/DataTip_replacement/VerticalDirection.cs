@@ -1,0 +1,9 @@
+namespace SolvaVex.DebuggerSharedPro.Visualizer.DataTip_replacement
+{
+    public enum VerticalDirection
+    {
+        Top,
+        Bottom,
+        None,
+    }
+}

@@ -1,0 +1,9 @@
+using DebuggerShared.Visualizer;
+
+namespace SolvaVex.DebuggerSharedPro.Visualizer.Dialogs.NewSnapshot
+{
+    public interface INewSnapshotWindowProviderProvider
+    {
+        NewSnapshotResult? ShowNewSnapshotWindow();
+    }
+}

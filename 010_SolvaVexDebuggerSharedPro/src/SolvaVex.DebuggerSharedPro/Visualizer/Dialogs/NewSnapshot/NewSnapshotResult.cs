@@ -1,0 +1,8 @@
+namespace SolvaVex.DebuggerSharedPro.Visualizer.Dialogs.NewSnapshot
+{
+    public enum NewSnapshotResult
+    {
+        AddToExistingSession,
+        NewSession
+    }
+}

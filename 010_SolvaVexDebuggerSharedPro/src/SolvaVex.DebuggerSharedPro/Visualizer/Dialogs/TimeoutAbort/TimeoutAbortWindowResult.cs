@@ -1,0 +1,8 @@
+namespace SolvaVex.DebuggerSharedPro.Visualizer.Dialogs.TimeoutAbort
+{
+    public enum TimeoutAbortWindowResult
+    {
+        OK,
+        AddAttribute
+    }
+}

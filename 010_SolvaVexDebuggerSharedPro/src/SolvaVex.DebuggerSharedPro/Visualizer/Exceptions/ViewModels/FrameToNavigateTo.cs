@@ -1,0 +1,8 @@
+namespace SolvaVex.DebuggerSharedPro.Visualizer.Exceptions.ViewModels
+{
+    public enum FrameToNavigateTo
+    {
+        Thrown,
+        Caught
+    }
+}

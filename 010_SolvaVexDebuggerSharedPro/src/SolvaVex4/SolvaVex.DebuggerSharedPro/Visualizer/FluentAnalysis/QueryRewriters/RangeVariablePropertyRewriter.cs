@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+using Microsoft.CodeAnalysis;
+
+namespace SolvaVex.DebuggerShared.Pro.Visualizer.FluentAnalysis.QueryRewriters
+{
+    internal class RangeVariablesComparer : IEqualityComparer<SyntaxToken>
+    {
+        public bool Equals(SyntaxToken x, SyntaxToken y)
+        {
+            return x.ValueText == y.ValueText;
+
+        }
+
+        public int GetHashCode(SyntaxToken obj)
+        {
+            return obj.ValueText.GetHashCode();
+        }
+    }
+}

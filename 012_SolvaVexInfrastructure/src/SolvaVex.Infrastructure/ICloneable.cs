@@ -1,0 +1,7 @@
+namespace SolvaVex.Infrastructure
+{
+    public interface ICloneable<T>
+    {
+        T Clone();
+    }
+}

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using SolvaVex.Infrastructure.DataValues;
+using SolvaVex.Infrastructure.Roslyn;
+using SolvaVex.StatementVisualization.SpecialDataValues;
+
+namespace SolvaVex.StatementVisualization
+{
+    public class OperatorsHandler
+    {
+        private readonly SemanticPosition _semanticPosition;
+        private readonly IRoslynTypeAnalyzer _roslynTypeAnalyzer;
+
+        public OperatorsHandler(SemanticPosition semanticPosition, IRoslynTypeAnalyzer roslynTypeAnalyzer)
+        {
+            _semanticPosition = semanticPosition;
+            _roslynTypeAnalyzer = roslynTypeAnalyzer;
+        }
+
+        public IDataValue PerformUnaryOperation(IDataValue operand, SyntaxKind unaryOperation)
+        {
+            operand = ConvertEnumToPrimitiveRepresentation(operand);
+            var unaryResult = _unaryOps[unaryOperation](operand.PrimitiveValue);
+
+            var concreteType = _roslynTypeAnalyzer.GetConcreteType(operand);
+            if (concreteType.IsEnum())
+            {
+                return new EnumDataValue((INamedTypeSymbol)concreteType, unaryResult, "");
+            }
+            return new PrimitiveDataValue(unaryResult, null);
+        }
+
+        private IDataValue ConvertEnumToPrimitiveRepresentation(IDataValue dataValue)
+        {
+            if (_roslynTypeAnalyzer.GetConcreteType(dataValue) is INamedTypeSymbol concreteType && concreteType.IsEnum())
+            {
+                var numericValue = dataValue.ToString().Split('|')
+                    .Select(e => GetEnumConstantValue(e, concreteType.EnumUnderlyingType.SpecialType))
+                    .Aggregate(_binaryOps[SyntaxKind.BitwiseOrExpression]);
+
+                return new PrimitiveDataValue(numericValue);
+            }
+
+            return dataValue;
+        }
+
+        private object GetEnumConstantValue(string enumAsString, SpecialType underlyingType)
+        {
+            var x = enumAsString.Split(')');
+            if (x.Length > 1)
+            {
+                return ParseEnum(x.Last(), underlyingType);
+            }
+
+            var symbol = (IFieldSymbol)
+                _semanticPosition.SemanticModel.GetSpeculativeSymbolInfo(_semanticPosition.DebuggerPosition,
+                        SyntaxFactory.ParseExpression(enumAsString))
+                    .Symbol;
+
+            return symbol.ConstantValue;
+        }
+
+        private object ParseEnum(string numericValue, SpecialType underlyingType)
+        {
+            switch (underlyingType)
+            {
+                case SpecialType.System_SByte:
+                    return sbyte.Parse(numericValue);
+                case SpecialType.System_Int16:
+                    return short.Parse(numericValue);
+                case SpecialType.System_Int32:
+                    return int.Parse(numericValue);
+                case SpecialType.System_Int64:
+                    return long.Parse(numericValue);
+                case SpecialType.System_Byte:
+                    return byte.Parse(numericValue);
+                case SpecialType.System_UInt16:
+                    return ushort.Parse(numericValue);
+                case SpecialType.System_UInt32:
+                    return uint.Parse(numericValue);
+                case SpecialType.System_UInt64:
+                    return ulong.Parse(numericValue);
+
+                default:
+                    return ulong.Parse(numericValue);
+            }
+        }
+
+        private static Dictionary<SyntaxKind, Func<dynamic, dynamic>> _unaryOps =
+            new Dictionary<SyntaxKind, Func<dynamic, dynamic>>()
+            {
+                {SyntaxKind.PreDecrementExpression, (a) => --a},
+                {SyntaxKind.PreIncrementExpression, (a) => ++a},
+                {SyntaxKind.UnaryMinusExpression, (a) => -a},
+                {SyntaxKind.UnaryPlusExpression, (a) => +a},
+                {SyntaxKind.LogicalNotExpression, (a) => !a},
+                {SyntaxKind.BitwiseNotExpression, (a) => ~a},
+            };
+
+        private static Dictionary<SyntaxKind, Func<dynamic, dynamic, dynamic>> _binaryOps =
+            new Dictionary<SyntaxKind, Func<dynamic, dynamic, dynamic>>()
+            {
+                {SyntaxKind.AddExpression, (a, b) => a + b},
+                {SyntaxKind.BitwiseAndExpression, (a, b) => a & b},
+                {SyntaxKind.BitwiseOrExpression, (a, b) => a | b},
+                {SyntaxKind.CoalesceExpression, (a, b) => a ?? b},
+                {SyntaxKind.DivideExpression, (a, b) => a / b},
+                {SyntaxKind.EqualsExpression, (a, b) => a == b},
+                {SyntaxKind.EqualsEqualsToken, (a, b) => a == b},
+                {SyntaxKind.ExclusiveOrExpression, (a, b) => a ^ b},
+                {SyntaxKind.GreaterThanExpression, (a, b) => a > b},
+                {SyntaxKind.GreaterThanOrEqualExpression, (a, b) => a >= b},
+                {SyntaxKind.LeftShiftExpression, (a, b) => a << b},
+                {SyntaxKind.LessThanExpression, (a, b) => a < b},
+                {SyntaxKind.LessThanOrEqualExpression, (a, b) => a <= b},
+                {SyntaxKind.LogicalAndExpression, (a, b) => (bool)(a && b)},
+                {SyntaxKind.LogicalOrExpression, (a, b) => (bool)(a || b)},
+                {SyntaxKind.ModuloExpression, (a, b) => a % b},
+                {SyntaxKind.MultiplyExpression, (a, b) => a * b},
+                {SyntaxKind.NotEqualsExpression, (a, b) => a != b},
+                {SyntaxKind.RightShiftExpression, (a, b) => a >> b},
+                {SyntaxKind.SubtractExpression, (a, b) => a - b},
+            };
+
+        private ITypeSymbol GetConcreteType(IDataValue dataValue)
+        {
+            return _roslynTypeAnalyzer.GetConcreteType(dataValue);
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using System.ComponentModel.Composition;
+using System.Diagnostics.CodeAnalysis;
+using DebuggerShared.Extension_Methods;
+using DebuggerShared.Extension_Methods.IVsTextViewEx;
+using DebuggerShared.Services;
+using DebuggerShared.Services.EventArgs;
+using Microsoft.VisualStudio.Text.Editor;
+using Microsoft.VisualStudio.TextManager.Interop;
+using System;
+
+namespace Visualizer2010.Margin
+{
+    [Export]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    public class ActiveMarginTracker : IDisposable
+    {
+        private MarginController _activeMarginController;
+
+        public ActiveMarginTracker()
+        {
+            VisualStudioEvents.DocumentWindowFocused += OnDocumentWindowFocused;
+        }
+
+        public bool IsMarginItemVisible => _activeMarginController != null;
+
+        private void OnDocumentWindowFocused(object sender, DocumentWindowArgs e)
+        {
+            IVsTextView activeTextView = e.Frame.SafeGetTextView();
+
+            if (activeTextView == null) return;
+
+            var activeTextViewHost = activeTextView.GetTextViewHost();
+
+            if (activeTextViewHost == null) return;
+
+            var activeTextView2 = activeTextViewHost.TextView;
+            activeTextView2.Closed += (o, args) => DeactivateMargin();
+
+            MarginController marginController = QuickActionMarginProvider.GetController(activeTextView2);
+
+            if (marginController != _activeMarginController)
+            {
+                DeactivateMargin();
+                _activeMarginController = marginController;
+
+                _activeMarginController?.Activate();
+            }
+        }
+
+        private void DeactivateMargin()
+        {
+            if (_activeMarginController != null)
+            {
+                _activeMarginController.Deactivate();
+                _activeMarginController = null;
+            }
+        }
+
+        public void Dispose()
+        {
+            VisualStudioEvents.DocumentWindowFocused -= OnDocumentWindowFocused;
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Ilrun
+{
+    public delegate void NoArgumentEventHandler();
+}
