@@ -113,7 +113,8 @@ namespace SolvaVex.UninstallWatcher
 
         private void NavigateTo(string url)
         {
-            Process.Start(url);
+            try { Process.Start(url); }
+            catch (System.ComponentModel.Win32Exception) { Process.Start("xdg-open", url); }
         }
     }
 }
