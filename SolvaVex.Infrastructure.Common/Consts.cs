@@ -1,0 +1,27 @@
+using System;
+using System.IO;
+
+namespace SolvaVex.Infrastructure.Common
+{
+    public static class Consts
+    {
+        public static SolvaVexDebuggerMode SolvaVexDebuggerMode { get; set; } = SolvaVexDebuggerMode.VisualStudio;
+
+        public static string TempFolder => EnsureFolder(Path.Combine(Path.GetTempPath(), "SolvaVex"));
+
+        public static string LogFolder =>
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SolvaVex", "Logs");
+
+        public static string GetAssemblyPathByType(Type type)
+        {
+            var location = type.Assembly.Location;
+            return string.IsNullOrEmpty(location) ? null : Path.GetDirectoryName(location);
+        }
+
+        private static string EnsureFolder(string folder)
+        {
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+    }
+}
