@@ -42,6 +42,8 @@ namespace SolvaVex.Tests.UninstallWatcher
                 Assert.Equal(0, watcher.ExitCode);
             }
 
+            // xdg-open hands the URL on to the browser after the watcher has ended
+            for (var i = 0; i < 100 && !File.Exists(opened); i++) Thread.Sleep(100);
             Assert.Contains("https://vendor.example/uninstall", File.ReadAllText(opened));
         }
 
