@@ -20,6 +20,11 @@ namespace SolvaVex.Infrastructure.Roslyn
             }
         }
 
+        public static ImmutableArray<AssemblyIdentity> GetReferencedAssembliesIdentities(this AssemblyMetadata assemblyMetadata)
+        {
+            return GetAssemblyReferences(GetAssembly(assemblyMetadata));
+        }
+
         private static object GetAssembly(AssemblyMetadata assemblyMetadata)
         {
             try

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace SolvaVex.CloudDebugger.Protocol
+{
+    public class OzDebuggingSession
+    {
+        public List<OzSnapshot> Snapshots { get; set; }
+        public bool PredictEngineExceptionOccured { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SolvaVex.CloudDebugger.Protocol
+{
+    public class OzExceptionViewModel
+    {
+        public OzTextSpan TextSpan { get; set; }
+        public string ExceptionType { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace SolvaVex.CloudDebugger.Protocol
+{
+    public class OzTextChangeEvent
+    {
+    }
+}

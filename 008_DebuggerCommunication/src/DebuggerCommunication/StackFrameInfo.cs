@@ -1,0 +1,8 @@
+namespace SolvaVex.CloudDebugger.Protocol
+{
+    public class StackFrameInfo
+    {
+        public string FunctionName { get; set; }
+        public string ModuleName { get; set; }
+    }
+}

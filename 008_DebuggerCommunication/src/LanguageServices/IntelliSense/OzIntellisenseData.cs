@@ -1,0 +1,7 @@
+namespace SolvaVex.CloudDebugger.Protocol.Intellisense
+{
+    public class OzIntellisenseData
+    {
+        public OzCompletionItem[] CompletionItems { get; set; }
+    }
+}

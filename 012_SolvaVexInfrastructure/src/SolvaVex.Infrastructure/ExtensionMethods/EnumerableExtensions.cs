@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace SolvaVex.Infrastructure.ExtensionMethods
+{
+    public static class EnumerableExtensions
+    {
+        public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> source) where T : class
+        {
+            return source.Where(item => item != null);
+        }
+
+        public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
+        {
+            foreach (var item in source)
+            {
+                action(item);
+            }
+        }
+
+        public static IEnumerable<T> Append<T>(IEnumerable<T> source, T element)
+        {
+            foreach (var item in source)
+            {
+                yield return item;
+            }
+
+            yield return element;
+        }
+
+        /// <summary>
+        /// Walks the graph reachable from <paramref name="root"/> (breadth first) and returns every node found,
+        /// each once and without the root itself; cycles are followed only once.
+        /// </summary>
+        public static IEnumerable<T> Traverse<T>(this T root, Func<T, IEnumerable<T>> childrenSelector)
+        {
+            var visited = new HashSet<T> { root };
+            var pending = new Queue<T>();
+            pending.Enqueue(root);
+            while (pending.Count > 0)
+            {
+                foreach (var child in childrenSelector(pending.Dequeue()))
+                {
+                    if (visited.Add(child))
+                    {
+                        yield return child;
+                        pending.Enqueue(child);
+                    }
+                }
+            }
+        }
+    }
+}
