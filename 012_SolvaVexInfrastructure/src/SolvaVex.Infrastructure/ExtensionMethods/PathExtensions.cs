@@ -24,7 +24,7 @@ namespace SolvaVex.Infrastructure.ExtensionMethods
             return path;
         }
 
-        public static bool IsSameFileName(string pathA, string pathB)
+        public static bool IsSameFileName(this string pathA, string pathB)
         {
             return string.Equals(pathB, pathA, StringComparison.InvariantCultureIgnoreCase);
         }
@@ -41,12 +41,12 @@ namespace SolvaVex.Infrastructure.ExtensionMethods
             }
         }
 
-        public static string ToUniqueDatetimeName(string fileName)
+        public static string ToUniqueDatetimeName(this string fileName)
         {
             return fileName + " " + DateTime.Now.ToString(@"yyyy-MM-dd_HH-mm-ss-fff", CultureInfo.InvariantCulture);
         }
 
-        public static string RemoveFileNameInvalidCharacters(string fileName, string replaceWith = null)
+        public static string RemoveFileNameInvalidCharacters(this string fileName, string replaceWith = null)
         {
             var replaceWithValue = string.IsNullOrEmpty(replaceWith) ? " " : replaceWith;
 
@@ -56,14 +56,14 @@ namespace SolvaVex.Infrastructure.ExtensionMethods
             return Regex.Replace(fileName, regexPattern, replaceWithValue);
         }
 
-        public static string ValidateFileNameNotExist(string fullFileName)
+        public static string ValidateFileNameNotExist(this string fullFileName)
         {
             if (!File.Exists(fullFileName))
             {
                 return fullFileName;
             }
             var extension = Path.GetExtension(fullFileName) ?? string.Empty;
-            return $"{Path.GetFileNameWithoutExtension(fullFileName)}_{Guid.NewGuid()}{extension}";
+            return Path.Combine(Path.GetDirectoryName(fullFileName) ?? string.Empty, $"{Path.GetFileNameWithoutExtension(fullFileName)}_{Guid.NewGuid()}{extension}");
         }
     }
 }
