@@ -92,5 +92,14 @@ namespace Shop
                 CompleteExpressionFinder.GetCompleteExpressionAt(Tree, PositionOf("ToString")).ToString());
             Assert.Null(CompleteExpressionFinder.GetCompleteExpressionAt(Tree, PositionOf("public void")));
         }
+
+        [Fact]
+        public void AnAssemblysIdentityAndReferencesAreReadFromItsMetadata()
+        {
+            var metadata = AssemblyMetadata.CreateFromFile(typeof(Enumerable).Assembly.Location);
+
+            Assert.Equal("System.Core", metadata.GetIdentity().Name);
+            Assert.Contains(metadata.GetReferencedAssembliesIdentities(), identity => identity.Name == "mscorlib");
+        }
     }
 }
