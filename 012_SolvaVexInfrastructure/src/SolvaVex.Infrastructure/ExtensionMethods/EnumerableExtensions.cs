@@ -19,6 +19,37 @@ namespace SolvaVex.Infrastructure.ExtensionMethods
             }
         }
 
+        public static bool IsEmpty<T>(this IEnumerable<T> source)
+        {
+            return !source.Any();
+        }
+
+        public static bool None<T>(this IEnumerable<T> source, Func<T, bool> predicate)
+        {
+            return !source.Any(predicate);
+        }
+
+        public static IEnumerable<T> Yield<T>(this T item)
+        {
+            yield return item;
+        }
+
+        public static int FirstIndexWhere<T>(this IEnumerable<T> source, Func<T, int, bool> predicate)
+        {
+            var index = 0;
+            foreach (var item in source)
+            {
+                if (predicate(item, index))
+                {
+                    return index;
+                }
+
+                index++;
+            }
+
+            return -1;
+        }
+
         public static IEnumerable<T> Append<T>(IEnumerable<T> source, T element)
         {
             foreach (var item in source)
