@@ -42,6 +42,8 @@ namespace SolvaVex.Tests.UninstallWatcher
                 Assert.Equal(0, watcher.ExitCode);
             }
 
+            // the watcher does not wait for xdg-open, which runs the recorder after the watcher may have exited
+            for (var waited = 0; !File.Exists(opened) && waited < 20000; waited += 100) Thread.Sleep(100);
             Assert.Contains("https://vendor.example/uninstall", File.ReadAllText(opened));
         }
 
