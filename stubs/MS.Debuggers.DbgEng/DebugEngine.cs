@@ -2,6 +2,7 @@
 // It attaches to a live .NET process on this machine: the attach completes (WaitForEvent) by capturing the process's
 // heap with the dotnet-dump tool (the repository's local dotnet tool, `dotnet tool restore`), and the SOS commands
 // (`!DumpHeap ...`) are answered by dotnet-dump's SOS on that capture, in the output format of SOS in the debugger.
+// The attach is always non-invasive (the process runs on while its heap is captured), whatever the flags say.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
