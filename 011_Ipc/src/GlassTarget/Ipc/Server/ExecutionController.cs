@@ -30,6 +30,7 @@ namespace SolvaVex.GlassTarget.Ipc.Server
             }
             catch (Exception e)
             {
+                e = (e as TargetInvocationException)?.InnerException ?? e;
                 exception = $"{e.Message}\r\n\r\n{e.StackTrace}";
                 Console.WriteLine($"Target: Exception thrown:\r\n{e.Message}\r\n{e.StackTrace}");
             }

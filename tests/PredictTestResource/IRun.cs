@@ -1,0 +1,7 @@
+namespace PredictTestResource
+{
+    public interface IRun
+    {
+        void Run();
+    }
+}
