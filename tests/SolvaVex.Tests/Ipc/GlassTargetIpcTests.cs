@@ -70,5 +70,13 @@ namespace SolvaVex.Tests.Ipc
             Assert.True(thrownFound);
             Assert.Contains("ThrowingRun failed on purpose", exception);
         }
+
+        [Fact]
+        public void HandshakeWithNoTargetListeningRaisesGlassTargetClientException()
+        {
+            var noTarget = new GlassTargetClient(FreeLocalPort());
+
+            Assert.Throws<GlassTargetClientException>(() => noTarget.Handshake());
+        }
     }
 }

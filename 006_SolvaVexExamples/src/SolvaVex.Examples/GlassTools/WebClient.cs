@@ -15,7 +15,7 @@ namespace GlassTools
 
         internal string Get(string url)
         {
-            return client.GetStringAsync(url).Result;
+            return client.GetStringAsync(url).GetAwaiter().GetResult();
         }
 
         internal string Post(string url)
@@ -25,7 +25,7 @@ namespace GlassTools
 
         internal string Post(string url, object value)
         {
-            return client.PostAsJsonAsync(url, value).Result.Content.ReadAsStringAsync().Result;
+            return client.PostAsJsonAsync(url, value).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
         }
 
         public void Dispose()

@@ -18,11 +18,11 @@ namespace SolvaVex.GlassTarget.Ipc.Client
             this.client = client;
         }
 
-        internal string Get(string url) => client.GetStringAsync(url).Result;
+        internal string Get(string url) => client.GetStringAsync(url).GetAwaiter().GetResult();
         internal string Post(string url) => Post(url, null);
 
         internal string Post(string url, object value) =>
-            client.PostAsJsonAsync(url, value).Result.Content.ReadAsStringAsync().Result;
+            client.PostAsJsonAsync(url, value).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
 
         internal async Task<string> PostAsync(string url, object value) => 
             await (await client.PostAsJsonAsync(url, value)).Content.ReadAsStringAsync();
