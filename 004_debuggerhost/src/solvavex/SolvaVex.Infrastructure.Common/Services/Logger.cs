@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -34,11 +35,18 @@ namespace SolvaVex.Infrastructure.Common.Services
             }
             catch (Exception e)
             {
-                MessageBox.Show("Failed to load log4net - Logging is disabled: " + e, "SolvaVex", MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowError("Failed to load log4net - Logging is disabled: " + e);
             }
 
             var ozLogger = LogManager.GetLogger(ozLoggerName);
             return ozLogger;
+        }
+
+        // Apart from ConfigureLogging, so that a runtime without WPF (Mono) compiles that method.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ShowError(string message)
+        {
+            MessageBox.Show(message, "SolvaVex", MessageBoxButton.OK, MessageBoxImage.Error);
         }
 
         private static void ClearOldLogFiles(string logFolder)
