@@ -3,6 +3,7 @@
 using System;
 using System.Diagnostics;
 using System.Web.Http;
+using SolvaVex.CloudDebugger.Protocol.Glass;
 using SolvaVex.GlassTarget.Ipc;
 
 namespace Glass
@@ -57,12 +58,11 @@ namespace Glass
 
         [Route("DebuggerGetState")]
         [HttpGet]
-        public string DebuggerGetState() => "Detached";
+        public DebuggerState DebuggerGetState() => DebuggerState.Detached;
 
         [Route("DebuggerStepInto")]
         [HttpGet]
-        public object DebuggerStepInto() =>
-            new { Item1 = false, Item2 = NoDebugger, Item3 = new { FileName = "Unknown location", LineNumber = 0 } };
+        public (bool, string, BreakLocation) DebuggerStepInto() => (false, NoDebugger, BreakLocation.Empty);
 
         [Route("DebuggerContinue")]
         [Route("WaitForBreak")]

@@ -1,7 +1,8 @@
 // Stand-in for glass2.exe's SolvaVex API: with no debugger there are no snapshots, and a state asked for stays as sent.
 using System;
+using System.Collections.Generic;
 using System.Web.Http;
-using Newtonsoft.Json.Linq;
+using SolvaVex.CloudDebugger.Protocol;
 
 namespace Glass
 {
@@ -10,7 +11,7 @@ namespace Glass
     {
         [Route("Session")]
         [HttpGet]
-        public object Session() => new { PredictEngineExceptionOccured = false, Snapshots = new object[0] };
+        public OzDebuggingSession Session() => new OzDebuggingSession { Snapshots = new List<OzSnapshot>() };
 
         [Route("ResetDebugSession")]
         [HttpPost]
@@ -18,12 +19,12 @@ namespace Glass
 
         [Route("GetStateOnSteppedIn")]
         [HttpPost]
-        public JToken GetStateOnSteppedIn(string methodIdentifier, int line, int column, [FromBody] JToken debuggerState) =>
+        public OzDebuggerState GetStateOnSteppedIn(string methodIdentifier, int line, int column, [FromBody] OzDebuggerState debuggerState) =>
             debuggerState;
 
         [Route("GetStateOnChangedIteration")]
         [HttpPost]
-        public JToken GetStateOnChangedIteration(int predictPartId, string newIterationIndex, [FromBody] JToken debuggerState) =>
+        public OzDebuggerState GetStateOnChangedIteration(int predictPartId, string newIterationIndex, [FromBody] OzDebuggerState debuggerState) =>
             debuggerState;
     }
 }

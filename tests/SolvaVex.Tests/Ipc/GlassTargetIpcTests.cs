@@ -25,7 +25,7 @@ namespace SolvaVex.Tests.Ipc
 
         public void Dispose() => server.Dispose();
 
-        private static ushort FreeLocalPort()
+        internal static ushort FreeLocalPort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
