@@ -34,7 +34,7 @@ namespace SolvaVex.Infrastructure.DataValues
             return value.ConcreteTypeReference == "bool" || value.ConcreteTypeReference == typeof(bool).FullName;
         }
 
-        public static string TrimEnumNames(string valueAsText)
+        public static string TrimEnumNames(this string valueAsText)
         {
             return Regex.Replace(valueAsText, @"(\w+\.)+(?<EnumMember>\w+)", match => match.Groups["EnumMember"].Value);
         }

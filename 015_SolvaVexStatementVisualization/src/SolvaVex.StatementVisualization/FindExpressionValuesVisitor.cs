@@ -246,7 +246,7 @@ namespace SolvaVex.StatementVisualization
             {
                 object castedObject;
                 newValue = !CastToType(expression.PrimitiveValue, castToType.SpecialType, out castedObject)
-                    ? new ImplicitlyThrownExceptionDataValue(typeof(InvalidCastException).Name)
+                    ? (IDataValue)new ImplicitlyThrownExceptionDataValue(typeof(InvalidCastException).Name)
                     : new PrimitiveDataValue(castedObject);
             }
             else if (SymbolEqualityComparer.Comparer.Equals(_roslynTypeAnalyzer.GetDeclaredType(expression), castToType))

@@ -33,6 +33,24 @@ namespace SolvaVex.StatementVisualization
             return new PrimitiveDataValue(unaryResult, null);
         }
 
+        public IDataValue PerformBinaryOperation(SyntaxKind binaryOperation, List<IDataValue> operands)
+        {
+            if (operands.Any(operand => operand == null))
+                return null;
+
+            var operandTypes = operands.Select(GetConcreteType).ToList();
+            var binaryResult = _binaryOps[binaryOperation](ConvertEnumToPrimitiveRepresentation(operands[0]).PrimitiveValue,
+                ConvertEnumToPrimitiveRepresentation(operands[1]).PrimitiveValue);
+
+            // An operator on an enum gives back the enum (E | E, E + 1), but a comparison gives a bool, and E - E a number
+            var enumType = operandTypes.FirstOrDefault(type => type.IsEnum()) as INamedTypeSymbol;
+            var isEnumsDifference = binaryOperation == SyntaxKind.SubtractExpression && operandTypes.All(type => type.IsEnum());
+            if (enumType != null && !(binaryResult is bool) && !isEnumsDifference)
+                return new EnumDataValue(enumType, binaryResult, "");
+
+            return new PrimitiveDataValue(binaryResult, null);
+        }
+
         private IDataValue ConvertEnumToPrimitiveRepresentation(IDataValue dataValue)
         {
             if (_roslynTypeAnalyzer.GetConcreteType(dataValue) is INamedTypeSymbol concreteType && concreteType.IsEnum())

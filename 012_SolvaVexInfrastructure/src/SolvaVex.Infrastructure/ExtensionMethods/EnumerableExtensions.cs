@@ -19,6 +19,16 @@ namespace SolvaVex.Infrastructure.ExtensionMethods
             }
         }
 
+        /// <summary>
+        /// Enumerates a sequence for its side effects
+        /// </summary>
+        public static void Consume<T>(this IEnumerable<T> source)
+        {
+            foreach (var _ in source)
+            {
+            }
+        }
+
         public static bool IsEmpty<T>(this IEnumerable<T> source)
         {
             return !source.Any();
