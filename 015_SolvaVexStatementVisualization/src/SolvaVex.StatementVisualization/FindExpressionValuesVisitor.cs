@@ -783,7 +783,7 @@ namespace SolvaVex.StatementVisualization
                 case SyntaxKind.AddAssignmentExpression:
                     return SyntaxKind.AddExpression;
                 case SyntaxKind.AndAssignmentExpression:
-                    return SyntaxKind.LogicalAndExpression;
+                    return SyntaxKind.BitwiseAndExpression;
                 case SyntaxKind.ExclusiveOrAssignmentExpression:
                     return SyntaxKind.ExclusiveOrExpression;
                 case SyntaxKind.DivideAssignmentExpression:
@@ -795,7 +795,7 @@ namespace SolvaVex.StatementVisualization
                 case SyntaxKind.MultiplyAssignmentExpression:
                     return SyntaxKind.MultiplyExpression;
                 case SyntaxKind.OrAssignmentExpression:
-                    return SyntaxKind.LogicalOrExpression;
+                    return SyntaxKind.BitwiseOrExpression;
                 case SyntaxKind.RightShiftAssignmentExpression:
                     return SyntaxKind.RightShiftExpression;
                 case SyntaxKind.SubtractAssignmentExpression:
