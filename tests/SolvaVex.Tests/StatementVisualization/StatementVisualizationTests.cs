@@ -28,6 +28,8 @@ namespace SolvaVex.Tests.StatementVisualization
         {
             var r = a + b * Foo(c) > 10 && flag;
             var q = a / (b - c);
+            var t = ""n="" + a + ""!"";
+            var s = ""n="" + a + this + ""!"";
             return r;
         }
     }
@@ -98,6 +100,21 @@ namespace SolvaVex.Tests.StatementVisualization
             Assert.Contains("q = a / (b - c)", result.FailureReason);
             Assert.Contains("DivideByZeroException", result.FailureReason);
             Assert.Equal("0", ValueOf(result, "(b - c)"));
+        }
+
+        [Fact]
+        public void AStringConcatenationIsComputedUnlessAnOperandTurnsIntoTextInTheDebuggedProcess()
+        {
+            var locals = new Dictionary<string, object> { { "a", 1 } };
+
+            var computed = Visualize("var t", locals, new Dictionary<string, IDataValue>(), null);
+            Assert.Equal("\"n=1!\"", ValueOf(computed, "\"n=\" + a + \"!\""));
+            Assert.DoesNotContain(computed.ExpressionValues, ev => ev.Expression.ToString() == "\"n=\" + a"); // one string.Concat
+
+            // this.ToString() runs in the debugged process: the value is the one string.Concat returned there
+            var called = Visualize("var s", locals,
+                new Dictionary<string, IDataValue> { { "\"n=\" + a + this + \"!\"", new PrimitiveDataValue("n=1Shop.Pricing!") } }, null);
+            Assert.Equal("\"n=1Shop.Pricing!\"", ValueOf(called, "\"n=\" + a + this + \"!\""));
         }
 
         [Fact]
