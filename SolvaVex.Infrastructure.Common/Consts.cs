@@ -12,6 +12,12 @@ namespace SolvaVex.Infrastructure.Common
         public static string LogFolder =>
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SolvaVex", "Logs");
 
+        public static string UninstallWatchdogExecutableName => "UninstallWatcher.exe";
+
+        public static string UninstallWatchdogPath => Path.Combine(TempFolder, "UninstallWatchdog");
+
+        public static string UninstallWatchdogExecutablePath => Path.Combine(UninstallWatchdogPath, UninstallWatchdogExecutableName);
+
         public static string GetAssemblyPathByType(Type type)
         {
             var location = type.Assembly.Location;

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using DebuggerShared.Helpers.Exceptions;
 using DebuggerShared.Services;
 using DebuggerShared.Services.Debugger;
+using ErrorNotification = DebuggerShared.Services.ErrorNotification;
 using log4net;
 using Microsoft.VisualStudio.Debugger.Interop;
 using SolvaVex.Infrastructure.Common.Services;

@@ -1,0 +1,26 @@
+namespace DebuggerShared
+{
+    /// <summary>A position in a source file, line and column counted from 1.</summary>
+    public struct DebuggerPosition
+    {
+        public DebuggerPosition(int line, int column)
+        {
+            Line = line;
+            Column = column;
+        }
+
+        public int Line { get; }
+
+        public int Column { get; }
+
+        public static bool operator ==(DebuggerPosition left, DebuggerPosition right) => left.Equals(right);
+
+        public static bool operator !=(DebuggerPosition left, DebuggerPosition right) => !left.Equals(right);
+
+        public override bool Equals(object obj) => obj is DebuggerPosition other && other.Line == Line && other.Column == Column;
+
+        public override int GetHashCode() => Line * 397 ^ Column;
+
+        public override string ToString() => "(" + Line + "," + Column + ")";
+    }
+}

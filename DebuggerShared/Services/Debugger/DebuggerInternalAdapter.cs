@@ -1,0 +1,48 @@
+using System;
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Debugger.Interop;
+
+namespace DebuggerShared.Services.Debugger
+{
+    /// <summary>
+    /// Adapts Visual Studio's shell debugger service, through its internal IDebuggerInternal interface, which Visual
+    /// Studio ships in Microsoft.VisualStudio.Debugger.Interop.Internal and which is loaded from there at run time.
+    /// </summary>
+    internal class DebuggerInternalAdapter : IDebuggerInternalAdapter
+    {
+        private const string DebuggerInternalTypeName =
+            "Microsoft.VisualStudio.Debugger.Interop.Internal.IDebuggerInternal, Microsoft.VisualStudio.Debugger.Interop.Internal";
+
+        private readonly object _shellDebugger;
+        private readonly Type _debuggerInternal;
+
+        public DebuggerInternalAdapter(object shellDebugger)
+        {
+            _shellDebugger = shellDebugger;
+            _debuggerInternal = Type.GetType(DebuggerInternalTypeName, true);
+        }
+
+        public IDebugStackFrame2 CurrentStackFrame
+        {
+            get => (IDebugStackFrame2)_debuggerInternal.GetProperty("CurrentStackFrame").GetValue(_shellDebugger);
+            set => _debuggerInternal.GetProperty("CurrentStackFrame").SetValue(_shellDebugger, value);
+        }
+
+        public IDebugStackFrame2 TopMostStackFrame
+        {
+            get
+            {
+                var thread = (IDebugThread2)_debuggerInternal.GetProperty("CurrentThread").GetValue(_shellDebugger);
+                if (thread == null ||
+                    thread.EnumFrameInfo(enum_FRAMEINFO_FLAGS.FIF_FRAME, 10, out IEnumDebugFrameInfo2 frames) != VSConstants.S_OK)
+                {
+                    return null;
+                }
+
+                var frameInfo = new FRAMEINFO[1];
+                uint fetched = 0;
+                return frames.Next(1, frameInfo, ref fetched) == VSConstants.S_OK && fetched == 1 ? frameInfo[0].m_pFrame : null;
+            }
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using DebuggerShared.Services.Debugger;
+using EnvDTE;
+using EnvDTE80;
+using EnvDTE90a;
+using Microsoft.VisualStudio.ComponentModelHost;
+using Microsoft.VisualStudio.Shell.Interop;
+
+namespace DebuggerShared.Services
+{
+    /// <summary>The Visual Studio services SolvaVex works with, got once from the package's service provider.</summary>
+    public static class VisualStudioServices
+    {
+        private static IServiceProvider _serviceProvider;
+        private static IDebuggerInternalAdapter _debuggerInternal;
+
+        public static DTE2 Dte { get; private set; }
+
+        public static Debugger4 DteDebugger => (Debugger4)Dte.Debugger;
+
+        public static IComponentModel ComponentModel { get; private set; }
+
+        public static IDebuggerInternalAdapter DebuggerInternal =>
+            _debuggerInternal ?? (_debuggerInternal = new DebuggerInternalAdapter(_serviceProvider.GetService(typeof(SVsShellDebugger))));
+
+        public static void Initialize(IServiceProvider serviceProvider)
+        {
+            _serviceProvider = serviceProvider;
+            Dte = (DTE2)serviceProvider.GetService(typeof(DTE));
+            ComponentModel = (IComponentModel)serviceProvider.GetService(typeof(SComponentModel));
+            VisualStudioEvents.Initialize(Dte);
+        }
+    }
+}
