@@ -1,7 +1,6 @@
 using System.ComponentModel.Composition;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Debugger.Interop;
-using Microsoft.VisualStudio.TextManager.Interop;
 
 namespace DebuggerShared.Services
 {
