@@ -5,7 +5,7 @@ namespace DebuggerShared.Services.ErrorNotification
 {
     public static class ErrorNotificationLogger
     {
-        public static void LogErrorWithoutShowingErrorNotificationUI(string message, Exception exception, WarnOrErrorLevel level = WarnOrErrorLevel.Error)
+        public static void LogErrorWithoutShowingErrorNotificationUI(string message, Exception exception = null, WarnOrErrorLevel level = WarnOrErrorLevel.Error)
         {
             Logger.SolvaVex.Error(message + " (" + level + ")", exception);
         }
