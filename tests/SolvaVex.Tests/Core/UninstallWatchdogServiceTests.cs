@@ -9,6 +9,7 @@ using Xunit;
 
 namespace SolvaVex.Tests.Core
 {
+    [Collection("UninstallWatcher")] // a watcher quits when another one runs
     public class UninstallWatchdogServiceTests
     {
         // The command lines of the processes on this machine that run the given program.

@@ -6,6 +6,7 @@ using Xunit;
 
 namespace SolvaVex.Tests.UninstallWatcher
 {
+    [Collection("UninstallWatcher")] // a watcher quits when another one runs
     public class UninstallWatcherTests
     {
         private static Process StartWatcher(string arguments, string browser)
