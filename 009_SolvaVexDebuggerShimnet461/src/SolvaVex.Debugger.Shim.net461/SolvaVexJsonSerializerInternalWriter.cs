@@ -64,14 +64,14 @@ namespace SolvaVex.Debugger.Shim.SerializeIntoJson
                 throw new OperationCanceledException();
             }
 
-            switch (valueContract.ContractType)
+            switch (valueContract.ContractType())
             {
                 case JsonContractType.Object:
                     SerializeObject(writer, value, (JsonObjectContract)valueContract, member, containerContract, containerProperty);
                     break;
                 case JsonContractType.Array:
                     JsonArrayContract arrayContract = (JsonArrayContract)valueContract;
-                    if (!arrayContract.IsMultidimensionalArray)
+                    if (!arrayContract.IsMultidimensionalArray())
                     {
                         SerializeList(writer, (IEnumerable)value, arrayContract, member, containerContract, containerProperty);
                     }
@@ -119,7 +119,7 @@ namespace SolvaVex.Debugger.Shim.SerializeIntoJson
 
             if (debuggerTypeProxy != null)
             {
-                var proxyContract = (JsonObjectContract)Serializer._contractResolver.ResolveContract(proxyType);
+                var proxyContract = (JsonObjectContract)Serializer.ContractResolver.ResolveContract(proxyType);
                 SerializeProperties(writer, debuggerTypeProxy, proxyContract, member, initialDepth, true);
                 writer.WritePropertyName("Raw View");
                 writer.WriteNull();
@@ -159,7 +159,7 @@ namespace SolvaVex.Debugger.Shim.SerializeIntoJson
             }
             catch (Exception exception)
             {
-                if (IsErrorHandled(underlyingList, contract, -1, null, writer.ContainerPath, exception))
+                if (IsErrorHandled(underlyingList, contract, -1, null, writer.ContainerPath(), exception))
                 {
                     HandleError(writer, initialDepth);
                 }
@@ -182,7 +182,7 @@ namespace SolvaVex.Debugger.Shim.SerializeIntoJson
                     if (ex is SerializationTimedOutException)
                         throw;
                     
-                    if (IsErrorHandled(value, contract, property, null, writer.ContainerPath, ex))
+                    if (IsErrorHandled(value, contract, property, null, writer.ContainerPath(), ex))
                         HandleError(writer, initialDepth);
                     else
                         throw;
