@@ -6,12 +6,13 @@ using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using SolvaVex.Debugger.Shim.SerializeIntoJson;
+using SolvaVex.Newtonsoft.Json;
 
 namespace SolvaVexContractResolver
 {
     /// <summary>
     /// Json.NET's contract resolver for the shim: every member becomes a SolvaVexJsonProperty whose value the extension
-    /// can skip (through the SkipMessageListener); optionally only fields and auto-properties are read, so that no
+    /// can skip (through the SkipMessageListener, which aborts the member's getter); optionally only fields and auto-properties are read, so that no
     /// property getter runs.
     /// </summary>
     public class SolvaVexDefaultContractResolver : DefaultContractResolver
@@ -40,6 +41,11 @@ namespace SolvaVexContractResolver
         {
             MethodInfo getter = property?.GetGetMethod(true);
             return getter != null && getter.IsDefined(typeof(CompilerGeneratedAttribute), false);
+        }
+
+        protected override IValueProvider CreateMemberValueProvider(MemberInfo member)
+        {
+            return new AbortableValueProvider(member, base.CreateMemberValueProvider(member));
         }
 
         protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
