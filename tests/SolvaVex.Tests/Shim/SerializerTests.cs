@@ -1,3 +1,6 @@
+// The shim is referenced under an alias: it compiles its own copy of SolvaVex.Infrastructure's StreamExtensions.
+extern alias shim;
+
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -8,7 +11,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using MemoryMessagePipe;
 using Newtonsoft.Json.Linq;
-using SolvaVex.Debugger.Shim.SerializeIntoJson;
+using shim::SolvaVex.Debugger.Shim.SerializeIntoJson;
 using Xunit;
 
 namespace SolvaVex.Tests.Shim
@@ -169,16 +172,19 @@ namespace SolvaVex.Tests.Shim
         [Fact]
         public void APropertyNamedInAnOzSkipMessageIsSkipped()
         {
-            var watch = Stopwatch.StartNew();
-            string result = Serialize(new Stuck(), 4, out JObject stuck, whileRunning: skipPipeName =>
+            string result = "not run";
+            JObject stuck = null;
+            // The skip aborts the serializing thread's getter: a thread of its own keeps a failed skip from taking the test's.
+            var serializing = new Thread(() => result = Serialize(new Stuck(), 4, out stuck, whileRunning: skipPipeName =>
             {
                 Assert.True(Stuck.Entered.Wait(10000));
                 byte[] message = Encoding.UTF8.GetBytes("OZ_SKIP:" + typeof(Stuck).FullName + ".Forever");
                 new MemoryMappedFileMessageSender(skipPipeName).SendMessage(stream => stream.Write(message, 0, message.Length));
-            });
+            }));
+            serializing.Start();
 
+            Assert.True(serializing.Join(20000), "the skipped getter still holds the serialization");
             Assert.Null(result);
-            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20));
             Assert.Equal("An exception of type 'PropertySkippedException' occurred.", (string)stuck["Forever"]);
             Assert.Equal(5, (int)stuck["After"]);
         }
