@@ -163,6 +163,7 @@ namespace SolvaVex.Debugger.Shim.SerializeIntoJson
                 {
                     HandleError(writer, initialDepth);
                 }
+                else throw;
             }
         }
         

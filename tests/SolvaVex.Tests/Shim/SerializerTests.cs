@@ -59,14 +59,18 @@ namespace SolvaVex.Tests.Shim
         {
             public int First => Wait(40);
             public int Second => Wait(40);
-            public int Third => Wait(40);
-            public int Fourth => Wait(40);
 
             private static int Wait(int milliseconds)
             {
                 Thread.Sleep(milliseconds);
                 return milliseconds;
             }
+        }
+
+        public class SlowItems
+        {
+            public List<Slow> Items { get; } = new List<Slow> { new Slow(), new Slow(), new Slow() };
+            public int After => 5;
         }
 
         public class Stuck
@@ -163,7 +167,7 @@ namespace SolvaVex.Tests.Shim
         [Fact]
         public void ReachingTheTimeoutEndsTheRunWithSerializationTimedOutException()
         {
-            string result = Serialize(new Slow(), 4, out JObject _, timeout: 50);
+            string result = Serialize(new SlowItems(), 4, out JObject _, timeout: 50);
 
             Assert.Contains(nameof(SerializationTimedOutException), result);
             Assert.Contains("OZ_SERIALIZATION_REACHED_TIMEOUT", result);
