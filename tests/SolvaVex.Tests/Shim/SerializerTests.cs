@@ -90,6 +90,24 @@ namespace SolvaVex.Tests.Shim
             public int After => 5;
         }
 
+        [DebuggerTypeProxy(typeof(BasketView))]
+        public class Basket
+        {
+            private readonly string[] _items = { "Pen", "Ink" };
+
+            public class BasketView
+            {
+                private readonly Basket _basket;
+
+                public BasketView(Basket basket)
+                {
+                    _basket = basket;
+                }
+
+                public int Count => _basket._items.Length;
+            }
+        }
+
         private static int _operation;
 
         private static Order CreateOrder()
@@ -153,6 +171,15 @@ namespace SolvaVex.Tests.Shim
             Assert.Equal(new[] { "$type", "$tostring", "$HasMembers" }, customer.Properties().Select(p => p.Name));
             Assert.Empty(order["Lines"]["$values"]);
             Assert.Null(order["Self"]["Number"]);
+        }
+
+        [Fact]
+        public void AnObjectWithADebuggerTypeProxyShowsThePublicMembersOfItsProxy()
+        {
+            Assert.Null(Serialize(new Basket(), 4, out JObject basket));
+
+            Assert.Equal(new[] { "$type", "$tostring", "Count", "Raw View" }, basket.Properties().Select(p => p.Name));
+            Assert.Equal(2, (int)basket["Count"]);
         }
 
         [Fact]
