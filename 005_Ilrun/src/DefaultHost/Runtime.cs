@@ -16,5 +16,5 @@ namespace Ilrun
         ParameterInfo,
     }
 
-    delegate V ValueCreateDelegate<K, V>(K key);
+    // ValueCreateDelegate: declared in Impl/Ldb/Util.cs
 }

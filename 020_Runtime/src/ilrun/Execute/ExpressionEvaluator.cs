@@ -2,7 +2,7 @@ using Ilrun.Tracking;
 
 namespace Ilrun
 {
-   internal delegate bool CustomSlotMarshaler(Slot slot, out object resultObject);
+   // CustomSlotMarshaler: declared in ilrun/SlotMarshaler.cs
 
       [System.Flags]
    internal enum ArithmeticFlags

@@ -1,0 +1,18 @@
+// Namespaces that files of parts 005, 019 and 020 import but take nothing from (their owners, the debugger's
+// engine and other tools, are not part of this build): declared here so that those imports resolve.
+namespace Microsoft.VisualStudio.Debugger.Evaluation.ClrCompilation { }
+namespace Microsoft.VisualStudio.Debugger.Symbols { }
+namespace Microsoft.VisualStudio.Debugger.CallStack { }
+namespace Microsoft.VisualStudio.Debugger.ComponentInterfaces { }
+namespace Microsoft.VisualStudio.Debugger.Clr { }
+namespace Microsoft.VisualStudio.Debugger.Native { }
+namespace Microsoft.VisualStudio.Debugger.Exceptions { }
+namespace Microsoft.VisualStudio.Debugger.Machine.Plugins.Interpreter { }
+namespace Microsoft.VisualStudio.Debugger.Machine.Plugins.TypeSystem { }
+namespace System.Reflection.Adds.BaseTypes { }
+namespace System.Reflection.Adds.Impl { }
+namespace ReflectionAdds { }
+namespace MSR.CCI.RuntimeHelpers { }
+namespace Ilrun.Common { }
+namespace Ilrun.Infrastructure { }
+namespace Ilrun.Hooks.MscorlibHooks.System.Reflection { }
