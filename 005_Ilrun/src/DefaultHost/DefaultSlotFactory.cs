@@ -330,5 +330,28 @@ namespace Ilrun
             PrimitiveValue integerValue = PrimitiveImpl.ConvertUnsafe(new PrimitiveValue(addr), integerType);
             return new UntypedAddressSlot(Utility.GetSlotForPrimitive(this, integerValue), integerType);
         }
+
+        /// <summary>
+        /// A primitive value read from this process's memory at <paramref name="address"/> (handles the hooks dereference).
+        /// </summary>
+        public virtual Slot GetSlotForHeapValue(IHost host, ulong address, Type type)
+        {
+            PrimitiveType primitiveType = PrimitiveImpl.GetPrimitiveTypeFromTypeX(type);
+            if (primitiveType == PrimitiveType.Invalid)
+            {
+                throw new InterpreterExecutionException("Only primitive values can be read from memory, not " + type.FullName);
+            }
+            var bytes = new byte[PrimitiveImpl.GetSize(primitiveType)];
+            System.Runtime.InteropServices.Marshal.Copy(new IntPtr(unchecked((long)address)), bytes, 0, bytes.Length);
+            return Utility.GetSlotForPrimitive(this, PrimitiveImpl.GetValueFromBytes(primitiveType, bytes));
+        }
+
+        /// <summary>
+        /// The default host keeps every object on the virtual heap, so an address of a real heap object cannot be read.
+        /// </summary>
+        public virtual Slot GetSlotForHeapObject(IHost host, ulong address)
+        {
+            throw new InterpreterExecutionException(string.Format(CultureInfo.InvariantCulture, "The object at 0x{0:x} is not on the interpreter's heap", address));
+        }
     }
 }

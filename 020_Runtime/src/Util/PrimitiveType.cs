@@ -167,5 +167,12 @@ namespace Ilrun
             ConvertFromBytes = "System.BitConverter.ToDouble"
             )]
         R8 = (int)CorElementType.ELEMENT_TYPE_R8,
+
+        // The same types under the other names the code uses.
+        Boolean = Bool, SByte = I1, Byte = U1, Int16 = I2, UInt16 = U2, Int32 = I4, UInt32 = U4, Int64 = I8, UInt64 = U8, IntPtr = I, UIntPtr = U,
+        m_dBoolean = Bool, m_dChar = Char, m_dSByte = I1, m_dByte = U1, m_dShort = I2, m_dUShort = U2, m_dInt = I4, m_dUInt = U4,
+        m_dLong = I8, m_dULong = U8, m_dIntPtr = I, m_dUIntPtr = U, m_dSingle = R4, m_dDouble = R8,
+        _ELEMENT_TYPE_I = I, _ELEMENT_TYPE_U = U,
+        N = Invalid, None = Invalid, NotPrimitive = Invalid, ELEMENT_TYPE_END = Invalid, _ELEMENT_TYPE_END = Invalid,
     }
 }

@@ -59,6 +59,12 @@ namespace System.Reflection.Adds
             return WrapAssembly(m_context.LoadFromAssemblyName(name.Inner));
         }
 
+        /// <summary>The manifest module of the assembly in <paramref name="fileName"/>, loading it if needed.</summary>
+        public Lmr.Module ResolveModule(string fileName)
+        {
+            return LoadAssemblyFromFile(fileName).ManifestModule;
+        }
+
         public Lmr.Type GetBuiltInType(CorElementType elementType)
         {
             return Wrap(GetCoreType(elementType));

@@ -11,6 +11,7 @@ namespace System.Reflection.Adds
         Microsoft.VisualStudio.Debugger.Metadata.Assembly GetSystemAssembly();
         Microsoft.VisualStudio.Debugger.Metadata.Assembly TryGetEntryPointAssembly();
         Microsoft.VisualStudio.Debugger.Metadata.Assembly ResolveAssembly(Microsoft.VisualStudio.Debugger.Metadata.AssemblyName name);
+        Microsoft.VisualStudio.Debugger.Metadata.Module ResolveModule(string fileName);
     }
 
     /// <summary>A type that stands for another one until it is resolved (a type reference).</summary>

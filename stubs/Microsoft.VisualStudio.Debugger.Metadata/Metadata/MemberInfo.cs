@@ -25,6 +25,14 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
 
         public virtual bool IsEquivalentTo(MemberInfo other) { return Equals(other); }
 
+        readonly System.Collections.Concurrent.ConcurrentDictionary<Delegate, object> m_cachedInfo = new System.Collections.Concurrent.ConcurrentDictionary<Delegate, object>();
+
+        /// <summary>Information the interpreter computes once per member: <paramref name="create"/>'s result, kept on the member.</summary>
+        public TInfo GetOrCreateCachedInfo<TInfo, TMember>(Func<TMember, TInfo> create) where TMember : MemberInfo
+        {
+            return (TInfo)m_cachedInfo.GetOrAdd(create, c => create((TMember)this));
+        }
+
         public static bool operator ==(MemberInfo left, MemberInfo right)
         {
             if (ReferenceEquals(left, right)) return true;

@@ -16,7 +16,7 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public abstract System.RuntimeMethodHandle MethodHandle { get; }
         public abstract object Invoke(object obj, BindingFlags invokeAttr, Binder binder, object[] parameters, CultureInfo culture);
 
-        public virtual CallingConventions CallingConvention { get { return CallingConventions.Standard; } }
+        public virtual System.Reflection.CallingConventions CallingConvention { get { return System.Reflection.CallingConventions.Standard; } }
         public virtual MethodBody GetMethodBody() { return null; }
         public virtual Type[] GetGenericArguments() { return Type.EmptyTypes; }
         public virtual bool IsGenericMethodDefinition { get { return false; } }

@@ -60,7 +60,7 @@ namespace Microsoft.MetadataReader
         public override Metadata.Module Module { get { return m_resolver; } }
         public override Metadata.MemberTypes MemberType { get { return m_method is System.Reflection.ConstructorInfo ? Metadata.MemberTypes.Constructor : Metadata.MemberTypes.Method; } }
         public override MethodAttributes Attributes { get { return m_method.Attributes; } }
-        public override Metadata.CallingConventions CallingConvention { get { return (Metadata.CallingConventions)(int)m_method.CallingConvention; } }
+        public override CallingConventions CallingConvention { get { return m_method.CallingConvention; } }
         public override MethodImplAttributes GetMethodImplementationFlags() { return m_method.MethodImplementationFlags; }
         public override RuntimeMethodHandle MethodHandle { get { throw new InvalidOperationException("A metadata-only method has no runtime handle."); } }
         public override Metadata.Type ReturnType
@@ -141,7 +141,7 @@ namespace Microsoft.MetadataReader
         public override int MetadataToken { get { return m_method.MetadataToken; } }
         public override Metadata.Module Module { get { return m_method.Module; } }
         public override MethodAttributes Attributes { get { return m_method.Attributes; } }
-        public override Metadata.CallingConventions CallingConvention { get { return m_method.CallingConvention; } }
+        public override CallingConventions CallingConvention { get { return m_method.CallingConvention; } }
         public override Metadata.ParameterInfo[] GetParameters() { return m_method.GetParameters(); }
         public override MethodImplAttributes GetMethodImplementationFlags() { return m_method.GetMethodImplementationFlags(); }
         public override RuntimeMethodHandle MethodHandle { get { return m_method.MethodHandle; } }

@@ -42,10 +42,10 @@ namespace Ilrun
             this.m_args = s_empty;
         }
 
-        public CallArgs(Slot slotThis, Slot[] args)
+        public CallArgs(Slot This, params Slot[] Args)
         {
-            this.m_this = slotThis;
-            this.m_args = args;
+            this.m_this = This;
+            this.m_args = Args;
         }
 
         public CallArgs()

@@ -270,7 +270,7 @@ namespace Ilrun
                 return Utility.GetSlotForNull(vm.SlotFactory);
             }
 
-            if (PrimitiveImpl.GetPrimitiveTypeFromSystemType(oResult.GetType().FullName, false) != PrimitiveImpl.PrimitiveType.NotPrimitive)
+            if (PrimitiveImpl.GetPrimitiveTypeFromSystemType(oResult.GetType().FullName, false) != PrimitiveType.NotPrimitive)
             {
                 return Utility.GetSlotForObject(vm.SlotFactory, oResult);
             }

@@ -126,7 +126,7 @@ namespace Ilrun
             bool fDirect;
             if (Utility.IsBuiltInType(expectedType, CorElementType.Object) || Utility.IsKnownType(expectedType, KnownType.IFormattable))
             {
-                fDirect = PrimitiveImpl.GetPrimitiveTypeFromTypeX(tType) != PrimitiveImpl.PrimitiveType.NotPrimitive || tType.Equals(u.GetBuiltInType(CorElementType.String)) || s is RealObjectSlot || s.IsNull();
+                fDirect = PrimitiveImpl.GetPrimitiveTypeFromTypeX(tType) != PrimitiveType.NotPrimitive || tType.Equals(u.GetBuiltInType(CorElementType.String)) || s is RealObjectSlot || s.IsNull();
             }
             else
             {
