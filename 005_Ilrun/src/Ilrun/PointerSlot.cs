@@ -42,7 +42,7 @@ namespace Ilrun
 		public override Slot ConvertToPointer(Microsoft.VisualStudio.Debugger.Metadata.Type pointerType)
 		{
 			return Utility.GetRawElementType(pointerType.GetElementType()) == System.Reflection.Adds.CorElementType.Void
-				? new UntypedAddressSlot(this, pointerType) : new PointerSlot(pointerType, m_addr, m_offset);
+				? (Slot)new UntypedAddressSlot(this, pointerType) : new PointerSlot(pointerType, m_addr, m_offset);
 		}
 
 		public override Microsoft.VisualStudio.Debugger.Metadata.Type GetTypeX()

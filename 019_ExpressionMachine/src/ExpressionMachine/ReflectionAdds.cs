@@ -45,7 +45,7 @@ namespace System.Reflection.Adds
 
 		public static ITypeUniverse GetTypeUniverseForModule(Module m) { return GetTypeUniverseForAssembly(m.Assembly); }
 		public static ITypeUniverse GetTypeUniverseForType(Type t) { return GetTypeUniverseForAssembly(t.Assembly); }
-		public static ITypeUniverse GetTypeUniverseForMethod(MethodBase m) { return GetTypeUniverseForAssembly(m.Module.Assembly); }
+		public static ITypeUniverse GetTypeUniverseForMethod(this MethodBase m) { return GetTypeUniverseForAssembly(m.Module.Assembly); }
 		public static ITypeUniverse GetTypeUniverseForField(FieldInfo f) { return GetTypeUniverseForAssembly(f.Module.Assembly); }
 	}
 }

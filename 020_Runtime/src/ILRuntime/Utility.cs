@@ -29,7 +29,7 @@ namespace Ilrun
             return factory.CreateNullReference();
         }
 
-        public static Slot GetSlotForBool(ISlotFactory factory, bool value)
+        public static Slot GetSlotForBool(this ISlotFactory factory, bool value)
         {
             return GetSlotForObject(factory, value);
         }
@@ -44,7 +44,7 @@ namespace Ilrun
             return GetSlotForObject(factory, value);
         }
 
-        public static Slot GetSlotForString(ISlotFactory factory, string value)
+        public static Slot GetSlotForString(this ISlotFactory factory, string value)
         {
             return GetSlotForObject(factory, value);
         }
@@ -326,7 +326,7 @@ namespace Ilrun
         }
 
         // Compares the type objects, ignoring thier name
-        public static bool IsKnownType(Type type, KnownType knownType)
+        public static bool IsKnownType(this Type type, KnownType knownType)
         {
             ITypeUniverse tu = LmrPlumbing.GetTypeUniverseForType(type);
             Type knownTypeObject = tu.GetKnownTypeNoThrow(knownType);
@@ -337,7 +337,7 @@ namespace Ilrun
             return type.Equals(knownTypeObject);
         }
 
-        public static bool IsKnownType(Type type)
+        public static bool IsKnownType(this Type type)
         {
             if (type.HasElementType)
             {
@@ -356,7 +356,7 @@ namespace Ilrun
             return IsKnownType(type, knownType);
         }
 
-        public static bool IsKnownOrBuiltInType(Type type)
+        public static bool IsKnownOrBuiltInType(this Type type)
         {
             return IsBuiltInType(type) || IsKnownType(type);
         }
@@ -367,7 +367,7 @@ namespace Ilrun
             return declaringType.GetConstructor(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public, null, new Type[0], null);
         }
 
-        public static bool IsStaticConstructor(MethodBase method)
+        public static bool IsStaticConstructor(this MethodBase method)
         {
             ConstructorInfo ctor = method as ConstructorInfo;
             return ctor != null && ctor.IsStatic;
@@ -400,7 +400,7 @@ namespace Ilrun
             }
         }
 
-        public static CorElementType GetRawElementType(object boxedValue)
+        public static CorElementType GetRawElementType(this object boxedValue)
         {
             PrimitiveType primType = PrimitiveImpl.GetPrimitiveTypeFromSystemType(boxedValue.GetType());
             if (primType == PrimitiveType.Invalid)
@@ -410,7 +410,7 @@ namespace Ilrun
             return (CorElementType)primType;
         }
 
-        public static byte[] GetBytesForPrimitiveSlot(Slot slot)
+        public static byte[] GetBytesForPrimitiveSlot(this Slot slot)
         {
             Type typex = slot.GetTypeX();
             if (typex.IsEnum)
@@ -435,7 +435,7 @@ namespace Ilrun
             return  enumType.GetFields()[0].FieldType;
         }
 
-        public static CorElementType GetRawElementType(Type type)
+        public static CorElementType GetRawElementType(this Type type)
         {
             PrimitiveType primitive = PrimitiveImpl.GetPrimitiveTypeFromTypeX(type);
             if (primitive != PrimitiveType.Invalid)
@@ -732,7 +732,7 @@ namespace Ilrun
             return sAttributes;
         }
 
-        internal static void GetBytesFromValueType(Slot sValueType, byte[] bytes, int arrayOffset, int length)
+        internal static void GetBytesFromValueType(this Slot sValueType, byte[] bytes, int arrayOffset, int length)
         {
             Type tValueType = sValueType.GetTypeX();
             if (tValueType.IsPrimitive || tValueType.IsEnum || tValueType.IsPointer)
@@ -783,11 +783,16 @@ namespace Ilrun
         }
 
         // Gather FieldInfos for the instance fields of this type and its base types
-        public static IList<FieldInfo> GetAllInstanceFields(Type type, bool declaredOnly = true)
+        public static IList<FieldInfo> GetAllInstanceFields(Type type, bool declaredOnly = true, bool considerTransparentProxy = false)
         {
             List<FieldInfo> fields = new List<FieldInfo>();
             for (Type current = type; current != null; current = current.BaseType)
             {
+                if (considerTransparentProxy && IsKnownType(current, KnownType.System_Runtime_Remoting_Proxies___TransparentProxy))
+                {
+                    // a transparent proxy's fields are the proxy's own, not those of the object it stands for
+                    break;
+                }
                 if (IsBuiltInType(current, CorElementType.ValueType))
                 {
                     // stop looping when we get to types the interpreter has no knowledge of

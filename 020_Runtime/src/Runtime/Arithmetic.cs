@@ -8,7 +8,7 @@ namespace Ilrun
     /// <summary>
     /// Provides the underlying implementation for various PrimitiveValue methods
     /// </summary>
-    internal static class PrimitiveImpl
+    internal static partial class PrimitiveImpl
     {
         // Given a primitive type, returns the corresponding size in bytes
         internal static int GetSize(PrimitiveType pt)
@@ -680,7 +680,7 @@ namespace Ilrun
         }
 
         // Given a primitive value that is actually a System.Enum, returns the "real" underlying value of the enum
-        internal static object GetUnderlyingValueOfEnum(object value)
+        internal static object GetUnderlyingValueOfEnum(this object value)
         {
             switch (GetPrimitiveTypeFromSystemType(System.Enum.GetUnderlyingType(value.GetType())))
             {
@@ -1297,7 +1297,7 @@ namespace Ilrun
             return PrimitiveType.Invalid;
         }
 
-        internal static PrimitiveValue GetDefaultValue(PrimitiveType pt)
+        internal static PrimitiveValue GetDefaultValue(this PrimitiveType pt)
         {
             switch (pt)
             {
@@ -2214,7 +2214,7 @@ namespace Ilrun
         /// <summary>
         /// Returns the PrimitiveType for a given ILType
         /// </summary>
-        internal static PrimitiveType GetPrimitiveTypeFromTypeX(Microsoft.VisualStudio.Debugger.Metadata.Type type)
+        internal static PrimitiveType GetPrimitiveTypeFromTypeX(this Microsoft.VisualStudio.Debugger.Metadata.Type type)
         {
             return ((Microsoft.VisualStudio.Debugger.Metadata.MemberInfo)type).GetOrCreateCachedInfo<PrimitiveType, Microsoft.VisualStudio.Debugger.Metadata.Type>(GetPrimitiveTypeFromTypeXInternal);
         }

@@ -8,7 +8,7 @@ namespace Ilrun
     /// The arithmetic (<see cref="PrimitiveImpl"/>) reads it through the ValueAs* views, which reinterpret the value
     /// the way the evaluation stack does (an I4 read as UInt32 keeps its bits).
     /// </summary>
-    internal struct PrimitiveValue
+    internal sealed class PrimitiveValue
     {
         private readonly object m_value;
         private readonly PrimitiveType m_type;
@@ -31,6 +31,13 @@ namespace Ilrun
         /// <summary>A boxed primitive (or enum, taken as its underlying value); its type says which primitive.</summary>
         public PrimitiveValue(object boxedValue)
         {
+            var primitive = boxedValue as PrimitiveValue;
+            if (primitive != null)
+            {
+                m_type = primitive.m_type;
+                m_value = primitive.m_value;
+                return;
+            }
             if (boxedValue == null)
             {
                 throw new ArgumentNullException(nameof(boxedValue));

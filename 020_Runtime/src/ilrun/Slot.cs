@@ -38,6 +38,12 @@ namespace Ilrun
             return new InterpreterExecutionException(operation + " is not valid on a " + GetType().Name + " of type " + GetTypeX());
         }
 
+        /// <summary>Throws: the operation is not valid for this slot.</summary>
+        internal void Illegal()
+        {
+            throw NotValid("This operation");
+        }
+
         #region Values
 
         public virtual bool IsNull()
@@ -53,6 +59,15 @@ namespace Ilrun
         public virtual void GetBytes(byte[] buffer, int bufferOffset, int slotOffset, int length)
         {
             throw NotValid("Reading the bytes");
+        }
+
+        /// <summary>All the bytes of the value: a primitive's, or a value type's per its layout.</summary>
+        public byte[] GetBytes()
+        {
+            int size = GetTypeX().IsPrimitive ? PrimitiveImpl.GetSize(PrimitiveImpl.GetPrimitiveTypeFromTypeX(GetTypeX())) : GetObjectLayout().ObjectSize;
+            var buffer = new byte[size];
+            GetBytes(buffer, 0, 0, size);
+            return buffer;
         }
 
         public virtual Slot MakeValueTypeCopy()

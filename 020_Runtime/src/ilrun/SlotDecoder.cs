@@ -78,7 +78,7 @@ namespace Ilrun
 
         }
 
-        public static Int32 GetAsInt32(Slot slot) => (Int32)PrimitiveImpl.ConvertSafe(GetAsPrimitive(slot), PrimitiveType.I4).BoxedValue;
+        public static Int32 GetAsInt32(this Slot slot) => (Int32)PrimitiveImpl.ConvertSafe(GetAsPrimitive(slot), PrimitiveType.I4).BoxedValue;
         public static Int64 GetAsPointer(Slot slot) => slot.GetAsPointerWorker();
 
         public static byte[] GetBytes(Slot slot) => GetBytes(slot, GetSize(slot));
@@ -96,7 +96,7 @@ namespace Ilrun
         }
         public static bool TryGetAsHostObject(Slot slot,CustomSlotMarshaler marshaler, out object result)
         {
-            VirtualMachine vm = slot.SlotFactory;
+            var vm = slot.SlotFactory;
             if(marshaler == null)
                 marshaler = DefaultMarshaler;
             if (slot.IsNull())

@@ -230,23 +230,24 @@ namespace Ilrun
         CEE_STLOC = 0x10e,
         CEE_LOCALLOC = 0x10f,
         CEE_ENDFILTER = 0x111,
-        CEE_UNALIGNED_ = 0x112,
-        CEE_VOLATILE_ = 0x113,
-        CEE_TAIL_ = 0x114,
+        CEE_UNALIGNED = 0x112,
+        CEE_VOLATILE = 0x113,
+        CEE_TAIL = 0x114,
         CEE_INITOBJ = 0x115,
-        CEE_CONSTRAINED_ = 0x116,
+        CEE_CONSTRAINED = 0x116,
         CEE_CPBLK = 0x117,
         CEE_INITBLK = 0x118,
         CEE_RETHROW = 0x11a,
         CEE_SIZEOF = 0x11c,
         CEE_REFANYTYPE = 0x11d,
-        CEE_READONLY_ = 0x11e,
+        CEE_READONLY = 0x11e,
             CEE_ILLEGAL = 0x140,
         }
 
         /// <summary>Whether <paramref name="slot"/> can be stored where a <paramref name="type"/> is expected: null into
-        /// any reference type, a value of the type or of a type derived from it, a boxed value of it.</summary>
-        internal static bool IsInst(Slot slot, Type type, bool doNotLog)
+        /// any reference type, a value of the type or of a type derived from it, a boxed value of it; with
+        /// <paramref name="fAllowTransparentProxy"/>, a transparent proxy stands for any type.</summary>
+        internal static bool IsInst(Slot slot, Type type, bool doNotLog = false, bool fAllowTransparentProxy = false)
         {
             Type slotType = slot.GetTypeX();
             if (slot.IsNull())
@@ -257,7 +258,7 @@ namespace Ilrun
             {
                 return true;
             }
-            if (slot.Host.IsTransparentProxy(slotType))
+            if (fAllowTransparentProxy && slot.Host.IsTransparentProxy(slotType))
             {
                 return true;
             }

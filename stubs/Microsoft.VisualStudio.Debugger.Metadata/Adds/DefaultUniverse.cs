@@ -54,9 +54,32 @@ namespace System.Reflection.Adds
 
         public Lmr.Assembly GetSystemAssembly() { return WrapAssembly(m_context.CoreAssembly); }
 
-        public Lmr.Assembly ResolveAssembly(Lmr.AssemblyName name)
+        public Lmr.Assembly ResolveAssembly(Lmr.AssemblyName name, bool throwOnError = true)
         {
-            return WrapAssembly(m_context.LoadFromAssemblyName(name.Inner));
+            try
+            {
+                return WrapAssembly(m_context.LoadFromAssemblyName(name.Inner));
+            }
+            catch (FileNotFoundException) when (!throwOnError)
+            {
+                return null;
+            }
+        }
+
+        public Lmr.Type GetKnownTypeNoThrow(KnownType knownType)
+        {
+            try
+            {
+                return GetKnownType(knownType);
+            }
+            catch (TypeLoadException)
+            {
+                return null;
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
         }
 
         /// <summary>The manifest module of the assembly in <paramref name="fileName"/>, loading it if needed.</summary>

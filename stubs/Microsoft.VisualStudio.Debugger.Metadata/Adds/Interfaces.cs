@@ -10,7 +10,9 @@ namespace System.Reflection.Adds
         Microsoft.VisualStudio.Debugger.Metadata.Type GetKnownType(KnownType knownType);
         Microsoft.VisualStudio.Debugger.Metadata.Assembly GetSystemAssembly();
         Microsoft.VisualStudio.Debugger.Metadata.Assembly TryGetEntryPointAssembly();
-        Microsoft.VisualStudio.Debugger.Metadata.Assembly ResolveAssembly(Microsoft.VisualStudio.Debugger.Metadata.AssemblyName name);
+        Microsoft.VisualStudio.Debugger.Metadata.Assembly ResolveAssembly(Microsoft.VisualStudio.Debugger.Metadata.AssemblyName name, bool throwOnError = true);
+        /// <summary>The known type, or null when the universe's assemblies do not define it.</summary>
+        Microsoft.VisualStudio.Debugger.Metadata.Type GetKnownTypeNoThrow(KnownType knownType);
         Microsoft.VisualStudio.Debugger.Metadata.Module ResolveModule(string fileName);
     }
 

@@ -5,6 +5,7 @@ namespace System.Reflection.Adds
     public enum KnownType
     {
         Unknown = 0,
+        [KnownTypeName("System.ArithmeticException")] System_ArithmeticException = 91,
         [KnownTypeName("System.ArgumentException")] ArgumentException = 1,
         [KnownTypeName("System.ArgumentOutOfRangeException")] ArgumentOutOfRangeException = 2,
         [KnownTypeName("System.ArrayTypeMismatchException")] ArrayTypeMismatchException = 3,

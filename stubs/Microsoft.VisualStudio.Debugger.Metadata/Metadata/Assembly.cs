@@ -23,6 +23,11 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public abstract AssemblyName[] GetReferencedAssemblies();
         public abstract Stream GetManifestResourceStream(string name);
         public abstract string[] GetManifestResourceNames();
+        /// <summary>The resource <paramref name="name"/> in the namespace of <paramref name="type"/>.</summary>
+        public Stream GetManifestResourceStream(Type type, string name)
+        {
+            return GetManifestResourceStream(type == null || string.IsNullOrEmpty(type.Namespace) ? name : type.Namespace + "." + name);
+        }
         public abstract IList<CustomAttributeData> GetCustomAttributesData();
         public override string ToString() { return FullName; }
     }
@@ -41,8 +46,14 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public string FullName { get { return Inner.FullName; } }
         public string CodeBase { get { return Inner.CodeBase; } set { Inner.CodeBase = value; } }
         public System.Reflection.AssemblyNameFlags Flags { get { return Inner.Flags; } set { Inner.Flags = value; } }
-        public System.Reflection.AssemblyContentType ContentType { get { return Inner.ContentType; } set { Inner.ContentType = value; } }
-        public System.Reflection.ProcessorArchitecture ProcessorArchitecture { get { return Inner.ProcessorArchitecture; } set { Inner.ProcessorArchitecture = value; } }
+        public AssemblyContentType ContentType { get { return (AssemblyContentType)(int)Inner.ContentType; } set { Inner.ContentType = (System.Reflection.AssemblyContentType)(int)value; } }
+        public ProcessorArchitecture ProcessorArchitecture { get { return (ProcessorArchitecture)(int)Inner.ProcessorArchitecture; } set { Inner.ProcessorArchitecture = (System.Reflection.ProcessorArchitecture)(int)value; } }
+
+        /// <summary>Whether an assembly reference names the assembly defined as <paramref name="definition"/> (same simple name).</summary>
+        public static bool ReferenceMatchesDefinition(AssemblyName reference, AssemblyName definition)
+        {
+            return System.Reflection.AssemblyName.ReferenceMatchesDefinition(reference.Inner, definition.Inner);
+        }
         public byte[] GetPublicKey() { return Inner.GetPublicKey(); }
         public byte[] GetPublicKeyToken() { return Inner.GetPublicKeyToken(); }
         public void SetPublicKey(byte[] key) { Inner.SetPublicKey(key); }
@@ -60,6 +71,8 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public abstract int MetadataToken { get; }
         public abstract Type[] GetTypes();
         public abstract Type GetType(string className, bool throwOnError, bool ignoreCase);
+        public Type GetType(string className) { return GetType(className, false, false); }
+        public Type GetType(string className, bool throwOnError) { return GetType(className, throwOnError, false); }
         public abstract Type ResolveType(int metadataToken, Type[] genericTypeArguments, Type[] genericMethodArguments);
         public abstract MethodBase ResolveMethod(int metadataToken, Type[] genericTypeArguments, Type[] genericMethodArguments);
         public abstract FieldInfo ResolveField(int metadataToken, Type[] genericTypeArguments, Type[] genericMethodArguments);

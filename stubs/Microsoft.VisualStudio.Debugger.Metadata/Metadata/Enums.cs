@@ -48,4 +48,24 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
     {
         None = 0, ArrayMethod = 1
     }
+
+    public enum AssemblyContentType
+    {
+        Default = 0, WindowsRuntime = 1
+    }
+
+    public enum ProcessorArchitecture
+    {
+        None = 0, MSIL = 1, X86 = 2, IA64 = 3, Amd64 = 4, Arm = 5
+    }
+
+    /// <summary>Which parameters of a call are passed by reference (kept for reflection calls the interpreter maps).</summary>
+    public struct ParameterModifier
+    {
+        readonly bool[] m_byRef;
+        public ParameterModifier(int parameterCount) { m_byRef = new bool[parameterCount]; }
+        public bool this[int index] { get { return m_byRef[index]; } set { m_byRef[index] = value; } }
+    }
+
+    public delegate bool MemberFilter(MemberInfo m, object filterCriteria);
 }

@@ -27,6 +27,23 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
 
         readonly System.Collections.Concurrent.ConcurrentDictionary<Delegate, object> m_cachedInfo = new System.Collections.Concurrent.ConcurrentDictionary<Delegate, object>();
 
+        /// <summary>A value of type <typeparamref name="T"/> the interpreter stored on this member (one per type).</summary>
+        public bool TryGetCachedValue<T>(out T value)
+        {
+            object found;
+            if (m_cachedValues.TryGetValue(typeof(T), out found))
+            {
+                value = (T)found;
+                return true;
+            }
+            value = default(T);
+            return false;
+        }
+
+        public void SetCachedValue<T>(T value) { m_cachedValues[typeof(T)] = value; }
+
+        readonly System.Collections.Concurrent.ConcurrentDictionary<System.Type, object> m_cachedValues = new System.Collections.Concurrent.ConcurrentDictionary<System.Type, object>();
+
         /// <summary>Information the interpreter computes once per member: <paramref name="create"/>'s result, kept on the member.</summary>
         public TInfo GetOrCreateCachedInfo<TInfo, TMember>(Func<TMember, TInfo> create) where TMember : MemberInfo
         {

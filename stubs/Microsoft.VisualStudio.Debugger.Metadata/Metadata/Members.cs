@@ -37,6 +37,9 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public bool IsFamilyAndAssembly { get { return (Attributes & MethodAttributes.MemberAccessMask) == MethodAttributes.FamANDAssem; } }
         public bool IsConstructor { get { return this is ConstructorInfo && (Attributes & MethodAttributes.RTSpecialName) != 0; } }
 
+        /// <summary>"Namespace.Type.Name".</summary>
+        public virtual string FullName { get { return DeclaringType == null ? Name : DeclaringType.FullName + "." + Name; } }
+
         public object Invoke(object obj, object[] parameters) { return Invoke(obj, BindingFlags.Default, null, parameters, null); }
     }
 

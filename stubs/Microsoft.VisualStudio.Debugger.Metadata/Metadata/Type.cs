@@ -125,7 +125,29 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
             return GetMethods(flags).Cast<MemberInfo>().Concat(GetConstructors(flags)).Concat(GetFields(flags))
                 .Concat(GetProperties(flags)).Concat(GetEvents(flags)).Concat(GetNestedTypes(flags)).ToArray();
         }
+        public MemberInfo[] GetMember(string name) { return GetMember(name, DefaultLookup); }
         public virtual MemberInfo[] GetMember(string name, BindingFlags flags) { return GetMembers(flags).Where(m => NameMatches(m.Name, name, flags)).ToArray(); }
+
+        /// <summary>Function pointer types are read as IntPtr (see TypeProvider), so no type read here is one.</summary>
+        public virtual bool IsFunctionPointer() { return false; }
+
+        /// <summary>An interface method and the method of this type that implements it explicitly (a MethodImpl).</summary>
+        public sealed class ExplicitInterfaceInfo
+        {
+            public ExplicitInterfaceInfo(MethodInfo interfaceMethod, MethodInfo implementationMethod)
+            {
+                InterfaceMethod = interfaceMethod;
+                ImplementationMethod = implementationMethod;
+            }
+            public MethodInfo InterfaceMethod { get; }
+            public MethodInfo ImplementationMethod { get; }
+        }
+
+        /// <summary>The explicit interface implementations this type declares (its MethodImpl rows).</summary>
+        public virtual ExplicitInterfaceInfo[] GetExplicitInterfaceImplementations()
+        {
+            return Resolver.GetExplicitInterfaceImplementations(this);
+        }
 
         public virtual bool IsAssignableFrom(Type c) { return c != null && Inner.IsAssignableFrom(c.UnderlyingMetadataType); }
         public virtual bool IsSubclassOf(Type c) { return Inner.IsSubclassOf(c.UnderlyingMetadataType); }

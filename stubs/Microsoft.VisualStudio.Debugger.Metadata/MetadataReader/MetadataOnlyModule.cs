@@ -74,6 +74,32 @@ namespace Microsoft.MetadataReader
             }
         }
 
+        /// <summary>The MethodImpl rows of <paramref name="type"/>, resolved in its generic context.</summary>
+        internal Metadata.Type.ExplicitInterfaceInfo[] GetExplicitInterfaceImplementations(Metadata.Type type)
+        {
+            System.Type t = DefaultUniverse.Unwrap(type);
+            if (t.HasElementType || t.IsGenericParameter)
+                return new Metadata.Type.ExplicitInterfaceInfo[0];
+            System.Type definition = t.IsGenericType ? t.GetGenericTypeDefinition() : t;
+            Metadata.Type[] typeArgs = t.IsGenericType ? type.GetGenericArguments() : null;
+            var result = new List<Metadata.Type.ExplicitInterfaceInfo>();
+            foreach (MethodImplementationHandle h in Reader.GetTypeDefinition((TypeDefinitionHandle)MetadataTokens.Handle(definition.MetadataToken)).GetMethodImplementations())
+            {
+                MethodImplementation impl = Reader.GetMethodImplementation(h);
+                var declaration = ResolveMethod(MetadataTokens.GetToken(impl.MethodDeclaration), typeArgs, null) as Metadata.MethodInfo;
+                var body = ResolveMethod(MetadataTokens.GetToken(impl.MethodBody), typeArgs, null) as Metadata.MethodInfo;
+                if (declaration != null && body != null)
+                    result.Add(new Metadata.Type.ExplicitInterfaceInfo(declaration, body));
+            }
+            return result.ToArray();
+        }
+
+        /// <summary>Whether <paramref name="member"/> carries an attribute of the given simple or full type name.</summary>
+        public bool IsCustomAttributePresent(Metadata.MemberInfo member, string attributeName)
+        {
+            return member.GetCustomAttributesData().Any(a => a.Constructor.DeclaringType.Name == attributeName || a.Constructor.DeclaringType.FullName == attributeName);
+        }
+
         // ---- token resolution ----
 
         public override Metadata.Type ResolveType(int metadataToken, Metadata.Type[] genericTypeArguments, Metadata.Type[] genericMethodArguments)

@@ -479,7 +479,7 @@ namespace Ilrun
                     System.Type hostType = Microsoft.VisualStudio.Debugger.Metadata.TypeExtensions.GetTypeInfo(typeof(object)).Assembly.GetType(field.DeclaringType.FullName);
                     if (hostType != null)
                     {
-                        BindingFlags flags = BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+                        System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.DeclaredOnly | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public;
                         var hostField = hostType.GetField(field.Name, flags);
                         if (hostField == null && field.Name.StartsWith("_"))     // In V4.0, strange stuff like private field named "_fieldName" where "m_fieldName" is what really should be there.
                         {

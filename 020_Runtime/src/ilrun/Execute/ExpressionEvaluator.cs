@@ -11,6 +11,7 @@ namespace Ilrun
       /// Arithmetic operations treat args as signed. This is the default.
       /// </summary>
       Signed = 0,
+      None = Signed,
 
       /// <summary>
       /// Arithmetic operations treat args as unsigned.

@@ -12,15 +12,17 @@ namespace Ilrun
     internal class DirectExecuteHook
     {
         bool m_returnRealObject;
+        bool m_firstArgIsString; // "this" is a string (a string method run on the host string)
         IObjectMarshaller m_marshaller;
         internal DirectExecuteHook(IObjectMarshaller marshaller)
         {
             m_marshaller = marshaller;
         }
 
-        internal DirectExecuteHook(IObjectMarshaller marshaller, bool returnRealObject)
+        internal DirectExecuteHook(IObjectMarshaller marshaller, bool returnRealObject = false, bool firstArgIsString = false)
         {
             m_returnRealObject = returnRealObject;
+            m_firstArgIsString = firstArgIsString;
             m_marshaller = marshaller;
         }
 
@@ -74,7 +76,7 @@ namespace Ilrun
                     {
                         slotThis = slotThis.LoadIndirect();
                     }
-                    thisObj = ConvertToHostObject(vm, slotThis, tDeclaring);
+                    thisObj = m_firstArgIsString ? SlotDecoder.GetAsString(slotThis) : ConvertToHostObject(vm, slotThis, tDeclaring);
                 }
             }
 

@@ -279,7 +279,7 @@ namespace Ilrun
             return 1033;
         }
 
-        internal static Slot InvokeDelegate(VirtualMachine vm, Slot sDelegate, Slot[] args)
+        internal static Slot InvokeDelegate(VirtualMachine vm, Slot sDelegate, params Slot[] args)
         {
             Type tDelegate = sDelegate.GetTypeX();
             MethodInfo miDelegate_Invoke = tDelegate.GetMethod("Invoke", DefaultHostUtility.InstanceBindingFlags);

@@ -148,7 +148,7 @@ namespace Ilrun
 		    {
                 if (expectedElementType == PrimitiveType._ELEMENT_TYPE_I || expectedElementType == PrimitiveType._ELEMENT_TYPE_U)
                 {
-                    return ((DefaultSlot)slot).ConvertToInteger(expectedElementType);
+                    return ((DefaultSlot)slot).ConvertToInteger((CorElementType)expectedElementType);
                 }
             }
 
@@ -462,15 +462,15 @@ namespace Ilrun
 
 			var elementType = Utility.GetRawElementType(t);
             
-			if (t.IsPrimitive && Utility.IsInteger(elementType))
+			if (t.IsPrimitive && Utility.IsInteger((PrimitiveType)elementType))
 			{
                 if (this.UsesPointerArithmeticSemantics)
                 {
                     if (this.IsNull())
-                        return new Integer(elementType, 0, PrimitiveImpl.GetValidMaskForType(elementType));
+                        return new Integer((PrimitiveType)elementType, 0, PrimitiveImpl.GetValidMaskForType(elementType));
                     else
                     {
-                        return new Integer(elementType, (ulong)(this.GetVirtualAddress().Offset & 0x7), 0x7);
+                        return new Integer((PrimitiveType)elementType, (ulong)(this.GetVirtualAddress().Offset & 0x7), 0x7);
                     }
                 }
 				return Integer.CreateFromPrimitiveValue(SlotDecoder.GetAsPrimitive(this));
