@@ -110,11 +110,15 @@ namespace Ilrun
             }
             int token = (int)operand;
             int target = ip + (int)operand;
-            frame.IP = ip;
 
+            // The IP stays on the instruction while it runs (a call, an exception and a leave look at where they are);
+            // it moves past it afterwards unless the instruction moved it.
             try
             {
-                Execute(state, opCode, operand, token, target, switchTargets, pendingException);
+                if (!Execute(state, opCode, operand, token, target, switchTargets, pendingException))
+                {
+                    frame.IP = ip;
+                }
             }
             catch (ArithmeticException e)
             {
@@ -123,7 +127,8 @@ namespace Ilrun
             }
         }
 
-        private static void Execute(VirtualState state, Op opCode, long operand, int token, int target, int[] switchTargets, Slot pendingException)
+        /// <returns>Whether the instruction moved the IP itself (a branch taken, leave, endfinally, endfilter).</returns>
+        private static bool Execute(VirtualState state, Op opCode, long operand, int token, int target, int[] switchTargets, Slot pendingException)
         {
             VirtualMachine vm = state.VM;
             IVirtualStackFrame frame = state.Frame;
@@ -141,22 +146,22 @@ namespace Ilrun
                     break;
 
                 // ---- arguments and locals ----
-                case Op.CEE_LDARG_0: state.LdArg(0); break;
-                case Op.CEE_LDARG_1: state.LdArg(1); break;
-                case Op.CEE_LDARG_2: state.LdArg(2); break;
-                case Op.CEE_LDARG_3: state.LdArg(3); break;
+                case Op.CEE_LDARG_0: state.LdArg(0); CopyValueOnTop(state); break;
+                case Op.CEE_LDARG_1: state.LdArg(1); CopyValueOnTop(state); break;
+                case Op.CEE_LDARG_2: state.LdArg(2); CopyValueOnTop(state); break;
+                case Op.CEE_LDARG_3: state.LdArg(3); CopyValueOnTop(state); break;
                 case Op.CEE_LDARG_S:
-                case Op.CEE_LDARG: state.LdArg((int)operand); break;
+                case Op.CEE_LDARG: state.LdArg((int)operand); CopyValueOnTop(state); break;
                 case Op.CEE_LDARGA_S:
                 case Op.CEE_LDARGA: state.LdArgA((int)operand); break;
                 case Op.CEE_STARG_S:
                 case Op.CEE_STARG: state.StArg((int)operand); break;
-                case Op.CEE_LDLOC_0: state.LdLoc(0); break;
-                case Op.CEE_LDLOC_1: state.LdLoc(1); break;
-                case Op.CEE_LDLOC_2: state.LdLoc(2); break;
-                case Op.CEE_LDLOC_3: state.LdLoc(3); break;
+                case Op.CEE_LDLOC_0: state.LdLoc(0); CopyValueOnTop(state); break;
+                case Op.CEE_LDLOC_1: state.LdLoc(1); CopyValueOnTop(state); break;
+                case Op.CEE_LDLOC_2: state.LdLoc(2); CopyValueOnTop(state); break;
+                case Op.CEE_LDLOC_3: state.LdLoc(3); CopyValueOnTop(state); break;
                 case Op.CEE_LDLOC_S:
-                case Op.CEE_LDLOC: state.LdLoc((int)operand); break;
+                case Op.CEE_LDLOC: state.LdLoc((int)operand); CopyValueOnTop(state); break;
                 case Op.CEE_LDLOCA_S:
                 case Op.CEE_LDLOCA: state.LdLocA((int)operand); break;
                 case Op.CEE_STLOC_0: state.StLoc(0); break;
@@ -191,39 +196,35 @@ namespace Ilrun
 
                 // ---- branches ----
                 case Op.CEE_BR_S:
-                case Op.CEE_BR: frame.IP = target; break;
+                case Op.CEE_BR: return Jump(frame, target);
                 case Op.CEE_BRFALSE_S:
-                case Op.CEE_BRFALSE: if (arithmetic.BrFalse(vm, state.DirectPop())) frame.IP = target; break;
+                case Op.CEE_BRFALSE: return arithmetic.BrFalse(vm, state.DirectPop()) && Jump(frame, target);
                 case Op.CEE_BRTRUE_S:
-                case Op.CEE_BRTRUE: if (arithmetic.BrTrue(vm, state.DirectPop())) frame.IP = target; break;
+                case Op.CEE_BRTRUE: return arithmetic.BrTrue(vm, state.DirectPop()) && Jump(frame, target);
                 case Op.CEE_BEQ_S:
-                case Op.CEE_BEQ: Branch(state, arithmetic.Beq, target); break;
+                case Op.CEE_BEQ: return Branch(state, arithmetic.Beq, target);
                 case Op.CEE_BGE_S:
-                case Op.CEE_BGE: Branch(state, arithmetic.Bge, target); break;
+                case Op.CEE_BGE: return Branch(state, arithmetic.Bge, target);
                 case Op.CEE_BGT_S:
-                case Op.CEE_BGT: Branch(state, arithmetic.Bgt, target); break;
+                case Op.CEE_BGT: return Branch(state, arithmetic.Bgt, target);
                 case Op.CEE_BLE_S:
-                case Op.CEE_BLE: Branch(state, arithmetic.Ble, target); break;
+                case Op.CEE_BLE: return Branch(state, arithmetic.Ble, target);
                 case Op.CEE_BLT_S:
-                case Op.CEE_BLT: Branch(state, arithmetic.Blt, target); break;
+                case Op.CEE_BLT: return Branch(state, arithmetic.Blt, target);
                 case Op.CEE_BNE_UN_S:
-                case Op.CEE_BNE_UN: Branch(state, arithmetic.BneUn, target); break;
+                case Op.CEE_BNE_UN: return Branch(state, arithmetic.BneUn, target);
                 case Op.CEE_BGE_UN_S:
-                case Op.CEE_BGE_UN: Branch(state, arithmetic.BgeUn, target); break;
+                case Op.CEE_BGE_UN: return Branch(state, arithmetic.BgeUn, target);
                 case Op.CEE_BGT_UN_S:
-                case Op.CEE_BGT_UN: Branch(state, arithmetic.BgtUn, target); break;
+                case Op.CEE_BGT_UN: return Branch(state, arithmetic.BgtUn, target);
                 case Op.CEE_BLE_UN_S:
-                case Op.CEE_BLE_UN: Branch(state, arithmetic.BleUn, target); break;
+                case Op.CEE_BLE_UN: return Branch(state, arithmetic.BleUn, target);
                 case Op.CEE_BLT_UN_S:
-                case Op.CEE_BLT_UN: Branch(state, arithmetic.BltUn, target); break;
+                case Op.CEE_BLT_UN: return Branch(state, arithmetic.BltUn, target);
                 case Op.CEE_SWITCH:
                 {
                     int index = SlotDecoder.GetAsInt32(state.DirectPop());
-                    if (index >= 0 && index < switchTargets.Length)
-                    {
-                        frame.IP = switchTargets[index];
-                    }
-                    break;
+                    return index >= 0 && index < switchTargets.Length && Jump(frame, switchTargets[index]);
                 }
 
                 // ---- arithmetic, bitwise, comparisons, conversions ----
@@ -325,7 +326,7 @@ namespace Ilrun
                 case Op.CEE_LOCALLOC: state.LocAlloc(); break;
 
                 // ---- objects and value types ----
-                case Op.CEE_LDOBJ: state.LdObj(state.ResolveType(token)); break;
+                case Op.CEE_LDOBJ: state.LdObj(state.ResolveType(token)); CopyValueOnTop(state); break;
                 case Op.CEE_STOBJ: state.StObj(state.ResolveType(token)); break;
                 case Op.CEE_INITOBJ: state.InitObj(state.ResolveType(token)); break;
                 case Op.CEE_SIZEOF: state.SizeOf(state.ResolveType(token)); break;
@@ -349,10 +350,10 @@ namespace Ilrun
                     state.DirectPush(obj.IsNull() || IsInst(obj, type, true, fAllowTransparentProxy: true) ? obj : Utility.GetSlotForNull(vm.SlotFactory));
                     break;
                 }
-                case Op.CEE_LDFLD: state.LdFld(state.ResolveField(token)); break;
+                case Op.CEE_LDFLD: state.LdFld(state.ResolveField(token)); CopyValueOnTop(state); break;
                 case Op.CEE_LDFLDA: state.LdFldA(state.ResolveField(token)); break;
                 case Op.CEE_STFLD: state.StFld(state.ResolveField(token)); break;
-                case Op.CEE_LDSFLD: state.LoadStaticField(state.ResolveField(token)); break;
+                case Op.CEE_LDSFLD: state.LoadStaticField(state.ResolveField(token)); CopyValueOnTop(state); break;
                 case Op.CEE_LDSFLDA: state.LoadStaticFieldAddress(state.ResolveField(token)); break;
                 case Op.CEE_STSFLD: state.StSFld(state.ResolveField(token)); break;
                 case Op.CEE_LDTOKEN:
@@ -392,6 +393,7 @@ namespace Ilrun
                 case Op.CEE_LDELEM_REF:
                 case Op.CEE_LDELEM:
                     state.LoadArrayElement();
+                    CopyValueOnTop(state);
                     break;
                 case Op.CEE_STELEM_I1:
                 case Op.CEE_STELEM_I2:
@@ -433,23 +435,33 @@ namespace Ilrun
                     }
                     throw vm.GetInterpreterException(pendingException);
                 case Op.CEE_LEAVE_S:
-                case Op.CEE_LEAVE: state.OnLeave(target); break;
-                case Op.CEE_ENDFINALLY: state.OnEndFinally(); break;
+                case Op.CEE_LEAVE: state.OnLeave(target); return true;
+                case Op.CEE_ENDFINALLY: state.OnEndFinally(); return true;
                 case Op.CEE_ENDFILTER:
                     // The filter's verdict stays on the stack for the caller to read.
-                    break;
+                    return true;
 
                 default:
                     throw new UnsupportedInterpreterOperationException("The interpreter does not run " + GenTables.opCodeTypeInfo[(int)opCode].Name);
             }
+            return false;
         }
 
-        private static void Branch(VirtualState state, VirtualState.ComparisonOperation comparison, int target)
+        private static bool Jump(IVirtualStackFrame frame, int target)
         {
-            if (state.DoComparisonOperation(comparison))
-            {
-                state.Frame.IP = target;
-            }
+            frame.IP = target;
+            return true;
+        }
+
+        /// <summary>A value type read from a local, an argument, a field or an element is a copy of it.</summary>
+        private static void CopyValueOnTop(VirtualState state)
+        {
+            state.DirectPush(state.DirectPop().MakeValueTypeCopy());
+        }
+
+        private static bool Branch(VirtualState state, VirtualState.ComparisonOperation comparison, int target)
+        {
+            return state.DoComparisonOperation(comparison) && Jump(state.Frame, target);
         }
 
         /// <summary>call and callvirt: pops the arguments (and "this"), dispatches a virtual call on the runtime type of

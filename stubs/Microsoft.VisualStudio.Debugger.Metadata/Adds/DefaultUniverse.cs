@@ -95,8 +95,11 @@ namespace System.Reflection.Adds
 
         public Lmr.Type GetKnownType(KnownType knownType)
         {
-            FieldInfo field = typeof(KnownType).GetField(knownType.ToString());
-            var name = field == null ? null : field.GetCustomAttributes(typeof(KnownTypeNameAttribute), false).Cast<KnownTypeNameAttribute>().FirstOrDefault();
+            // Aliases share a value; the member that carries the name is the one to read.
+            var name = typeof(KnownType).GetFields(BindingFlags.Public | BindingFlags.Static)
+                .Where(f => (KnownType)f.GetValue(null) == knownType)
+                .SelectMany(f => f.GetCustomAttributes(typeof(KnownTypeNameAttribute), false).Cast<KnownTypeNameAttribute>())
+                .FirstOrDefault();
             if (name == null)
                 throw new ArgumentException("No type is known as " + knownType, nameof(knownType));
             System.Type type = m_context.CoreAssembly.GetType(name.FullName, false);

@@ -5,6 +5,11 @@ namespace System.Reflection.Adds
     public enum KnownType
     {
         Unknown = 0,
+        [KnownTypeName("System.DivideByZeroException")] System_DivideByZeroException = 92,
+        [KnownTypeName("System.FormatException")] System_FormatException = 93,
+        [KnownTypeName("System.NotImplementedException")] System_NotImplementedException = 94,
+        [KnownTypeName("System.ObjectDisposedException")] System_ObjectDisposedException = 95,
+        [KnownTypeName("System.Collections.Generic.KeyNotFoundException")] System_Collections_Generic_KeyNotFoundException = 96,
         [KnownTypeName("System.ArithmeticException")] System_ArithmeticException = 91,
         [KnownTypeName("System.ArgumentException")] ArgumentException = 1,
         [KnownTypeName("System.ArgumentOutOfRangeException")] ArgumentOutOfRangeException = 2,
