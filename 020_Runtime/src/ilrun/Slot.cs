@@ -51,9 +51,12 @@ namespace Ilrun
             return false;
         }
 
+        /// <summary>
+        /// The value, for a slot that holds it as a primitive; null otherwise (SlotDecoder then reads the slot's bytes).
+        /// </summary>
         public virtual PrimitiveValue GetAsPrimitive()
         {
-            throw NotValid("Reading a primitive value");
+            return null;
         }
 
         public virtual void GetBytes(byte[] buffer, int bufferOffset, int slotOffset, int length)

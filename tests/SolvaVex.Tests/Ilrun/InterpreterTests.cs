@@ -72,16 +72,38 @@ namespace SolvaVex.Tests.Ilrun
             return result;
         }
 
+        public static int Throws(int n)
+        {
+            if (n > 0)
+            {
+                throw new InvalidOperationException("boom");
+            }
+            return n;
+        }
+
+        public static int Endless(int n)
+        {
+            while (n >= 0) { n = (n + 1) % 7; }
+            return n;
+        }
+
+        public static int Recurse(int n) { return Recurse(n + 1) + 1; }
+
+        private static VirtualMachine CreateVirtualMachine(int maxStackDepth = 400)
+        {
+            return new VirtualMachine(new InterpreterHost(new[] { typeof(InterpreterTests).Assembly.Location }), maxStackDepth);
+        }
+
+        private static Slot Run(VirtualMachine vm, string name, params object[] args)
+        {
+            Lmr.Type type = vm.TypeUniverse.ResolveModule(typeof(InterpreterTests).Assembly.Location).GetType(typeof(InterpreterTests).FullName, true, false);
+            Slot[] slots = args.Select(a => Utility.GetSlotForObject(vm.SlotFactory, a)).ToArray();
+            return vm.ExecuteMethod(type.GetMethod(name), new CallArgs(null, slots));
+        }
+
         private static object Run(string name, params object[] args)
         {
-            string path = typeof(InterpreterTests).Assembly.Location;
-            var host = new InterpreterHost(new[] { path });
-            var vm = new VirtualMachine(host);
-            Lmr.Type type = host.TypeUniverse.ResolveModule(path).GetType(typeof(InterpreterTests).FullName, true, false);
-            Lmr.MethodBase method = type.GetMethod(name);
-            Slot[] slots = args.Select(a => Utility.GetSlotForObject(vm.SlotFactory, a)).ToArray();
-            Slot result = vm.ExecuteMethod(method, new CallArgs(null, slots));
-            return SlotDecoder.GetAsHostObject(result);
+            return SlotDecoder.GetAsHostObject(Run(CreateVirtualMachine(), name, args));
         }
 
         [Theory]
@@ -98,6 +120,33 @@ namespace SolvaVex.Tests.Ilrun
         {
             object expected = typeof(InterpreterTests).GetMethod(name).Invoke(null, args);
             Assert.Equal(expected, Run(name, args));
+        }
+    
+        [Fact]
+        public void AnUncaughtInterpretedExceptionComesBackWithItsExceptionSlot()
+        {
+            var e = Assert.Throws<InterpreterException>(() => Run(CreateVirtualMachine(), nameof(Throws), 1));
+            Assert.Equal("System.InvalidOperationException", e.ExceptionSlot.GetTypeX().FullName);
+        }
+
+        [Fact]
+        public void AnEndlessLoopStopsAtTheInstructionLimit()
+        {
+            VirtualMachine vm = CreateVirtualMachine();
+            vm.MaxInstructionCount = 5000;
+            Assert.Throws<MaxInstructionCountExceededException>(() => Run(vm, nameof(Endless), 1));
+        }
+
+        [Fact]
+        public void DeepRecursionStopsAsTheStackOverflowBehaviorSays()
+        {
+            VirtualMachine vm = CreateVirtualMachine(maxStackDepth: 50);
+            var e = Assert.Throws<InterpreterException>(() => Run(vm, nameof(Recurse), 0));
+            Assert.Equal("System.StackOverflowException", e.ExceptionSlot.GetTypeX().FullName);
+
+            vm = CreateVirtualMachine(maxStackDepth: 50);
+            vm.StackOverflowBehavior = StackOverflowBehavior.FailImmediately;
+            Assert.Throws<StackOverflowAbortException>(() => Run(vm, nameof(Recurse), 0));
         }
     }
 }
