@@ -48,8 +48,6 @@ namespace System.Reflection.Adds
             return assembly;
         }
 
-        public void SetEntryPointAssembly(Lmr.Assembly assembly) { m_entryPoint = assembly; }
-
         public Lmr.Assembly TryGetEntryPointAssembly() { return m_entryPoint; }
 
         public Lmr.Assembly GetSystemAssembly() { return WrapAssembly(m_context.CoreAssembly); }
@@ -214,7 +212,6 @@ namespace System.Reflection.Adds
             if (member is MethodBase) return WrapMethod((MethodBase)member);
             if (member is FieldInfo) return WrapField((FieldInfo)member);
             if (member is PropertyInfo) return new MetadataOnlyPropertyInfo(this, (PropertyInfo)member);
-            if (member is EventInfo) return new MetadataOnlyEventInfo(this, (EventInfo)member);
             throw new ArgumentException("Unknown member kind " + member.MemberType, nameof(member));
         }
 

@@ -19,10 +19,7 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public Type GetType(string name) { return GetType(name, false, false); }
         public Type GetType(string name, bool throwOnError) { return GetType(name, throwOnError, false); }
         public abstract Type[] GetTypes();
-        public abstract Module[] GetModules();
-        public abstract AssemblyName[] GetReferencedAssemblies();
         public abstract Stream GetManifestResourceStream(string name);
-        public abstract string[] GetManifestResourceNames();
         /// <summary>The resource <paramref name="name"/> in the namespace of <paramref name="type"/>.</summary>
         public Stream GetManifestResourceStream(Type type, string name)
         {
@@ -46,7 +43,6 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public string FullName { get { return Inner.FullName; } }
         public string CodeBase { get { return Inner.CodeBase; } set { Inner.CodeBase = value; } }
         public System.Reflection.AssemblyNameFlags Flags { get { return Inner.Flags; } set { Inner.Flags = value; } }
-        public AssemblyContentType ContentType { get { return (AssemblyContentType)(int)Inner.ContentType; } set { Inner.ContentType = (System.Reflection.AssemblyContentType)(int)value; } }
         public ProcessorArchitecture ProcessorArchitecture { get { return (ProcessorArchitecture)(int)Inner.ProcessorArchitecture; } set { Inner.ProcessorArchitecture = (System.Reflection.ProcessorArchitecture)(int)value; } }
 
         /// <summary>Whether an assembly reference names the assembly defined as <paramref name="definition"/> (same simple name).</summary>
@@ -65,7 +61,6 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
     {
         public abstract Assembly Assembly { get; }
         public abstract string Name { get; }
-        public abstract string ScopeName { get; }
         public abstract string FullyQualifiedName { get; }
         public abstract Guid ModuleVersionId { get; }
         public abstract int MetadataToken { get; }
@@ -78,18 +73,12 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public abstract FieldInfo ResolveField(int metadataToken, Type[] genericTypeArguments, Type[] genericMethodArguments);
         public abstract MemberInfo ResolveMember(int metadataToken, Type[] genericTypeArguments, Type[] genericMethodArguments);
         public abstract string ResolveString(int metadataToken);
-        public abstract byte[] ResolveSignature(int metadataToken);
         public abstract IList<CustomAttributeData> GetCustomAttributesData();
-        public abstract void GetPEKind(out PortableExecutableKinds peKind, out ImageFileMachine machine);
         public Type ResolveType(int metadataToken) { return ResolveType(metadataToken, null, null); }
         public MethodBase ResolveMethod(int metadataToken) { return ResolveMethod(metadataToken, null, null); }
         public FieldInfo ResolveField(int metadataToken) { return ResolveField(metadataToken, null, null); }
         public MemberInfo ResolveMember(int metadataToken) { return ResolveMember(metadataToken, null, null); }
-        public override string ToString() { return ScopeName; }
+        public override string ToString() { return Name; }
     }
 
-    public enum ImageFileMachine
-    {
-        I386 = 332, ARM = 452, IA64 = 512, AMD64 = 34404
-    }
 }

@@ -17,16 +17,12 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
 
     public class LocalVariableInfo
     {
-        public LocalVariableInfo(int localIndex, Type localType, bool isPinned)
+        public LocalVariableInfo(Type localType)
         {
-            LocalIndex = localIndex;
             LocalType = localType;
-            IsPinned = isPinned;
         }
-        public virtual int LocalIndex { get; }
         public virtual Type LocalType { get; }
-        public virtual bool IsPinned { get; }
-        public override string ToString() { return LocalType + " (" + LocalIndex + ")" + (IsPinned ? " (pinned)" : ""); }
+        public override string ToString() { return LocalType.ToString(); }
     }
 
     public class ExceptionHandlingClause
@@ -93,7 +89,5 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         }
         public MemberInfo MemberInfo { get; }
         public CustomAttributeTypedArgument TypedValue { get; }
-        public string MemberName { get { return MemberInfo.Name; } }
-        public bool IsField { get { return MemberInfo is FieldInfo; } }
     }
 }

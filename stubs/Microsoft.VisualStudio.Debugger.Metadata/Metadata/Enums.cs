@@ -49,6 +49,7 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         None = 0, ArrayMethod = 1
     }
 
+
     public enum AssemblyContentType
     {
         Default = 0, WindowsRuntime = 1

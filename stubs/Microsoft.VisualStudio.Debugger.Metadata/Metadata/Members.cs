@@ -27,8 +27,6 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public bool IsVirtual { get { return (Attributes & MethodAttributes.Virtual) != 0; } }
         public bool IsAbstract { get { return (Attributes & MethodAttributes.Abstract) != 0; } }
         public bool IsFinal { get { return (Attributes & MethodAttributes.Final) != 0; } }
-        public bool IsHideBySig { get { return (Attributes & MethodAttributes.HideBySig) != 0; } }
-        public bool IsSpecialName { get { return (Attributes & MethodAttributes.SpecialName) != 0; } }
         public bool IsPublic { get { return (Attributes & MethodAttributes.MemberAccessMask) == MethodAttributes.Public; } }
         public bool IsPrivate { get { return (Attributes & MethodAttributes.MemberAccessMask) == MethodAttributes.Private; } }
         public bool IsFamily { get { return (Attributes & MethodAttributes.MemberAccessMask) == MethodAttributes.Family; } }
@@ -69,56 +67,37 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public abstract object GetRawConstantValue();
         public virtual object GetValue(object obj) { throw new InvalidOperationException("A metadata-only field has no value; only literal fields have one (GetRawConstantValue)."); }
         public bool IsStatic { get { return (Attributes & FieldAttributes.Static) != 0; } }
-        public bool IsLiteral { get { return (Attributes & FieldAttributes.Literal) != 0; } }
-        public bool IsInitOnly { get { return (Attributes & FieldAttributes.InitOnly) != 0; } }
         public bool IsPublic { get { return (Attributes & FieldAttributes.FieldAccessMask) == FieldAttributes.Public; } }
         public bool IsPrivate { get { return (Attributes & FieldAttributes.FieldAccessMask) == FieldAttributes.Private; } }
-        public bool HasFieldRVA { get { return (Attributes & FieldAttributes.HasFieldRVA) != 0; } }
     }
 
     public abstract class PropertyInfo : MemberInfo
     {
         public override MemberTypes MemberType { get { return MemberTypes.Property; } }
-        public abstract Type PropertyType { get; }
         public abstract PropertyAttributes Attributes { get; }
         public abstract MethodInfo GetGetMethod(bool nonPublic);
         public abstract MethodInfo GetSetMethod(bool nonPublic);
-        public abstract ParameterInfo[] GetIndexParameters();
         public MethodInfo GetGetMethod() { return GetGetMethod(false); }
         public MethodInfo GetSetMethod() { return GetSetMethod(false); }
-        public bool CanRead { get { return GetGetMethod(true) != null; } }
-        public bool CanWrite { get { return GetSetMethod(true) != null; } }
     }
 
     public abstract class EventInfo : MemberInfo
     {
         public override MemberTypes MemberType { get { return MemberTypes.Event; } }
-        public abstract Type EventHandlerType { get; }
-        public abstract MethodInfo GetAddMethod(bool nonPublic);
-        public abstract MethodInfo GetRemoveMethod(bool nonPublic);
     }
 
     public abstract class ParameterInfo
     {
         public abstract Type ParameterType { get; }
         public abstract string Name { get; }
-        public abstract int Position { get; }
         public abstract ParameterAttributes Attributes { get; }
-        public abstract MemberInfo Member { get; }
-        public virtual object DefaultValue { get { return RawDefaultValue; } }
-        public virtual object RawDefaultValue { get { return DBNull.Value; } }
         public virtual int MetadataToken { get { return 0; } }
         public virtual System.Collections.Generic.IList<CustomAttributeData> GetCustomAttributesData() { return new CustomAttributeData[0]; }
-        public bool IsIn { get { return (Attributes & ParameterAttributes.In) != 0; } }
-        public bool IsOut { get { return (Attributes & ParameterAttributes.Out) != 0; } }
-        public bool IsOptional { get { return (Attributes & ParameterAttributes.Optional) != 0; } }
-        public bool IsRetval { get { return (Attributes & ParameterAttributes.Retval) != 0; } }
         public override string ToString() { return ParameterType + " " + Name; }
     }
 
     /// <summary>Selects a member among candidates; metadata-only members are never bound by the runtime binder.</summary>
     public abstract class Binder
     {
-        public abstract MethodBase SelectMethod(BindingFlags bindingAttr, MethodBase[] match, Type[] types, ParameterModifier[] modifiers);
     }
 }

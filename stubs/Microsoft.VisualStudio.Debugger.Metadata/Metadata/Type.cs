@@ -34,7 +34,6 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public override Module Module { get { return U.WrapModule(Inner.Module); } }
         public virtual Assembly Assembly { get { return Module.Assembly; } }
         public virtual Type BaseType { get { return U.Wrap(Inner.BaseType); } }
-        public virtual Type UnderlyingSystemType { get { return this; } }
         public virtual TypeAttributes Attributes { get { return Inner.Attributes; } }
         public virtual MethodBase DeclaringMethod { get { return Inner.IsGenericParameter ? U.WrapMethod(Inner.DeclaringMethod) : null; } }
         public virtual System.Runtime.InteropServices.StructLayoutAttribute StructLayoutAttribute { get { return Inner.StructLayoutAttribute; } }
@@ -47,10 +46,7 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public virtual bool IsPrimitive { get { return Inner.IsPrimitive; } }
         public virtual bool IsInterface { get { return Inner.IsInterface; } }
         public virtual bool IsClass { get { return Inner.IsClass; } }
-        public virtual bool IsAbstract { get { return Inner.IsAbstract; } }
-        public virtual bool IsSealed { get { return Inner.IsSealed; } }
         public virtual bool IsPublic { get { return Inner.IsPublic; } }
-        public virtual bool IsNotPublic { get { return Inner.IsNotPublic; } }
         public virtual bool IsNested { get { return Inner.IsNested; } }
         public virtual bool IsNestedPublic { get { return Inner.IsNestedPublic; } }
         public virtual bool IsNestedPrivate { get { return Inner.IsNestedPrivate; } }
@@ -58,8 +54,6 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public virtual bool IsNestedAssembly { get { return Inner.IsNestedAssembly; } }
         public virtual bool IsNestedFamANDAssem { get { return Inner.IsNestedFamANDAssem; } }
         public virtual bool IsNestedFamORAssem { get { return Inner.IsNestedFamORAssem; } }
-        public virtual bool IsVisible { get { return Inner.IsVisible; } }
-        public virtual bool IsCOMObject { get { return Inner.IsCOMObject; } }
         public virtual bool IsGenericType { get { return Inner.IsGenericType; } }
         public virtual bool IsGenericTypeDefinition { get { return Inner.IsGenericTypeDefinition; } }
         public virtual bool IsGenericParameter { get { return Inner.IsGenericParameter; } }
@@ -72,7 +66,6 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public virtual int GetArrayRank() { return Inner.GetArrayRank(); }
         public virtual Type[] GetGenericArguments() { return U.Wrap(Inner.GetGenericArguments()); }
         public virtual Type GetGenericTypeDefinition() { return U.Wrap(Inner.GetGenericTypeDefinition()); }
-        public virtual Type[] GetGenericParameterConstraints() { return U.Wrap(Inner.GetGenericParameterConstraints()); }
         public virtual Type MakeGenericType(params Type[] typeArguments) { return U.Wrap(Inner.MakeGenericType(DefaultUniverse.Unwrap(typeArguments))); }
         public virtual Type MakeArrayType() { return U.Wrap(Inner.MakeArrayType()); }
         public virtual Type MakeArrayType(int rank) { return U.Wrap(Inner.MakeArrayType(rank)); }
@@ -81,8 +74,6 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public virtual Type GetEnumUnderlyingType() { return U.Wrap(Inner.GetEnumUnderlyingType()); }
 
         public virtual Type[] GetInterfaces() { return U.Wrap(Inner.GetInterfaces()); }
-        public virtual Type GetInterface(string name, bool ignoreCase) { return U.Wrap(Inner.GetInterface(name, ignoreCase)); }
-        public virtual Type[] GetNestedTypes(BindingFlags flags) { return U.Wrap(Inner.GetNestedTypes(DefaultUniverse.Flags(flags))); }
         public virtual Type GetNestedType(string name, BindingFlags flags) { return U.Wrap(Inner.GetNestedType(name, DefaultUniverse.Flags(flags))); }
 
         public virtual MethodInfo[] GetMethods(BindingFlags flags) { return Inner.GetMethods(DefaultUniverse.Flags(flags)).Select(m => (MethodInfo)U.WrapMethod(m)).ToArray(); }
@@ -118,15 +109,13 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         public virtual PropertyInfo GetProperty(string name, BindingFlags flags) { return GetProperties(flags).FirstOrDefault(p => NameMatches(p.Name, name, flags)); }
         public PropertyInfo GetProperty(string name) { return GetProperty(name, DefaultLookup); }
 
-        public virtual EventInfo[] GetEvents(BindingFlags flags) { return Inner.GetEvents(DefaultUniverse.Flags(flags)).Select(e => new MetadataOnlyEventInfo(U, e)).ToArray(); }
 
-        public virtual MemberInfo[] GetMembers(BindingFlags flags)
-        {
-            return GetMethods(flags).Cast<MemberInfo>().Concat(GetConstructors(flags)).Concat(GetFields(flags))
-                .Concat(GetProperties(flags)).Concat(GetEvents(flags)).Concat(GetNestedTypes(flags)).ToArray();
-        }
         public MemberInfo[] GetMember(string name) { return GetMember(name, DefaultLookup); }
-        public virtual MemberInfo[] GetMember(string name, BindingFlags flags) { return GetMembers(flags).Where(m => NameMatches(m.Name, name, flags)).ToArray(); }
+        public virtual MemberInfo[] GetMember(string name, BindingFlags flags)
+        {
+            return GetMethods(flags).Cast<MemberInfo>().Concat(GetConstructors(flags)).Concat(GetFields(flags)).Concat(GetProperties(flags))
+                .Where(m => NameMatches(m.Name, name, flags)).ToArray();
+        }
 
         /// <summary>Function pointer types are read as IntPtr (see TypeProvider), so no type read here is one.</summary>
         public virtual bool IsFunctionPointer() { return false; }
@@ -150,10 +139,6 @@ namespace Microsoft.VisualStudio.Debugger.Metadata
         }
 
         public virtual bool IsAssignableFrom(Type c) { return c != null && Inner.IsAssignableFrom(c.UnderlyingMetadataType); }
-        public virtual bool IsSubclassOf(Type c) { return Inner.IsSubclassOf(c.UnderlyingMetadataType); }
-        public virtual bool IsInstanceOfType(object o) { return false; }
-        public virtual bool IsEnumDefined(object value) { return Inner.IsEnumDefined(value); }
-        public virtual string[] GetEnumNames() { return Inner.GetEnumNames(); }
 
         public override IList<CustomAttributeData> GetCustomAttributesData() { return U.WrapAttributes(Inner.GetCustomAttributesData()); }
 

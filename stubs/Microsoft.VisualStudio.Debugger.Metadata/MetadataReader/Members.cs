@@ -39,12 +39,6 @@ namespace Microsoft.MetadataReader
             m_method = resolver.GetMethodDefinition(methodDef, DefaultUniverse.Unwrap(typeArgs), DefaultUniverse.Unwrap(methodArgs));
         }
 
-        public MetadataOnlyMethodInfo(MetadataOnlyMethodInfo method)
-        {
-            m_resolver = method.m_resolver;
-            m_method = method.m_method;
-        }
-
         public static Metadata.MethodBase Create(MetadataOnlyModule resolver, Token methodDef, GenericContext context)
         {
             return resolver.Factory.CreateMethodOrConstructor(resolver, methodDef, context.TypeArgs, context.MethodArgs);
@@ -201,39 +195,15 @@ namespace Microsoft.MetadataReader
         public override string Name { get { return m_property.Name; } }
         public override Metadata.Type DeclaringType { get { return m_universe.Wrap(m_property.DeclaringType); } }
         public override int MetadataToken { get { return m_property.MetadataToken; } }
-        public override Metadata.Type PropertyType { get { return m_universe.Wrap(m_property.PropertyType); } }
         public override PropertyAttributes Attributes { get { return m_property.Attributes; } }
         public override Metadata.MethodInfo GetGetMethod(bool nonPublic) { return (Metadata.MethodInfo)m_universe.WrapMethod(m_property.GetGetMethod(nonPublic)); }
         public override Metadata.MethodInfo GetSetMethod(bool nonPublic) { return (Metadata.MethodInfo)m_universe.WrapMethod(m_property.GetSetMethod(nonPublic)); }
-        public override Metadata.ParameterInfo[] GetIndexParameters()
-        {
-            Metadata.MemberInfo owner = m_universe.WrapMethod(m_property.GetGetMethod(true) ?? m_property.GetSetMethod(true));
-            return m_property.GetIndexParameters().Select(p => (Metadata.ParameterInfo)new MetadataOnlyParameterInfo(m_universe, p, owner)).ToArray();
-        }
         public override IList<Metadata.CustomAttributeData> GetCustomAttributesData() { return m_universe.WrapAttributes(m_property.GetCustomAttributesData()); }
         public override bool Equals(object obj) { var other = obj as MetadataOnlyPropertyInfo; return other != null && other.m_property.Equals(m_property); }
         public override int GetHashCode() { return m_property.GetHashCode(); }
         public override string ToString() { return m_property.ToString(); }
     }
 
-    public class MetadataOnlyEventInfo : Metadata.EventInfo
-    {
-        readonly DefaultUniverse m_universe;
-        readonly EventInfo m_event;
-
-        internal MetadataOnlyEventInfo(DefaultUniverse universe, EventInfo eventInfo)
-        {
-            m_universe = universe;
-            m_event = eventInfo;
-        }
-
-        public override string Name { get { return m_event.Name; } }
-        public override Metadata.Type DeclaringType { get { return m_universe.Wrap(m_event.DeclaringType); } }
-        public override int MetadataToken { get { return m_event.MetadataToken; } }
-        public override Metadata.Type EventHandlerType { get { return m_universe.Wrap(m_event.EventHandlerType); } }
-        public override Metadata.MethodInfo GetAddMethod(bool nonPublic) { return (Metadata.MethodInfo)m_universe.WrapMethod(m_event.GetAddMethod(nonPublic)); }
-        public override Metadata.MethodInfo GetRemoveMethod(bool nonPublic) { return (Metadata.MethodInfo)m_universe.WrapMethod(m_event.GetRemoveMethod(nonPublic)); }
-    }
 
     public class MetadataOnlyParameterInfo : Metadata.ParameterInfo
     {
@@ -250,10 +220,7 @@ namespace Microsoft.MetadataReader
 
         public override Metadata.Type ParameterType { get { return m_universe.Wrap(m_parameter.ParameterType); } }
         public override string Name { get { return m_parameter.Name; } }
-        public override int Position { get { return m_parameter.Position; } }
         public override ParameterAttributes Attributes { get { return m_parameter.Attributes; } }
-        public override Metadata.MemberInfo Member { get { return m_member; } }
-        public override object RawDefaultValue { get { return m_parameter.RawDefaultValue; } }
         public override int MetadataToken { get { return m_parameter.MetadataToken; } }
         public override IList<Metadata.CustomAttributeData> GetCustomAttributesData() { return m_universe.WrapAttributes(m_parameter.GetCustomAttributesData()); }
     }

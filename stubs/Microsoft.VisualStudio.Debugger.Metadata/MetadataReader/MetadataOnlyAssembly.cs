@@ -28,10 +28,7 @@ namespace Microsoft.MetadataReader
         public override Metadata.AssemblyName GetName() { return new Metadata.AssemblyName(m_assembly.GetName()); }
         public override Metadata.Type GetType(string name, bool throwOnError, bool ignoreCase) { return m_universe.Wrap(m_assembly.GetType(name, throwOnError, ignoreCase)); }
         public override Metadata.Type[] GetTypes() { return m_universe.Wrap(m_assembly.GetTypes()); }
-        public override Metadata.Module[] GetModules() { return m_assembly.GetModules().Select(m => (Metadata.Module)m_universe.WrapModule(m)).ToArray(); }
-        public override Metadata.AssemblyName[] GetReferencedAssemblies() { return m_assembly.GetReferencedAssemblies().Select(n => new Metadata.AssemblyName(n)).ToArray(); }
         public override Stream GetManifestResourceStream(string name) { return m_assembly.GetManifestResourceStream(name); }
-        public override string[] GetManifestResourceNames() { return m_assembly.GetManifestResourceNames(); }
         public override IList<Metadata.CustomAttributeData> GetCustomAttributesData() { return m_universe.WrapAttributes(m_assembly.GetCustomAttributesData()); }
     }
 }

@@ -45,22 +45,12 @@ namespace Microsoft.MetadataReader
 
         public override Metadata.Assembly Assembly { get { return m_universe.WrapAssembly(m_module.Assembly); } }
         public override string Name { get { return m_module.Name; } }
-        public override string ScopeName { get { return m_module.ScopeName; } }
         public override string FullyQualifiedName { get { return m_module.FullyQualifiedName; } }
         public override Guid ModuleVersionId { get { return m_module.ModuleVersionId; } }
         public override int MetadataToken { get { return m_module.MetadataToken; } }
         public override Metadata.Type[] GetTypes() { return m_universe.Wrap(m_module.GetTypes()); }
         public override Metadata.Type GetType(string className, bool throwOnError, bool ignoreCase) { return m_universe.Wrap(m_module.GetType(className, throwOnError, ignoreCase)); }
         public override IList<Metadata.CustomAttributeData> GetCustomAttributesData() { return m_universe.WrapAttributes(m_module.GetCustomAttributesData()); }
-
-        public override void GetPEKind(out Metadata.PortableExecutableKinds peKind, out Metadata.ImageFileMachine machine)
-        {
-            PortableExecutableKinds kind;
-            ImageFileMachine m;
-            m_module.GetPEKind(out kind, out m);
-            peKind = (Metadata.PortableExecutableKinds)(int)kind;
-            machine = (Metadata.ImageFileMachine)(int)m;
-        }
 
         /// <summary>The interfaces <paramref name="type"/> declares itself (not those of its base types).</summary>
         public IEnumerable<Metadata.Type> GetInterfacesOnType(Metadata.Type type)
@@ -143,20 +133,6 @@ namespace Microsoft.MetadataReader
             return Reader.GetUserString(MetadataTokens.UserStringHandle(metadataToken & 0x00ffffff));
         }
 
-        public override byte[] ResolveSignature(int metadataToken)
-        {
-            var token = new Token(metadataToken);
-            switch (token.TokenType)
-            {
-                case TokenType.Signature: return Reader.GetBlobBytes(Reader.GetStandaloneSignature(MetadataTokens.StandaloneSignatureHandle(token.Index)).Signature);
-                case TokenType.MemberRef: return Reader.GetBlobBytes(Reader.GetMemberReference(MetadataTokens.MemberReferenceHandle(token.Index)).Signature);
-                case TokenType.MethodDef: return Reader.GetBlobBytes(Reader.GetMethodDefinition(MetadataTokens.MethodDefinitionHandle(token.Index)).Signature);
-                case TokenType.FieldDef: return Reader.GetBlobBytes(Reader.GetFieldDefinition(MetadataTokens.FieldDefinitionHandle(token.Index)).Signature);
-                case TokenType.TypeSpec: return Reader.GetBlobBytes(Reader.GetTypeSpecification(MetadataTokens.TypeSpecificationHandle(token.Index)).Signature);
-                default: throw new ArgumentException("Token " + token + " has no signature.", nameof(metadataToken));
-            }
-        }
-
         static SignatureContext Context(Metadata.Type[] typeArgs, Metadata.Type[] methodArgs)
         {
             return new SignatureContext(DefaultUniverse.Unwrap(typeArgs), DefaultUniverse.Unwrap(methodArgs));
@@ -228,13 +204,10 @@ namespace Microsoft.MetadataReader
             int count = blob.ReadCompressedInteger();
             for (int i = 0; i < count; i++)
             {
-                bool pinned = false;
+                // A pinned local (ELEMENT_TYPE_PINNED) decodes as its type (TypeProvider.GetPinnedType).
                 var decoder = new SignatureDecoder<System.Type, SignatureContext>(provider, Reader, context);
-                // A pinned local is prefixed by ELEMENT_TYPE_PINNED; peek for it.
-                BlobReader peek = blob;
-                if (peek.ReadByte() == 0x45) { pinned = true; blob.ReadByte(); }
                 System.Type type = decoder.DecodeType(ref blob, allowTypeSpecifications: false);
-                result.Add(new Metadata.LocalVariableInfo(i, m_universe.Wrap(type), pinned));
+                result.Add(new Metadata.LocalVariableInfo(m_universe.Wrap(type)));
             }
             return result;
         }

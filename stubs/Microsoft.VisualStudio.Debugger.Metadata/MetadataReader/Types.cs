@@ -76,7 +76,6 @@ namespace Microsoft.MetadataReader
             m_typeRef = typeRef;
         }
 
-        public MetadataOnlyModule ReferencingModule { get { return m_resolver; } }
         public Token TypeRefToken { get { return m_typeRef; } }
 
         /// <summary>The type the reference names, looked up in the universe each time (no caching).</summary>
