@@ -371,7 +371,7 @@ namespace Ilrun
             }
             if (s1.GetTypeX().IsPrimitive && s2.GetTypeX().IsPrimitive)
             {
-                return Equals(s1.GetAsPrimitive().BoxedValue, s2.GetAsPrimitive().BoxedValue);
+                return Equals(SlotDecoder.GetAsPrimitive(s1).BoxedValue, SlotDecoder.GetAsPrimitive(s2).BoxedValue);
             }
             return s1.Equals(s2);
         }

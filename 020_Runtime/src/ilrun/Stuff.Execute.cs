@@ -50,7 +50,32 @@ namespace Ilrun
             }
 
             vm.IncrementInstructionCount();
-            int code = il[ip++];
+
+            // Prefixes run with the instruction they prefix; "constrained." names the type "this" points to.
+            Type constrainedType = null;
+            int code;
+            while (true)
+            {
+                code = il[ip];
+                if (code == 0xFE && il[ip + 1] == ((int)Op.CEE_CONSTRAINED & 0xFF))
+                {
+                    constrainedType = state.ResolveType(BitConverter.ToInt32(il, ip + 2));
+                    ip += 6;
+                }
+                else if (code == 0xFE && (il[ip + 1] == ((int)Op.CEE_VOLATILE & 0xFF) || il[ip + 1] == ((int)Op.CEE_TAIL & 0xFF) || il[ip + 1] == ((int)Op.CEE_READONLY & 0xFF)))
+                {
+                    ip += 2;
+                }
+                else if (code == 0xFE && il[ip + 1] == ((int)Op.CEE_UNALIGNED & 0xFF))
+                {
+                    ip += 3;
+                }
+                else
+                {
+                    break;
+                }
+            }
+            ip++;
             if (code == 0xFE)
             {
                 code = 0x100 + il[ip++];
@@ -115,7 +140,7 @@ namespace Ilrun
             // it moves past it afterwards unless the instruction moved it.
             try
             {
-                if (!Execute(state, opCode, operand, token, target, switchTargets, pendingException))
+                if (!Execute(state, opCode, operand, token, target, switchTargets, constrainedType, pendingException))
                 {
                     frame.IP = ip;
                 }
@@ -128,7 +153,7 @@ namespace Ilrun
         }
 
         /// <returns>Whether the instruction moved the IP itself (a branch taken, leave, endfinally, endfilter).</returns>
-        private static bool Execute(VirtualState state, Op opCode, long operand, int token, int target, int[] switchTargets, Slot pendingException)
+        private static bool Execute(VirtualState state, Op opCode, long operand, int token, int target, int[] switchTargets, Type constrainedType, Slot pendingException)
         {
             VirtualMachine vm = state.VM;
             IVirtualStackFrame frame = state.Frame;
@@ -137,12 +162,6 @@ namespace Ilrun
             {
                 case Op.CEE_NOP:
                 case Op.CEE_BREAK:
-                case Op.CEE_VOLATILE:
-                case Op.CEE_UNALIGNED:
-                case Op.CEE_TAIL:
-                case Op.CEE_READONLY:
-                case Op.CEE_CONSTRAINED:
-                    // Prefixes: "constrained." is honoured by callvirt through virtual dispatch on the boxed or referenced value.
                     break;
 
                 // ---- arguments and locals ----
@@ -408,8 +427,8 @@ namespace Ilrun
                     break;
 
                 // ---- calls ----
-                case Op.CEE_CALL: Call(state, state.ResolveMethod(token), false); break;
-                case Op.CEE_CALLVIRT: Call(state, state.ResolveMethod(token), true); break;
+                case Op.CEE_CALL: Call(state, state.ResolveMethod(token), false, null); break;
+                case Op.CEE_CALLVIRT: Call(state, state.ResolveMethod(token), true, constrainedType); break;
                 case Op.CEE_NEWOBJ: NewObj(state, state.ResolveMethod(token)); break;
                 case Op.CEE_RET:
                 {
@@ -466,7 +485,7 @@ namespace Ilrun
 
         /// <summary>call and callvirt: pops the arguments (and "this"), dispatches a virtual call on the runtime type of
         /// "this", runs the method and pushes its result.</summary>
-        private static void Call(VirtualState state, MethodBase method, bool isVirtual)
+        private static void Call(VirtualState state, MethodBase method, bool isVirtual, Type constrainedType)
         {
             VirtualMachine vm = state.VM;
             CallArgs args = CallArgs.PopArgs(state, method);
@@ -474,6 +493,25 @@ namespace Ilrun
             {
                 vm.VerifySlotNonNull(args.This);
                 var methodInfo = method as MethodInfo;
+                if (constrainedType != null)
+                {
+                    // "this" points to a constrainedType: a reference is loaded and called virtually; a value type's
+                    // own method gets the pointer, an inherited one (Object.ToString ...) a boxed copy.
+                    Slot value = args.This.LoadIndirect();
+                    if (!constrainedType.IsValueType)
+                    {
+                        args.This = value;
+                    }
+                    else if (methodInfo != null && method.IsVirtual)
+                    {
+                        method = vm.ResolveVirtual(value, methodInfo);
+                        if (!method.DeclaringType.Equals(constrainedType))
+                        {
+                            args.This = vm.SlotFactory.CreateBox(value.MakeValueTypeCopy());
+                        }
+                        isVirtual = false;
+                    }
+                }
                 if (isVirtual && methodInfo != null && method.IsVirtual)
                 {
                     Slot target = args.This.GetTypeX().IsByRef ? args.This.LoadIndirect() : args.This;

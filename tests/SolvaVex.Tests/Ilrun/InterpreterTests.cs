@@ -8,6 +8,7 @@ using Lmr = Microsoft.VisualStudio.Debugger.Metadata;
 
 namespace SolvaVex.Tests.Ilrun
 {
+    [Collection("Ilrun")]
     public class InterpreterTests
     {
         public static int Arithmetic(int a, int b) { return (a * 3 + b) / 2 - (a % 5); }
@@ -58,6 +59,26 @@ namespace SolvaVex.Tests.Ilrun
             Animal a = which == 0 ? new Animal() : new Dog();
             return a.Speak();
         }
+
+        private static int s_counter = InitialCounter();
+        private static int InitialCounter() { return 41; }
+        public static int Statics(int n) { s_counter += n; return s_counter; }
+
+        public static int Delegates(int n) { Func<int, int> f = x => x * n; return f(3) + f(4); }
+
+        public static int Switch(int n) { switch (n) { case 0: return 10; case 1: return 20; case 2: return 30; default: return -1; } }
+
+        public static long Bitwise(int n)
+        {
+            long a = n;
+            uint u = (uint)-n;
+            double d = n / 3.0;
+            return a * 1000000000L + u + (long)d + (n & 6) + (n | 1) + (n ^ 3) + (n << 2) + (n >> 1) + (~n) + (u >> 3);
+        }
+
+        private struct Counter { public int X; public override int GetHashCode() { return X * 7; } }
+        private static int Hash<T>(T value) { return value.GetHashCode(); }
+        public static int Constrained(int n) { return Hash(new Counter { X = n }) + Hash(n); }
 
         public static int Exceptions(int d)
         {
@@ -114,6 +135,11 @@ namespace SolvaVex.Tests.Ilrun
         [InlineData(nameof(Arrays), 5)]
         [InlineData(nameof(Structs), 5)]
         [InlineData(nameof(Virtual), 1)]
+        [InlineData(nameof(Statics), 1)]
+        [InlineData(nameof(Delegates), 5)]
+        [InlineData(nameof(Switch), 2)]
+        [InlineData(nameof(Bitwise), 7)]
+        [InlineData(nameof(Constrained), 5)]
         [InlineData(nameof(Exceptions), 2)]
         [InlineData(nameof(Exceptions), 0)]
         public void InterpretedMethodsGiveTheDirectResult(string name, params object[] args)

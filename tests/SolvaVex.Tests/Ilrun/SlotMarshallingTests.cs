@@ -5,6 +5,7 @@ using Assert = Xunit.Assert;
 
 namespace SolvaVex.Tests.Ilrun
 {
+    [Collection("Ilrun")]
     public class SlotMarshallingTests
     {
         /// <summary>Host values go into slots of the interpreted world's types and come back unchanged.</summary>
