@@ -78,9 +78,10 @@ namespace Ilrun
             return this;
         }
 
+        /// <summary>The slot as a value of <paramref name="expected"/>; a slot that converts nothing is that value itself.</summary>
         internal virtual Slot TryAutoMarshal(Type expected)
         {
-            return null;
+            return this;
         }
 
         public virtual bool IsBox

@@ -145,9 +145,10 @@ namespace Ilrun
                     frame.IP = ip;
                 }
             }
-            catch (ArithmeticException e)
+            catch (Exception e) when (e is ArithmeticException || e is InvalidCastException)
             {
-                // checked arithmetic and division by zero in the host: the interpreted code sees the same exception
+                // Checked arithmetic, division by zero and failed casts (AssertThrowIsInst) raised in the host:
+                // the interpreted code sees the same exception.
                 throw DefaultHostUtility.GetExceptionFromHostException(vm, e, null);
             }
         }
