@@ -80,6 +80,21 @@ namespace SolvaVex.Tests.Ilrun
         private static int Hash<T>(T value) { return value.GetHashCode(); }
         public static int Constrained(int n) { return Hash(new Counter { X = n }) + Hash(n); }
 
+        public static int Casts(int n)
+        {
+            object animal = new Dog();
+            object text = "s";
+            int result = (animal as Dog) != null && (text as Animal) == null ? n : 0;
+            try
+            {
+                return result + ((Animal)text).Speak().Length;
+            }
+            catch (InvalidCastException)
+            {
+                return -result;
+            }
+        }
+
         public static int Exceptions(int d)
         {
             int result = 0;
@@ -140,6 +155,7 @@ namespace SolvaVex.Tests.Ilrun
         [InlineData(nameof(Switch), 2)]
         [InlineData(nameof(Bitwise), 7)]
         [InlineData(nameof(Constrained), 5)]
+        [InlineData(nameof(Casts), 3)]
         [InlineData(nameof(Exceptions), 2)]
         [InlineData(nameof(Exceptions), 0)]
         public void InterpretedMethodsGiveTheDirectResult(string name, params object[] args)
