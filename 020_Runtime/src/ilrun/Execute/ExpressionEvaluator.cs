@@ -2,7 +2,7 @@ using Ilrun.Tracking;
 
 namespace Ilrun
 {
-   internal delegate bool CustomSlotMarshaler(Slot slot, out object resultObject);
+   // CustomSlotMarshaler: declared in ilrun/SlotMarshaler.cs
 
       [System.Flags]
    internal enum ArithmeticFlags
@@ -11,6 +11,7 @@ namespace Ilrun
       /// Arithmetic operations treat args as signed. This is the default.
       /// </summary>
       Signed = 0,
+      None = Signed,
 
       /// <summary>
       /// Arithmetic operations treat args as unsigned.
