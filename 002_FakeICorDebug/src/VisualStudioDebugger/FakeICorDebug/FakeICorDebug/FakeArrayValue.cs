@@ -124,7 +124,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost.FakeICorDebug
             protected override HResult GetFieldValueInternal(ICorDebugClass pClass, uint fieldDef, out ICorDebugValue ppValue)
             {
                 ppValue = null;
-                return unchecked((HResult)-2146233597);
+                return unchecked((HResult)(-2146233597));
             }
 
             public override Slot Slot

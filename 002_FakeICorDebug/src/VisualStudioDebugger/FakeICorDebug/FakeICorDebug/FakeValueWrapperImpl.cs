@@ -48,7 +48,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost.FakeICorDebug
                     if (!typeX.IsMscorlib())
                     {
                         ppValue = null;
-                        return unchecked((HResult)-2146231256);
+                        return unchecked((HResult)(-2146231256));
                     }
                     corClass = CorDebugUtility.CorModule(((CachedTypeUniverse)Plumbing.GetAssemblyResolver(value)).GetSystemAssembly().ManifestModule).GetClassFromToken(typeX.MetadataToken);
                 }

@@ -54,7 +54,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost.FakeICorDebug
             Slot slot;
             if (value == 0)
             {
-                slot = Plumbing.GetSlotFactory(TypeX).GetSlotForNull();
+                slot = Plumbing.GetSlotFactory(TypeX).CreateNullReference(TypeX);
             }
             else
             {
@@ -77,7 +77,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost.FakeICorDebug
                 if (s.IsNull())
                 {
                     ppValue = null;
-                    return unchecked((HResult)-2146233595);
+                    return unchecked((HResult)(-2146233595));
                 }
                 ppValue = m_process.FakeValueFactory.CreateFakeValueForSlot(s);
             }
@@ -86,7 +86,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost.FakeICorDebug
                 ppValue = null;
                 if ((int)ex.HResult == -2146231223)
                 {
-                    return unchecked((HResult)-2146233595);
+                    return unchecked((HResult)(-2146233595));
                 }
                 return ex.HResult;
             }
