@@ -152,5 +152,40 @@ namespace SolvaVex.Tests.FakeICorDebug
             Assert.Equal(unchecked((int)0x80131305), hr);
             Assert.Null(target);
         }
+        [Fact]
+        public void ReferenceSetToAnObjectsAddressRefersToIt()
+        {
+            VirtualMachine vm;
+            FakeProcess process = CreateProcess(out vm);
+            ICorDebugValue outer = CorValueWrapperFactory.GetFakeValue(CorValue.ForSlot(Run(vm, nameof(Nodes), 3)), process);
+            var next = (ICorDebugReferenceValue)Field(outer, typeof(Node), nameof(Node.Next));
+            ulong innerAddress;
+            next.GetValue(out innerAddress);
+            var innerNext = (ICorDebugReferenceValue)Field(Dereference(next), typeof(Node), nameof(Node.Next));
+
+            innerNext.SetValue(innerAddress);
+
+            ulong address;
+            innerNext.GetValue(out address);
+            Assert.Equal(innerAddress, address);
+            Assert.Equal(4, ReadInt(Field(Dereference(innerNext), typeof(Node), nameof(Node.Count))));
+        }
+
+        [Fact]
+        public void TypeEnumCloneGoesOnFromTheSamePosition()
+        {
+            var types = new ICorDebugType[] { new FakeType(null, null), new FakeType(null, null), new FakeType(null, null) };
+            ICorDebugTypeEnum types1 = new FakeTypeEnum(types);
+            uint fetched;
+            types1.Next(1, new ICorDebugType[1], out fetched);
+
+            ICorDebugEnum clone;
+            types1.Clone(out clone);
+            var rest = new ICorDebugType[3];
+
+            Assert.Equal(0, ((ICorDebugTypeEnum)clone).Next(3, rest, out fetched));
+            Assert.Equal(2u, fetched);
+            Assert.Same(types[1], rest[0]);
+        }
     }
 }

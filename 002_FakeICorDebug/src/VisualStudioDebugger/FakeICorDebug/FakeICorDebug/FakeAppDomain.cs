@@ -37,7 +37,7 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost.FakeICorDebug
 
         public void Clone(out IT ppEnum)
         {
-            IT clone = (IT)((object)(new EnumBase<T, IT>(this)));
+            IT clone = (IT)MemberwiseClone();
             ppEnum = clone;
         }
 
