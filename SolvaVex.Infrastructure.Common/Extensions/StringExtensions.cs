@@ -11,5 +11,15 @@ namespace SolvaVex.Infrastructure.Common.Extensions
         {
             return text.WrapWithQuotationMarks();
         }
+
+        /// <summary>Cuts the text to at most <paramref name="maxLength"/> characters, ending a cut text with "...".</summary>
+        public static string TrimIfNeeded(this string text, int maxLength)
+        {
+            if (text == null || text.Length <= maxLength)
+            {
+                return text;
+            }
+            return text.Substring(0, maxLength - 3) + "...";
+        }
     }
 }

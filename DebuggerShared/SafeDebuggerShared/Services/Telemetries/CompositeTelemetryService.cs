@@ -1,3 +1,4 @@
+using DebuggerShared.Visualizer.Factory;
 using System.Collections.Generic;
 
 namespace SafeDebuggerShared.Services.Telemetries

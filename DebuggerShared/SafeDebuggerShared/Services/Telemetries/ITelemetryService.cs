@@ -1,3 +1,4 @@
+using DebuggerShared.Visualizer.Factory;
 namespace SafeDebuggerShared.Services.Telemetries
 {
     /// <summary>A sink that telemetry actions are handed to.</summary>

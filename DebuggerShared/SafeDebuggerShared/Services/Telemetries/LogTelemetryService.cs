@@ -1,3 +1,4 @@
+using DebuggerShared.Visualizer.Factory;
 using SolvaVex.Infrastructure.Common.Services;
 
 namespace SafeDebuggerShared.Services.Telemetries

@@ -3,6 +3,10 @@ namespace SafeDebuggerShared.Services.Telemetries
     /// <summary>What the user did, as reported to telemetry.</summary>
     public enum TelemetryAction
     {
-        ShowCreateDumpWindow
+        ShowCreateDumpWindow,
+        Click_sidekick_bing,
+        Click_sidekick_google,
+        Click_sidekick_msdn,
+        StackOverflowSearch
     }
 }
