@@ -2,7 +2,7 @@
 
 using System;
 using System.ComponentModel.Composition;
-using DebuggerShared.AddIn_Services;
+// using DebuggerShared.AddIn_Services; (no source holds this namespace, and the file uses nothing of it)
 using DebuggerShared.Commands.Context;
 using DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues;
 using DebuggerShared.Services;

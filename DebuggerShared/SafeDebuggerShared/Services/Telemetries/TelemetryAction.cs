@@ -7,6 +7,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         Click_sidekick_bing,
         Click_sidekick_google,
         Click_sidekick_msdn,
-        StackOverflowSearch
+        StackOverflowSearch,
+        AddWatch_Self
     }
 }
