@@ -1,6 +1,10 @@
 using System;
+using DebuggerShared.Services.EventArgs;
 using EnvDTE;
 using EnvDTE80;
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Debugger.Interop;
+using Microsoft.VisualStudio.Shell.Interop;
 
 namespace DebuggerShared.Services
 {
@@ -9,18 +13,56 @@ namespace DebuggerShared.Services
     {
         // The DTE raises events only while its event objects are referenced.
         private static DTEEvents _dteEvents;
+        private static DebuggerEvents _debuggerEvents;
+        private static ProcessDestroyListener _processDestroyListener;
 
         public static event EventHandler BeginShutdown;
+
+        public static event EventHandler<DebuggerEnterBreakModeArgs> DebuggerEnterBreakMode;
+
+        public static event EventHandler<DebugModeChangedEventArgs> DebuggerEnterRunMode;
+
+        public static event EventHandler<DebugModeChangedEventArgs> DebuggerEnterDesignMode;
+
+        public static event EventHandler<DebuggerProcessRelatedEventArgs> DebuggerProcessUnloaded;
 
         internal static void Initialize(DTE2 dte)
         {
             _dteEvents = dte.Events.DTEEvents;
             _dteEvents.OnBeginShutdown += OnBeginShutdown;
+            _debuggerEvents = dte.Events.DebuggerEvents;
+            _debuggerEvents.OnEnterBreakMode += OnEnterBreakMode;
+            _debuggerEvents.OnEnterRunMode += reason => DebuggerEnterRunMode?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgRunMode, reason));
+            _debuggerEvents.OnEnterDesignMode += reason => DebuggerEnterDesignMode?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgDesignMode, reason));
+        }
+
+        /// <summary>Listens to the debugger's own events, which tell which process went away.</summary>
+        internal static void InitializeDebugger(IVsDebugger debugger)
+        {
+            _processDestroyListener = new ProcessDestroyListener();
+            debugger.AdviseDebugEventCallback(_processDestroyListener);
+        }
+
+        private static void OnEnterBreakMode(dbgEventReason reason, ref dbgExecutionAction executionAction)
+        {
+            DebuggerEnterBreakMode?.Invoke(null, new DebuggerEnterBreakModeArgs(reason));
+        }
+
+        private class ProcessDestroyListener : IDebugEventCallback2
+        {
+            public int Event(IDebugEngine2 engine, IDebugProcess2 process, IDebugProgram2 program, IDebugThread2 thread, IDebugEvent2 debugEvent, ref Guid riidEvent, uint attributes)
+            {
+                if (debugEvent is IDebugProcessDestroyEvent2 && process != null)
+                {
+                    DebuggerProcessUnloaded?.Invoke(null, new DebuggerProcessRelatedEventArgs(process));
+                }
+                return VSConstants.S_OK;
+            }
         }
 
         internal static void OnBeginShutdown()
         {
-            BeginShutdown?.Invoke(null, EventArgs.Empty);
+            BeginShutdown?.Invoke(null, System.EventArgs.Empty);
         }
     }
 }

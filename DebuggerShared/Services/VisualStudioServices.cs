@@ -29,6 +29,7 @@ namespace DebuggerShared.Services
             Dte = (DTE2)serviceProvider.GetService(typeof(DTE));
             ComponentModel = (IComponentModel)serviceProvider.GetService(typeof(SComponentModel));
             VisualStudioEvents.Initialize(Dte);
+            VisualStudioEvents.InitializeDebugger((IVsDebugger)serviceProvider.GetService(typeof(SVsShellDebugger)));
         }
     }
 }

@@ -27,6 +27,8 @@ namespace SolvaVex.DebuggerSharedPro.Services
             try
             {
                 _processes = new Dictionary<int, ClrRuntime>();
+                debugController.BreakStateChanged += OnBreakStateChanged;
+                VisualStudioEvents.DebuggerProcessUnloaded += OnDebuggerProcessUnloaded;
             }
             catch (Exception e)
             {

@@ -1,0 +1,112 @@
+using System;
+using System.ComponentModel.Composition;
+using DebuggerShared.Services;
+using DebuggerShared.Services.ErrorNotification;
+using DebuggerShared.Services.EventArgs;
+using DebuggerShared.Visualizer;
+using EnvDTE;
+using Microsoft.CodeAnalysis;
+using SolvaVex.Infrastructure.Common;
+using SolvaVex.Infrastructure.Common.Services;
+
+namespace SafeDebuggerShared.Visualizer.Controller
+{
+    /// <summary>
+    /// The debugger's state as SolvaVex's features see it: where it broke, the parsed code there (computed once per
+    /// break), and its run and design mode changes.
+    /// </summary>
+    [Export]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    public class DebugController : IStartable
+    {
+        private readonly ICurrentStackFrameFinder _stackFrameFinder;
+        private readonly IStackFrameDocumentInfoProviderSpecific _documentInfoProvider;
+        private readonly IRoslynServices _roslynServices;
+        private DebuggerBreakParseData _parseData;
+
+        [ImportingConstructor]
+        public DebugController(ICurrentStackFrameFinder stackFrameFinder, IStackFrameDocumentInfoProviderSpecific documentInfoProvider, IRoslynServices roslynServices)
+        {
+            _stackFrameFinder = stackFrameFinder;
+            _documentInfoProvider = documentInfoProvider;
+            _roslynServices = roslynServices;
+        }
+
+        public event EventHandler<DebuggerBreakStateData> BreakStateChanged;
+
+        public event EventHandler<DebugModeChangedEventArgs> EnterRunMode;
+
+        public event EventHandler<DebugModeChangedEventArgs> EnterDesignMode;
+
+        /// <summary>Where the debugger broke; null while the debugged process runs or nothing is debugged.</summary>
+        public DebuggerBreakStateData BreakStateData { get; private set; }
+
+        public dbgDebugMode CurrentDebuggerMode => VisualStudioServices.DteDebugger.CurrentMode;
+
+        public bool CanWaitForIdle => false;
+
+        public void Start()
+        {
+            VisualStudioEvents.DebuggerEnterBreakMode += OnEnterBreakMode;
+            VisualStudioEvents.DebuggerEnterRunMode += OnEnterRunMode;
+            VisualStudioEvents.DebuggerEnterDesignMode += OnEnterDesignMode;
+        }
+
+        /// <summary>Expressions can be evaluated while the debugger is broken in a frame.</summary>
+        public bool CanEvaluateExpressionsNow()
+        {
+            return CurrentDebuggerMode == dbgDebugMode.dbgBreakMode && VisualStudioServices.DteDebugger.CurrentStackFrame != null;
+        }
+
+        /// <summary>The parsed code of the current frame (parsed again after the user switched frames); null outside break mode.</summary>
+        public DebuggerBreakParseData GetUpdatedParseData()
+        {
+            if (BreakStateData == null)
+            {
+                return null;
+            }
+            StackFrameDocumentInfo document = _documentInfoProvider.GetDocumentInfo(_stackFrameFinder.CurrentVsSdkFrame ?? BreakStateData.VsStackFrame);
+            if (document == null || string.IsNullOrEmpty(document.LocalFilePath))
+            {
+                return null;
+            }
+            if (_parseData == null || _parseData.ParsedFilePath != document.LocalFilePath || _parseData.DebuggerLocation != document.StartLocation)
+            {
+                SyntaxTree tree = _roslynServices.ParseCodeFromFile(document.LocalFilePath);
+                _parseData = new DebuggerBreakParseData(document.LocalFilePath, tree, _roslynServices.GetSemanticModel(tree), document.StartLocation);
+            }
+            return _parseData;
+        }
+
+        private void OnEnterBreakMode(object sender, DebuggerEnterBreakModeArgs e)
+        {
+            try
+            {
+                Debugger debugger = VisualStudioServices.DteDebugger;
+                var frame = _stackFrameFinder.TopMostVsSdkFrame;
+                string fileName = frame != null ? _documentInfoProvider.GetDocumentInfo(frame)?.LocalFilePath : null;
+                _parseData = null;
+                BreakStateData = new DebuggerBreakStateData((uint)debugger.CurrentProcess.ProcessID, (uint)debugger.CurrentThread.ID, frame, fileName);
+                BreakStateChanged?.Invoke(this, BreakStateData);
+            }
+            catch (Exception exception)
+            {
+                ErrorNotificationLogger.LogException(exception);
+            }
+        }
+
+        private void OnEnterRunMode(object sender, DebugModeChangedEventArgs e)
+        {
+            BreakStateData = null;
+            _parseData = null;
+            EnterRunMode?.Invoke(this, e);
+        }
+
+        private void OnEnterDesignMode(object sender, DebugModeChangedEventArgs e)
+        {
+            BreakStateData = null;
+            _parseData = null;
+            EnterDesignMode?.Invoke(this, e);
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using System.Linq;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Microsoft.CodeAnalysis.Text;
+
+namespace DebuggerShared.Visualizer
+{
+    /// <summary>The code where the debugger broke: the parsed file, its semantic model and the debugger's position in it.</summary>
+    public class DebuggerBreakParseData
+    {
+        public DebuggerBreakParseData(string parsedFilePath, SyntaxTree syntaxTree, SemanticModel semanticModel, DebuggerPosition debuggerLocation)
+        {
+            ParsedFilePath = parsedFilePath;
+            SyntaxTree = syntaxTree;
+            SemanticModel = semanticModel;
+            DebuggerLocation = debuggerLocation;
+            TextLineCollection lines = syntaxTree.GetText().Lines;
+            int line = System.Math.Min(System.Math.Max(debuggerLocation.Line - 1, 0), lines.Count - 1);
+            DebuggerPosition = System.Math.Min(lines[line].Start + System.Math.Max(debuggerLocation.Column - 1, 0), lines[line].End);
+            DebuggedCodeContext = syntaxTree.GetRoot().FindToken(DebuggerPosition).Parent?.AncestorsAndSelf().FirstOrDefault(IsExecutableContext);
+        }
+
+        public string ParsedFilePath { get; }
+
+        public SyntaxTree SyntaxTree { get; }
+
+        public SemanticModel SemanticModel { get; }
+
+        /// <summary>The debugger's position as line and column, counted from 1.</summary>
+        public DebuggerPosition DebuggerLocation { get; }
+
+        /// <summary>The debugger's position as an offset into the syntax tree.</summary>
+        public int DebuggerPosition { get; }
+
+        /// <summary>The most nested method, accessor, local function or lambda that holds the debugger's position.</summary>
+        public SyntaxNode DebuggedCodeContext { get; }
+
+        private static bool IsExecutableContext(SyntaxNode node)
+        {
+            return node is BaseMethodDeclarationSyntax || node is AccessorDeclarationSyntax ||
+                   node is LocalFunctionStatementSyntax || node is AnonymousFunctionExpressionSyntax ||
+                   node is ArrowExpressionClauseSyntax && node.Parent is PropertyDeclarationSyntax;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Microsoft.CodeAnalysis;
+
+namespace SolvaVex.Infrastructure.Common
+{
+    /// <summary>Roslyn's view of the code being debugged: the solution's syntax trees, semantic models and types.</summary>
+    public interface IRoslynServices
+    {
+        /// <summary>The syntax tree of a source file, as the solution holds it (with unsaved edits), else as it is on disk.</summary>
+        SyntaxTree ParseCodeFromFile(string filePath);
+
+        /// <summary>The semantic model of a syntax tree, bound in the compilation of the project that holds its file.</summary>
+        SemanticModel GetSemanticModel(SyntaxTree syntaxTree);
+
+        /// <summary>The type of that metadata name in any project's compilation; null where none has it.</summary>
+        INamedTypeSymbol GetTypeSymbolByMetadataName(string metadataName);
+    }
+}
