@@ -112,5 +112,14 @@ namespace SolvaVex.Tests.Commands
             Assert.False(builder.Build(ExpressionTextAndValue.FromDebugValue(item, SolvaVexContext.WatchInOut)).IsVisible);
             Assert.Null(ExpressionTextAndValue.FromDebugValue(null, SolvaVexContext.DataTip));
         }
+
+        [Fact]
+        public void GoToTypeIsNotOfferedWhereTheTypeIsNotKnownInTheBrokenCode()
+        {
+            // Outside a break there is no code to find the type in.
+            var order = new DebugValue(Order(), false);
+            Assert.False(new GoToTypeContextCommand(null).CanExecute(ExpressionTextAndValue.FromDebugValue(order, SolvaVexContext.DataTip)));
+            Assert.False(new GoToTypeContextCommand(null).CanExecute(null));
+        }
     }
 }

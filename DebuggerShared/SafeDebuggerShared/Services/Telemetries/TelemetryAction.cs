@@ -8,6 +8,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         Click_sidekick_google,
         Click_sidekick_msdn,
         StackOverflowSearch,
-        AddWatch_Self
+        AddWatch_Self,
+        GoToType
     }
 }
