@@ -1,3 +1,4 @@
+using SolvaVex.Infrastructure.Common.Services;
 using System.ComponentModel.Composition;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Debugger.Interop;

@@ -1,3 +1,4 @@
+using SolvaVex.Infrastructure.Common.Services;
 using Microsoft.VisualStudio.Debugger.Interop;
 
 namespace DebuggerShared.Services

@@ -1,3 +1,4 @@
+using SolvaVex.Infrastructure.Common.Services;
 using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;

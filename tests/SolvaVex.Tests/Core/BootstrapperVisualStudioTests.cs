@@ -1,3 +1,4 @@
+using SolvaVex.Infrastructure.Common.Services;
 using System;
 using System.IO;
 using DebuggerShared;

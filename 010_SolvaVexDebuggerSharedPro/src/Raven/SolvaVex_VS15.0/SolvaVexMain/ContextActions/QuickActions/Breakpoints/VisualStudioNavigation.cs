@@ -2,7 +2,7 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Text;
 using SolvaVex.Infrastructure.Common.Services;
-using SolvaVex.Infrastructure.Extensions;
+// using SolvaVex.Infrastructure.Extensions; (no source holds this namespace, and the file uses nothing of it)
 using DebuggerShared.Services;
 
 namespace SolvaVex.DebuggerSharedPro.ContextActions.QuickActions.Breakpoints

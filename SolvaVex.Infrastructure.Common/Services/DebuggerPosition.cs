@@ -1,4 +1,6 @@
-namespace DebuggerShared
+using Microsoft.CodeAnalysis.Text;
+
+namespace SolvaVex.Infrastructure.Common.Services
 {
     /// <summary>A position in a source file, line and column counted from 1.</summary>
     public struct DebuggerPosition
@@ -7,6 +9,11 @@ namespace DebuggerShared
         {
             Line = line;
             Column = column;
+        }
+
+        /// <summary>The position of a Roslyn line position (counted from 0).</summary>
+        public DebuggerPosition(LinePosition position) : this(position.Line + 1, position.Character + 1)
+        {
         }
 
         public int Line { get; }
