@@ -20,6 +20,9 @@ namespace SolvaVex.Infrastructure.Common.Services
 
         public int Column { get; }
 
+        /// <summary>No position (lines and columns are counted from 1).</summary>
+        public bool IsEmpty => Line == 0 && Column == 0;
+
         public static bool operator ==(DebuggerPosition left, DebuggerPosition right) => left.Equals(right);
 
         public static bool operator !=(DebuggerPosition left, DebuggerPosition right) => !left.Equals(right);

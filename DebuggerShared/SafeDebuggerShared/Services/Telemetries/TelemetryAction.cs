@@ -9,6 +9,8 @@ namespace SafeDebuggerShared.Services.Telemetries
         Click_sidekick_msdn,
         StackOverflowSearch,
         AddWatch_Self,
-        GoToType
+        GoToType,
+        QuickActionAddBreakpointsToEveryMethod,
+        QuickActionRemoveAllBreakpointsInClass
     }
 }

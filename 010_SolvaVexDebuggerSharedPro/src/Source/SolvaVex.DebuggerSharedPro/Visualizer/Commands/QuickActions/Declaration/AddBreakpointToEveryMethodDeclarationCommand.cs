@@ -9,7 +9,7 @@ using DebuggerShared.Roslyn;
 using SolvaVex.Infrastructure.Common.Services;
 using SolvaVex.Infrastructure.ExtensionMethods;
 using DebuggerShared.Services;
-using DebuggerShared.Services.Telemetries;
+// using DebuggerShared.Services.Telemetries; (no source holds this namespace; the telemetry actions are SafeDebuggerShared's)
 using SafeDebuggerShared.Services.Telemetries;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;

@@ -12,7 +12,7 @@ using EnvDTE90a;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
 using SolvaVex.Infrastructure.Common.Services;
-using DebuggerShared.Services.Telemetries;
+// using DebuggerShared.Services.Telemetries; (no source holds this namespace; the telemetry actions are SafeDebuggerShared's)
 using SafeDebuggerShared.Services.Telemetries;
 using Microsoft.CodeAnalysis;
 using DebuggerShared.Services.ErrorNotification;

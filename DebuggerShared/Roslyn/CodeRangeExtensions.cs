@@ -1,0 +1,31 @@
+using Microsoft.CodeAnalysis;
+using SolvaVex.Infrastructure.Common.Services;
+
+namespace DebuggerShared.Roslyn
+{
+    /// <summary>Where syntax stands in its file, as the debugger counts (lines and columns from 1).</summary>
+    public static class CodeRangeExtensions
+    {
+        public static DebuggerPosition GetStartLocation(this SyntaxNode node)
+        {
+            return new DebuggerPosition(node.GetLocation().GetLineSpan().StartLinePosition);
+        }
+
+        public static (DebuggerPosition Start, DebuggerPosition End) GetCodeRange(this SyntaxNode node)
+        {
+            FileLinePositionSpan span = node.GetLocation().GetLineSpan();
+            return (new DebuggerPosition(span.StartLinePosition), new DebuggerPosition(span.EndLinePosition));
+        }
+
+        /// <summary>Whether the position lies in the range, its ends included.</summary>
+        public static bool IsInside(this DebuggerPosition position, (DebuggerPosition Start, DebuggerPosition End) range)
+        {
+            return Compare(range.Start, position) <= 0 && Compare(position, range.End) <= 0;
+        }
+
+        private static int Compare(DebuggerPosition left, DebuggerPosition right)
+        {
+            return left.Line != right.Line ? left.Line.CompareTo(right.Line) : left.Column.CompareTo(right.Column);
+        }
+    }
+}
