@@ -3,6 +3,7 @@ namespace DebuggerShared.Services.ErrorNotification
     /// <summary>How serious a logged error is; <see cref="ErrorNotificationLogger"/> writes it into the log entry.</summary>
     public enum WarnOrErrorLevel
     {
-        Error
+        Error,
+        Warn
     }
 }

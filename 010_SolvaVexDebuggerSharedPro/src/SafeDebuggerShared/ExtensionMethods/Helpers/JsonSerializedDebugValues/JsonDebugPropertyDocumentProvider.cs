@@ -53,7 +53,7 @@ namespace SolvaVex.DebuggerSharedPro.ExtensionMethods.Helpers.JsonSerializedDebu
 
         private Field CreateField(string fieldName, string v)
         {
-            return new TextField(fieldName, v, Field.Store.NO);
+            return new TextField(fieldName, v, Field.Store.YES);
         }
 
     }

@@ -5,6 +5,6 @@ namespace SolvaVex.DebuggerSharedPro.ExtensionMethods.Helpers.JsonSerializedDebu
 {
     public interface IDocumentProvider
     {
-        Document CreateDocument((IVsDebugPropertyAbstraction prop, string path, bool hexDisplayMode) toIndex);
+        Document CreateDocument((IVsDebugPropertyAbstraction debugProperty, string location, bool matchesFilter) toIndex);
     }
 }
