@@ -21,5 +21,11 @@ namespace SolvaVex.Infrastructure.Common.Extensions
             }
             return text.Substring(0, maxLength - 3) + "...";
         }
+
+        /// <summary>Whether the text holds <paramref name="value"/>, telling upper from lower case only when <paramref name="caseSensitive"/>.</summary>
+        public static bool Contains(this string text, string value, bool caseSensitive)
+        {
+            return text.IndexOf(value, caseSensitive ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase) >= 0;
+        }
     }
 }

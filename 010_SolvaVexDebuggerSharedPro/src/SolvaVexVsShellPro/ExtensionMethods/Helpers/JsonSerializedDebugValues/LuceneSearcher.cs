@@ -96,7 +96,7 @@ namespace SolvaVex.DebuggerSharedPro.ExtensionMethods.Helpers.JsonSerializedDebu
             queryStr = RemoveFirstProblematicChar(queryStr);
             queryStr = EscapeSpecialCharacters(queryStr);
             var terms = queryStr.Split(new[] { ' ', '.' }, StringSplitOptions.RemoveEmptyEntries);
-            terms = terms.Select(term => term.StartsWith("\"") && term.EndsWith("\"") ? term : term + "*").ToArray();
+            terms = terms.Select(term => term.Length > 4 && term.StartsWith("\\\"") && term.EndsWith("\\\"") ? "\"" + term.Substring(2, term.Length - 4) + "\"" : term + "*").ToArray();
             return string.Join(" AND ", terms) + " NOT $HasMembers";
         }
 
