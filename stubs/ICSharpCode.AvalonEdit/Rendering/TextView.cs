@@ -1,0 +1,99 @@
+// Stand-in for AvalonEdit (ICSharpCode.AvalonEdit, not served here): shows a document, one visual line per document
+// line in a fixed-width font, runs its line transformers over each line and its background renderers behind the text.
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Media;
+using ICSharpCode.AvalonEdit.Document;
+
+namespace ICSharpCode.AvalonEdit.Rendering
+{
+    public class TextView : FrameworkElement
+    {
+        private TextDocument _document = new TextDocument();
+        private List<VisualLine> _visualLines;
+
+        public TextDocument Document
+        {
+            get => _document;
+            set
+            {
+                _document = value ?? new TextDocument();
+                Redraw();
+            }
+        }
+
+        public IList<IVisualLineTransformer> LineTransformers { get; } = new ObservableCollection<IVisualLineTransformer>();
+
+        public IList<IBackgroundRenderer> BackgroundRenderers { get; } = new ObservableCollection<IBackgroundRenderer>();
+
+        public double DefaultLineHeight { get; } = 16;
+
+        public double WideSpaceWidth { get; } = 7;
+
+        public Vector ScrollOffset { get; private set; }
+
+        public ReadOnlyCollection<VisualLine> VisualLines
+        {
+            get
+            {
+                EnsureVisualLines();
+                return _visualLines.AsReadOnly();
+            }
+        }
+
+        public void EnsureVisualLines()
+        {
+            if (_visualLines != null)
+            {
+                return;
+            }
+            _visualLines = Document.Lines.Select(line => new VisualLine(line)).ToList();
+            foreach (var visualLine in _visualLines)
+            {
+                var context = new TextRunConstructionContext(Document, this, visualLine);
+                foreach (var transformer in LineTransformers)
+                {
+                    transformer.Transform(context, visualLine.Elements);
+                }
+            }
+        }
+
+        public void Redraw()
+        {
+            _visualLines = null;
+            InvalidateVisual();
+        }
+
+        internal void SetScrollOffset(Vector offset)
+        {
+            ScrollOffset = offset;
+            InvalidateVisual();
+        }
+
+        protected override void OnRender(DrawingContext drawingContext)
+        {
+            foreach (var renderer in BackgroundRenderers.Where(r => r.Layer == KnownLayer.Background))
+            {
+                renderer.Draw(this, drawingContext);
+            }
+        }
+
+        private sealed class TextRunConstructionContext : ITextRunConstructionContext
+        {
+            public TextRunConstructionContext(TextDocument document, TextView textView, VisualLine visualLine)
+            {
+                Document = document;
+                TextView = textView;
+                VisualLine = visualLine;
+            }
+
+            public TextDocument Document { get; }
+
+            public TextView TextView { get; }
+
+            public VisualLine VisualLine { get; }
+        }
+    }
+}
