@@ -4,6 +4,7 @@ namespace DebuggerShared.Services.ErrorNotification
     public enum WarnOrErrorLevel
     {
         Error,
+        Warn,
         ShowUI
     }
 }
