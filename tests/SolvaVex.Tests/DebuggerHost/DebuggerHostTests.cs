@@ -11,7 +11,7 @@ namespace SolvaVex.Tests.DebuggerHost
     [Collection(nameof(DebuggerHostTests))]
     public class DebuggerHostTests
     {
-        private const int ItemCount = 25;
+        internal const int ItemCount = 25;
 
         private static Process Start(string fileName, string arguments)
         {
@@ -25,7 +25,7 @@ namespace SolvaVex.Tests.DebuggerHost
         }
 
         // The target program (tests/DebuggerHostTarget, built beside this project) holds ItemCount TargetItem objects.
-        private static Process StartTarget()
+        internal static Process StartTarget()
         {
             var baseDirectory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
             var target = Path.GetFullPath(Path.Combine(baseDirectory.FullName, "..", "..", "..", "..", "DebuggerHostTarget",
@@ -35,7 +35,7 @@ namespace SolvaVex.Tests.DebuggerHost
             return process;
         }
 
-        private static void Stop(Process target)
+        internal static void Stop(Process target)
         {
             target.StandardInput.WriteLine();
             if (!target.WaitForExit(10000))
