@@ -104,7 +104,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Exceptions.ViewModels
                 },
                 new WebSearchContextData(SolvaVexContext.Exceptions)
                 {
-                    Query = Uri.EscapeUriString(model.ExceptionMessage),
+                    Query = model.ExceptionMessage,
                     Message = model.ExceptionMessage
                 }
             };
