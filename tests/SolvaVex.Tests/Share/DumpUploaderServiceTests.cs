@@ -148,6 +148,28 @@ namespace SolvaVex.Tests.Share
         }
 
         [Fact]
+        public void ADumpGoesWholeWhenTheServerNoLongerHoldsTheDumpItsSignatureWasTakenFrom()
+        {
+            var dump = new byte[64 * 1024];
+            new Random(3).NextBytes(dump);
+            var pdb = WriteFile("b.pdb", new byte[10]);
+            var firstId = Guid.NewGuid();
+            Assert.True(Upload(Guid.NewGuid(), firstId, WriteFile("b1.dmp", dump), pdb).Success);
+            _server.Blobs.TryRemove($"{firstId}.zip", out _);
+            var nextId = Guid.NewGuid();
+
+            var next = Upload(Guid.NewGuid(), nextId, WriteFile("b2.dmp", dump), pdb);
+
+            Assert.True(next.Success, next.Message);
+            using (var zip = OpenZip(_server.Blobs[$"{nextId}.zip"]))
+            {
+                Assert.Equal(dump, Read(zip, "b2.dmp"));
+            }
+
+            Assert.True(string.IsNullOrEmpty(_server.SnapshotInfos.Last()["parentDumpId"]));
+        }
+
+        [Fact]
         public void AFailedUploadIsReportedWithTheServersAnswerAndStaysInThePool()
         {
             _server.BlockStatus = HttpStatusCode.ServiceUnavailable;
