@@ -1,0 +1,13 @@
+namespace DebuggerShared.UI.AddSetterBreakpoints
+{
+    /// <summary>Which objects a setter breakpoint or tracepoint stops on.</summary>
+    public enum BreakpointTargetType
+    {
+        WholeClass,
+        ObjectInstance,
+        OnlyClassMembers,
+        InheritedTypes,
+        Property,
+        DesignTime
+    }
+}
