@@ -91,5 +91,13 @@ namespace SolvaVex.Infrastructure.ExtensionMethods
                 }
             }
         }
+
+        /// <summary>What <paramref name="other"/> adds to <paramref name="source"/> and what it no longer holds.</summary>
+        public static (T[] Added, T[] Removed) Diff<T>(this IEnumerable<T> source, IEnumerable<T> other, IEqualityComparer<T> comparer)
+        {
+            var before = source.ToArray();
+            var after = other.ToArray();
+            return (after.Except(before, comparer).ToArray(), before.Except(after, comparer).ToArray());
+        }
     }
 }
