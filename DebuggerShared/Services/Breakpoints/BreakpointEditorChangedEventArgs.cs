@@ -1,9 +1,8 @@
-using System;
 
 namespace DebuggerShared.Services
 {
     /// <summary>A breakpoint editor moved, resized or closed: where it stands on screen and the breakpoint it shows.</summary>
-    public class BreakpointEditorChangedEventArgs<TBreakpointInfo> : EventArgs where TBreakpointInfo : BreakpointInfoBase
+    public class BreakpointEditorChangedEventArgs<TBreakpointInfo> : System.EventArgs where TBreakpointInfo : BreakpointInfoBase
     {
         public BreakpointEditorChangedEventArgs(double top, double left, double height, double width, TBreakpointInfo info)
         {

@@ -1,9 +1,8 @@
-using System;
 
 namespace DebuggerShared.Services
 {
     /// <summary>A breakpoint editor is about to open on a breakpoint.</summary>
-    public class BreakpointEditorOpeningEventArgs<TBreakpointInfo> : EventArgs where TBreakpointInfo : BreakpointInfoBase
+    public class BreakpointEditorOpeningEventArgs<TBreakpointInfo> : System.EventArgs where TBreakpointInfo : BreakpointInfoBase
     {
         public BreakpointEditorOpeningEventArgs(TBreakpointInfo info)
         {
