@@ -15,6 +15,8 @@ namespace DebuggerShared.Services
         private static DTEEvents _dteEvents;
         private static DebuggerEvents _debuggerEvents;
         private static ProcessDestroyListener _processDestroyListener;
+        private static CommandEvents _commandEvents;
+        private static SolutionLoadListener _solutionLoadListener;
 
         public static event EventHandler BeginShutdown;
 
@@ -26,6 +28,11 @@ namespace DebuggerShared.Services
 
         public static event EventHandler<DebuggerProcessRelatedEventArgs> DebuggerProcessUnloaded;
 
+        /// <summary>Raised after every command, as any command may add, change or remove breakpoints.</summary>
+        public static event EventHandler BreakpointsChanged;
+
+        public static event EventHandler AfterBackgroundSolutionLoadComplete;
+
         internal static void Initialize(DTE2 dte)
         {
             _dteEvents = dte.Events.DTEEvents;
@@ -34,6 +41,8 @@ namespace DebuggerShared.Services
             _debuggerEvents.OnEnterBreakMode += OnEnterBreakMode;
             _debuggerEvents.OnEnterRunMode += reason => DebuggerEnterRunMode?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgRunMode, reason));
             _debuggerEvents.OnEnterDesignMode += reason => DebuggerEnterDesignMode?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgDesignMode, reason));
+            _commandEvents = dte.Events.CommandEvents;
+            _commandEvents.AfterExecute += (guid, id, customIn, customOut) => BreakpointsChanged?.Invoke(null, System.EventArgs.Empty);
         }
 
         /// <summary>Listens to the debugger's own events, which tell which process went away.</summary>
@@ -41,6 +50,13 @@ namespace DebuggerShared.Services
         {
             _processDestroyListener = new ProcessDestroyListener();
             debugger.AdviseDebugEventCallback(_processDestroyListener);
+        }
+
+        /// <summary>Listens to the solution's loading, which tells when its projects have all loaded in the background.</summary>
+        internal static void InitializeSolution(IVsSolution solution)
+        {
+            _solutionLoadListener = new SolutionLoadListener();
+            solution?.AdviseSolutionEvents(_solutionLoadListener, out _);
         }
 
         private static void OnEnterBreakMode(dbgEventReason reason, ref dbgExecutionAction executionAction)
@@ -58,6 +74,31 @@ namespace DebuggerShared.Services
                 }
                 return VSConstants.S_OK;
             }
+        }
+
+        private class SolutionLoadListener : IVsSolutionEvents, IVsSolutionLoadEvents
+        {
+            public int OnAfterBackgroundSolutionLoadComplete()
+            {
+                AfterBackgroundSolutionLoadComplete?.Invoke(null, System.EventArgs.Empty);
+                return VSConstants.S_OK;
+            }
+
+            public int OnBeforeOpenSolution(string pszSolutionFilename) => VSConstants.S_OK;
+            public int OnBeforeBackgroundSolutionLoadBegins() => VSConstants.S_OK;
+            public int OnQueryBackgroundLoadProjectBatch(out bool pfShouldDelayLoadToNextIdle) { pfShouldDelayLoadToNextIdle = false; return VSConstants.S_OK; }
+            public int OnBeforeLoadProjectBatch(bool fIsBackgroundIdleBatch) => VSConstants.S_OK;
+            public int OnAfterLoadProjectBatch(bool fIsBackgroundIdleBatch) => VSConstants.S_OK;
+            public int OnAfterOpenProject(IVsHierarchy pHierarchy, int fAdded) => VSConstants.S_OK;
+            public int OnQueryCloseProject(IVsHierarchy pHierarchy, int fRemoving, ref int pfCancel) => VSConstants.S_OK;
+            public int OnBeforeCloseProject(IVsHierarchy pHierarchy, int fRemoved) => VSConstants.S_OK;
+            public int OnAfterLoadProject(IVsHierarchy pStubHierarchy, IVsHierarchy pRealHierarchy) => VSConstants.S_OK;
+            public int OnQueryUnloadProject(IVsHierarchy pRealHierarchy, ref int pfCancel) => VSConstants.S_OK;
+            public int OnBeforeUnloadProject(IVsHierarchy pRealHierarchy, IVsHierarchy pStubHierarchy) => VSConstants.S_OK;
+            public int OnAfterOpenSolution(object pUnkReserved, int fNewSolution) => VSConstants.S_OK;
+            public int OnQueryCloseSolution(object pUnkReserved, ref int pfCancel) => VSConstants.S_OK;
+            public int OnBeforeCloseSolution(object pUnkReserved) => VSConstants.S_OK;
+            public int OnAfterCloseSolution(object pUnkReserved) => VSConstants.S_OK;
         }
 
         internal static void OnBeginShutdown()

@@ -23,6 +23,9 @@ namespace DebuggerShared.Services
         public static IDebuggerInternalAdapter DebuggerInternal =>
             _debuggerInternal ?? (_debuggerInternal = new DebuggerInternalAdapter(_serviceProvider.GetService(typeof(SVsShellDebugger))));
 
+        /// <returns>A Visual Studio service, or null before the package set up the services.</returns>
+        public static object GetService(Type serviceType) => _serviceProvider?.GetService(serviceType);
+
         public static void Initialize(IServiceProvider serviceProvider)
         {
             _serviceProvider = serviceProvider;
@@ -30,6 +33,7 @@ namespace DebuggerShared.Services
             ComponentModel = (IComponentModel)serviceProvider.GetService(typeof(SComponentModel));
             VisualStudioEvents.Initialize(Dte);
             VisualStudioEvents.InitializeDebugger((IVsDebugger)serviceProvider.GetService(typeof(SVsShellDebugger)));
+            VisualStudioEvents.InitializeSolution((IVsSolution)serviceProvider.GetService(typeof(SVsSolution)));
         }
     }
 }

@@ -103,7 +103,7 @@ namespace SolvaVex.DebuggerSharedPro.Services
 
         public DebuggerBreakpointInfo GetBreakpointLastHit()
         {
-            return null;
+            return _breakpointLastHit;
         }
 
         public DebuggerBreakpointInfo AddOrUpdateBreakpoint([NotNull] DebuggerBreakpointInfo bp)
