@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.Services
 {

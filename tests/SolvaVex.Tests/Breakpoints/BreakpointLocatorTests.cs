@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using DebuggerShared;
 using DebuggerShared.Services;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Text;

@@ -31,7 +31,6 @@ namespace SolvaVex.Tests.Breakpoints
 
         public void Dispose()
         {
-            VisualStudioEvents.OnBeginShutdown(); // the service leaves Visual Studio's events
             File.Delete(_file);
         }
 
@@ -56,7 +55,7 @@ namespace SolvaVex.Tests.Breakpoints
             Assert.True(BreakpointTagHelper.TryParse(inDebugger.Tag, out var identifier, out var data));
             Assert.Equal(added.Identifier, identifier);
             Assert.Equal("x > 1", data.UserDefinedCondition);
-            Assert.Equal(new FileLocation(_file, new DebuggerShared.DebuggerPosition(5, 9)), added.ActualLocation);
+            Assert.Equal(new FileLocation(_file, new DebuggerPosition(5, 9)), added.ActualLocation);
             Assert.Same(added, _subscriber.Added.Single());
             Assert.Same(added, _service.GetBreakpointsForSubscriber(_subscriber).Single());
 

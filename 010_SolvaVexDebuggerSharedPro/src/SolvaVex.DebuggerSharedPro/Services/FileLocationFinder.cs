@@ -1,6 +1,6 @@
 using System.Linq;
-using DebuggerShared;
 using DebuggerShared.Services;
+using SolvaVex.Infrastructure.Common.Services;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
