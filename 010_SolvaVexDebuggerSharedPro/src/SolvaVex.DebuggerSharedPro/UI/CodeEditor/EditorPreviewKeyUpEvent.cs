@@ -1,0 +1,13 @@
+using System.Windows.Input;
+using Microsoft.VisualStudio.Text.Editor;
+
+namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
+{
+    public class EditorPreviewKeyUpEvent : EditorKeyEvent
+    {
+        public EditorPreviewKeyUpEvent(ITextView relatedTextView, KeyEventArgs originalArgs, char? matchingCharacter, bool isShiftPressed, bool isCtrlPressed)
+            : base(relatedTextView, originalArgs, matchingCharacter, isShiftPressed, isCtrlPressed)
+        {
+        }
+    }
+}
