@@ -23,6 +23,12 @@ namespace Ilrun.Tracking
             get { return slots.Last(); }
         }
 
+        /// <summary>How many slots the tracker holds.</summary>
+        public int Count
+        {
+            get { return slots.Count; }
+        }
+
         List<TrackedSlot> slots = new List<TrackedSlot>(8192);
 
         public void Add(TrackedSlot trackedSlot)

@@ -16,7 +16,7 @@ namespace SolvaVex.DebuggerSharedPro.Services
 
         public void Start()
         {
-            if (Debugger.IsAttached)
+            if (System.Diagnostics.Debugger.IsAttached)
             {
                 _listener = new TplEventSourceEventListener();
             }

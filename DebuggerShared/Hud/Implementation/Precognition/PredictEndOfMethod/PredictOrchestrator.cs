@@ -1,0 +1,287 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.IO;
+using System.Linq;
+using DebuggerShared.Services.ErrorNotification;
+using Ilrun;
+using Ilrun.Tracking;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Microsoft.CodeAnalysis.Emit;
+using SolvaVex.Debugger.Probe.Predict;
+using Lmr = Microsoft.VisualStudio.Debugger.Metadata;
+
+namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
+{
+    /// <summary>
+    /// Predict: runs the method the debugger is stopped in, ahead of the debugger, in the Ilrun interpreter, from an
+    /// instrumented copy (<see cref="PredictInstrumenter"/>) compiled against the method's own compilation, and keeps
+    /// what each loop does iteration by iteration, which branch each if takes, and how the method ends.
+    /// </summary>
+    [Export]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    public class PredictOrchestrator
+    {
+        /// <summary>The longest prediction, in interpreted instructions; a longer one is cut there.</summary>
+        internal const int MaxInstructionCount = 1000000;
+
+        private readonly PredictState _predictState;
+        private readonly IPredictedMethodProvider _methodProvider;
+        private IReadOnlyList<SyntaxNode> _nodes = new SyntaxNode[0];
+        private PredictLoopState _selectedPart;
+        private bool _isPredictEnabled = true;
+
+        [ImportingConstructor]
+        public PredictOrchestrator(PredictState predictState, [Import(AllowDefault = true)] IPredictedMethodProvider methodProvider)
+        {
+            _predictState = predictState;
+            _methodProvider = methodProvider;
+        }
+
+        public IPredictState PredictState => _predictState;
+
+        public bool IsPredictEnabled => _isPredictEnabled;
+
+        /// <summary>What the predicted method returned (null for void, or when it threw).</summary>
+        public object ReturnValue { get; private set; }
+
+        /// <summary>The last value given to each local and assigned variable, by node id: the locals at the end of the method.</summary>
+        public IReadOnlyDictionary<int, object> EndOfMethodValues { get; private set; } = new Dictionary<int, object>();
+
+        /// <summary>Why the last prediction did not run to the end of the method, or null.</summary>
+        public string FailureReason { get; private set; }
+
+        public event EventHandler PredictStarted;
+        public event EventHandler PredictEnded;
+        public event EventHandler ExpressionEvaluationDone;
+        public event EventHandler<PredictStatusEventArgs> PredictStatusChanged;
+
+        public void TogglePrediction()
+        {
+            _isPredictEnabled = !_isPredictEnabled;
+            PredictStatusChanged?.Invoke(this, new PredictStatusEventArgs(_isPredictEnabled, FailureReason));
+        }
+
+        /// <summary>Predicts the method of the current frame; without loops, only when <paramref name="predictAlsoIfNotLoop"/>.</summary>
+        public void UpdatePrediction(bool predictAlsoIfNotLoop = false)
+        {
+            PredictedMethod method = _isPredictEnabled ? _methodProvider?.GetCurrentMethod() : null;
+            if (method == null)
+            {
+                return;
+            }
+            if (!predictAlsoIfNotLoop && !method.Method.DescendantNodes().Any(IsLoop))
+            {
+                return;
+            }
+            Predict(method);
+        }
+
+        internal void Predict(PredictedMethod method)
+        {
+            PredictStarted?.Invoke(this, EventArgs.Empty);
+            _nodes = method.Method.DescendantNodesAndSelf().ToList();
+            _selectedPart = null;
+            ReturnValue = null;
+            FailureReason = null;
+            var parts = _nodes.Where(IsLoop).Select(n => new PredictLoopState(GetNodeId(n), n)).ToList();
+            var endValues = new Dictionary<int, object>();
+            try
+            {
+                string assemblyPath = Compile(method);
+                RunAndRecord(method, assemblyPath, parts, endValues);
+            }
+            catch (Exception e)
+            {
+                FailureReason = e.Message;
+                ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Predict failed", e);
+            }
+            EndOfMethodValues = endValues;
+            _predictState.SetParts(parts);
+            PredictStatusChanged?.Invoke(this, new PredictStatusEventArgs(_isPredictEnabled, FailureReason));
+            PredictEnded?.Invoke(this, EventArgs.Empty);
+            ExpressionEvaluationDone?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>The id of <paramref name="node"/> in the predicted method (its place among the method's nodes), or -1.</summary>
+        public int GetNodeId(SyntaxNode node)
+        {
+            for (int i = 0; i < _nodes.Count; i++)
+            {
+                if (_nodes[i].Span == node.Span && _nodes[i].RawKind == node.RawKind)
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
+
+        /// <summary>In how many iterations of <paramref name="loop"/> the if <paramref name="ifNodeId"/> went each way (true, false).</summary>
+        public Tuple<int, int> GetBranchTrueFalseCounts(PredictLoopState loop, int ifNodeId)
+        {
+            var branches = loop.Iterations.Where(i => i.Branches.ContainsKey(ifNodeId)).SelectMany(i => i.Branches[ifNodeId]).ToList();
+            return Tuple.Create(branches.Count(b => b), branches.Count(b => !b));
+        }
+
+        /// <summary>Where iteration <paramref name="iterationZeroBased"/> stands among the iterations that reached the if, or -1.</summary>
+        public int GetIterationIndexInBranch(int iterationZeroBased, PredictLoopState loop, int ifNodeId)
+        {
+            if (iterationZeroBased < 0 || iterationZeroBased >= loop.Iterations.Count || !loop.Iterations[iterationZeroBased].Branches.ContainsKey(ifNodeId))
+            {
+                return -1;
+            }
+            return loop.Iterations.Take(iterationZeroBased).Count(i => i.Branches.ContainsKey(ifNodeId));
+        }
+
+        /// <summary>The iteration (one-based) the user looks at in the loop <paramref name="partId"/>, or null if it was not predicted.</summary>
+        public int? GetParentLoopCurrentIteration(int partId)
+        {
+            PredictLoopState part = _predictState.InnerStatesFlatten.FirstOrDefault(p => p.PartId == partId);
+            return part == null || part.TotalIterationsOneBased == 0 ? (int?)null : part.CurrentIterationOneBased;
+        }
+
+        public void UpdateSelectedPart(PredictLoopState part)
+        {
+            _selectedPart = part;
+        }
+
+        /// <summary>Shows iteration <paramref name="iterationOneBased"/> of the selected loop (kept within its iterations).</summary>
+        public void UpdateCurrentIterationForSelectedPart(int iterationOneBased)
+        {
+            if (_selectedPart != null)
+            {
+                _predictState.SetCurrentIteration(_selectedPart, iterationOneBased);
+            }
+        }
+
+        private static bool IsLoop(SyntaxNode node)
+        {
+            return node is ForStatementSyntax || node is ForEachStatementSyntax || node is WhileStatementSyntax || node is DoStatementSyntax;
+        }
+
+        private string Compile(PredictedMethod method)
+        {
+            SyntaxTree tree = method.Method.SyntaxTree;
+            MethodDeclarationSyntax instrumented = PredictInstrumenter.Instrument(method.Method, _nodes);
+            SyntaxTree newTree = tree.WithRootAndOptions(tree.GetRoot().ReplaceNode(method.Method, instrumented), tree.Options);
+            Compilation compilation = method.SemanticModel.Compilation
+                .WithAssemblyName("SolvaVex.Predict." + Guid.NewGuid().ToString("N"))
+                .ReplaceSyntaxTree(tree, newTree)
+                .AddReferences(MetadataReference.CreateFromFile(typeof(Hook).Assembly.Location));
+
+            string path = Path.Combine(Path.GetTempPath(), compilation.AssemblyName + ".dll");
+            EmitResult result = compilation.Emit(path);
+            if (!result.Success)
+            {
+                File.Delete(path);
+                throw new InvalidOperationException("The method could not be compiled for Predict: " +
+                    string.Join("; ", result.Diagnostics.Where(d => d.Severity == DiagnosticSeverity.Error)));
+            }
+            return path;
+        }
+
+        private void RunAndRecord(PredictedMethod method, string assemblyPath, List<PredictLoopState> parts, Dictionary<int, object> endValues)
+        {
+            var host = new InterpreterHost(new[] { assemblyPath, typeof(Hook).Assembly.Location });
+            var vm = new VirtualMachine(host) { MaxInstructionCount = MaxInstructionCount };
+            IMethodSymbol symbol = method.SemanticModel.GetDeclaredSymbol(method.Method);
+            if (!symbol.IsStatic)
+            {
+                throw new NotSupportedException("Predict runs static methods only here: an instance method needs the debugged object.");
+            }
+            string typeName = symbol.ContainingType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat.WithGlobalNamespaceStyle(SymbolDisplayGlobalNamespaceStyle.Omitted)
+                .WithGenericsOptions(SymbolDisplayGenericsOptions.None));
+            Lmr.Type type = host.TypeUniverse.ResolveModule(assemblyPath).GetType(symbol.ContainingType.MetadataName == symbol.ContainingType.Name ? typeName : typeName + "`" + symbol.ContainingType.Arity, true, false);
+            Lmr.MethodBase target = type.GetMethods().First(m => m.Name == symbol.Name && m.GetParameters().Length == symbol.Parameters.Length &&
+                m.GetParameters().Select(p => p.ParameterType.FullName).SequenceEqual(symbol.Parameters.Select(p => GetMetadataName(p.Type))));
+            Slot[] args = method.Arguments.Select(a => Utility.GetSlotForObject(vm.SlotFactory, a)).ToArray();
+
+            bool cut = false;
+            try
+            {
+                Slot result = vm.ExecuteMethod(target, new CallArgs(null, args));
+                ReturnValue = result == null ? null : SlotDecoder.GetAsHostObject(result);
+            }
+            catch (MaxInstructionCountExceededException)
+            {
+                FailureReason = "The method runs too long to predict; the prediction is cut.";
+                cut = true;
+            }
+            catch (InterpreterException e)
+            {
+                FailureReason = "The method throws: " + e.Message;
+            }
+            finally
+            {
+                Record(host.ExecutionTracker, parts, endValues);
+                File.Delete(assemblyPath);
+            }
+
+            foreach (PredictLoopState part in parts.Where(p => cut && p.TotalIterationsOneBased > 0))
+            {
+                part.TotalIterationsOneBasedString = part.TotalIterationsOneBased + "+";
+            }
+        }
+
+        private static string GetMetadataName(ITypeSymbol type)
+        {
+            var array = type as IArrayTypeSymbol;
+            if (array != null)
+            {
+                return GetMetadataName(array.ElementType) + "[]";
+            }
+            return type.ContainingNamespace == null || type.ContainingNamespace.IsGlobalNamespace
+                ? type.MetadataName
+                : type.ContainingNamespace.ToDisplayString() + "." + type.MetadataName;
+        }
+
+        /// <summary>
+        /// Reads the calls of the instrumented method back from the tracker: each call left its tag ("kind:node id"),
+        /// and a value call its value after it.
+        /// </summary>
+        private static void Record(ExecutionTracker tracker, List<PredictLoopState> parts, Dictionary<int, object> endValues)
+        {
+            var running = new Stack<KeyValuePair<PredictLoopState, PredictIteration>>();
+            for (int i = 0; i < tracker.Count; i++)
+            {
+                string[] tag = ((string)Decode(tracker[i])).Split(':');
+                int id = int.Parse(tag[1]);
+                PredictIteration iteration = running.Count > 0 ? running.Peek().Value : null;
+                switch (tag[0])
+                {
+                    case PredictInstrumenter.BeginLoopKind:
+                        running.Push(new KeyValuePair<PredictLoopState, PredictIteration>(parts.First(p => p.PartId == id), null));
+                        break;
+                    case PredictInstrumenter.BeginInsideLoopKind:
+                        PredictLoopState loop = running.Pop().Key;
+                        running.Push(new KeyValuePair<PredictLoopState, PredictIteration>(loop, loop.StartIteration()));
+                        break;
+                    case PredictInstrumenter.EndLoopKind:
+                        running.Pop();
+                        break;
+                    case PredictInstrumenter.BranchKind:
+                        if (iteration != null)
+                        {
+                            PredictIteration.Add(iteration.Branches, id, tag[2] == "1");
+                        }
+                        break;
+                    case PredictInstrumenter.ValueKind:
+                        object value = Decode(tracker[++i]);
+                        endValues[id] = value;
+                        if (iteration != null)
+                        {
+                            PredictIteration.Add(iteration.Values, id, value);
+                        }
+                        break;
+                }
+            }
+        }
+
+        private static object Decode(TrackedSlot tracked)
+        {
+            return tracked.Value == null ? null : SlotDecoder.GetAsHostObject(tracked.Value);
+        }
+    }
+}

@@ -1,0 +1,109 @@
+using System.Linq;
+using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Xunit;
+
+namespace SolvaVex.Tests.Hud
+{
+    /// <summary>Predict runs the method in the Ilrun interpreter (which runs one evaluation at a time).</summary>
+    [Collection("Ilrun")]
+    public class PredictOrchestratorTests
+    {
+        private const string Source = @"
+namespace Sample
+{
+    public static class Numbers
+    {
+        public static int Sum(int n)
+        {
+            int total = 0;
+            for (int i = 0; i < n; i++)
+            {
+                if (i % 2 == 0)
+                    total += i;
+                else
+                    total -= 1;
+            }
+            return total;
+        }
+
+        public static int Endless(int n)
+        {
+            int x = 0;
+            while (n > 0) { x++; }
+            return x;
+        }
+    }
+}";
+
+        private static (PredictOrchestrator Orchestrator, PredictState State, MethodDeclarationSyntax Method) Predict(string methodName, params object[] args)
+        {
+            SyntaxTree tree = CSharpSyntaxTree.ParseText(Source);
+            var compilation = CSharpCompilation.Create("Sample", new[] { tree },
+                new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) },
+                new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+            MethodDeclarationSyntax method = tree.GetRoot().DescendantNodes().OfType<MethodDeclarationSyntax>().Single(m => m.Identifier.Text == methodName);
+            var state = new PredictState();
+            var orchestrator = new PredictOrchestrator(state, null);
+            orchestrator.Predict(new PredictedMethod(method, compilation.GetSemanticModel(tree), args));
+            return (orchestrator, state, method);
+        }
+
+        [Fact]
+        public void PredictionGivesTheValuesOfEachIterationAndTheBranchTaken()
+        {
+            var (orchestrator, state, method) = Predict("Sum", 4);
+
+            Assert.Null(orchestrator.FailureReason);
+            Assert.Equal(0, orchestrator.ReturnValue);
+            PredictLoopState loop = state.GetPart(method.DescendantNodes().OfType<ForStatementSyntax>().Single());
+            Assert.Equal(4, loop.TotalIterationsOneBased);
+
+            var total = method.DescendantNodes().OfType<AssignmentExpressionSyntax>().Select(a => a.Left).ToList();
+            int addedTo = orchestrator.GetNodeId(total[0]), subtractedFrom = orchestrator.GetNodeId(total[1]);
+            Assert.Equal(new object[] { 0, 1 }, loop.Iterations.Where(i => i.Values.ContainsKey(addedTo)).Select(i => i.Values[addedTo].Single()));
+            Assert.Equal(new object[] { -1, 0 }, loop.GetValuesOfNode(subtractedFrom));
+
+            int ifId = orchestrator.GetNodeId(method.DescendantNodes().OfType<IfStatementSyntax>().Single());
+            Assert.Equal(new[] { true, false, true, false }, loop.Iterations.Select(i => i.Branches[ifId].Single()));
+            Assert.Equal(System.Tuple.Create(2, 2), orchestrator.GetBranchTrueFalseCounts(loop, ifId));
+
+            // End of method: the locals as the method leaves them.
+            var declarator = method.DescendantNodes().OfType<VariableDeclaratorSyntax>().First();
+            Assert.Equal(0, orchestrator.EndOfMethodValues[orchestrator.GetNodeId(declarator)]);
+            Assert.Equal(1, orchestrator.EndOfMethodValues[addedTo]);
+            Assert.Equal(0, orchestrator.EndOfMethodValues[subtractedFrom]);
+        }
+
+        [Fact]
+        public void IterationNavigationStaysWithinTheLoopAndIsAnnounced()
+        {
+            var (orchestrator, state, method) = Predict("Sum", 3);
+            PredictLoopState loop = state.InnerStatesFlatten.Single();
+            PredictLoopState changed = null;
+            state.IterationChanged += (s, e) => changed = e.Part;
+
+            Assert.Equal(1, orchestrator.GetParentLoopCurrentIteration(loop.PartId));
+            orchestrator.UpdateSelectedPart(loop);
+            orchestrator.UpdateCurrentIterationForSelectedPart(9);
+
+            Assert.Same(loop, changed);
+            Assert.Equal(3, orchestrator.GetParentLoopCurrentIteration(loop.PartId));
+            int ifId = orchestrator.GetNodeId(method.DescendantNodes().OfType<IfStatementSyntax>().Single());
+            Assert.Equal(2, orchestrator.GetIterationIndexInBranch(2, loop, ifId));
+        }
+
+        [Fact]
+        public void AnEndlessLoopIsCutAndItsCountMarkedAsIncomplete()
+        {
+            var (orchestrator, state, _) = Predict("Endless", 1);
+
+            Assert.NotNull(orchestrator.FailureReason);
+            PredictLoopState loop = state.InnerStatesFlatten.Single();
+            Assert.True(loop.TotalIterationsOneBased > 100);
+            Assert.Equal(loop.TotalIterationsOneBased + "+", loop.TotalIterationsOneBasedString);
+        }
+    }
+}
