@@ -1,6 +1,10 @@
 using System;
+using DebuggerShared.Services.EventArgs;
 using EnvDTE;
 using EnvDTE80;
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Shell;
+using Microsoft.VisualStudio.Shell.Interop;
 
 namespace DebuggerShared.Services
 {
@@ -10,17 +14,58 @@ namespace DebuggerShared.Services
         // The DTE raises events only while its event objects are referenced.
         private static DTEEvents _dteEvents;
 
+        private static uint _selectionEventsCookie;
+
         public static event EventHandler BeginShutdown;
+
+        /// <summary>A document window got the focus.</summary>
+        public static event EventHandler<DocumentWindowArgs> DocumentWindowFocused;
 
         internal static void Initialize(DTE2 dte)
         {
             _dteEvents = dte.Events.DTEEvents;
             _dteEvents.OnBeginShutdown += OnBeginShutdown;
+            var monitorSelection = Microsoft.VisualStudio.Shell.Package.GetGlobalService(typeof(SVsShellMonitorSelection)) as IVsMonitorSelection;
+            monitorSelection?.AdviseSelectionEvents(new WindowFrameSelectionEvents(), out _selectionEventsCookie);
         }
 
         internal static void OnBeginShutdown()
         {
-            BeginShutdown?.Invoke(null, EventArgs.Empty);
+            BeginShutdown?.Invoke(null, System.EventArgs.Empty);
+        }
+
+        internal static void OnWindowFrameActivated(IVsWindowFrame frame)
+        {
+            if (frame.GetProperty((int)__VSFPROPID.VSFPROPID_Type, out object type) == VSConstants.S_OK &&
+                type is int frameType && frameType == (int)__WindowFrameTypeFlags.WINDOWFRAMETYPE_Document)
+            {
+                DocumentWindowFocused?.Invoke(null, new DocumentWindowArgs(frame));
+            }
+        }
+
+        /// <summary>Hears the shell's selection events; the active window frame changing is a window getting the focus.</summary>
+        private class WindowFrameSelectionEvents : IVsSelectionEvents
+        {
+            public int OnSelectionChanged(IVsHierarchy pHierOld, uint itemidOld, IVsMultiItemSelect pMISOld, ISelectionContainer pSCOld,
+                IVsHierarchy pHierNew, uint itemidNew, IVsMultiItemSelect pMISNew, ISelectionContainer pSCNew)
+            {
+                return VSConstants.S_OK;
+            }
+
+            public int OnElementValueChanged(uint elementid, object varValueOld, object varValueNew)
+            {
+                var frame = varValueNew as IVsWindowFrame;
+                if (elementid == (uint)VSConstants.VSSELELEMID.SEID_WindowFrame && frame != null)
+                {
+                    OnWindowFrameActivated(frame);
+                }
+                return VSConstants.S_OK;
+            }
+
+            public int OnCmdUIContextChanged(uint dwCmdUICookie, int fActive)
+            {
+                return VSConstants.S_OK;
+            }
         }
     }
 }

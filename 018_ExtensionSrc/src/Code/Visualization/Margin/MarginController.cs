@@ -274,7 +274,7 @@ namespace Visualizer2010.Margin
                 int startLine = _textView.TextSnapshot.GetLineNumberFromPosition(s.Start.Position);
                 int endLine = _textView.TextSnapshot.GetLineNumberFromPosition(s.End.Position);
 
-                return new Span(startLine, endLine - startLine);
+                return new Span(startLine + 1, endLine - startLine + 1);
             }));
         }
 
