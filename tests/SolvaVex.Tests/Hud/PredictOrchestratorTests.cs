@@ -29,6 +29,35 @@ namespace Sample
             return total;
         }
 
+        public static int Nested(int[] rows)
+        {
+            int found = -1;
+            foreach (int row in rows)
+            {
+                int j = 0;
+                while (j < row)
+                {
+                    j++;
+                }
+                if (row > 2)
+                {
+                    found = row;
+                    break;
+                }
+            }
+            return found;
+        }
+
+        public static int Throws(int n)
+        {
+            int last = 0;
+            for (int i = 0; i < n; i++)
+            {
+                last = 10 / (2 - i);
+            }
+            return last;
+        }
+
         public static int Endless(int n)
         {
             int x = 0;
@@ -93,6 +122,33 @@ namespace Sample
             Assert.Equal(3, orchestrator.GetParentLoopCurrentIteration(loop.PartId));
             int ifId = orchestrator.GetNodeId(method.DescendantNodes().OfType<IfStatementSyntax>().Single());
             Assert.Equal(2, orchestrator.GetIterationIndexInBranch(2, loop, ifId));
+        }
+
+        [Fact]
+        public void NestedLoopsKeepTheirOwnIterationsAndABreakEndsTheLoop()
+        {
+            var (orchestrator, state, method) = Predict("Nested", new[] { 1, 2, 3, 4 });
+
+            Assert.Equal(3, orchestrator.ReturnValue);
+            PredictLoopState rows = state.GetPart(method.DescendantNodes().OfType<ForEachStatementSyntax>().Single());
+            PredictLoopState inner = state.GetPart(method.DescendantNodes().OfType<WhileStatementSyntax>().Single());
+            Assert.Equal(3, rows.TotalIterationsOneBased);
+            Assert.Equal(1 + 2 + 3, inner.TotalIterationsOneBased);
+            int j = orchestrator.GetNodeId(method.DescendantNodes().OfType<PostfixUnaryExpressionSyntax>().Single().Operand);
+            Assert.Equal(new object[] { 1, 1, 2, 1, 2, 3 }, inner.GetValuesOfNode(j));
+            Assert.Empty(rows.GetValuesOfNode(j));
+        }
+
+        [Fact]
+        public void AMethodThatThrowsKeepsTheIterationsBeforeTheException()
+        {
+            var (orchestrator, state, method) = Predict("Throws", 5);
+
+            Assert.Contains("throws", orchestrator.FailureReason);
+            PredictLoopState loop = state.InnerStatesFlatten.Single();
+            Assert.Equal(3, loop.TotalIterationsOneBased);
+            int last = orchestrator.GetNodeId(method.DescendantNodes().OfType<AssignmentExpressionSyntax>().Single().Left);
+            Assert.Equal(new object[] { 5, 10 }, loop.GetValuesOfNode(last));
         }
 
         [Fact]
