@@ -1,0 +1,17 @@
+using System;
+
+namespace SolvaVex.Infrastructure.Common.Events
+{
+    public static class WeakEventHandlerExtensions
+    {
+        /// <summary>
+        /// A handler for an event of a longer-lived object that does not keep <paramref name="subscriber"/> alive;
+        /// <paramref name="unsubscribe"/> takes the handler off the event.
+        /// </summary>
+        public static WeakEventHandler<TArgs> CreateWeakHandler<TSubscriber, TArgs>(this TSubscriber subscriber,
+            EventHandler<TArgs> handler, Action<EventHandler<TArgs>> unsubscribe) where TSubscriber : class
+        {
+            return new WeakEventHandler<TArgs>(handler, unsubscribe);
+        }
+    }
+}
