@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using System.Linq;
 using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
+using SolvaVex.DebuggerSharedPro.Hud.Implementation.Predict.Parts;
 using Xunit;
 
 namespace SolvaVex.Tests.Hud
@@ -122,6 +124,27 @@ namespace Sample
             Assert.Equal(3, orchestrator.GetParentLoopCurrentIteration(loop.PartId));
             int ifId = orchestrator.GetNodeId(method.DescendantNodes().OfType<IfStatementSyntax>().Single());
             Assert.Equal(2, orchestrator.GetIterationIndexInBranch(2, loop, ifId));
+        }
+
+        [Fact]
+        public void ThePredictPartShowsTheIterationItIsAtAndFollowsNavigation()
+        {
+            var (orchestrator, state, _) = Predict("Sum", 4);
+            PredictLoopState loop = state.InnerStatesFlatten.Single();
+            var part = new PredictPartViewModel(orchestrator, state, loop);
+            var changed = new List<string>();
+            part.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            Assert.Equal("1 \\ 4", part.IterationsState);
+            orchestrator.UpdateSelectedPart(loop);
+            orchestrator.UpdateCurrentIterationForSelectedPart(3);
+            Assert.Equal(3, part.CurrentIteration);
+            Assert.Equal("3 \\ 4", part.IterationsState);
+            Assert.Contains(nameof(PredictPartViewModel.IterationsState), changed);
+
+            // With Predict turned off the part shows the count alone
+            orchestrator.TogglePrediction();
+            Assert.Equal("4", part.IterationsState);
         }
 
         [Fact]

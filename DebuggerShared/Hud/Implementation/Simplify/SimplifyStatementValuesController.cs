@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.Linq;
+using System.Threading;
+using DebuggerShared.Services;
+using DebuggerShared.Visualizer;
+using DebuggerShared.Visualizer.ExpressionEvaluation;
+using EnvDTE;
+using Microsoft.CodeAnalysis;
+using SafeDebuggerShared.Visualizer.Controller;
+using SolvaVex.StatementVisualization;
+using SolvaVex.StatementVisualization.CSharp7;
+
+namespace DebuggerShared.Hud.Implementation.Simplify
+{
+    /// <summary>
+    /// The values of the parts of the statement the debugger is stopped at (statement visualization, 015/016): the
+    /// locals and arguments of the current frame as the debugger gives them, property reads evaluated by the debugger,
+    /// and the rest computed by the visitor.
+    /// </summary>
+    [Export]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    public class SimplifyStatementValuesController
+    {
+        private readonly DebugController _debugController;
+        private readonly VsSDKExpressionEvaluator _evaluator = new VsSDKExpressionEvaluator();
+
+        [ImportingConstructor]
+        public SimplifyStatementValuesController(DebugController debugController)
+        {
+            _debugController = debugController;
+        }
+
+        /// <summary>The values of the current statement, or null when the debugger is not stopped in code it can parse.</summary>
+        public StatementVisualizationResult GetCurrentStatementValues(CancellationToken cancellationToken)
+        {
+            DebuggerBreakParseData parseData = _debugController.CanEvaluateExpressionsNow() ? _debugController.GetUpdatedParseData() : null;
+            SyntaxNode node = parseData == null ? null : SimplifyStatementFinder.GetNodeToVisualize(parseData.SyntaxTree, parseData.DebuggerPosition);
+            if (node == null)
+            {
+                return null;
+            }
+            StackFrame frame = VisualStudioServices.DteDebugger.CurrentStackFrame;
+            List<ExpressionWithValue> variables = frame.Locals.Cast<Expression>().Concat(frame.Arguments.Cast<Expression>())
+                .Where(e => e.IsValidValue)
+                .Select(e => ExpressionWithValue.Create(e.Name, new DebugValue(new DteExpressionDebugProperty(e, e.Name), false)))
+                .ToList();
+            var binder = new ExpressionValueBinder(node, variables, new List<ExpressionWithValue>());
+            var visitor = new SimplifyFindExpressionValuesVisitorVS15(cancellationToken, parseData.SemanticModel, binder,
+                new DebuggerInvocationResultObtainer(_evaluator), new DebuggerRoslynTypeAnalyzer(parseData.SemanticModel, parseData.DebuggerPosition));
+            return visitor.FindValues(node);
+        }
+    }
+}
