@@ -53,7 +53,7 @@ namespace SolvaVex.Tests.Breakpoints
 
         public int Count => _items.Count;
         public DTE DTE => null;
-        public Debugger Parent => null;
+        public EnvDTE.Debugger Parent => null;
         public Breakpoint Item(object index) => _items[(int)index - 1];
         public IEnumerator GetEnumerator() => _items.ToList().GetEnumerator();
 

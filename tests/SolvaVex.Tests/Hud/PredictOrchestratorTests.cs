@@ -1,0 +1,188 @@
+using System.Collections.Generic;
+using System.Linq;
+using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using SolvaVex.DebuggerSharedPro.Hud.Implementation.Predict.Parts;
+using Xunit;
+
+namespace SolvaVex.Tests.Hud
+{
+    /// <summary>Predict runs the method in the Ilrun interpreter (which runs one evaluation at a time).</summary>
+    [Collection("Ilrun")]
+    public class PredictOrchestratorTests
+    {
+        private const string Source = @"
+namespace Sample
+{
+    public static class Numbers
+    {
+        public static int Sum(int n)
+        {
+            int total = 0;
+            for (int i = 0; i < n; i++)
+            {
+                if (i % 2 == 0)
+                    total += i;
+                else
+                    total -= 1;
+            }
+            return total;
+        }
+
+        public static int Nested(int[] rows)
+        {
+            int found = -1;
+            foreach (int row in rows)
+            {
+                int j = 0;
+                while (j < row)
+                {
+                    j++;
+                }
+                if (row > 2)
+                {
+                    found = row;
+                    break;
+                }
+            }
+            return found;
+        }
+
+        public static int Throws(int n)
+        {
+            int last = 0;
+            for (int i = 0; i < n; i++)
+            {
+                last = 10 / (2 - i);
+            }
+            return last;
+        }
+
+        public static int Endless(int n)
+        {
+            int x = 0;
+            while (n > 0) { x++; }
+            return x;
+        }
+    }
+}";
+
+        private static (PredictOrchestrator Orchestrator, PredictState State, MethodDeclarationSyntax Method) Predict(string methodName, params object[] args)
+        {
+            SyntaxTree tree = CSharpSyntaxTree.ParseText(Source);
+            var compilation = CSharpCompilation.Create("Sample", new[] { tree },
+                new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) },
+                new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+            MethodDeclarationSyntax method = tree.GetRoot().DescendantNodes().OfType<MethodDeclarationSyntax>().Single(m => m.Identifier.Text == methodName);
+            var state = new PredictState();
+            var orchestrator = new PredictOrchestrator(state, null);
+            orchestrator.Predict(new PredictedMethod(method, compilation.GetSemanticModel(tree), args));
+            return (orchestrator, state, method);
+        }
+
+        [Fact]
+        public void PredictionGivesTheValuesOfEachIterationAndTheBranchTaken()
+        {
+            var (orchestrator, state, method) = Predict("Sum", 4);
+
+            Assert.Null(orchestrator.FailureReason);
+            Assert.Equal(0, orchestrator.ReturnValue);
+            PredictLoopState loop = state.GetPart(method.DescendantNodes().OfType<ForStatementSyntax>().Single());
+            Assert.Equal(4, loop.TotalIterationsOneBased);
+
+            var total = method.DescendantNodes().OfType<AssignmentExpressionSyntax>().Select(a => a.Left).ToList();
+            int addedTo = orchestrator.GetNodeId(total[0]), subtractedFrom = orchestrator.GetNodeId(total[1]);
+            Assert.Equal(new object[] { 0, 1 }, loop.Iterations.Where(i => i.Values.ContainsKey(addedTo)).Select(i => i.Values[addedTo].Single()));
+            Assert.Equal(new object[] { -1, 0 }, loop.GetValuesOfNode(subtractedFrom));
+
+            int ifId = orchestrator.GetNodeId(method.DescendantNodes().OfType<IfStatementSyntax>().Single());
+            Assert.Equal(new[] { true, false, true, false }, loop.Iterations.Select(i => i.Branches[ifId].Single()));
+            Assert.Equal(System.Tuple.Create(2, 2), orchestrator.GetBranchTrueFalseCounts(loop, ifId));
+
+            // End of method: the locals as the method leaves them.
+            var declarator = method.DescendantNodes().OfType<VariableDeclaratorSyntax>().First();
+            Assert.Equal(0, orchestrator.EndOfMethodValues[orchestrator.GetNodeId(declarator)]);
+            Assert.Equal(1, orchestrator.EndOfMethodValues[addedTo]);
+            Assert.Equal(0, orchestrator.EndOfMethodValues[subtractedFrom]);
+        }
+
+        [Fact]
+        public void IterationNavigationStaysWithinTheLoopAndIsAnnounced()
+        {
+            var (orchestrator, state, method) = Predict("Sum", 3);
+            PredictLoopState loop = state.InnerStatesFlatten.Single();
+            PredictLoopState changed = null;
+            state.IterationChanged += (s, e) => changed = e.Part;
+
+            Assert.Equal(1, orchestrator.GetParentLoopCurrentIteration(loop.PartId));
+            orchestrator.UpdateSelectedPart(loop);
+            orchestrator.UpdateCurrentIterationForSelectedPart(9);
+
+            Assert.Same(loop, changed);
+            Assert.Equal(3, orchestrator.GetParentLoopCurrentIteration(loop.PartId));
+            int ifId = orchestrator.GetNodeId(method.DescendantNodes().OfType<IfStatementSyntax>().Single());
+            Assert.Equal(2, orchestrator.GetIterationIndexInBranch(2, loop, ifId));
+        }
+
+        [Fact]
+        public void ThePredictPartShowsTheIterationItIsAtAndFollowsNavigation()
+        {
+            var (orchestrator, state, _) = Predict("Sum", 4);
+            PredictLoopState loop = state.InnerStatesFlatten.Single();
+            var part = new PredictPartViewModel(orchestrator, state, loop);
+            var changed = new List<string>();
+            part.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            Assert.Equal("1 \\ 4", part.IterationsState);
+            orchestrator.UpdateSelectedPart(loop);
+            orchestrator.UpdateCurrentIterationForSelectedPart(3);
+            Assert.Equal(3, part.CurrentIteration);
+            Assert.Equal("3 \\ 4", part.IterationsState);
+            Assert.Contains(nameof(PredictPartViewModel.IterationsState), changed);
+
+            // With Predict turned off the part shows the count alone
+            orchestrator.TogglePrediction();
+            Assert.Equal("4", part.IterationsState);
+        }
+
+        [Fact]
+        public void NestedLoopsKeepTheirOwnIterationsAndABreakEndsTheLoop()
+        {
+            var (orchestrator, state, method) = Predict("Nested", new[] { 1, 2, 3, 4 });
+
+            Assert.Equal(3, orchestrator.ReturnValue);
+            PredictLoopState rows = state.GetPart(method.DescendantNodes().OfType<ForEachStatementSyntax>().Single());
+            PredictLoopState inner = state.GetPart(method.DescendantNodes().OfType<WhileStatementSyntax>().Single());
+            Assert.Equal(3, rows.TotalIterationsOneBased);
+            Assert.Equal(1 + 2 + 3, inner.TotalIterationsOneBased);
+            int j = orchestrator.GetNodeId(method.DescendantNodes().OfType<PostfixUnaryExpressionSyntax>().Single().Operand);
+            Assert.Equal(new object[] { 1, 1, 2, 1, 2, 3 }, inner.GetValuesOfNode(j));
+            Assert.Empty(rows.GetValuesOfNode(j));
+        }
+
+        [Fact]
+        public void AMethodThatThrowsKeepsTheIterationsBeforeTheException()
+        {
+            var (orchestrator, state, method) = Predict("Throws", 5);
+
+            Assert.Contains("throws", orchestrator.FailureReason);
+            PredictLoopState loop = state.InnerStatesFlatten.Single();
+            Assert.Equal(3, loop.TotalIterationsOneBased);
+            int last = orchestrator.GetNodeId(method.DescendantNodes().OfType<AssignmentExpressionSyntax>().Single().Left);
+            Assert.Equal(new object[] { 5, 10 }, loop.GetValuesOfNode(last));
+        }
+
+        [Fact]
+        public void AnEndlessLoopIsCutAndItsCountMarkedAsIncomplete()
+        {
+            var (orchestrator, state, _) = Predict("Endless", 1);
+
+            Assert.NotNull(orchestrator.FailureReason);
+            PredictLoopState loop = state.InnerStatesFlatten.Single();
+            Assert.True(loop.TotalIterationsOneBased > 100);
+            Assert.Equal(loop.TotalIterationsOneBased + "+", loop.TotalIterationsOneBasedString);
+        }
+    }
+}
