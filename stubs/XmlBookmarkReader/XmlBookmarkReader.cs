@@ -90,10 +90,10 @@ namespace Microsoft.Samples
             var node = new Node
             {
                 NodeType = _reader.NodeType,
-                Name = _reader.Name,
-                LocalName = _reader.LocalName,
-                NamespaceURI = _reader.NamespaceURI,
-                Prefix = _reader.Prefix,
+                Name = Atomize(_reader.Name),
+                LocalName = Atomize(_reader.LocalName),
+                NamespaceURI = Atomize(_reader.NamespaceURI),
+                Prefix = Atomize(_reader.Prefix),
                 Value = _reader.Value,
                 BaseURI = _reader.BaseURI,
                 Depth = _reader.Depth,
@@ -105,10 +105,10 @@ namespace Microsoft.Samples
                 {
                     node.Attributes.Add(new Attribute
                     {
-                        Name = _reader.Name,
-                        LocalName = _reader.LocalName,
-                        NamespaceURI = _reader.NamespaceURI,
-                        Prefix = _reader.Prefix,
+                        Name = Atomize(_reader.Name),
+                        LocalName = Atomize(_reader.LocalName),
+                        NamespaceURI = Atomize(_reader.NamespaceURI),
+                        Prefix = Atomize(_reader.Prefix),
                         Value = _reader.Value
                     });
                 } while (_reader.MoveToNextAttribute());
@@ -116,6 +116,9 @@ namespace Microsoft.Samples
             }
             return node;
         }
+
+        // XmlReader's ReadTo* helpers compare names by reference: names come from the name table.
+        private string Atomize(string name) => _reader.NameTable?.Add(name) ?? name;
 
         public override XmlNodeType NodeType =>
             Current == null ? XmlNodeType.None : _onAttributeValue ? XmlNodeType.Text : _attribute >= 0 ? XmlNodeType.Attribute : Current.NodeType;
