@@ -22,7 +22,7 @@ namespace SolvaVex.Tests.JsonSerializedValues
             {
                 get
                 {
-                    Thread.Sleep(400);
+                    Thread.Sleep(1000);
                     return 12;
                 }
             }
@@ -40,7 +40,7 @@ namespace SolvaVex.Tests.JsonSerializedValues
             using (var receiver = new MemoryMappedFileMessageReceiver(pipeName))
             using (new EventWaitHandle(false, EventResetMode.AutoReset, cancellationSignalName))
             {
-                var receiving = Task.Run(() =>
+                var receiving = Task.Factory.StartNew(() =>
                 {
                     while (true)
                     {
@@ -51,7 +51,7 @@ namespace SolvaVex.Tests.JsonSerializedValues
                         }
                         messages.Add(MessageInfo.ParseMessage(message));
                     }
-                });
+                }, TaskCreationOptions.LongRunning);
                 Assert.Null(Serializer.SerializeToJsonFile(filePath, new Report(), 2, cancellationSignalName,
                     pipeName, "SolvaVex.SkipSignalListener" + id, 12000, false, true, false, true));
                 File.Delete(filePath);
