@@ -26,7 +26,7 @@ namespace SolvaVex.Infrastructure.Roslyn {
             SpecialType.System_Decimal
         };
 
-        private static readonly Compilation CorLibCompilation;
+        private static readonly Compilation CorLibCompilation = CSharpCompilation.Create("CorLib", references: new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) }); // was never set
         public static readonly SpecialType[] PrimitiveTypes = new[] {
             SpecialType.System_Boolean,
             SpecialType.System_Byte,

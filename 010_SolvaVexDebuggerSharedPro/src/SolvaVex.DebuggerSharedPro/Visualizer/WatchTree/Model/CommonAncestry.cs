@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using Microsoft.CodeAnalysis;
-using SolvaVex.Infrastructure.Common.GuiInvoke;
+// using SolvaVex.Infrastructure.Common.GuiInvoke; (no source holds this namespace, and nothing of it is used here)
 using SolvaVex.Infrastructure.ExtensionMethods;
 using SolvaVex.Infrastructure.Roslyn;
+using SymbolEqualityComparer = SolvaVex.Infrastructure.Roslyn.SymbolEqualityComparer; // Roslyn 3.x has its own SymbolEqualityComparer
 
 namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model
 {
