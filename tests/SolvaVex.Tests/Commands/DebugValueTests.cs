@@ -13,7 +13,7 @@ namespace SolvaVex.Tests.Commands
     public class DebugValueTests
     {
         /// <summary>A property of the debugger's value tree, as Visual Studio's debugger would give it.</summary>
-        private class Property : IVsDebugPropertyAbstraction
+        internal class Property : IVsDebugPropertyAbstraction
         {
             public Property(string name, string fullName, string type, string value, params Property[] members)
             {
