@@ -3,6 +3,7 @@ using DebuggerShared.Services.EventArgs;
 using EnvDTE;
 using EnvDTE80;
 using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Debugger.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 
@@ -16,8 +17,12 @@ namespace DebuggerShared.Services
         private static DebuggerEvents _debuggerEvents;
         private static ProcessDestroyListener _processDestroyListener;
 
+        private static uint _selectionEventsCookie;
+
         public static event EventHandler BeginShutdown;
 
+        /// <summary>A document window got the focus.</summary>
+        public static event EventHandler<DocumentWindowArgs> DocumentWindowFocused;
         public static event EventHandler<DebuggerEnterBreakModeArgs> DebuggerEnterBreakMode;
 
         public static event EventHandler<DebugModeChangedEventArgs> DebuggerEnterRunMode;
@@ -30,6 +35,8 @@ namespace DebuggerShared.Services
         {
             _dteEvents = dte.Events.DTEEvents;
             _dteEvents.OnBeginShutdown += OnBeginShutdown;
+            var monitorSelection = Microsoft.VisualStudio.Shell.Package.GetGlobalService(typeof(SVsShellMonitorSelection)) as IVsMonitorSelection;
+            monitorSelection?.AdviseSelectionEvents(new WindowFrameSelectionEvents(), out _selectionEventsCookie);
             _debuggerEvents = dte.Events.DebuggerEvents;
             _debuggerEvents.OnEnterBreakMode += OnEnterBreakMode;
             _debuggerEvents.OnEnterRunMode += reason => DebuggerEnterRunMode?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgRunMode, reason));
@@ -63,6 +70,40 @@ namespace DebuggerShared.Services
         internal static void OnBeginShutdown()
         {
             BeginShutdown?.Invoke(null, System.EventArgs.Empty);
+        }
+
+        internal static void OnWindowFrameActivated(IVsWindowFrame frame)
+        {
+            if (frame.GetProperty((int)__VSFPROPID.VSFPROPID_Type, out object type) == VSConstants.S_OK &&
+                type is int frameType && frameType == (int)__WindowFrameTypeFlags.WINDOWFRAMETYPE_Document)
+            {
+                DocumentWindowFocused?.Invoke(null, new DocumentWindowArgs(frame));
+            }
+        }
+
+        /// <summary>Hears the shell's selection events; the active window frame changing is a window getting the focus.</summary>
+        private class WindowFrameSelectionEvents : IVsSelectionEvents
+        {
+            public int OnSelectionChanged(IVsHierarchy pHierOld, uint itemidOld, IVsMultiItemSelect pMISOld, ISelectionContainer pSCOld,
+                IVsHierarchy pHierNew, uint itemidNew, IVsMultiItemSelect pMISNew, ISelectionContainer pSCNew)
+            {
+                return VSConstants.S_OK;
+            }
+
+            public int OnElementValueChanged(uint elementid, object varValueOld, object varValueNew)
+            {
+                var frame = varValueNew as IVsWindowFrame;
+                if (elementid == (uint)VSConstants.VSSELELEMID.SEID_WindowFrame && frame != null)
+                {
+                    OnWindowFrameActivated(frame);
+                }
+                return VSConstants.S_OK;
+            }
+
+            public int OnCmdUIContextChanged(uint dwCmdUICookie, int fActive)
+            {
+                return VSConstants.S_OK;
+            }
         }
     }
 }
