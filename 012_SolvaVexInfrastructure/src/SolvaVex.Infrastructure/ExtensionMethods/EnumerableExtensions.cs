@@ -44,6 +44,11 @@ namespace SolvaVex.Infrastructure.ExtensionMethods
             yield return item;
         }
 
+        public static IEnumerable<T> Enumerate<T>(this T item)
+        {
+            yield return item;
+        }
+
         public static int FirstIndexWhere<T>(this IEnumerable<T> source, Func<T, int, bool> predicate)
         {
             var index = 0;

@@ -171,7 +171,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis
 
         private bool IsMethodReturnTypeImplementICollection(IMethodSymbol methodSymbol)
         {
-            if (!(methodSymbol.OriginalDefinition.ReturnType is { } methodReturnSymbol))
+            if (!(methodSymbol.OriginalDefinition.ReturnType is ITypeSymbol methodReturnSymbol))
                 return false;
 
             return methodReturnSymbol.AllInterfaces.Any(i => i.ImplementsInterface(typeof(ICollection<>)));

@@ -6,6 +6,7 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using SolvaVex.Infrastructure.ExtensionMethods;
+using SolvaVex.Infrastructure.Roslyn;
 
 namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis
 {

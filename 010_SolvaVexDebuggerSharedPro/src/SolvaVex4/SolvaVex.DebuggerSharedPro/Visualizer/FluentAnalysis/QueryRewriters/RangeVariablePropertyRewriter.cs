@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.CodeAnalysis;
 
-namespace SolvaVex.DebuggerShared.Pro.Visualizer.FluentAnalysis.QueryRewriters
+namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.QueryRewriters
 {
     internal class RangeVariablesComparer : IEqualityComparer<SyntaxToken>
     {

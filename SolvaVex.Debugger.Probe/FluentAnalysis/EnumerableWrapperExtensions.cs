@@ -1,0 +1,351 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using DebuggerShared.Visualizer.FluentAnalysis;
+
+namespace P_F_A
+{
+    /// <summary>
+    /// The calls FlowGraphSyntaxRewriter puts in place of a query's operators: each runs the operator and records in the
+    /// current <see cref="FlowGraph"/> every item it consumed, passed to its lambda and produced. Operator i's lambda
+    /// nodes are (i, 0, k), one per call of the lambda; what it produced is (i, number of lambdas, k), joined to the node
+    /// it came from. An exception thrown in a lambda is recorded against its operator as a produced node that holds it.
+    /// </summary>
+    public static class EnumerableWrapperExtensions
+    {
+        private static readonly Dictionary<Guid, FlowGraph> _graphs = new Dictionary<Guid, FlowGraph>();
+
+        [ThreadStatic]
+        private static FlowGraph _currentGraph;
+
+        /// <summary>Runs the rewritten query (enumerating a lazy result) and returns the flow it recorded.</summary>
+        public static FlowGraph BuildGraph<T>(Func<T> query)
+        {
+            var graph = new FlowGraph();
+            lock (_graphs)
+            {
+                _graphs[graph.Id] = graph;
+            }
+            var previousGraph = _currentGraph;
+            _currentGraph = graph;
+            try
+            {
+                object result = query();
+                if (result is FlowSequence && result is IEnumerable lazyResult)
+                {
+                    result = lazyResult.Cast<object>().ToList();
+                }
+                graph.Result = result;
+            }
+            catch (Exception exception)
+            {
+                graph.Exception = exception;
+            }
+            finally
+            {
+                _currentGraph = previousGraph;
+            }
+            AddResultNode(graph);
+            return graph;
+        }
+
+        public static FlowGraph GetExistingFlowGraph(Guid graphId)
+        {
+            lock (_graphs)
+            {
+                return _graphs.TryGetValue(graphId, out var graph) ? graph : null;
+            }
+        }
+
+        internal static void ClearExistingFlowGraphs()
+        {
+            lock (_graphs)
+            {
+                _graphs.Clear();
+            }
+        }
+
+        public static IEnumerable<T> WrapSource<T>(IEnumerable<T> source, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.Source, OperationConnectionType.Independent, 0, null);
+            return new FlowSequence<T>(metaData.OperatorIndex, sequence => Source(graph, behavior, sequence, source));
+        }
+
+        public static IEnumerable<T> WrapWhere<T>(IEnumerable<T> source, Func<T, bool> predicate, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.Projection, OperationConnectionType.LeftToRightItemToItem, 1, source);
+            return new FlowSequence<T>(metaData.OperatorIndex, sequence => Where(graph, behavior, sequence, source, predicate));
+        }
+
+        public static IEnumerable<TResult> WrapSelect<T, TResult>(IEnumerable<T> source, Func<T, TResult> selector, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.Projection, OperationConnectionType.LeftToRightItemToItem, 1, source);
+            return new FlowSequence<TResult>(metaData.OperatorIndex, sequence => Select(graph, behavior, sequence, source, selector));
+        }
+
+        public static IEnumerable<T> WrapOrderBy<T, TKey>(IEnumerable<T> source, Func<T, TKey> keySelector, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.Projection, OperationConnectionType.LeftToRightItemToItem, 1, source);
+            return new FlowSequence<T>(metaData.OperatorIndex, sequence => Order(graph, behavior, sequence, source, keySelector, false));
+        }
+
+        public static IEnumerable<T> WrapOrderByDescending<T, TKey>(IEnumerable<T> source, Func<T, TKey> keySelector, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.Projection, OperationConnectionType.LeftToRightItemToItem, 1, source);
+            return new FlowSequence<T>(metaData.OperatorIndex, sequence => Order(graph, behavior, sequence, source, keySelector, true));
+        }
+
+        public static IEnumerable<T> WrapTake<T>(IEnumerable<T> source, int count, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.Countinuation, OperationConnectionType.LeftToRightItemToItem, 0, source);
+            return new FlowSequence<T>(metaData.OperatorIndex, sequence => Pass(graph, behavior, sequence, source, index => index < count, index => index + 1 >= count));
+        }
+
+        public static IEnumerable<T> WrapSkip<T>(IEnumerable<T> source, int count, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.Countinuation, OperationConnectionType.LeftToRightItemToItem, 0, source);
+            return new FlowSequence<T>(metaData.OperatorIndex, sequence => Pass(graph, behavior, sequence, source, index => index >= count, index => false));
+        }
+
+        public static IEnumerable<T> WrapDistinct<T>(IEnumerable<T> source, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.Countinuation, OperationConnectionType.LeftToRightItemToItem, 0, source);
+            return new FlowSequence<T>(metaData.OperatorIndex, sequence => Distinct(graph, behavior, sequence, source));
+        }
+
+        public static List<T> WrapToList<T>(IEnumerable<T> source, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.TerminationOperator, OperationConnectionType.LeftToRightItemToItem, 0, source);
+            var list = new List<T>();
+            foreach (var consumed in Consume(source))
+            {
+                list.Add(consumed.Key);
+                graph.AddEdge(consumed.Value, graph.AddNode(behavior.OperationIndex, 0, consumed.Key));
+            }
+            return list;
+        }
+
+        public static T[] WrapToArray<T>(IEnumerable<T> source, OperatorLambdaMetaData metaData)
+        {
+            return WrapToList(source, metaData).ToArray();
+        }
+
+        public static int WrapCount<T>(IEnumerable<T> source, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.TerminationOperator, OperationConnectionType.LeftToRightItemToGroup, 0, source);
+            var consumedNodes = Consume(source).Select(c => c.Value).ToList();
+            var countNode = graph.AddNode(behavior.OperationIndex, 0, consumedNodes.Count);
+            consumedNodes.ForEach(node => graph.AddEdge(node, countNode));
+            return consumedNodes.Count;
+        }
+
+        public static bool WrapAny<T>(IEnumerable<T> source, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.TerminationOperator, OperationConnectionType.LeftToRightItemToGroup, 0, source);
+            foreach (var consumed in Consume(source))
+            {
+                graph.AddEdge(consumed.Value, graph.AddNode(behavior.OperationIndex, 0, true));
+                return true;
+            }
+            graph.AddNode(behavior.OperationIndex, 0, false);
+            return false;
+        }
+
+        public static T WrapFirst<T>(IEnumerable<T> source, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.TerminationOperator, OperationConnectionType.LeftToRightItemToItem, 0, source);
+            foreach (var consumed in Consume(source))
+            {
+                graph.AddEdge(consumed.Value, graph.AddNode(behavior.OperationIndex, 0, consumed.Key));
+                return consumed.Key;
+            }
+            var exception = new InvalidOperationException("Sequence contains no elements");
+            RecordException(graph, behavior, null, exception);
+            throw exception;
+        }
+
+        private static FlowGraph CurrentGraph
+        {
+            get
+            {
+                var graph = _currentGraph;
+                if (graph == null)
+                {
+                    throw new InvalidOperationException("A wrapped LINQ operator runs only inside " + nameof(BuildGraph));
+                }
+                return graph;
+            }
+        }
+
+        private static OperationBehavior Begin(FlowGraph graph, OperatorLambdaMetaData metaData, ExtensionRepresentationType representation,
+            OperationConnectionType connection, int numberOfLambdas, object source)
+        {
+            var behavior = new OperationBehavior
+            {
+                OperationIndex = metaData.OperatorIndex,
+                OperatorName = metaData.OperatorName,
+                Representation = representation,
+                OperationConnection = connection,
+                NumberOfLambdas = numberOfLambdas,
+                ConsumedOperationIndex = (source as FlowSequence)?.OperatorIndex ?? -1
+            };
+            graph.SetOperatorBehavior(behavior);
+            return behavior;
+        }
+
+        private static IEnumerable<KeyValuePair<T, FlowNode>> Consume<T>(IEnumerable<T> source)
+        {
+            var flowSource = source as FlowSequence;
+            foreach (var item in source)
+            {
+                yield return new KeyValuePair<T, FlowNode>(item, flowSource?.CurrentNode);
+            }
+        }
+
+        private static TResult Invoke<TResult>(FlowGraph graph, OperationBehavior behavior, FlowNode lambdaNode, Func<TResult> call)
+        {
+            try
+            {
+                return call();
+            }
+            catch (Exception exception)
+            {
+                RecordException(graph, behavior, lambdaNode, exception);
+                throw;
+            }
+        }
+
+        private static void RecordException(FlowGraph graph, OperationBehavior behavior, FlowNode lambdaNode, Exception exception)
+        {
+            var exceptionNode = graph.AddNode(behavior.OperationIndex, behavior.NumberOfLambdas, exception);
+            graph.AddEdge(lambdaNode, exceptionNode);
+            behavior.ExceptionThrown = true;
+            behavior.ExceptionNodeIndex = exceptionNode.Index;
+            behavior.ExceptionFullName = exception.GetType().FullName;
+        }
+
+        private static IEnumerable<T> Source<T>(FlowGraph graph, OperationBehavior behavior, FlowSequence<T> sequence, IEnumerable<T> source)
+        {
+            foreach (var item in source)
+            {
+                sequence.CurrentNode = graph.AddNode(behavior.OperationIndex, 0, item);
+                yield return item;
+            }
+        }
+
+        private static IEnumerable<T> Where<T>(FlowGraph graph, OperationBehavior behavior, FlowSequence<T> sequence, IEnumerable<T> source, Func<T, bool> predicate)
+        {
+            foreach (var consumed in Consume(source))
+            {
+                var item = consumed.Key;
+                var lambdaNode = graph.AddNode(behavior.OperationIndex, 0, item);
+                graph.AddEdge(consumed.Value, lambdaNode);
+                if (Invoke(graph, behavior, lambdaNode, () => predicate(item)))
+                {
+                    sequence.CurrentNode = graph.AddNode(behavior.OperationIndex, 1, item);
+                    graph.AddEdge(lambdaNode, sequence.CurrentNode);
+                    yield return item;
+                }
+            }
+        }
+
+        private static IEnumerable<TResult> Select<T, TResult>(FlowGraph graph, OperationBehavior behavior, FlowSequence<TResult> sequence, IEnumerable<T> source, Func<T, TResult> selector)
+        {
+            foreach (var consumed in Consume(source))
+            {
+                var item = consumed.Key;
+                var lambdaNode = graph.AddNode(behavior.OperationIndex, 0, item);
+                graph.AddEdge(consumed.Value, lambdaNode);
+                var result = Invoke(graph, behavior, lambdaNode, () => selector(item));
+                sequence.CurrentNode = graph.AddNode(behavior.OperationIndex, 1, result);
+                graph.AddEdge(lambdaNode, sequence.CurrentNode);
+                yield return result;
+            }
+        }
+
+        private static IEnumerable<T> Order<T, TKey>(FlowGraph graph, OperationBehavior behavior, FlowSequence<T> sequence, IEnumerable<T> source, Func<T, TKey> keySelector, bool descending)
+        {
+            var keyed = new List<Tuple<T, TKey, FlowNode>>();
+            foreach (var consumed in Consume(source))
+            {
+                var item = consumed.Key;
+                var lambdaNode = graph.AddNode(behavior.OperationIndex, 0, item);
+                graph.AddEdge(consumed.Value, lambdaNode);
+                keyed.Add(Tuple.Create(item, Invoke(graph, behavior, lambdaNode, () => keySelector(item)), lambdaNode));
+            }
+            var ordered = descending ? keyed.OrderByDescending(k => k.Item2) : keyed.OrderBy(k => k.Item2);
+            foreach (var entry in ordered.ToList())
+            {
+                sequence.CurrentNode = graph.AddNode(behavior.OperationIndex, 1, entry.Item1);
+                graph.AddEdge(entry.Item3, sequence.CurrentNode);
+                yield return entry.Item1;
+            }
+        }
+
+        private static IEnumerable<T> Pass<T>(FlowGraph graph, OperationBehavior behavior, FlowSequence<T> sequence, IEnumerable<T> source, Func<int, bool> passes, Func<int, bool> isLast)
+        {
+            var index = 0;
+            if (isLast(-1))
+            {
+                yield break;
+            }
+            foreach (var consumed in Consume(source))
+            {
+                var itemIndex = index++;
+                if (!passes(itemIndex))
+                {
+                    continue;
+                }
+                sequence.CurrentNode = graph.AddNode(behavior.OperationIndex, 0, consumed.Key);
+                graph.AddEdge(consumed.Value, sequence.CurrentNode);
+                yield return consumed.Key;
+                if (isLast(itemIndex))
+                {
+                    yield break;
+                }
+            }
+        }
+
+        private static IEnumerable<T> Distinct<T>(FlowGraph graph, OperationBehavior behavior, FlowSequence<T> sequence, IEnumerable<T> source)
+        {
+            var seen = new HashSet<T>();
+            foreach (var consumed in Consume(source))
+            {
+                if (!seen.Add(consumed.Key))
+                {
+                    continue;
+                }
+                sequence.CurrentNode = graph.AddNode(behavior.OperationIndex, 0, consumed.Key);
+                graph.AddEdge(consumed.Value, sequence.CurrentNode);
+                yield return consumed.Key;
+            }
+        }
+
+        /// <summary>The node that stands for the query's result, joined to what its last operator produced.</summary>
+        private static void AddResultNode(FlowGraph graph)
+        {
+            var lastOperator = graph.Behaviors.OrderByDescending(b => b.OperationIndex).FirstOrDefault();
+            if (lastOperator == null)
+            {
+                return;
+            }
+            var producedNodes = graph.Vertices
+                .Where(v => v.OperatorIndex == lastOperator.OperationIndex && v.LambdaIndex == lastOperator.NumberOfLambdas).ToList();
+            var resultNode = graph.AddNode(-1, 0, graph.Result, false);
+            producedNodes.ForEach(node => graph.AddEdge(node, resultNode));
+        }
+    }
+}

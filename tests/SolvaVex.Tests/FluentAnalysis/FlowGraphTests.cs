@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using DebuggerShared.Visualizer.FluentAnalysis;
+using SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis;
+using SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.GraphAnalyzer;
+using Xunit;
+
+namespace SolvaVex.Tests.FluentAnalysis
+{
+    public class FlowGraphTests
+    {
+        /// <summary>
+        /// Rewrites the query at the statement into wrapped operators, runs it, and reads the recorded flow back from the
+        /// file the probe wrote, as the extension does.
+        /// </summary>
+        private static (FlowGraphSyntaxRewriter rewriter, FlowGraph graph, FlowGraphAnalyzer analyzer) RunQuery(string statement, int[] items)
+        {
+            var query = new FluentQuery("public static class Numbers { public static object Run(int[] items) { " + statement + " return result; } }");
+            var rewriter = new FlowGraphSyntaxRewriter(query.FindQuery(), query.Model);
+            rewriter.Visit(query.FindQuery());
+            var probe = "public static class FlowProbe { public static DebuggerShared.Visualizer.FluentAnalysis.FlowGraph Run(int[] items) { return " +
+                        rewriter.BuildGraphNode.ToFullString() + "; } }";
+            var graph = (FlowGraph)FluentQuery.Run(probe, "FlowProbe", "Run", new object[] { items });
+            var analyzer = new FlowGraphAnalyzer(FlowGraphProxy.DeserializeFromFile(graph.SerializeToFile()));
+            return (rewriter, graph, analyzer);
+        }
+
+        [Fact]
+        public void QueryRunThroughTheProbe_RecordsWhatEachOperatorPassedAndDropped()
+        {
+            var (rewriter, graph, analyzer) = RunQuery("var result = items.Where(x => x % 2 == 0).Select(x => x * 10).ToList();", new[] { 1, 2, 3, 4, 5, 6 });
+
+            Assert.Equal(new[] { "items", "Where", "Select", "ToList" }, rewriter.ExtensionsByIndex.Select(n => rewriter.GetNameNode(n).ToString()));
+            Assert.Null(graph.Exception);
+            Assert.Equal(new[] { 20, 40, 60 }, (System.Collections.Generic.List<int>)graph.Result);
+
+            // Where (operator 1) consumed the source's six items; those its predicate dropped produced nothing.
+            var consumed = analyzer.Graph.GetConsumedIdentifier(1);
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, graph.GetPayloadsByOperationAndLambdaIndex(consumed.OperationIndex, consumed.LambdaIndex).Cast<int>());
+            var dropped = Enumerable.Range(0, 6).Where(i => analyzer.GetProducedIndexes(1, i).Length == 0).ToArray();
+            Assert.Equal(new[] { 0, 2, 4 }, dropped);
+            Assert.Equal(new[] { 1 }, analyzer.GetProducedIndexes(1, 3));
+            var wherePassed = analyzer.Graph.GetProducedIdentifier(1);
+            Assert.Equal(new[] { 2, 4, 6 }, graph.GetPayloadsByOperationAndLambdaIndex(wherePassed.OperationIndex, wherePassed.LambdaIndex).Cast<int>());
+
+            // Select's second result came from the second item Where passed; ToList kept all three.
+            Assert.Equal(new[] { 1 }, analyzer.GetConsumedIndexes(2, 1));
+            var selected = analyzer.GetFlowNodeByNodeIdentifier(analyzer.GetProducedNodeIdentifier(2, 1));
+            Assert.Equal(new object[] { 40 }, graph.GetPayloadsResultsByNodeIndexes(selected.Index));
+            Assert.Equal(3, analyzer.Graph.GetResultsCount(3));
+            Assert.Equal(P_F_A.ExtensionRepresentationType.TerminationOperator, analyzer.GetOperatorRepresentation(3).Representation);
+        }
+
+        [Fact]
+        public void ExceptionInALambda_IsRecordedAgainstItsOperator()
+        {
+            var (_, graph, analyzer) = RunQuery("var result = items.Where(x => x > 0).Select(x => 10 / (x - 3)).ToList();", new[] { 1, 2, 3, 4 });
+
+            Assert.IsType<DivideByZeroException>(graph.Exception);
+            Assert.False(analyzer.Graph.GetOperatorBehavior(1).ExceptionThrown);
+            var select = analyzer.Graph.GetOperatorBehavior(2);
+            Assert.True(select.ExceptionThrown);
+            Assert.Equal("System.DivideByZeroException", select.ExceptionFullName);
+
+            // Select produced two results, then threw on the third item (3): its third produced node holds the exception.
+            var thrownAt = analyzer.GetFlowNodeByNodeIdentifier(analyzer.GetProducedNodeIdentifier(2, 2));
+            Assert.Equal(select.ExceptionNodeIndex, thrownAt.Index);
+            Assert.Equal(new[] { 2 }, analyzer.GetConsumedIndexes(2, 2));
+            Assert.False(analyzer.Graph.GetOperatorBehavior(3).ExceptionThrown);
+            Assert.Equal(2, analyzer.Graph.GetResultsCount(3));
+        }
+    }
+}
