@@ -5,7 +5,7 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using System.Collections.Generic;
 using System.Linq;
-using Fclp.Internals.Extensions;
+using SolvaVex.Infrastructure.ExtensionMethods;
 using System.Reflection;
 
 namespace SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator.Rewriters
