@@ -69,5 +69,22 @@ namespace SolvaVex.Tests.FluentAnalysis
             Assert.False(analyzer.Graph.GetOperatorBehavior(3).ExceptionThrown);
             Assert.Equal(2, analyzer.Graph.GetResultsCount(3));
         }
+
+        [Fact]
+        public void GroupsAndPaths_FollowAnItemThroughTheOperators()
+        {
+            var (_, graph, analyzer) = RunQuery("var result = items.Where(x => x > 1).Select(x => x * 10).Count();", new[] { 1, 2, 3 });
+
+            Assert.Equal(2, graph.Result);
+            // Count joins every item it consumed into its one result: a single group of two.
+            var countGroup = Assert.Single(analyzer.GetAllGroups(3));
+            Assert.Equal(new[] { 0, 1 }, countGroup.Select(item => item.SourceNodeIdentifier.IndexInOperatorLambda).OrderBy(i => i));
+            Assert.Empty(analyzer.GetAllGroups(0));
+
+            // The path of the item 3, from the source to Count's result, through each lambda.
+            var path = analyzer.GetDefaultEdgePathByNodeIdentifier(analyzer.GetProducedNodeIdentifier(1, 1)).ToList();
+            Assert.Equal(new object[] { 3, 3, 3, 3, 30, 2 }, new[] { graph.GetPayload(path[0].Source) }.Concat(path.Select(e => graph.GetPayload(e.Target))));
+            Assert.Equal(new[] { 0, 1, 1, 2, 2, 3 }, new[] { path[0].Source.OperatorIndex }.Concat(path.Select(e => e.Target.OperatorIndex)));
+        }
     }
 }
