@@ -50,6 +50,16 @@ namespace P_F_A
             return graph;
         }
 
+        /// <summary>Runs a rewritten query that ends in an operator returning nothing.</summary>
+        public static FlowGraph BuildGraph(Action query)
+        {
+            return BuildGraph(() =>
+            {
+                query();
+                return (object)null;
+            });
+        }
+
         public static FlowGraph GetExistingFlowGraph(Guid graphId)
         {
             lock (_graphs)
@@ -177,6 +187,49 @@ namespace P_F_A
             throw exception;
         }
 
+        /// <summary>
+        /// A user's operator over the whole sequence: what it read (its lambda's column) and what it gave are recorded,
+        /// but not which item gave which.
+        /// </summary>
+        public static IEnumerable<TResult> WrapCustomOperator<T, TResult>(IEnumerable<T> source, Func<IEnumerable<T>, IEnumerable<TResult>> customOperator, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.Independent, OperationConnectionType.Independent, 1, source);
+            return new FlowSequence<TResult>(metaData.OperatorIndex, sequence => Custom(graph, behavior, sequence, source, customOperator));
+        }
+
+        /// <summary>A user's operator that gives one value: every item it read goes into it.</summary>
+        public static TResult WrapCustomOperatorThatReturnOneItem<T, TResult>(IEnumerable<T> source, Func<IEnumerable<T>, TResult> customOperator, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.TerminationOperator, OperationConnectionType.LeftToRightItemToGroup, 0, source);
+            var consumedNodes = new List<FlowNode>();
+            var result = Invoke(graph, behavior, null, () => customOperator(Consume(source).Select(c =>
+            {
+                consumedNodes.Add(c.Value);
+                return c.Key;
+            })));
+            var resultNode = graph.AddNode(behavior.OperationIndex, 0, result);
+            consumedNodes.ForEach(node => graph.AddEdge(node, resultNode));
+            return result;
+        }
+
+        /// <summary>A user's operator that returns nothing: each item it read is recorded as what it took.</summary>
+        public static void WrapCustomOperatorWithAction<T>(IEnumerable<T> source, Action<IEnumerable<T>> customOperator, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.DestinationAction, OperationConnectionType.LeftToRightItemToItem, 0, source);
+            Invoke(graph, behavior, null, () =>
+            {
+                customOperator(Consume(source).Select(c =>
+                {
+                    graph.AddEdge(c.Value, graph.AddNode(behavior.OperationIndex, 0, c.Key));
+                    return c.Key;
+                }));
+                return true;
+            });
+        }
+
         private static FlowGraph CurrentGraph
         {
             get
@@ -230,6 +283,11 @@ namespace P_F_A
 
         private static void RecordException(FlowGraph graph, OperationBehavior behavior, FlowNode lambdaNode, Exception exception)
         {
+            if (graph.Behaviors.Any(b => b.ExceptionThrown))
+            {
+                // An exception ends the query: the operator that caught it first threw it, the others only pass it on.
+                return;
+            }
             var exceptionNode = graph.AddNode(behavior.OperationIndex, behavior.NumberOfLambdas, exception);
             graph.AddEdge(lambdaNode, exceptionNode);
             behavior.ExceptionThrown = true;
@@ -292,6 +350,23 @@ namespace P_F_A
                 sequence.CurrentNode = graph.AddNode(behavior.OperationIndex, 1, entry.Item1);
                 graph.AddEdge(entry.Item3, sequence.CurrentNode);
                 yield return entry.Item1;
+            }
+        }
+
+        private static IEnumerable<TResult> Custom<T, TResult>(FlowGraph graph, OperationBehavior behavior, FlowSequence<TResult> sequence, IEnumerable<T> source, Func<IEnumerable<T>, IEnumerable<TResult>> customOperator)
+        {
+            var read = Consume(source).Select(consumed =>
+            {
+                graph.AddEdge(consumed.Value, graph.AddNode(behavior.OperationIndex, 0, consumed.Key));
+                return consumed.Key;
+            });
+            using (var results = Invoke(graph, behavior, null, () => customOperator(read).GetEnumerator()))
+            {
+                while (Invoke(graph, behavior, null, results.MoveNext))
+                {
+                    sequence.CurrentNode = graph.AddNode(behavior.OperationIndex, 1, results.Current);
+                    yield return results.Current;
+                }
             }
         }
 

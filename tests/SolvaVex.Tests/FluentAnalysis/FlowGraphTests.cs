@@ -13,12 +13,12 @@ namespace SolvaVex.Tests.FluentAnalysis
         /// Rewrites the query at the statement into wrapped operators, runs it, and reads the recorded flow back from the
         /// file the probe wrote, as the extension does.
         /// </summary>
-        private static (FlowGraphSyntaxRewriter rewriter, FlowGraph graph, FlowGraphAnalyzer analyzer) RunQuery(string statement, int[] items)
+        private static (FlowGraphSyntaxRewriter rewriter, FlowGraph graph, FlowGraphAnalyzer analyzer) RunQuery(string statement, int[] items, string otherClasses = "")
         {
-            var query = new FluentQuery("public static class Numbers { public static object Run(int[] items) { " + statement + " return result; } }");
+            var query = new FluentQuery(otherClasses + "public static class Numbers { public static object Run(int[] items) { " + statement + " return result; } }");
             var rewriter = new FlowGraphSyntaxRewriter(query.FindQuery(), query.Model);
             rewriter.Visit(query.FindQuery());
-            var probe = "public static class FlowProbe { public static DebuggerShared.Visualizer.FluentAnalysis.FlowGraph Run(int[] items) { return " +
+            var probe = otherClasses + "public static class FlowProbe { public static DebuggerShared.Visualizer.FluentAnalysis.FlowGraph Run(int[] items) { return " +
                         rewriter.BuildGraphNode.ToFullString() + "; } }";
             var graph = (FlowGraph)FluentQuery.Run(probe, "FlowProbe", "Run", new object[] { items });
             var analyzer = new FlowGraphAnalyzer(FlowGraphProxy.DeserializeFromFile(graph.SerializeToFile()));
@@ -85,6 +85,23 @@ namespace SolvaVex.Tests.FluentAnalysis
             var path = analyzer.GetDefaultEdgePathByNodeIdentifier(analyzer.GetProducedNodeIdentifier(1, 1)).ToList();
             Assert.Equal(new object[] { 3, 3, 3, 3, 30, 2 }, new[] { graph.GetPayload(path[0].Source) }.Concat(path.Select(e => graph.GetPayload(e.Target))));
             Assert.Equal(new[] { 0, 1, 1, 2, 2, 3 }, new[] { path[0].Source.OperatorIndex }.Concat(path.Select(e => e.Target.OperatorIndex)));
+        }
+
+        [Fact]
+        public void UsersOwnOperator_IsRecordedWithWhatItReadAndGave()
+        {
+            const string everyOther = "public static class Sequences { public static IEnumerable<T> EveryOther<T>(this IEnumerable<T> source) { " +
+                                      "return source.Where((item, index) => index % 2 == 0); } }\n";
+            var (rewriter, graph, analyzer) = RunQuery("var result = items.Where(x => x > 1).EveryOther().Select(x => x * 10).ToList();", new[] { 1, 2, 3, 4, 5 }, everyOther);
+
+            Assert.Equal(new[] { "items", "Where", "EveryOther", "Select", "ToList" }, rewriter.ExtensionsByIndex.Select(n => rewriter.GetNameNode(n).ToString()));
+            Assert.Equal(new[] { 20, 40 }, (System.Collections.Generic.List<int>)graph.Result);
+            Assert.Equal(new[] { 2, 3, 4, 5 }, graph.GetPayloadsByOperationAndLambdaIndex(2, 0).Cast<int>());
+            var produced = analyzer.Graph.GetProducedIdentifier(2);
+            Assert.Equal(new[] { 2, 4 }, graph.GetPayloadsByOperationAndLambdaIndex(produced.OperationIndex, produced.LambdaIndex).Cast<int>());
+            Assert.Equal(P_F_A.ExtensionRepresentationType.Independent, analyzer.GetOperatorRepresentation(2).Representation);
+            Assert.Empty(analyzer.GetAllGroups(2));
+            Assert.Equal(new[] { 1 }, analyzer.GetConsumedIndexes(3, 1));
         }
     }
 }
