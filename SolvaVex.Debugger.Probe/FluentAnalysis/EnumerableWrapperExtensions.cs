@@ -187,6 +187,79 @@ namespace P_F_A
             throw exception;
         }
 
+        public static IEnumerable<TResult> WrapSelectMany<T, TResult>(IEnumerable<T> source, Func<T, IEnumerable<TResult>> selector, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.Projection, OperationConnectionType.LeftToRightItemToCollection, 1, source);
+            return new FlowSequence<TResult>(metaData.OperatorIndex, sequence => SelectMany(graph, behavior, sequence, source, selector));
+        }
+
+        public static IEnumerable<IGrouping<TKey, T>> WrapGroupBy<T, TKey>(IEnumerable<T> source, Func<T, TKey> keySelector, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.Projection, OperationConnectionType.LeftToRightItemToGroup, 1, source);
+            return new FlowSequence<IGrouping<TKey, T>>(metaData.OperatorIndex, sequence => GroupBy(graph, behavior, sequence, source, keySelector));
+        }
+
+        public static bool WrapAny<T>(IEnumerable<T> source, Func<T, bool> predicate, OperatorLambdaMetaData metaData)
+        {
+            return FindMatches(source, predicate, metaData, matches => matches.Count == 0, (matched, evaluated) => matched, matched => matched.Count > 0);
+        }
+
+        public static bool WrapAll<T>(IEnumerable<T> source, Func<T, bool> predicate, OperatorLambdaMetaData metaData)
+        {
+            return FindMatches(source, item => !predicate(item), metaData, failed => failed.Count == 0,
+                (failed, evaluated) => failed.Count > 0 ? failed : evaluated, failed => failed.Count == 0);
+        }
+
+        public static int WrapCount<T>(IEnumerable<T> source, Func<T, bool> predicate, OperatorLambdaMetaData metaData)
+        {
+            return FindMatches(source, predicate, metaData, matches => true, (matched, evaluated) => matched, matched => matched.Count);
+        }
+
+        public static T WrapFirst<T>(IEnumerable<T> source, Func<T, bool> predicate, OperatorLambdaMetaData metaData)
+        {
+            return FindMatches(source, predicate, metaData, matches => matches.Count == 0, (matched, evaluated) => matched,
+                matched => matched.Count > 0 ? matched[0].Key : throw new InvalidOperationException("Sequence contains no matching element"));
+        }
+
+        public static T WrapFirstOrDefault<T>(IEnumerable<T> source, Func<T, bool> predicate, OperatorLambdaMetaData metaData)
+        {
+            return FindMatches(source, predicate, metaData, matches => matches.Count == 0, (matched, evaluated) => matched, matched => matched.Count > 0 ? matched[0].Key : default(T));
+        }
+
+        public static T WrapFirstOrDefault<T>(IEnumerable<T> source, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.TerminationOperator, OperationConnectionType.LeftToRightItemToItem, 0, source);
+            foreach (var consumed in Consume(source))
+            {
+                graph.AddEdge(consumed.Value, graph.AddNode(behavior.OperationIndex, 0, consumed.Key));
+                return consumed.Key;
+            }
+            graph.AddNode(behavior.OperationIndex, 0, default(T));
+            return default(T);
+        }
+
+        public static T WrapLast<T>(IEnumerable<T> source, OperatorLambdaMetaData metaData)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.TerminationOperator, OperationConnectionType.LeftToRightItemToItem, 0, source);
+            var last = default(KeyValuePair<T, FlowNode>?);
+            foreach (var consumed in Consume(source))
+            {
+                last = consumed;
+            }
+            if (last == null)
+            {
+                var exception = new InvalidOperationException("Sequence contains no elements");
+                RecordException(graph, behavior, null, exception);
+                throw exception;
+            }
+            graph.AddEdge(last.Value.Value, graph.AddNode(behavior.OperationIndex, 0, last.Value.Key));
+            return last.Value.Key;
+        }
+
         /// <summary>
         /// A user's operator over the whole sequence: what it read (its lambda's column) and what it gave are recorded,
         /// but not which item gave which.
@@ -350,6 +423,82 @@ namespace P_F_A
                 sequence.CurrentNode = graph.AddNode(behavior.OperationIndex, 1, entry.Item1);
                 graph.AddEdge(entry.Item3, sequence.CurrentNode);
                 yield return entry.Item1;
+            }
+        }
+
+        /// <summary>
+        /// An operator that asks its predicate about the items until <paramref name="goOn"/> says stop: each call is a lambda
+        /// node; its one result is joined to the lambda nodes <paramref name="resultSources"/> picks (of the matching and of
+        /// all evaluated ones).
+        /// </summary>
+        private static TResult FindMatches<T, TResult>(IEnumerable<T> source, Func<T, bool> predicate, OperatorLambdaMetaData metaData,
+            Func<List<KeyValuePair<T, FlowNode>>, bool> goOn,
+            Func<List<KeyValuePair<T, FlowNode>>, List<KeyValuePair<T, FlowNode>>, IEnumerable<KeyValuePair<T, FlowNode>>> resultSources,
+            Func<List<KeyValuePair<T, FlowNode>>, TResult> result)
+        {
+            var graph = CurrentGraph;
+            var behavior = Begin(graph, metaData, ExtensionRepresentationType.TerminationOperator, OperationConnectionType.LeftToRightItemToGroup, 1, source);
+            var matched = new List<KeyValuePair<T, FlowNode>>();
+            var evaluated = new List<KeyValuePair<T, FlowNode>>();
+            foreach (var consumed in Consume(source))
+            {
+                var item = consumed.Key;
+                var lambdaNode = graph.AddNode(behavior.OperationIndex, 0, item);
+                graph.AddEdge(consumed.Value, lambdaNode);
+                evaluated.Add(new KeyValuePair<T, FlowNode>(item, lambdaNode));
+                if (Invoke(graph, behavior, lambdaNode, () => predicate(item)))
+                {
+                    matched.Add(new KeyValuePair<T, FlowNode>(item, lambdaNode));
+                }
+                if (!goOn(matched))
+                {
+                    break;
+                }
+            }
+            var value = Invoke(graph, behavior, null, () => result(matched));
+            var resultNode = graph.AddNode(behavior.OperationIndex, 1, value);
+            foreach (var resultSource in resultSources(matched, evaluated))
+            {
+                graph.AddEdge(resultSource.Value, resultNode);
+            }
+            return value;
+        }
+
+        private static IEnumerable<TResult> SelectMany<T, TResult>(FlowGraph graph, OperationBehavior behavior, FlowSequence<TResult> sequence, IEnumerable<T> source, Func<T, IEnumerable<TResult>> selector)
+        {
+            foreach (var consumed in Consume(source))
+            {
+                var item = consumed.Key;
+                var lambdaNode = graph.AddNode(behavior.OperationIndex, 0, item);
+                graph.AddEdge(consumed.Value, lambdaNode);
+                foreach (var result in Invoke(graph, behavior, lambdaNode, () => selector(item)))
+                {
+                    sequence.CurrentNode = graph.AddNode(behavior.OperationIndex, 1, result);
+                    graph.AddEdge(lambdaNode, sequence.CurrentNode);
+                    yield return result;
+                }
+            }
+        }
+
+        private static IEnumerable<IGrouping<TKey, T>> GroupBy<T, TKey>(FlowGraph graph, OperationBehavior behavior, FlowSequence<IGrouping<TKey, T>> sequence, IEnumerable<T> source, Func<T, TKey> keySelector)
+        {
+            var keyed = new List<Tuple<T, TKey, FlowNode>>();
+            foreach (var consumed in Consume(source))
+            {
+                var item = consumed.Key;
+                var lambdaNode = graph.AddNode(behavior.OperationIndex, 0, item);
+                graph.AddEdge(consumed.Value, lambdaNode);
+                keyed.Add(Tuple.Create(item, Invoke(graph, behavior, lambdaNode, () => keySelector(item)), lambdaNode));
+            }
+            foreach (var group in keyed.GroupBy(k => k.Item2).ToList())
+            {
+                var grouping = group.Select(k => k.Item1).GroupBy(_ => group.Key).Single();
+                sequence.CurrentNode = graph.AddNode(behavior.OperationIndex, 1, grouping);
+                foreach (var member in group)
+                {
+                    graph.AddEdge(member.Item3, sequence.CurrentNode);
+                }
+                yield return grouping;
             }
         }
 

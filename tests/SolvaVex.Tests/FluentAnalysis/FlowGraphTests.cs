@@ -103,5 +103,20 @@ namespace SolvaVex.Tests.FluentAnalysis
             Assert.Empty(analyzer.GetAllGroups(2));
             Assert.Equal(new[] { 1 }, analyzer.GetConsumedIndexes(3, 1));
         }
+
+        [Fact]
+        public void GroupBy_JoinsEachItemToItsGroup()
+        {
+            var (_, graph, analyzer) = RunQuery("var result = items.GroupBy(x => x % 3).Count(g => g.Count() > 2);", new[] { 1, 2, 3, 4, 5, 6, 7 });
+
+            Assert.Equal(1, graph.Result);
+            // GroupBy's groups, each with the items (keyed by its lambda) that went into it.
+            var produced = analyzer.Graph.GetProducedIdentifier(1);
+            var groups = analyzer.GetAllGroups(1).Where(g => g.First().TargetNodeIdentifier.LambdaIndex == produced.LambdaIndex).ToList();
+            Assert.Equal(new[] { new[] { 1, 4, 7 }, new[] { 2, 5 }, new[] { 3, 6 } },
+                groups.Select(g => g.Select(item => (int)graph.GetPayload(analyzer.GetFlowNodeByNodeIdentifier(item.SourceNodeIdentifier))).ToArray()));
+            // Count's result came from the one group its predicate matched: the first.
+            Assert.Equal(new[] { 0 }, analyzer.GetConsumedIndexes(2, 0));
+        }
     }
 }
