@@ -16,6 +16,8 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
         private readonly List<FlowNode> _vertices;
         private readonly List<FlowEdge> _edges;
         private readonly Dictionary<int, OperationBehavior> _behaviors;
+        private readonly ILookup<FlowNode, FlowEdge> _realEdgesBySource;
+        private readonly ILookup<FlowNode, FlowEdge> _realEdgesByTarget;
 
         public FlowGraphProxy() : this(Guid.Empty, new List<FlowNode>(), new List<FlowEdge>(), new List<OperationBehavior>())
         {
@@ -31,6 +33,8 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             _vertices = vertices.ToList();
             _edges = edges.ToList();
             _behaviors = behaviors.ToDictionary(b => b.OperationIndex);
+            _realEdgesBySource = RealEdges.ToLookup(e => e.Source);
+            _realEdgesByTarget = RealEdges.ToLookup(e => e.Target);
         }
 
         public Guid Id { get; }
@@ -114,22 +118,22 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
 
         public IEnumerable<FlowNode> GetRealParents(FlowNode node)
         {
-            return RealEdges.Where(e => e.Target == node).Select(e => e.Source);
+            return _realEdgesByTarget[node].Select(e => e.Source);
         }
 
         public IEnumerable<FlowNode> GetRealChildren(FlowNode node)
         {
-            return RealEdges.Where(e => e.Source == node).Select(e => e.Target);
+            return _realEdgesBySource[node].Select(e => e.Target);
         }
 
         public FlowEdge GetFirstEdgeBySourceNode(FlowNode sourceNode)
         {
-            return RealEdges.Where(e => e.Source == sourceNode).OrderBy(e => e.Target.Index).FirstOrDefault();
+            return _realEdgesBySource[sourceNode].OrderBy(e => e.Target.Index).FirstOrDefault();
         }
 
         public FlowEdge GetFirstEdgeByTargetNode(FlowNode targetNode)
         {
-            return RealEdges.Where(e => e.Target == targetNode).OrderBy(e => e.Source.Index).FirstOrDefault();
+            return _realEdgesByTarget[targetNode].OrderBy(e => e.Source.Index).FirstOrDefault();
         }
 
         private static string NullIfEmpty(string value) => value.Length == 0 ? null : value;
