@@ -47,7 +47,7 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Context
             if (debugValue == null)
                 throw new InvalidOperationException("The specified context does not contain a DebugValue!");
 
-            _controller.AddSetterTracepoint(debugValue, withAutoMessage: true, withFreeze: true);
+            _controller.AddSetterTracepoint(debugValue, useDefaultMessage: true, isNewlyCreated: true);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint
 
         protected override void ExecuteImpl(TracepointContext context)
         {
-            _controller.OpenEditor(context.Value, isCreatingNew: false);
+            _controller.OpenEditor(context.Value, isNewlyCreated: false);
         }
     }
 }

@@ -54,7 +54,7 @@ namespace SolvaVex.DebuggerSharedPro.Commands.QuickActions.Breakpoint
 
         protected override void ExecuteImpl(BreakpointContext context)
         {
-            _controller.OpenEditor(context.Value, updateExisting: false);
+            _controller.OpenEditor(context.Value, isNewlyCreated: false);
         }
     }
 
