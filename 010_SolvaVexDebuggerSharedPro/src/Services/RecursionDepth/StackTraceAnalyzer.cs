@@ -80,7 +80,7 @@ namespace SolvaVex.DebuggerSharedPro.Services
             }
         }
 
-        private void OnDebuggerProcessUnloaded(object sender, DebuggerShared.Services.EventArgs.DebuggerProcessRelatedEventArgs e)
+        private void OnDebuggerProcessUnloaded(object sender, global::DebuggerShared.Services.EventArgs.DebuggerProcessRelatedEventArgs e)
         {
             _processes.Remove((int)e.Process.GetProcessID());
         }

@@ -13,7 +13,7 @@ namespace SolvaVex.DebuggerSharedPro.Services
         /// <returns>The C# library, or null when Visual Studio has none (no object manager or no C# language service).</returns>
         public static IVsLibrary2 GetCSharpLibrary()
         {
-            if (!(DebuggerShared.Services.VisualStudioServices.GetService(typeof(SVsObjectManager)) is IVsObjectManager2 objectManager))
+            if (!(global::DebuggerShared.Services.VisualStudioServices.GetService(typeof(SVsObjectManager)) is IVsObjectManager2 objectManager))
             {
                 return null;
             }

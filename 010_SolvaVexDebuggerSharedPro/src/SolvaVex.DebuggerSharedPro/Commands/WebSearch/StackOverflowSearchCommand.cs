@@ -12,6 +12,6 @@ namespace SolvaVex.DebuggerSharedPro.Commands.WebSearch
         private const string url = "https://stackoverflow.com/search?q={0}";
         public override TelemetryAction GetTelemetryAction(WebSearchContextData context) => TelemetryAction.StackOverflowSearch;
         protected override bool CanExecuteImpl(WebSearchContextData context) => !string.IsNullOrWhiteSpace(context.Query);
-        protected override void ExecuteImpl(WebSearchContextData context) => DebuggerShared.Helpers.WebAddressOpener.Open(string.Format(url, System.Uri.EscapeDataString(context.Query)));
+        protected override void ExecuteImpl(WebSearchContextData context) => global::DebuggerShared.Helpers.WebAddressOpener.Open(string.Format(url, System.Uri.EscapeDataString(context.Query)));
     }
 }

@@ -29,7 +29,7 @@ namespace SolvaVex.DebuggerSharedPro.Services
             {
                 _debugController = debugController;
                 _stackTraceAnalyzer = stackTraceAnalyzer;
-                DebuggerShared.Services.VisualStudioEvents.DebuggerEnterBreakMode += OnEnterBreakMode;
+                global::DebuggerShared.Services.VisualStudioEvents.DebuggerEnterBreakMode += OnEnterBreakMode;
             }
             catch (Exception e)
             {

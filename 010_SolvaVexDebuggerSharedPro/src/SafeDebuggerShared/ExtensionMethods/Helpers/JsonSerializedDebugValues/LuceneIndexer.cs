@@ -112,7 +112,7 @@ namespace SolvaVex.DebuggerSharedPro.ExtensionMethods.Helpers.JsonSerializedDebu
             }
             catch (Exception ex)
             {
-                DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI(ex.Message, ex, DebuggerShared.Services.ErrorNotification.WarnOrErrorLevel.Warn);
+                global::DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI(ex.Message, ex, global::DebuggerShared.Services.ErrorNotification.WarnOrErrorLevel.Warn);
             }
         }
 

@@ -1,15 +1,15 @@
 namespace SolvaVex.DebuggerSharedPro.Commands.Context {
-  using DebuggerShared;
-  using DebuggerShared.Commands.Context;
+  using global::DebuggerShared;
+  using global::DebuggerShared.Commands.Context;
 
   using JetBrains.Annotations;
 
-  using DebuggerShared.Visualizer;
+  using global::DebuggerShared.Visualizer;
 
   using System.ComponentModel.Composition;
 
-  using DebuggerShared.Extension_Methods;
-  using DebuggerShared.Services.ErrorNotification;
+  using global::DebuggerShared.Extension_Methods;
+  using global::DebuggerShared.Services.ErrorNotification;
   using SolvaVex.DebuggerSharedPro.Package;
 
   using SafeDebuggerShared.Services.Telemetries;
@@ -33,19 +33,19 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Context {
       }
     }
 
-    public override TelemetryAction GetTelemetryAction(DebuggerShared.Visualizer.ContextMenuProvider.Factory.ExpressionTextAndValue context)
+    public override TelemetryAction GetTelemetryAction(global::DebuggerShared.Visualizer.ContextMenuProvider.Factory.ExpressionTextAndValue context)
     {
       return TelemetryAction.GoToType;
     }
 
-    protected override bool CanExecuteImpl(DebuggerShared.Visualizer.ContextMenuProvider.Factory.ExpressionTextAndValue context)
+    protected override bool CanExecuteImpl(global::DebuggerShared.Visualizer.ContextMenuProvider.Factory.ExpressionTextAndValue context)
     {
       return
         context != null &&
         context.Value is DebugValue && context.Value.GetDeclaredType() is Microsoft.CodeAnalysis.INamedTypeSymbol;
     }
 
-    protected override void ExecuteImpl(DebuggerShared.Visualizer.ContextMenuProvider.Factory.ExpressionTextAndValue context)
+    protected override void ExecuteImpl(global::DebuggerShared.Visualizer.ContextMenuProvider.Factory.ExpressionTextAndValue context)
     {
       _navigationEngine.GoToClassDefinition(context.Value.DeclaredTypeReference);
     }

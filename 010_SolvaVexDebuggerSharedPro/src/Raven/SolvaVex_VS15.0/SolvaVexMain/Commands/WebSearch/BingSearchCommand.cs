@@ -25,7 +25,7 @@ namespace SolvaVex.DebuggerSharedPro.Commands.WebSearch
 
         protected override void ExecuteImpl(WebSearchContextData context)
         {
-            DebuggerShared.Helpers.WebAddressOpener.Open(string.Format(url, Uri.EscapeDataString(context.Query ?? string.Empty)));
+            global::DebuggerShared.Helpers.WebAddressOpener.Open(string.Format(url, Uri.EscapeDataString(context.Query ?? string.Empty)));
         }
     }
 }

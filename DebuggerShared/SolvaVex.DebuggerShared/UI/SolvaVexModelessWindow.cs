@@ -1,0 +1,12 @@
+using SolvaVex.Infrastructure.Common.UI;
+
+namespace SolvaVex.DebuggerShared.UI
+{
+    /// <summary>
+    /// The base of SolvaVex's modeless windows (breakpoint and tracepoint editors, data tips, the comparison candidate
+    /// selector): a <see cref="SolvaVexWindowBase" />, so that it is known as the active SolvaVex window.
+    /// </summary>
+    public class SolvaVexModelessWindow : SolvaVexWindowBase
+    {
+    }
+}
