@@ -6,22 +6,69 @@ using VisualStudioServices = DebuggerShared.Services.VisualStudioServices;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.PlatformUI;
 using Microsoft.VisualStudio.Shell.Interop;
+using SolvaVex.Infrastructure.Common.Services;
 
 namespace DebuggerShared.Themes
 {
     /// <summary>
     /// Follows Visual Studio's color theme (<see cref="VSColorTheme" />) and reads the text editor's item colors from
-    /// Visual Studio's font and color storage.
+    /// Visual Studio's font and color storage. At start and after every theme change it puts SolvaVex's own brushes
+    /// (<see cref="ThemeResourcesText" />, <see cref="ThemeResourcesStackTraceView" />, <see cref="ThemeResourcesList" />)
+    /// into the application's resources, made from the theme's colors.
     /// </summary>
     [Export(typeof(IThemingManager))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class ThemingManager : IThemingManager
+    public class ThemingManager : IThemingManager, IStartable
     {
         private static readonly Guid TextEditorCategory = new Guid("A27B4E24-A735-4D1D-B8E7-9716E1E3D8E0");
+        private readonly ResourceDictionary _brushes = new ResourceDictionary();
 
         public ThemingManager()
         {
-            VSColorTheme.ThemeChanged += e => ThemeChanged?.Invoke(this, new ThemeChangedEventArgs());
+            VSColorTheme.ThemeChanged += e =>
+            {
+                UpdateBrushes();
+                ThemeChanged?.Invoke(this, new ThemeChangedEventArgs());
+            };
+        }
+
+        public bool CanWaitForIdle => false;
+
+        public void Start()
+        {
+            var resources = Application.Current?.Resources;
+            if (resources != null && !resources.MergedDictionaries.Contains(_brushes))
+            {
+                resources.MergedDictionaries.Add(_brushes);
+            }
+            UpdateBrushes();
+        }
+
+        private void UpdateBrushes()
+        {
+            var text = ThemedColor(EnvironmentColors.ToolWindowTextColorKey);
+            var className = GetVisualStudioItemForeground("class name") ?? text;
+            _brushes[ThemeResourcesText.MainTextForegroundBrushKey] = Frozen(text);
+            _brushes[ThemeResourcesText.QuickActionEmphasisColorBrushKey] = Frozen(className);
+            _brushes[ThemeResourcesStackTraceView.StackTraceClassBrushBrushKey] = Frozen(className);
+            _brushes[ThemeResourcesStackTraceView.StackTraceMethodBrushBrushKey] =
+                Frozen(GetVisualStudioItemForeground("method name") ?? GetVisualStudioItemForeground("Identifier") ?? text);
+            _brushes[ThemeResourcesStackTraceView.StackTraceNonUserCodeBrushBrushKey] = Frozen(ThemedColor(EnvironmentColors.SystemGrayTextColorKey));
+            _brushes[ThemeResourcesList.ListItemBackgroundMouseOverBrushKey] =
+                Frozen(ThemedColor(EnvironmentColors.CommandBarMouseOverBackgroundBeginColorKey));
+        }
+
+        private static Color ThemedColor(Microsoft.VisualStudio.Shell.ThemeResourceKey key)
+        {
+            var color = VSColorTheme.GetThemedColor(key);
+            return Color.FromArgb(color.A, color.R, color.G, color.B);
+        }
+
+        private static Brush Frozen(Color color)
+        {
+            var brush = new SolidColorBrush(color);
+            brush.Freeze();
+            return brush;
         }
 
         public event EventHandler<ThemeChangedEventArgs> ThemeChanged;
