@@ -21,6 +21,7 @@ namespace DebuggerShared.Themes
     public class ThemingManager : IThemingManager, IStartable
     {
         private static readonly Guid TextEditorCategory = new Guid("A27B4E24-A735-4D1D-B8E7-9716E1E3D8E0");
+        private const string DataTipTextBrushKey = "DataTipTextBrush";
         private readonly ResourceDictionary _brushes = new ResourceDictionary();
 
         public ThemingManager()
@@ -49,6 +50,7 @@ namespace DebuggerShared.Themes
             var text = ThemedColor(EnvironmentColors.ToolWindowTextColorKey);
             var className = GetVisualStudioItemForeground("class name") ?? text;
             _brushes[ThemeResourcesText.MainTextForegroundBrushKey] = Frozen(text);
+            _brushes[DataTipTextBrushKey] = Frozen(text);
             _brushes[ThemeResourcesText.QuickActionEmphasisColorBrushKey] = Frozen(className);
             _brushes[ThemeResourcesStackTraceView.StackTraceClassBrushBrushKey] = Frozen(className);
             _brushes[ThemeResourcesStackTraceView.StackTraceMethodBrushBrushKey] =
