@@ -26,6 +26,9 @@ namespace DebuggerShared.Services
 
         public static event EventHandler<DebugModeChangedEventArgs> DebuggerEnterDesignMode;
 
+        /// <summary>Raised whenever the debugger enters another mode (break, run or design).</summary>
+        public static event EventHandler<DebugModeChangedEventArgs> DebuggerModeChanged;
+
         public static event EventHandler<DebuggerProcessRelatedEventArgs> DebuggerProcessUnloaded;
 
         /// <summary>Raised after every command, as any command may add, change or remove breakpoints.</summary>
@@ -41,6 +44,8 @@ namespace DebuggerShared.Services
             _debuggerEvents.OnEnterBreakMode += OnEnterBreakMode;
             _debuggerEvents.OnEnterRunMode += reason => DebuggerEnterRunMode?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgRunMode, reason));
             _debuggerEvents.OnEnterDesignMode += reason => DebuggerEnterDesignMode?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgDesignMode, reason));
+            _debuggerEvents.OnEnterRunMode += reason => DebuggerModeChanged?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgRunMode, reason));
+            _debuggerEvents.OnEnterDesignMode += reason => DebuggerModeChanged?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgDesignMode, reason));
             _commandEvents = dte.Events.CommandEvents;
             _commandEvents.AfterExecute += (guid, id, customIn, customOut) => BreakpointsChanged?.Invoke(null, System.EventArgs.Empty);
         }
@@ -62,6 +67,7 @@ namespace DebuggerShared.Services
         private static void OnEnterBreakMode(dbgEventReason reason, ref dbgExecutionAction executionAction)
         {
             DebuggerEnterBreakMode?.Invoke(null, new DebuggerEnterBreakModeArgs(reason));
+            DebuggerModeChanged?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgBreakMode, reason));
         }
 
         private class ProcessDestroyListener : IDebugEventCallback2

@@ -29,6 +29,18 @@ namespace SolvaVex.Infrastructure.ExtensionMethods
             }
         }
 
+        /// <summary>
+        /// The item, then what <paramref name="next"/> gives for it, and so on until that is null
+        /// (an exception and its inner exceptions, a node and its ancestors).
+        /// </summary>
+        public static IEnumerable<T> Generate<T>(this T first, Func<T, T> next) where T : class
+        {
+            for (var item = first; item != null; item = next(item))
+            {
+                yield return item;
+            }
+        }
+
         public static bool IsEmpty<T>(this IEnumerable<T> source)
         {
             return !source.Any();

@@ -15,12 +15,12 @@ using SolvaVex.Infrastructure.ExtensionMethods;
 namespace SolvaVex.DebuggerSharedPro.Visualizer.Exceptions
 {
     using System.Collections.ObjectModel;
-    using DebuggerShared.Extension_Methods;
-    using DebuggerShared.Services;
-    using DebuggerShared.Services.ErrorNotification;
-    using DebuggerShared.Services.EventArgs;
-    using DebuggerShared.Services.Exceptions;
-    using DebuggerShared.Themes;
+    using global::DebuggerShared.Extension_Methods;
+    using global::DebuggerShared.Services;
+    using global::DebuggerShared.Services.ErrorNotification;
+    using global::DebuggerShared.Services.EventArgs;
+    using global::DebuggerShared.Services.Exceptions;
+    using global::DebuggerShared.Themes;
 
     [PartCreationPolicy(CreationPolicy.Shared), InheritedExport]
     public class ExceptionsVisualizerEngine : IStartable
