@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Design;
+using DebuggerShared.Helpers.License;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.Factory;
 using EnvDTE;
@@ -23,7 +24,30 @@ namespace DebuggerShared.Package.Menus
             AboutWindowPresenter = aboutWindowPresenter;
         }
 
+        /// <summary>The licence state that trial-protected commands consult (set by MEF).</summary>
+        [Import(AllowDefault = true)]
+        public ITrialData TrialData { get; set; }
+
         public abstract IEnumerable<MenuCommand> GetMenuItems();
+
+        /// <summary>A command that is enabled, and runs, only while the licence is valid.</summary>
+        protected MenuCommand GetTrialProtectedMenuItem(CommandID commandId, Action action, EventHandler beforeQueryStatus = null)
+        {
+            var command = new OleMenuCommand((sender, e) =>
+            {
+                if (IsLicensed)
+                    action();
+            }, commandId);
+            command.BeforeQueryStatus += (sender, e) =>
+            {
+                beforeQueryStatus?.Invoke(sender, e);
+                if (!IsLicensed)
+                    command.Enabled = false;
+            };
+            return command;
+        }
+
+        private bool IsLicensed => TrialData != null && TrialData.IsTrialOrLicenseValid;
 
         protected MenuCommand GetEnabledOnlyInDebugMenuItem(CommandID commandId, Action action)
         {
