@@ -1,0 +1,31 @@
+using System;
+using System.Diagnostics;
+
+namespace SolvaVex.Infrastructure
+{
+    /// <summary>Watches a process while it is alive and calls <see cref="OnProcessExited"/> with its exit code when it ends.</summary>
+    public abstract class ProcessExitMonitor : IDisposable
+    {
+        private readonly Process _process;
+
+        protected ProcessExitMonitor(int processId)
+        {
+            _process = Process.GetProcessById(processId);
+            _process.EnableRaisingEvents = true;
+            _process.Exited += OnExited;
+        }
+
+        protected abstract void OnProcessExited(uint exitCode);
+
+        private void OnExited(object sender, EventArgs e)
+        {
+            OnProcessExited(unchecked((uint)_process.ExitCode));
+        }
+
+        public virtual void Dispose()
+        {
+            _process.Exited -= OnExited;
+            _process.Dispose();
+        }
+    }
+}
