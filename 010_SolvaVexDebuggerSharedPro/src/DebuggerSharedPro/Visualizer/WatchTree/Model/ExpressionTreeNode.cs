@@ -20,7 +20,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model
     private bool _isEditingNodeText;
     public ObjectPath PathToObject { get; private set; }
 
-    public ExpressionTreeNode(WatchTree tree, WatchTreeNode parent, ObjectPath exp, bool isStarred) : base(tree, parent)
+    public ExpressionTreeNode(WatchTree tree, WatchTreeNode parent, ObjectPath exp, bool isStarred = false) : base(tree, parent)
     {
       _isStarred = isStarred;
       PathToObject = exp;

@@ -115,7 +115,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model
         if (ContainingNode.IsInCompareMode)
           return ValueCellDisplayTemplate.CompareWithInlineDiff;
 
-        if (_specializedDataValue == SpecializedDataValue.Boolean)
+        if (_specializedDataValue == SpecializedDataValue.BooleanRedGreen)
           return ValueCellDisplayTemplate.BooleanRedXGreenV;
 
         return ValueCellDisplayTemplate.Regular;
