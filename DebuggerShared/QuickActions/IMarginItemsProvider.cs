@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+using DebuggerShared.ContextActions;
+using DebuggerShared.Misc;
+using Microsoft.VisualStudio.Text;
+
+namespace DebuggerShared.QuickActions
+{
+    /// <summary>Offers the margin items of a document's lines, and says when they change.</summary>
+    public interface IMarginItemsProvider
+    {
+        event EventHandler<MarginItemsChangedEventArgs> MarginItemsChanged;
+
+        IEnumerable<MarginItem> GetMarginItems(string documentFullPath, Span lines);
+
+        void NotifyBufferChanged(string documentFullPath, NormalizedLineSpanCollection lineCollection);
+    }
+}
