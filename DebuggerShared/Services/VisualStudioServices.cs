@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using DebuggerShared.Services.Debugger;
 using EnvDTE;
 using EnvDTE80;
@@ -13,6 +15,7 @@ namespace DebuggerShared.Services
     {
         private static IServiceProvider _serviceProvider;
         private static IDebuggerInternalAdapter _debuggerInternal;
+        private static TaskScheduler _uiScheduler;
 
         public static DTE2 Dte { get; private set; }
 
@@ -26,8 +29,15 @@ namespace DebuggerShared.Services
         /// <returns>A Visual Studio service, or null before the package set up the services.</returns>
         public static object GetService(Type serviceType) => _serviceProvider?.GetService(serviceType);
 
+        /// <returns>The scheduler of Visual Studio's UI thread, on which the package set up the services.</returns>
+        public static TaskScheduler GetSynchronizationContext() => _uiScheduler ?? TaskScheduler.FromCurrentSynchronizationContext();
+
         public static void Initialize(IServiceProvider serviceProvider)
         {
+            if (SynchronizationContext.Current != null)
+            {
+                _uiScheduler = TaskScheduler.FromCurrentSynchronizationContext();
+            }
             _serviceProvider = serviceProvider;
             Dte = (DTE2)serviceProvider.GetService(typeof(DTE));
             ComponentModel = (IComponentModel)serviceProvider.GetService(typeof(SComponentModel));

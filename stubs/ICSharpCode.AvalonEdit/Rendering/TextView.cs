@@ -2,6 +2,7 @@
 // line in a fixed-width font, runs its line transformers over each line and its background renderers behind the text.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
@@ -78,6 +79,32 @@ namespace ICSharpCode.AvalonEdit.Rendering
             {
                 renderer.Draw(this, drawingContext);
             }
+
+            var typeface = new Typeface("Consolas");
+            for (var i = 0; i < VisualLines.Count; i++)
+            {
+                var line = VisualLines[i].FirstDocumentLine;
+                foreach (var element in VisualLines[i].Elements)
+                {
+                    var text = Document.Text.Substring(line.Offset + element.RelativeTextOffset, element.DocumentLength);
+                    var origin = new Point(element.RelativeTextOffset * WideSpaceWidth, i * DefaultLineHeight);
+                    var properties = element.TextRunProperties;
+                    if (properties?.BackgroundBrush != null)
+                    {
+                        drawingContext.DrawRectangle(properties.BackgroundBrush, null,
+                            new Rect(origin, new Size(text.Length * WideSpaceWidth, DefaultLineHeight)));
+                    }
+                    drawingContext.DrawText(new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, 12,
+                        properties?.ForegroundBrush ?? Brushes.Black), origin);
+                }
+            }
+        }
+
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            var lines = Document.Lines;
+            var longest = lines.Count == 0 ? 0 : lines.Max(l => l.Length);
+            return new Size(longest * WideSpaceWidth, lines.Count * DefaultLineHeight);
         }
 
         private sealed class TextRunConstructionContext : ITextRunConstructionContext
