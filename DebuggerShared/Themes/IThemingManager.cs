@@ -3,16 +3,16 @@ using System.Windows.Media;
 
 namespace DebuggerShared.Themes
 {
-    /// <summary>Visual Studio's current color theme, as SolvaVex's views and documents paint with it.</summary>
+    /// <summary>Visual Studio's current colour theme, as SolvaVex's own views read it.</summary>
     public interface IThemingManager
     {
-        /// <summary>Raised after Visual Studio's color theme has changed.</summary>
+        /// <summary>Raised after the user picks another Visual Studio theme.</summary>
         event EventHandler<ThemeChangedEventArgs> ThemeChanged;
 
-        /// <summary>The foreground of a text editor item ("Keyword", "String", "class name" …), or null when unknown.</summary>
-        Color? GetVisualStudioItemForeground(string itemName);
+        /// <summary>The text editor's foreground colour of a "Fonts and Colors" display item ("Keyword", "String" …); null when unknown.</summary>
+        Color? GetVisualStudioItemForeground(string displayItemName);
 
-        /// <summary>The brush that the application's resources hold under <paramref name="resourceKey" />, or null.</summary>
+        /// <summary>The brush the application's resources hold under one of the <c>ThemeResources…</c> keys.</summary>
         Brush GetApplicationResourceBrush(object resourceKey);
     }
 }

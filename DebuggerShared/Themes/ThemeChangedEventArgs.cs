@@ -2,7 +2,7 @@ using System;
 
 namespace DebuggerShared.Themes
 {
-    /// <summary>Raised by <see cref="IThemingManager.ThemeChanged" /> when Visual Studio's color theme has changed.</summary>
+    /// <summary>Tells the views that Visual Studio's theme changed; they read the new colours again.</summary>
     public class ThemeChangedEventArgs : EventArgs
     {
     }

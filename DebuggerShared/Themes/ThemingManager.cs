@@ -2,90 +2,74 @@ using System;
 using System.ComponentModel.Composition;
 using System.Windows;
 using System.Windows.Media;
-using VisualStudioServices = DebuggerShared.Services.VisualStudioServices;
-using Microsoft.VisualStudio;
+using DebuggerShared.Services;
+using EnvDTE;
 using Microsoft.VisualStudio.PlatformUI;
-using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.Shell;
 
 namespace DebuggerShared.Themes
 {
     /// <summary>
-    /// Follows Visual Studio's color theme (<see cref="VSColorTheme" />) and reads the text editor's item colors from
-    /// Visual Studio's font and color storage.
+    /// Follows Visual Studio's theme: keeps SolvaVex's theme brushes in the application's resources, reads the
+    /// editor's "Fonts and Colors" items, and tells the views when the theme changes.
     /// </summary>
     [Export(typeof(IThemingManager))]
-    [PartCreationPolicy(CreationPolicy.Shared)]
     public class ThemingManager : IThemingManager
     {
-        private static readonly Guid TextEditorCategory = new Guid("A27B4E24-A735-4D1D-B8E7-9716E1E3D8E0");
-
         public ThemingManager()
         {
-            VSColorTheme.ThemeChanged += e => ThemeChanged?.Invoke(this, new ThemeChangedEventArgs());
+            VSColorTheme.ThemeChanged += OnVisualStudioThemeChanged;
+            UpdateApplicationResources();
         }
 
         public event EventHandler<ThemeChangedEventArgs> ThemeChanged;
 
-        public Color? GetVisualStudioItemForeground(string itemName)
+        public Color? GetVisualStudioItemForeground(string displayItemName)
         {
-            var storage = VisualStudioServices.GetService(typeof(SVsFontAndColorStorage)) as IVsFontAndColorStorage;
-            if (storage == null)
-            {
+            ThreadHelper.ThrowIfNotOnUIThread();
+            var items = VisualStudioServices.Dte?.Properties["FontsAndColors", "TextEditor"]?.Item("FontsAndColorsItems")?.Object as FontsAndColorsItems;
+            if (items == null)
                 return null;
-            }
-
-            var category = TextEditorCategory;
-            if (storage.OpenCategory(ref category, (uint)(__FCSTORAGEFLAGS.FCSF_READONLY | __FCSTORAGEFLAGS.FCSF_LOADDEFAULTS)) != VSConstants.S_OK)
+            foreach (ColorableItems item in items)
             {
-                return null;
+                if (string.Equals(item.Name, displayItemName, StringComparison.OrdinalIgnoreCase))
+                    return FromOleColor(item.Foreground);
             }
-
-            try
-            {
-                var info = new ColorableItemInfo[1];
-                if (storage.GetItem(itemName, info) != VSConstants.S_OK || info[0].bForegroundValid == 0)
-                {
-                    return null;
-                }
-
-                return ToColor(info[0].crForeground);
-            }
-            finally
-            {
-                storage.CloseCategory();
-            }
+            return null;
         }
 
-        public Brush GetApplicationResourceBrush(object resourceKey)
+        public Brush GetApplicationResourceBrush(object resourceKey) =>
+            Application.Current?.TryFindResource(resourceKey) as Brush;
+
+        private void OnVisualStudioThemeChanged(Microsoft.VisualStudio.PlatformUI.ThemeChangedEventArgs e)
         {
-            return Application.Current?.TryFindResource(resourceKey) as Brush;
+            UpdateApplicationResources();
+            ThemeChanged?.Invoke(this, new ThemeChangedEventArgs());
         }
 
-        private static Color? ToColor(uint colorRef)
+        private static void UpdateApplicationResources()
         {
-            var utilities = VisualStudioServices.GetService(typeof(SVsFontAndColorStorage)) as IVsFontAndColorUtilities;
-            if (utilities != null && utilities.GetColorType(colorRef, out int colorType) == VSConstants.S_OK)
-            {
-                if (colorType == (int)__VSCOLORTYPE.CT_SYSCOLOR && utilities.GetEncodedSysColor(colorRef, out int sysColor) == VSConstants.S_OK)
-                {
-                    var drawingColor = System.Drawing.ColorTranslator.FromWin32(NativeMethods.GetSysColor(sysColor));
-                    return Color.FromRgb(drawingColor.R, drawingColor.G, drawingColor.B);
-                }
-
-                if (colorType != (int)__VSCOLORTYPE.CT_RAW)
-                {
-                    return null;
-                }
-            }
-
-            // A COLORREF is 0x00BBGGRR.
-            return Color.FromRgb((byte)(colorRef & 0xFF), (byte)((colorRef >> 8) & 0xFF), (byte)((colorRef >> 16) & 0xFF));
+            var resources = Application.Current?.Resources;
+            if (resources == null)
+                return;
+            resources[ThemeResourcesText.MainTextForegroundBrushKey] = ThemedBrush(EnvironmentColors.ToolWindowTextColorKey);
+            resources[ThemeResourcesText.QuickActionEmphasisColorBrushKey] = ThemedBrush(EnvironmentColors.ControlLinkTextColorKey);
+            resources[ThemeResourcesStackTraceView.StackTraceClassBrushBrushKey] = ThemedBrush(EnvironmentColors.ClassDesignerClassCompartmentColorKey);
+            resources[ThemeResourcesStackTraceView.StackTraceMethodBrushBrushKey] = ThemedBrush(EnvironmentColors.ToolWindowTextColorKey);
+            resources[ThemeResourcesStackTraceView.StackTraceNonUserCodeBrushBrushKey] = ThemedBrush(EnvironmentColors.SystemGrayTextColorKey);
+            resources[ThemeResourcesList.ListItemBackgroundMouseOverBrushKey] = ThemedBrush(EnvironmentColors.CommandBarMouseOverBackgroundBeginColorKey);
         }
 
-        private static class NativeMethods
+        private static Brush ThemedBrush(ThemeResourceKey key)
         {
-            [System.Runtime.InteropServices.DllImport("user32.dll")]
-            public static extern int GetSysColor(int index);
+            var color = VSColorTheme.GetThemedColor(key);
+            var brush = new SolidColorBrush(Color.FromArgb(color.A, color.R, color.G, color.B));
+            brush.Freeze();
+            return brush;
         }
+
+        // An OLE colour holds red in the low byte, then green, then blue.
+        private static Color FromOleColor(uint oleColor) =>
+            Color.FromRgb((byte)(oleColor & 0xFF), (byte)((oleColor >> 8) & 0xFF), (byte)((oleColor >> 16) & 0xFF));
     }
 }
