@@ -18,6 +18,9 @@ namespace SolvaVex.Infrastructure.Common
 
         public static string UninstallWatchdogExecutablePath => Path.Combine(UninstallWatchdogPath, UninstallWatchdogExecutableName);
 
+        /// <summary>Where the expression evaluator's compiled query (the <c>&lt;&gt;x.&lt;&gt;m0</c> assembly) is written, for the LINQ analysis to weave.</summary>
+        public static string PEPath => Path.Combine(TempFolder, "SolvaVexQuery.dll");
+
         public static string GetAssemblyPathByType(Type type)
         {
             var location = type.Assembly.Location;

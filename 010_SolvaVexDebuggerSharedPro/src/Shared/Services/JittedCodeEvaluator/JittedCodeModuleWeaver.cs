@@ -9,10 +9,8 @@ using Mono.Cecil;
 using Mono.Cecil.Rocks;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.DebuggerSharedPro.ExtensionMethods;
-using DebuggerShared.Hud.Implementation.FluentAnalysis;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
-using SolvaVex.DebuggerContracts.ExpressionParser.LocalsTable;
 
 namespace SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator
 {
