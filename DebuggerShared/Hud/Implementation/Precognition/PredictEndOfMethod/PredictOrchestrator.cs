@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using DebuggerShared.Services.ErrorNotification;
 using Ilrun;
 using Ilrun.Tracking;
@@ -32,6 +33,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
         private IReadOnlyList<SyntaxNode> _nodes = new SyntaxNode[0];
         private PredictLoopState _selectedPart;
         private bool _isPredictEnabled = true;
+        private PredictedMethod _lastPredicted;
 
         [ImportingConstructor]
         public PredictOrchestrator(PredictState predictState, [Import(AllowDefault = true)] IPredictedMethodProvider methodProvider)
@@ -64,19 +66,30 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             PredictStatusChanged?.Invoke(this, new PredictStatusEventArgs(_isPredictEnabled, FailureReason));
         }
 
-        /// <summary>Predicts the method of the current frame; without loops, only when <paramref name="predictAlsoIfNotLoop"/>.</summary>
-        public void UpdatePrediction(bool predictAlsoIfNotLoop = false)
+        /// <summary>
+        /// Predicts the method of the current frame; without loops, only when <paramref name="predictAlsoIfNotLoop"/>.
+        /// The same method with the same arguments is predicted again only when <paramref name="force"/> is set (the
+        /// HUD controllers call this again when a prediction is done).
+        /// </summary>
+        public Task UpdatePrediction(bool force = false, bool predictAlsoIfNotLoop = false)
         {
             PredictedMethod method = _isPredictEnabled ? _methodProvider?.GetCurrentMethod() : null;
             if (method == null)
             {
-                return;
+                return Task.CompletedTask;
             }
             if (!predictAlsoIfNotLoop && !method.Method.DescendantNodes().Any(IsLoop))
             {
-                return;
+                return Task.CompletedTask;
             }
+            if (!force && _lastPredicted != null && _lastPredicted.Method == method.Method
+                && _lastPredicted.Arguments.SequenceEqual(method.Arguments))
+            {
+                return Task.CompletedTask;
+            }
+            _lastPredicted = method;
             Predict(method);
+            return Task.CompletedTask;
         }
 
         internal void Predict(PredictedMethod method)

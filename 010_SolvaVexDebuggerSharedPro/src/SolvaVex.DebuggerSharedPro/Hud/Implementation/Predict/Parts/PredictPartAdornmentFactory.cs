@@ -3,20 +3,17 @@ using System.ComponentModel.Composition;
 using System.Windows;
 using DebuggerShared.Helpers;
 using DebuggerShared.Hud;
-using DebuggerShared.Hud.Implementation.Identifier;
 using DebuggerShared.Hud.Implementation.Precognition;
 using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
 using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer;
-using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 using Microsoft.CodeAnalysis;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text.Tagging;
 using Microsoft.VisualStudio.Utilities;
-using ExpressionWithValueExtensions = DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel.ExpressionWithValueExtensions;
 
 namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Predict.Parts
 {

@@ -3,7 +3,6 @@ using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
 using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.Suspendables;
-using DebuggerShared.Vsx;
 using Microsoft.CodeAnalysis;
 using SolvaVex.DebuggerSharedPro.Commands.FluentAnalysis;
 using SafeDebuggerShared.Visualizer.Controller;
@@ -30,7 +29,7 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Predict.Parts
                                      PredictOrchestrator predictOrchestrator,
                                      IPredictState predictState,
                                      Lazy<IFluentPartResultsViewerDispatcher> lazyFluentPartResultsViewerDispatcher,
-                                     Visualizer.Suspendables.IVisualizationCoordinator visualizationCoordinator) 
+                                     IVisualizationCoordinator visualizationCoordinator) 
             : base(textViewCollection, debugController, delayedActionRunner, predictPartVisualization, visualizationCoordinator, predictOrchestrator)
         {
             try{
@@ -65,7 +64,7 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Predict.Parts
         }
 
 
-        protected override IEnumerable<SyntaxNodeOrToken> GetNodesImpl(Visualizer.DebuggerBreakParseData parseData)
+        protected override IEnumerable<SyntaxNodeOrToken> GetNodesImpl(global::DebuggerShared.Visualizer.DebuggerBreakParseData parseData)
         {
             return Enumerable.Empty<SyntaxNodeOrToken>();
         }
