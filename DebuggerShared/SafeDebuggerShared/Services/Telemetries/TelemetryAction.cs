@@ -11,6 +11,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         AddWatch_Self,
         GoToType,
         QuickActionAddBreakpointsToEveryMethod,
-        QuickActionRemoveAllBreakpointsInClass
+        QuickActionRemoveAllBreakpointsInClass,
+        OpenFluentResultsPaneCommand
     }
 }
