@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using DebuggerShared.Settings;
 using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.Suspendables;
@@ -87,10 +88,21 @@ namespace DebuggerShared.Hud
             }
         }
 
+        /// <summary>Whether the feature shows anything with these settings: by default, while values are shown in the code.</summary>
+        protected virtual bool ShouldBeEnabled(ElviRioSettings s) => s.GlanceMode != (int)GlanceModeType.DontGlance;
+
+        private void RunHudUpdate()
+        {
+            if (ShouldBeEnabled(ElviRioSettings.Default))
+            {
+                InitiateHudUpdate();
+            }
+        }
+
         public virtual void OnBreakStateChanged(DebuggerBreakStateData newState)
         {
             ClearAll();
-            _delayedActionRunner.Run(InitiateHudUpdate);
+            _delayedActionRunner.Run(RunHudUpdate);
         }
 
         public virtual void OnEnterRunMode(dbgEventReason reason)
@@ -115,7 +127,7 @@ namespace DebuggerShared.Hud
         {
             if (DebugController.BreakStateData != null)
             {
-                _delayedActionRunner.Run(InitiateHudUpdate);
+                _delayedActionRunner.Run(RunHudUpdate);
             }
         }
 
