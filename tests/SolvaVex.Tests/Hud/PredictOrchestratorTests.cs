@@ -82,6 +82,39 @@ namespace Sample
             return (orchestrator, state, method);
         }
 
+        private class SameMethodProvider : IPredictedMethodProvider
+        {
+            public MethodDeclarationSyntax Method;
+            public SemanticModel Model;
+
+            public PredictedMethod GetCurrentMethod() => new PredictedMethod(Method, Model, new object[] { 4 });
+        }
+
+        [Fact]
+        public void UpdatePredictionRunsTheSameMethodAndArgumentsOnceUnlessForced()
+        {
+            SyntaxTree tree = CSharpSyntaxTree.ParseText(Source);
+            var compilation = CSharpCompilation.Create("Sample", new[] { tree },
+                new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) },
+                new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+            var provider = new SameMethodProvider
+            {
+                Method = tree.GetRoot().DescendantNodes().OfType<MethodDeclarationSyntax>().Single(m => m.Identifier.Text == "Sum"),
+                Model = compilation.GetSemanticModel(tree)
+            };
+            var orchestrator = new PredictOrchestrator(new PredictState(), provider);
+            int runs = 0;
+            orchestrator.PredictEnded += (s, e) => runs++;
+            // As the Predict HUD controllers do: a finished prediction makes them ask for it again.
+            orchestrator.ExpressionEvaluationDone += (s, e) => orchestrator.UpdatePrediction();
+
+            orchestrator.UpdatePrediction();
+            Assert.Equal(1, runs);
+
+            orchestrator.UpdatePrediction(force: true);
+            Assert.Equal(2, runs);
+        }
+
         [Fact]
         public void PredictionGivesTheValuesOfEachIterationAndTheBranchTaken()
         {
