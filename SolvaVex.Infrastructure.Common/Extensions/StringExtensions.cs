@@ -27,15 +27,5 @@ namespace SolvaVex.Infrastructure.Common.Extensions
         {
             return text.IndexOf(value, caseSensitive ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase) >= 0;
         }
-
-        /// <summary>The start index of every occurrence of <paramref name="value"/> in the text, in order.</summary>
-        public static System.Collections.Generic.IEnumerable<int> IndicesOf(this string text, string value, bool ignoreCase = false)
-        {
-            var comparison = ignoreCase ? System.StringComparison.OrdinalIgnoreCase : System.StringComparison.Ordinal;
-            for (int index = text.IndexOf(value, comparison); index >= 0; index = text.IndexOf(value, index + value.Length, comparison))
-            {
-                yield return index;
-            }
-        }
     }
 }
