@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using DebuggerShared.Commands.Menus;
-using DebuggerShared.ContextActions;
 
 namespace DebuggerShared.QuickActions
 {

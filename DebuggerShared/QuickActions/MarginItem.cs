@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DebuggerShared.Commands.Menus;
-using DebuggerShared.ContextActions;
 
 namespace DebuggerShared.QuickActions
 {

@@ -10,9 +10,13 @@ namespace DebuggerShared.Visualizer.ContextActions
     {
         private bool _isSubmenuOpen;
 
-        public ContextActionsViewModel(MarginItem marginItem) : base(marginItem)
+        public ContextActionsViewModel(MarginItem marginItem)
+            : base(marginItem.LineNumber, marginItem.IconUri, marginItem.AvailableInModes)
         {
+            MarginItem = marginItem;
         }
+
+        public MarginItem MarginItem { get; }
 
         public IEnumerable<MenuItemViewModel> MenuItems => MarginItem.MenuItemViewModels;
 
@@ -22,5 +26,7 @@ namespace DebuggerShared.Visualizer.ContextActions
         public Point MarginItemScreenCoordinates { get; set; }
 
         public LineConnectorViewModel LineConnectorViewModel { get; } = new LineConnectorViewModel();
+
+        public override string GetEmphasizedIcon(VisualStudioMode mode) => MarginItem.GetEmphasizedIcon(mode);
     }
 }
