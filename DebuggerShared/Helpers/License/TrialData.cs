@@ -1,51 +1,20 @@
-using System;
+// Stand-in for SolvaVex's licence and trial check against its licence service (not part of this program): the service
+// always refuses, so the trial-protected features stay locked.
 using System.ComponentModel;
 using System.ComponentModel.Composition;
-using System.IO;
 
 namespace DebuggerShared.Helpers.License
 {
-    /// <summary>The licence state, read from the licence file and read again when the file changes.</summary>
     [Export(typeof(ITrialData))]
-    public class TrialData : ITrialData, IDisposable
+    public class TrialData : ITrialData
     {
-        private readonly FileSystemWatcher _watcher;
-        private LicenseData _licenseData;
+        private readonly LicenseData _licenseData = new LicenseData();
 
-        public TrialData()
-        {
-            _licenseData = License.LicenseData.Read();
-            var folder = Path.GetDirectoryName(License.LicenseData.LicenseFilePath);
-            if (Directory.Exists(folder))
-            {
-                _watcher = new FileSystemWatcher(folder, Path.GetFileName(License.LicenseData.LicenseFilePath));
-                _watcher.Changed += OnLicenseFileChanged;
-                _watcher.Created += OnLicenseFileChanged;
-                _watcher.Deleted += OnLicenseFileChanged;
-                _watcher.EnableRaisingEvents = true;
-            }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
+        // The licence service never changes its answer, so this is never raised.
+        public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
 
         public ILicenseData LicenseData => _licenseData;
 
-        public bool IsTrialOrLicenseValid => _licenseData.IsValid;
-
-        private void OnLicenseFileChanged(object sender, FileSystemEventArgs e)
-        {
-            try
-            {
-                _licenseData = License.LicenseData.Read();
-            }
-            catch (IOException)
-            {
-                return;
-            }
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(LicenseData)));
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsTrialOrLicenseValid)));
-        }
-
-        public void Dispose() => _watcher?.Dispose();
+        public bool IsTrialOrLicenseValid => false;
     }
 }
