@@ -1,3 +1,4 @@
+using DebuggerShared.ContextActions;
 using DebuggerShared.Services;
 
 namespace DebuggerShared.QuickActions
