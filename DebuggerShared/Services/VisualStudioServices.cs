@@ -4,6 +4,7 @@ using EnvDTE;
 using EnvDTE80;
 using EnvDTE90a;
 using Microsoft.VisualStudio.ComponentModelHost;
+using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.Shell.Interop;
 
 namespace DebuggerShared.Services
@@ -19,6 +20,8 @@ namespace DebuggerShared.Services
         public static Debugger4 DteDebugger => (Debugger4)Dte.Debugger;
 
         public static IComponentModel ComponentModel { get; private set; }
+
+        public static IVsEditorAdaptersFactoryService VsEditorAdaptersFactoryService => ComponentModel.GetService<IVsEditorAdaptersFactoryService>();
 
         public static IDebuggerInternalAdapter DebuggerInternal =>
             _debuggerInternal ?? (_debuggerInternal = new DebuggerInternalAdapter(_serviceProvider.GetService(typeof(SVsShellDebugger))));

@@ -10,6 +10,7 @@ using DebuggerShared.QuickActions;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.ContextActions;
+using DebuggerShared.Visualizer.Factory;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.TextManager.Interop;
 
