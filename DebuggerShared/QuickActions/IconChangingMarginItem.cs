@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using DebuggerShared.Commands.Menus;
+using DebuggerShared.ContextActions;
 
 namespace DebuggerShared.QuickActions
 {

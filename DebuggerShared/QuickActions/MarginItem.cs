@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using DebuggerShared.Commands.Menus;
+using DebuggerShared.ContextActions;
 
 namespace DebuggerShared.QuickActions
 {

@@ -10,13 +10,9 @@ namespace DebuggerShared.Visualizer.ContextActions
     {
         private bool _isSubmenuOpen;
 
-        public ContextActionsViewModel(MarginItem marginItem)
-            : base(marginItem.LineNumber, marginItem.IconUri, marginItem.AvailableInModes)
+        public ContextActionsViewModel(MarginItem marginItem) : base(marginItem)
         {
-            MarginItem = marginItem;
         }
-
-        public MarginItem MarginItem { get; }
 
         public IEnumerable<MenuItemViewModel> MenuItems => MarginItem.MenuItemViewModels;
 
@@ -26,7 +22,5 @@ namespace DebuggerShared.Visualizer.ContextActions
         public Point MarginItemScreenCoordinates { get; set; }
 
         public LineConnectorViewModel LineConnectorViewModel { get; } = new LineConnectorViewModel();
-
-        public override string GetEmphasizedIcon(VisualStudioMode mode) => MarginItem.GetEmphasizedIcon(mode);
     }
 }
