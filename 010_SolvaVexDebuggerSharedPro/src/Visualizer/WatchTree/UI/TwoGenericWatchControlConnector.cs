@@ -13,7 +13,7 @@ using SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis;
 using SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model;
 using SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI;
 using SolvaVex.Infrastructure.Common.UI.Utils;
-using static SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionToolWindow;
+using SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionToolWindow;
 
 namespace SolvaVex.DebuggerSharedPro.UI
 {
