@@ -5,7 +5,7 @@ using SolvaVex.DebuggerSharedPro.Commands;
 using SolvaVex.DebuggerSharedPro.Visualizer.ContextMenuProvider.Factory;
 using DebuggerShared;
 using DebuggerShared.Commands.Menus;
-using DebuggerShared.Services.VisualStudioServices;
+using static DebuggerShared.Services.VisualStudioServices;
 using DebuggerShared.Visualizer.ContextActions;
 
 namespace SolvaVex.DebuggerSharedPro.Commands.Watch

@@ -8,7 +8,7 @@ using DebuggerShared.Commands.Menus;
 using DebuggerShared.Controller;
 using DebuggerShared.Debugger;
 using DebuggerShared.Helpers;
-using DebuggerShared.Services.VisualStudioServices;
+using static DebuggerShared.Services.VisualStudioServices;
 using DebuggerShared.Visualizer.ContextActions;
 using DebuggerShared.Visualizer.Session;
 

@@ -6,7 +6,7 @@ using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Services.EventArgs;
-using DebuggerShared.Services.VisualStudioServices;
+using static DebuggerShared.Services.VisualStudioServices;
 using DebuggerShared.UI;
 using DebuggerShared.Visualizer;
 using JetBrains.Annotations;

@@ -21,7 +21,7 @@ using DebuggerShared.Visualizer.Controller.DebugLaunchers;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
 using DebuggerShared.Visualizer.Foresee;
 using SolvaVex.Infrastructure.Common;
-using SolvaVex.Infrastructure.Common.Consts;
+using static SolvaVex.Infrastructure.Common.Consts;
 using SolvaVex.Infrastructure.DataValues;
 using ReflectionMagic;
 

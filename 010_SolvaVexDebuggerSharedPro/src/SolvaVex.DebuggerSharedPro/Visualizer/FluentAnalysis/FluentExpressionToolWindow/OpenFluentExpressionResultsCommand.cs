@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using DebuggerShared.Commands;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
-using DebuggerShared.Services.VisualStudioServices;
+using static DebuggerShared.Services.VisualStudioServices;
 using DebuggerShared.Visualizer.Factory;
 
 using Microsoft.VisualStudio;

@@ -18,12 +18,12 @@ using System.Runtime.CompilerServices;
 namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
 {
     [TemplatePart(Name = DisplayerPartName, Type = typeof(HighlightTextBlock))]
-    [TemplatePart(Name = EditorPartName, Type = typeof(Editor))]
+    [TemplatePart(Name = EditorPartName, Type = typeof(global::SolvaVex.DebuggerSharedPro.UI.CodeEditor.Editor))]
     public class TextBlockWithCodeEditingMode : Control
     {
         private const string DisplayerPartName = "PART_Displayer";
         private const string EditorPartName = "PART_Editor";
-        private Editor _codeEditor;
+        private global::SolvaVex.DebuggerSharedPro.UI.CodeEditor.Editor _codeEditor;
         private HighlightTextBlock _displayer;
         private IDisposable _codeEditorEventsSubscription;
         private bool _isInitialized;
@@ -90,7 +90,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
             IsTabStop = false; 
             _isInitialized = true;
             _displayer = GetTemplateChild(DisplayerPartName) as HighlightTextBlock;
-            _codeEditor = GetTemplateChild(EditorPartName) as Editor;
+            _codeEditor = GetTemplateChild(EditorPartName) as global::SolvaVex.DebuggerSharedPro.UI.CodeEditor.Editor;
 
             _displayer.ToolTipOpening += Displayer_OnToolTipOpening;
             _displayer.MouseDown += txtValue_OnMouseDown;
@@ -112,7 +112,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
 
             if (eventData.Key == Key.Escape && IsEditing && HideWhenNotEditing)
             {
-                _codeEditor.SetCurrentValue(Editor.TextToEditProperty, EditText);
+                _codeEditor.SetCurrentValue(global::SolvaVex.DebuggerSharedPro.UI.CodeEditor.Editor.TextToEditProperty, EditText);
                 HideEditor();
                 eventData.Handled = true;
                 return;

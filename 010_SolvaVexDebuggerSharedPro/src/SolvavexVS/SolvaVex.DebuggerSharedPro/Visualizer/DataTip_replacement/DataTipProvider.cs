@@ -23,6 +23,7 @@ using DebuggerShared.Visualizer.LiveShare;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.Text;
 using Microsoft.VisualStudio.TextManager.Interop;
+using TextSpan = Microsoft.CodeAnalysis.Text.TextSpan;
 using SolvaVex.Infrastructure.Common.Services;
 using SolvaVex.Infrastructure.Common.UI.Utils;
 using SolvaVex.DebuggerShared.UI;
