@@ -6,6 +6,8 @@ using System.Linq;
 using System.Threading;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using DebuggerShared.Helpers;
+using DebuggerShared.Helpers.Exceptions;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
 using SolvaVex.Infrastructure.DataValues;
 
@@ -16,7 +18,7 @@ namespace DebuggerShared
     /// expression that evaluates it, its type and its members. A snapshot copy keeps the value and the members read so
     /// far after the debugger moves on; it is stale.
     /// </summary>
-    public class DebugValue : IDataValue
+    public class DebugValue : IDataValue, ISupportsObjectId
     {
         private static readonly Dictionary<string, Func<string, object>> PrimitiveParsers = new Dictionary<string, Func<string, object>>
         {
@@ -157,6 +159,51 @@ namespace DebuggerShared
             }
             return new VsSDKExpressionEvaluator()
                 .EvaluateExpression("System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(" + InternalName + ")")?.DebuggerValueString;
+        }
+
+        private static readonly Regex VisualStudioObjectId = new Regex(@"\s(\$\d+)\s*$");
+
+        /// <summary>An object of the debugged process (not null, a primitive, a struct or a snapshot) can have an object ID.</summary>
+        public bool CanHaveObjectId()
+        {
+            if (_isSnapshot || IsNull || IsPrimitive || string.IsNullOrEmpty(InternalName))
+            {
+                return false;
+            }
+            var type = Extension_Methods.DataValueTypeExtensions.GetDeclaredType(this);
+            return type == null || !type.IsValueType;
+        }
+
+        public bool HasObjectId() => GetObjectIdAsText().Length > 0;
+
+        /// <summary>The object ID the debugger shows after the value (<c>$1</c>…); empty where it has none.</summary>
+        public string GetObjectIdAsText()
+        {
+            Match match = VisualStudioObjectId.Match(DebuggerValueString ?? string.Empty);
+            return match.Success ? match.Groups[1].Value : string.Empty;
+        }
+
+        /// <summary>
+        /// The debugger's object ID where the object has one; else a GC handle made in the debugged process keeps the object,
+        /// and the ID is the expression that reads it back through that handle.
+        /// </summary>
+        public string MakeObjectId()
+        {
+            if (!CanHaveObjectId())
+            {
+                throw new InvalidOperationException(DisplayName + " cannot have an object ID");
+            }
+            if (HasObjectId())
+            {
+                return GetObjectIdAsText();
+            }
+            DebugValue handle = new VsSDKExpressionEvaluator().EvaluateExpression(
+                "System.Runtime.InteropServices.GCHandle.ToIntPtr(System.Runtime.InteropServices.GCHandle.Alloc((object)(" + InternalName + "))).ToInt64()");
+            if (handle == null || !long.TryParse(handle.DebuggerValueString, NumberStyles.Integer, CultureInfo.InvariantCulture, out long address))
+            {
+                throw new SolvaVexException("The debugger could not make an object ID for " + InternalName);
+            }
+            return "System.Runtime.InteropServices.GCHandle.FromIntPtr(new System.IntPtr(" + address.ToString(CultureInfo.InvariantCulture) + "L)).Target";
         }
 
         private List<DebugValue> LoadedDataMembers

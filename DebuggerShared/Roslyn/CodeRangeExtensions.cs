@@ -17,6 +17,14 @@ namespace DebuggerShared.Roslyn
             return (new DebuggerPosition(span.StartLinePosition), new DebuggerPosition(span.EndLinePosition));
         }
 
+        /// <summary>The offset in the tree's text of a debugger position, its column held inside its line.</summary>
+        public static int GetPosition(this SyntaxTree syntaxTree, DebuggerPosition position)
+        {
+            var lines = syntaxTree.GetText().Lines;
+            var line = lines[System.Math.Min(System.Math.Max(position.Line - 1, 0), lines.Count - 1)];
+            return System.Math.Min(line.Start + System.Math.Max(position.Column - 1, 0), line.End);
+        }
+
         /// <summary>Whether the position lies in the range, its ends included.</summary>
         public static bool IsInside(this DebuggerPosition position, (DebuggerPosition Start, DebuggerPosition End) range)
         {

@@ -8,7 +8,6 @@ using JetBrains.Annotations;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.CodeAnalysis.Text;
 using DebuggerShared.Helpers.Exceptions;
-using DebuggerShared.MEF;
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using SolvaVex.Infrastructure.Common;
