@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+using DebuggerShared.Services;
+using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
+using DebuggerShared.UI.AddSetterBreakpoints;
+using EnvDTE90a;
+using Moq;
+using SolvaVex.DebuggerSharedPro.Services;
+using SolvaVex.Infrastructure.Common;
+using SolvaVex.Infrastructure.Common.Services;
+using Xunit;
+
+namespace SolvaVex.Tests.Breakpoints
+{
+    [Collection("Visual Studio services")]
+    public class BreakpointsManagerTests
+    {
+        private readonly FakeVisualStudio _visualStudio = new FakeVisualStudio();
+        private readonly BreakpointsManager _manager;
+
+        public BreakpointsManagerTests()
+        {
+            VisualStudioServices.Initialize(_visualStudio);
+            var service = new BreakpointsService(new BreakpointLocator(new Mock<IWorkspaceProviderSpecific>().Object), new BufferChangedListener(), null);
+            _manager = new BreakpointsManager(new Mock<IRoslynServices>().Object, service,
+                new BreakpointOnPropertyHelper(new SymbolFinder(), new ExpressionEvaluationCache()));
+            service.Start();
+        }
+
+        private static SetterBreakpointAdditionalData SetterOnInstance(bool canHaveObjectId) => new SetterBreakpointAdditionalData
+        {
+            ClassName = "Loop", PropertyName = "Count", CanHaveObjectId = canHaveObjectId, ObjectId = "$1",
+            BreakpointTargetType = BreakpointTargetType.ObjectInstance, UserDefinedCondition = "value > 1"
+        };
+
+        [Fact]
+        public void SetterBreakpointOnAnInstanceIsConditionedOnItsObjectIdThenDisabledAndDeleted()
+        {
+            BreakpointInfo added = _manager.AddSetterBreakpoint(new FunctionBreakpointLocation("Loop.set_Count", 0, 0), SetterOnInstance(true));
+
+            Breakpoint3 inDebugger = _visualStudio.Breakpoints.Single();
+            Assert.Equal("(value > 1)&&(this == $1)", inDebugger.Condition);
+            Assert.Same(added, _manager.Items.Single());
+
+            _manager.EnableBreakpoint(added.Identifier, false);
+            Assert.False(inDebugger.Enabled);
+            Assert.False(_manager.Items.Single().Enabled);
+
+            _manager.DeleteBreakpoint(_manager.Items.Single());
+            Assert.Equal(0, _visualStudio.Breakpoints.Count);
+            Assert.Empty(_manager.Items);
+        }
+
+        [Fact]
+        public void SetterBreakpointOnAnInstanceWithoutObjectIdIsRefused()
+        {
+            Assert.Throws<InvalidOperationException>(() =>
+                _manager.AddSetterBreakpoint(new FunctionBreakpointLocation("Loop.set_Count", 0, 0), SetterOnInstance(false)));
+            Assert.Equal(0, _visualStudio.Breakpoints.Count);
+        }
+    }
+}
