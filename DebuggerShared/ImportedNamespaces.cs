@@ -16,3 +16,6 @@ namespace MSR.CCI.RuntimeHelpers { }
 namespace Ilrun.Common { }
 namespace Ilrun.Infrastructure { }
 namespace Ilrun.Hooks.MscorlibHooks.System.Reflection { }
+// 010's CompletionUtils imports these extension-method namespaces but calls nothing from them.
+namespace DebuggerShared.Extension_Methods.DotNet { }
+namespace DebuggerShared.Extension_Methods.WPF { }
