@@ -15,7 +15,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI.Editor
     public class DebugValueCompletionSourceProvider : EditorCompletionSourceProviderBase
     {
         [ImportingConstructor]
-        public DebugValueCompletionSourceProvider(DebugController debugController, IEditorIntellisenseHintsService intellisenseHintsService,DebuggerShared.Visualizer.Glyph.IGlyphProvider glyphService) :
+        public DebugValueCompletionSourceProvider(DebugController debugController, IEditorIntellisenseHintsService intellisenseHintsService,IGlyphProvider glyphService) :
             base(new DefaultEditorCompletionStrategy(DebugValueEditorCSharpType.Instance, intellisenseHintsService,glyphService, debugController))
         {
         }

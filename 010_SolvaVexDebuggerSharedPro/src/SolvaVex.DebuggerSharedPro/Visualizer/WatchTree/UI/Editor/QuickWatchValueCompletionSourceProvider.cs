@@ -15,7 +15,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI.Editor
     public class QuickWatchValueCompletionSourceProvider : EditorCompletionSourceProviderBase
     {
         [ImportingConstructor]
-        public QuickWatchValueCompletionSourceProvider(DebugController debugController, IEditorIntellisenseHintsService intellisenseHintsService,DebuggerShared.Visualizer.Glyph.IGlyphProvider  glyphService) :
+        public QuickWatchValueCompletionSourceProvider(DebugController debugController, IEditorIntellisenseHintsService intellisenseHintsService,IGlyphProvider glyphService) :
             base(new DefaultEditorCompletionStrategy(QuickWatchValueEditorCSharpType.Instance, intellisenseHintsService,glyphService, debugController))
         {
         }
