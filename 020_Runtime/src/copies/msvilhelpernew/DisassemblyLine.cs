@@ -40,7 +40,7 @@ namespace Ilrun
 
         public byte[] CodeBytes { get; internal set; }
 
-        public static DisassemblyLine Create(int offset, Stuff.ILOpCode ilOpCode, object operand)
+        public static DisassemblyLine Create(int offset, ILOpCode ilOpCode, object operand)
         {
             var mnemonic = Stuff.GenTables.opCodeTypeInfo[(int)ilOpCode].Name;
 
@@ -66,12 +66,12 @@ namespace Ilrun
                 Token.Nil);
         }
 
-        public static DisassemblyLine CreateWithOffsetOperand(int offset, Stuff.ILOpCode ilOpCode, int offsetOperand)
+        public static DisassemblyLine CreateWithOffsetOperand(int offset, ILOpCode ilOpCode, int offsetOperand)
         {
             return DisassemblyLine.Create(offset, ilOpCode, ILDasmUtil.GetILOffsetString(offsetOperand));
         }
 
-        public static DisassemblyLine CreateWithTokenOperand(int offset, Stuff.ILOpCode ilOpCode, Token token)
+        public static DisassemblyLine CreateWithTokenOperand(int offset, ILOpCode ilOpCode, Token token)
         {
             string mnemonic = Stuff.GenTables.opCodeTypeInfo[(int)ilOpCode].Name;
             string operand;
