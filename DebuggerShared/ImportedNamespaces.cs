@@ -19,3 +19,7 @@ namespace Ilrun.Hooks.MscorlibHooks.System.Reflection { }
 // 010's CompletionUtils imports these extension-method namespaces but calls nothing from them.
 namespace DebuggerShared.Extension_Methods.DotNet { }
 namespace DebuggerShared.Extension_Methods.WPF { }
+// 010's exceptions trail (StackTraceFlowDocumentBuilder and the exception view models) imports these but calls nothing from them.
+namespace DebuggerShared.Visualizer.Extension_Methods { }
+namespace DebuggerShared.Extension_Methods.Visual_Studio { }
+namespace DebuggerShared.Visualizer.FamilyIcons { }

@@ -2,36 +2,10 @@
 // a behavior attaches to one WPF object, and detaches from it, calling OnAttached and OnDetaching.
 namespace System.Windows.Interactivity
 {
-    public abstract class Behavior<T> : DependencyObject where T : DependencyObject
+    public abstract class Behavior<T> : Behavior where T : DependencyObject
     {
-        protected T AssociatedObject { get; private set; }
+        protected new T AssociatedObject => (T)base.AssociatedObject;
 
-        public void Attach(DependencyObject dependencyObject)
-        {
-            if (AssociatedObject != null)
-            {
-                throw new InvalidOperationException("The behavior is already attached.");
-            }
-            AssociatedObject = (T)dependencyObject;
-            OnAttached();
-        }
-
-        public void Detach()
-        {
-            if (AssociatedObject == null)
-            {
-                return;
-            }
-            OnDetaching();
-            AssociatedObject = null;
-        }
-
-        protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
-        {
-        }
+        protected override Type AssociatedType => typeof(T);
     }
 }
