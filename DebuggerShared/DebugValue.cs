@@ -101,6 +101,9 @@ namespace DebuggerShared
 
         public bool RepresentsThrownException => DisplayName == "$exception";
 
+        /// <summary>What the node stands for when it is not a plain member: a grouping node or a collection element.</summary>
+        public SpecialNodeType MemberType => DebugNodeClassifier.GetSpecialMemberType(DisplayName);
+
         public bool HasLazyLoadMembers => false;
 
         public bool HasDataMembers => !IsNull && _property.IsExpandable;

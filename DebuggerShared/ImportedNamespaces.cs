@@ -23,3 +23,5 @@ namespace DebuggerShared.Extension_Methods.WPF { }
 namespace DebuggerShared.Visualizer.Extension_Methods { }
 namespace DebuggerShared.Extension_Methods.Visual_Studio { }
 namespace DebuggerShared.Visualizer.FamilyIcons { }
+// 010's GoToMember imports this but calls nothing from it.
+namespace DebuggerShared.Abstractions { }

@@ -10,6 +10,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         StackOverflowSearch,
         AddWatch_Self,
         GoToType,
+        GoToDefinition,
         QuickActionAddBreakpointsToEveryMethod,
         QuickActionRemoveAllBreakpointsInClass,
         OpenFluentResultsPaneCommand
