@@ -25,3 +25,5 @@ namespace DebuggerShared.Extension_Methods.Visual_Studio { }
 namespace DebuggerShared.Visualizer.FamilyIcons { }
 // 010's GoToMember imports this but calls nothing from it.
 namespace DebuggerShared.Abstractions { }
+// 010's breakpoint editor content type and completion source import this but call nothing from it.
+namespace SolvaVex.Infrastructure.Roslyn.Utilities { }

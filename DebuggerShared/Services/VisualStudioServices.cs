@@ -26,6 +26,9 @@ namespace DebuggerShared.Services
 
         public static IVsEditorAdaptersFactoryService VsEditorAdaptersFactoryService => ComponentModel.GetService<IVsEditorAdaptersFactoryService>();
 
+        public static Microsoft.VisualStudio.Text.Operations.ITextBufferUndoManagerProvider TextBufferUndoManagerProvider =>
+            ComponentModel.GetService<Microsoft.VisualStudio.Text.Operations.ITextBufferUndoManagerProvider>();
+
         public static IDebuggerInternalAdapter DebuggerInternal =>
             _debuggerInternal ?? (_debuggerInternal = new DebuggerInternalAdapter(_serviceProvider.GetService(typeof(SVsShellDebugger))));
 
@@ -48,5 +51,11 @@ namespace DebuggerShared.Services
             VisualStudioEvents.InitializeDebugger((IVsDebugger)serviceProvider.GetService(typeof(SVsShellDebugger)));
             VisualStudioEvents.InitializeSolution((IVsSolution)serviceProvider.GetService(typeof(SVsSolution)));
         }
+
+        /// <returns>The running Visual Studio's version, as its DTE gives it ("17.0").</returns>
+        public static Version GetVisualStudioVersion() => Version.Parse(Dte.Version);
+
+        /// <summary>Whether this is a Visual Studio before 2015 (version 14).</summary>
+        public static bool PreVS14 => GetVisualStudioVersion().Major < 14;
     }
 }

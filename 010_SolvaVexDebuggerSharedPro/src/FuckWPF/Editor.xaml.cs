@@ -42,17 +42,17 @@ namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
             TextToEditProperty = DependencyProperty.Register(nameof(TextToEdit), typeof(string), typeof(Editor),
                 new PropertyMetadata(null, TextToEdit_PropertyChanged));
 
-            AutoDisposeEditorProperty = DependencyProperty.RegisterAttached(nameof(AutoDisposeEditor), typeof(bool),
+            AutoDisposeEditorProperty = DependencyProperty.RegisterAttached("AutoDisposeEditor", typeof(bool),
                 typeof(Editor),
                 new FrameworkPropertyMetadata(true,
                     FrameworkPropertyMetadataOptions.Inherits));
 
-            DependenciesProperty = DependencyProperty.RegisterAttached(nameof(Dependencies), typeof(EditorDependencies),
+            DependenciesProperty = DependencyProperty.RegisterAttached("Dependencies", typeof(EditorDependencies),
                 typeof(Editor),
                 new FrameworkPropertyMetadata(null,
                     FrameworkPropertyMetadataOptions.Inherits));
 
-            InitialEditorTextStateProperty = DependencyProperty.RegisterAttached(nameof(InitialEditorTextState), typeof(EditorTextState),
+            InitialEditorTextStateProperty = DependencyProperty.RegisterAttached("InitialEditorTextState", typeof(EditorTextState),
                 typeof(Editor),
                 new FrameworkPropertyMetadata(EditorTextState.PlaceCaretAtEnd,
                     FrameworkPropertyMetadataOptions.Inherits));

@@ -5,6 +5,8 @@ namespace DebuggerShared.Services.ErrorNotification
     {
         Error,
         Warn,
-        ShowUI
+        ShowUI,
+        High,
+        Critical
     }
 }

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Input;
 
 namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
 {
     /// <summary>A key event of the embedded editor, with whether a completion session was open when it came,
     /// and the objects the intellisense controller attached to it (its completion session).</summary>
-    public class IntellisenseSessionEventData : EditorEventBase
+    public class IntellisenseSessionEventData : EditorKeyEvent
     {
         public enum Kind
         {
@@ -16,13 +15,11 @@ namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
             PreviewKeyUp
         }
 
-        private readonly EditorKeyEvent _keyEvent;
         private readonly Dictionary<Type, object> _instances = new Dictionary<Type, object>();
 
         public IntellisenseSessionEventData(EditorKeyEvent keyEvent, bool hasActiveCompletionSession, Kind eventKind)
-            : base(keyEvent.RelatedTextView)
+            : base(keyEvent.RelatedTextView, keyEvent.OriginalArgs, keyEvent.MatchingCharacter, keyEvent.IsShiftPressed, keyEvent.IsCtrlPressed)
         {
-            _keyEvent = keyEvent;
             HasActiveCompletionSession = hasActiveCompletionSession;
             EventKind = eventKind;
         }
@@ -30,16 +27,6 @@ namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
         public Kind EventKind { get; }
 
         public bool HasActiveCompletionSession { get; }
-
-        public EditorKeyEvent KeyEvent => _keyEvent;
-
-        public Key Key => _keyEvent.Key;
-
-        public bool Handled
-        {
-            get => _keyEvent.Handled;
-            set => _keyEvent.Handled = value;
-        }
 
         public IntellisenseSessionEventData AddInstance<T>(T instance)
         {

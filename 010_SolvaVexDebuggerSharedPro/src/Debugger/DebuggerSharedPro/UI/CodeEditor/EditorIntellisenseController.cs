@@ -5,7 +5,7 @@ namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
     using System.Reactive.Linq;
     using System.Reactive.Subjects;
     using System.Windows.Input;
-    using DebuggerShared.Services.ErrorNotification;
+    using global::DebuggerShared.Services.ErrorNotification;
     using Microsoft.VisualStudio.Language.Intellisense;
     using Microsoft.VisualStudio.Text;
     using Microsoft.VisualStudio.Text.Editor;

@@ -1,7 +1,7 @@
 namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
 {
-    using DebuggerShared.Extension_Methods;
-    using DebuggerShared.Services.ErrorNotification;
+    using global::DebuggerShared.Extension_Methods;
+    using global::DebuggerShared.Services.ErrorNotification;
     using Microsoft.VisualStudio.Language.Intellisense;
     using Microsoft.VisualStudio.Text;
     using Microsoft.VisualStudio.Text.Editor;
