@@ -27,3 +27,5 @@ namespace DebuggerShared.Visualizer.FamilyIcons { }
 namespace DebuggerShared.Abstractions { }
 // 010's breakpoint editor content type and completion source import this but call nothing from it.
 namespace SolvaVex.Infrastructure.Roslyn.Utilities { }
+// 010's tracepoints window view model imports this but calls nothing from it.
+namespace SolvaVex.DebuggerSharedPro.Converters { }

@@ -7,6 +7,9 @@ namespace SolvaVex.Infrastructure.Common
     {
         public static SolvaVexDebuggerMode SolvaVexDebuggerMode { get; set; } = SolvaVexDebuggerMode.VisualStudio;
 
+        /// <summary>Visual Studio's command that starts debugging.</summary>
+        public const string CmdStartDebugging = "Debug.Start";
+
         public static string TempFolder => EnsureFolder(Path.Combine(Path.GetTempPath(), "SolvaVex"));
 
         public static string LogFolder =>

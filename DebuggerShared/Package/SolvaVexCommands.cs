@@ -12,6 +12,8 @@ namespace DebuggerShared.Package
 
         public static readonly CommandID CreateDumpFile = new CommandID(CommandSet, 1040);
 
+        public static readonly CommandID TracepointsViewer = new CommandID(CommandSet, 1060);
+
         public static Command GetSolvaVexCommandById(int id)
         {
             return VisualStudioServices.Dte.Commands.Item(CommandSet.ToString("B"), id);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using DebuggerShared.Services.EventArgs;
 using EnvDTE;
 using EnvDTE80;
@@ -18,6 +19,8 @@ namespace DebuggerShared.Services
         private static ProcessDestroyListener _processDestroyListener;
         private static CommandEvents _commandEvents;
         private static SolutionLoadListener _solutionLoadListener;
+        private static DebugOutputListener _debugOutputListener;
+        private static readonly Dictionary<string, CommandEventsSubscription> _commandSubscriptions = new Dictionary<string, CommandEventsSubscription>();
 
         private static uint _selectionEventsCookie;
 
@@ -41,6 +44,24 @@ namespace DebuggerShared.Services
 
         public static event EventHandler AfterBackgroundSolutionLoadComplete;
 
+        /// <summary>The debugged program or a tracepoint wrote a message to the debug output.</summary>
+        public static event EventHandler<DebuggerMessageEventArgs> DebuggerMessage;
+
+        /// <summary>A window (document or tool window) inside Visual Studio got the focus.</summary>
+        public static event EventHandler InnerWindowActivated;
+
+        /// <returns>The events of the named command ("Debug.Start"), one subscription per command.</returns>
+        public static CommandEventsSubscription GetCommandEventsSubscription(string commandName)
+        {
+            if (!_commandSubscriptions.TryGetValue(commandName, out CommandEventsSubscription subscription))
+            {
+                Command command = VisualStudioServices.Dte.Commands.Item(commandName);
+                subscription = new CommandEventsSubscription(VisualStudioServices.Dte.Events.get_CommandEvents(command.Guid, command.ID));
+                _commandSubscriptions[commandName] = subscription;
+            }
+            return subscription;
+        }
+
         internal static void Initialize(DTE2 dte)
         {
             _dteEvents = dte.Events.DTEEvents;
@@ -62,6 +83,8 @@ namespace DebuggerShared.Services
         {
             _processDestroyListener = new ProcessDestroyListener();
             debugger.AdviseDebugEventCallback(_processDestroyListener);
+            _debugOutputListener = new DebugOutputListener();
+            debugger.AdviseDebugEventCallback(_debugOutputListener);
         }
 
         /// <summary>Listens to the solution's loading, which tells when its projects have all loaded in the background.</summary>
@@ -84,6 +107,22 @@ namespace DebuggerShared.Services
                 if (debugEvent is IDebugProcessDestroyEvent2 && process != null)
                 {
                     DebuggerProcessUnloaded?.Invoke(null, new DebuggerProcessRelatedEventArgs(process));
+                }
+                return VSConstants.S_OK;
+            }
+        }
+
+        private class DebugOutputListener : IDebugEventCallback2
+        {
+            public int Event(IDebugEngine2 engine, IDebugProcess2 process, IDebugProgram2 program, IDebugThread2 thread, IDebugEvent2 debugEvent, ref Guid riidEvent, uint attributes)
+            {
+                if (debugEvent is IDebugOutputStringEvent2 outputEvent && outputEvent.GetString(out string message) == VSConstants.S_OK)
+                {
+                    uint threadId = 0;
+                    thread?.GetThreadId(out threadId);
+                    var processId = new AD_PROCESS_ID[1];
+                    process?.GetPhysicalProcessId(processId);
+                    DebuggerMessage?.Invoke(null, new DebuggerMessageEventArgs(message, threadId, processId[0].dwProcessId));
                 }
                 return VSConstants.S_OK;
             }
@@ -121,6 +160,7 @@ namespace DebuggerShared.Services
 
         internal static void OnWindowFrameActivated(IVsWindowFrame frame)
         {
+            InnerWindowActivated?.Invoke(null, System.EventArgs.Empty);
             if (frame.GetProperty((int)__VSFPROPID.VSFPROPID_Type, out object type) == VSConstants.S_OK &&
                 type is int frameType && frameType == (int)__WindowFrameTypeFlags.WINDOWFRAMETYPE_Document)
             {

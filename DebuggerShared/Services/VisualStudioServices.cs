@@ -26,6 +26,8 @@ namespace DebuggerShared.Services
 
         public static IVsEditorAdaptersFactoryService VsEditorAdaptersFactoryService => ComponentModel.GetService<IVsEditorAdaptersFactoryService>();
 
+        public static ToolWindowFactory ToolWindowFactory { get; } = new ToolWindowFactory();
+
         public static Microsoft.VisualStudio.Text.Operations.ITextBufferUndoManagerProvider TextBufferUndoManagerProvider =>
             ComponentModel.GetService<Microsoft.VisualStudio.Text.Operations.ITextBufferUndoManagerProvider>();
 

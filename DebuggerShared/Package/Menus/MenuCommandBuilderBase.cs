@@ -28,6 +28,9 @@ namespace DebuggerShared.Package.Menus
         [Import(AllowDefault = true)]
         public ITrialData TrialData { get; set; }
 
+        /// <summary>Whether the feature's commands show only while the solution holds a C# project.</summary>
+        protected bool VisibleOnlyOnCSharpProject { get; set; }
+
         public abstract IEnumerable<MenuCommand> GetMenuItems();
 
         /// <summary>A command that is enabled, and runs, only while the licence is valid.</summary>
@@ -41,10 +44,23 @@ namespace DebuggerShared.Package.Menus
             command.BeforeQueryStatus += (sender, e) =>
             {
                 beforeQueryStatus?.Invoke(sender, e);
+                if (VisibleOnlyOnCSharpProject)
+                    command.Visible = HasCSharpProject();
                 if (!IsLicensed)
                     command.Enabled = false;
             };
             return command;
+        }
+
+        private static bool HasCSharpProject()
+        {
+            const string CSharpProjectKind = "{FAE04EC0-301F-11D3-BF4B-00C04F79EFBC}";
+            foreach (Project project in VisualStudioServices.Dte.Solution.Projects)
+            {
+                if (string.Equals(project.Kind, CSharpProjectKind, StringComparison.OrdinalIgnoreCase))
+                    return true;
+            }
+            return false;
         }
 
         private bool IsLicensed => TrialData != null && TrialData.IsTrialOrLicenseValid;

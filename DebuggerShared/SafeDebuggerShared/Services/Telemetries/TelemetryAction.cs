@@ -13,6 +13,30 @@ namespace SafeDebuggerShared.Services.Telemetries
         GoToDefinition,
         QuickActionAddBreakpointsToEveryMethod,
         QuickActionRemoveAllBreakpointsInClass,
-        OpenFluentResultsPaneCommand
+        OpenFluentResultsPaneCommand,
+        // Breakpoints and tracepoints
+        AddBreakpoint_OnSetProperty,
+        AddConditionalBreakpoint,
+        AddTracePointHere,
+        AddTracepoint_Self,
+        AddWatchToTracePoint,
+        BreakpointEdit,
+        BreakpointRemove,
+        ConditionalBreakpointAdd,
+        DeleteSetterBreakpointContextCommand,
+        DeleteSetterTracepoint,
+        DisableSetterBreakpointContextCommand,
+        DisableSetterTracepointContextCommand,
+        EditSetterBreakpointContextCommand,
+        EditSetterTracepointContextCommand,
+        EnableSetterBreakpointContextCommand,
+        EnableSetterTracepointContextCommand,
+        QuickActionTracepointOnMethodEntry,
+        QuickActionTracepointOnPropertyChange,
+        RemoveTracepoint,
+        ShowTracePointWindow,
+        TracepointEdit,
+        TracepointEditorUpdateAndClose,
+        UpdateBreakpointAndClose
     }
 }

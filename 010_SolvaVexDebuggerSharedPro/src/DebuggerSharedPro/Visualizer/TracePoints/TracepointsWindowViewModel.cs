@@ -73,16 +73,16 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.TracePoints
         [UsedImplicitly]
         public bool IsClearOnEachRunEnabled
         {
-            get => DebuggerShared.BugAidSettings.Default.IsTracePointsClearOnEachRunEnabled;
+            get => global::DebuggerShared.BugAidSettings.Default.IsTracePointsClearOnEachRunEnabled;
             set
             {
-                if (value == DebuggerShared.BugAidSettings.Default.IsTracePointsClearOnEachRunEnabled)
+                if (value == global::DebuggerShared.BugAidSettings.Default.IsTracePointsClearOnEachRunEnabled)
                 {
                     return;
                 }
 
-                DebuggerShared.BugAidSettings.Default.IsTracePointsClearOnEachRunEnabled = value;
-                DebuggerShared.BugAidSettings.Default.Save();
+                global::DebuggerShared.BugAidSettings.Default.IsTracePointsClearOnEachRunEnabled = value;
+                global::DebuggerShared.BugAidSettings.Default.Save();
                 RaisePropertyChanged("IsClearOnEachRunEnabled");
             }
         }
