@@ -12,6 +12,11 @@ namespace DebuggerShared.Package
 
         public static readonly CommandID CreateDumpFile = new CommandID(CommandSet, 1040);
 
+        // The "break on exceptions" toolbar button in its three looks: all, some or no CLR exceptions break when thrown.
+        public static readonly CommandID BreakOnExceptions = new CommandID(CommandSet, 1050);
+        public static readonly CommandID BreakOnExceptionsSome = new CommandID(CommandSet, 1051);
+        public static readonly CommandID BreakOnExceptionsNone = new CommandID(CommandSet, 1052);
+
         public static Command GetSolvaVexCommandById(int id)
         {
             return VisualStudioServices.Dte.Commands.Item(CommandSet.ToString("B"), id);

@@ -24,6 +24,11 @@ namespace DebuggerShared.Services
 
         public static IComponentModel ComponentModel { get; private set; }
 
+        public static IVsMonitorSelection MonitorSelection => (IVsMonitorSelection)GetService(typeof(SVsShellMonitorSelection));
+
+        /// <summary>Visual Studio is older than Visual Studio 2015 (version 14).</summary>
+        public static bool PreVS14 => new Version(Dte.Version).Major < 14;
+
         public static IVsEditorAdaptersFactoryService VsEditorAdaptersFactoryService => ComponentModel.GetService<IVsEditorAdaptersFactoryService>();
 
         public static IDebuggerInternalAdapter DebuggerInternal =>

@@ -13,6 +13,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         GoToDefinition,
         QuickActionAddBreakpointsToEveryMethod,
         QuickActionRemoveAllBreakpointsInClass,
-        OpenFluentResultsPaneCommand
+        OpenFluentResultsPaneCommand,
+        BreakOnExceptions
     }
 }

@@ -16,6 +16,7 @@ using Microsoft.VisualStudio.Shell.Interop;
 using SolvaVex.Infrastructure.Common.Services;
 using SafeDebuggerShared.Services.Telemetries;
 using Task = System.Threading.Tasks.Task;
+using VisualStudioServices = DebuggerShared.Services.VisualStudioServices;
 
 namespace SolvaVex.DebuggerSharedPro.Package.Menus.MenuCommands
 {
