@@ -25,3 +25,5 @@ namespace DebuggerShared.Extension_Methods.Visual_Studio { }
 namespace DebuggerShared.Visualizer.FamilyIcons { }
 // 010's GoToMember imports this but calls nothing from it.
 namespace DebuggerShared.Abstractions { }
+// 010's NewSnapshotWindow imports the Options dialog's namespace, whose view model waits for the HUD options (nothing is used from it).
+namespace SolvaVex.DebuggerSharedPro.Visualizer.Dialogs.Options { }
