@@ -15,7 +15,22 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
         public const uint Radix = 10;
         public const uint EvaluationTimeout = 5000;
 
+        private static readonly object LastEvaluatedLock = new object();
+        private static List<LastEvaluatedInfo> _lastEvaluated = new List<LastEvaluatedInfo>();
+
         private readonly DEBUG_PROPERTY_INFO _info;
+
+        /// <summary>The members read by the last reading of an object's members, each with its object (a timed-out one among them shows which).</summary>
+        public static LastEvaluatedInfo[] LastEvaluated
+        {
+            get
+            {
+                lock (LastEvaluatedLock)
+                {
+                    return _lastEvaluated.ToArray();
+                }
+            }
+        }
 
         public VsSdkDebugProperty(DEBUG_PROPERTY_INFO info)
         {
@@ -45,12 +60,38 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
             {
                 yield break;
             }
+            var parent = new DebugValue(this, false);
+            var evaluated = new List<LastEvaluatedInfo>();
+            lock (LastEvaluatedLock)
+            {
+                _lastEvaluated = evaluated;
+            }
             var buffer = new DEBUG_PROPERTY_INFO[1];
             uint fetched;
             while (children.Next(1, buffer, out fetched) == 0 && fetched == 1)
             {
-                yield return new VsSdkDebugProperty(buffer[0]);
+                var child = new VsSdkDebugProperty(buffer[0]);
+                lock (LastEvaluatedLock)
+                {
+                    evaluated.Add(new LastEvaluatedInfo(parent, child));
+                }
+                yield return child;
             }
+        }
+
+        /// <summary>A member the debugger read, and the object it was read of.</summary>
+        public class LastEvaluatedInfo
+        {
+            public LastEvaluatedInfo(DebugValue parent, IVsDebugPropertyAbstraction property)
+            {
+                Parent = parent;
+                vsDebugProperty = property;
+            }
+
+            public DebugValue Parent { get; }
+
+            // Named as its readers (the timeout dialog) name it.
+            public IVsDebugPropertyAbstraction vsDebugProperty { get; }
         }
 
         private static DEBUG_PROPERTY_INFO GetInfo(IDebugProperty2 property)
