@@ -29,3 +29,5 @@ namespace DebuggerShared.Abstractions { }
 namespace SolvaVex.Infrastructure.Roslyn.Utilities { }
 // 010's tracepoints window view model imports this but calls nothing from it.
 namespace SolvaVex.DebuggerSharedPro.Converters { }
+// 010's NewSnapshotWindow imports the Options dialog's namespace, whose view model waits for the HUD options (nothing is used from it).
+namespace SolvaVex.DebuggerSharedPro.Visualizer.Dialogs.Options { }

@@ -24,6 +24,11 @@ namespace DebuggerShared.Services
 
         public static IComponentModel ComponentModel { get; private set; }
 
+        public static IVsMonitorSelection MonitorSelection => (IVsMonitorSelection)GetService(typeof(SVsShellMonitorSelection));
+
+        /// <summary>Visual Studio is older than Visual Studio 2015 (version 14).</summary>
+        public static bool PreVS14 => new Version(Dte.Version).Major < 14;
+
         public static IVsEditorAdaptersFactoryService VsEditorAdaptersFactoryService => ComponentModel.GetService<IVsEditorAdaptersFactoryService>();
 
         public static ToolWindowFactory ToolWindowFactory { get; } = new ToolWindowFactory();
@@ -56,8 +61,5 @@ namespace DebuggerShared.Services
 
         /// <returns>The running Visual Studio's version, as its DTE gives it ("17.0").</returns>
         public static Version GetVisualStudioVersion() => Version.Parse(Dte.Version);
-
-        /// <summary>Whether this is a Visual Studio before 2015 (version 14).</summary>
-        public static bool PreVS14 => GetVisualStudioVersion().Major < 14;
     }
 }

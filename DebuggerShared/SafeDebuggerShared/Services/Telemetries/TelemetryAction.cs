@@ -14,6 +14,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         QuickActionAddBreakpointsToEveryMethod,
         QuickActionRemoveAllBreakpointsInClass,
         OpenFluentResultsPaneCommand,
+        BreakOnExceptions,
         // Breakpoints and tracepoints
         AddBreakpoint_OnSetProperty,
         AddConditionalBreakpoint,
