@@ -12,6 +12,8 @@ namespace DebuggerShared.Package
 
         public static readonly CommandID CreateDumpFile = new CommandID(CommandSet, 1040);
 
+        public static readonly CommandID ContextActions = new CommandID(CommandSet, 1041);
+
         public static Command GetSolvaVexCommandById(int id)
         {
             return VisualStudioServices.Dte.Commands.Item(CommandSet.ToString("B"), id);

@@ -8,6 +8,7 @@ using EnvDTE90a;
 using Microsoft.VisualStudio.ComponentModelHost;
 using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.TextManager.Interop;
 
 namespace DebuggerShared.Services
 {
@@ -25,6 +26,8 @@ namespace DebuggerShared.Services
         public static IComponentModel ComponentModel { get; private set; }
 
         public static IVsEditorAdaptersFactoryService VsEditorAdaptersFactoryService => ComponentModel.GetService<IVsEditorAdaptersFactoryService>();
+
+        public static IVsTextManager VsTextManager => (IVsTextManager)GetService(typeof(SVsTextManager));
 
         public static IDebuggerInternalAdapter DebuggerInternal =>
             _debuggerInternal ?? (_debuggerInternal = new DebuggerInternalAdapter(_serviceProvider.GetService(typeof(SVsShellDebugger))));
