@@ -8,6 +8,7 @@ using EnvDTE90a;
 using Microsoft.VisualStudio.ComponentModelHost;
 using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.TextManager.Interop;
 
 namespace DebuggerShared.Services
 {
@@ -30,6 +31,8 @@ namespace DebuggerShared.Services
         public static bool PreVS14 => new Version(Dte.Version).Major < 14;
 
         public static IVsEditorAdaptersFactoryService VsEditorAdaptersFactoryService => ComponentModel.GetService<IVsEditorAdaptersFactoryService>();
+
+        public static IVsTextManager VsTextManager => (IVsTextManager)GetService(typeof(SVsTextManager));
 
         public static ToolWindowFactory ToolWindowFactory { get; } = new ToolWindowFactory();
 
