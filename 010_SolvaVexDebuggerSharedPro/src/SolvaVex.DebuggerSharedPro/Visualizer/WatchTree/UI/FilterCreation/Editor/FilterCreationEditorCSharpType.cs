@@ -4,22 +4,21 @@ using SolvaVex.DebuggerSharedPro.UI.CodeEditor;
 
 namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI.FilterCreation.Editor
 {
-    /// <summary>The content type of the watch filter's C# editor.</summary>
-    public class FilterCreationEditorCSharpType : EditorContentType
-    {
-        internal const string ContentTypeName = "FilterCreationCSharp";
+	// The content type of the editor in which a collection filter is typed (as CustomExpressionEditorCSharpType is the custom expressions').
+	public class FilterCreationEditorCSharpType : EditorContentType
+	{
+		internal const string ContentTypeName = "FilterCreationCSharp";
+		private FilterCreationEditorCSharpType()
+		{
+		}
 
-        private FilterCreationEditorCSharpType()
-        {
-        }
+		public static readonly EditorContentType Instance = new FilterCreationEditorCSharpType();
 
-        public static readonly EditorContentType Instance = new FilterCreationEditorCSharpType();
+		public override string TypeName => ContentTypeName;
 
-        public override string TypeName => ContentTypeName;
-
-        [Export]
-        [Name(ContentTypeName)]
-        [BaseDefinition("code")]
-        protected override ContentTypeDefinition ExportContentTypeDefinition => null;
-    }
+		[Export]
+		[Name(ContentTypeName)]
+		[BaseDefinition("code")]
+		protected override ContentTypeDefinition ExportContentTypeDefinition => null;
+	}
 }
