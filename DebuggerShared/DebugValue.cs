@@ -209,6 +209,22 @@ namespace DebuggerShared
             return "System.Runtime.InteropServices.GCHandle.FromIntPtr(new System.IntPtr(" + address.ToString(CultureInfo.InvariantCulture) + "L)).Target";
         }
 
+        /// <summary>
+        /// Sets the variable or member in the debugged process to <paramref name="newValueText"/> (an expression, as typed in
+        /// the watch), by evaluating the assignment in the current stack frame. A snapshot value cannot be changed.
+        /// </summary>
+        public void ChangeValueAtRuntime(string newValueText)
+        {
+            if (_isSnapshot || string.IsNullOrEmpty(InternalName))
+            {
+                throw new InvalidOperationException(DisplayName + " is not a value of the running process");
+            }
+            if (new VsSDKExpressionEvaluator().EvaluateExpression(InternalName + " = " + newValueText) == null)
+            {
+                throw new SolvaVexException("The debugger could not set " + InternalName + " to " + newValueText);
+            }
+        }
+
         private List<DebugValue> LoadedDataMembers
         {
             get

@@ -25,3 +25,13 @@ namespace DebuggerShared.Extension_Methods.Visual_Studio { }
 namespace DebuggerShared.Visualizer.FamilyIcons { }
 // 010's GoToMember imports this but calls nothing from it.
 namespace DebuggerShared.Abstractions { }
+// 010's watch tree (WatchTreeNode, the watch commands) imports these but calls nothing from them.
+namespace DebuggerShared.DebugCodeInfo { }
+namespace DebuggerShared.Infra { }
+namespace DebuggerShared.Texts { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Hovering_Data_Tip { }
+namespace SolvaVex.Infrastructure.ExtensionMethods.Strings { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.DataGridProxy { }
+namespace DebuggerShared.Visualizer.Session { }
+namespace DebuggerShared.Controller { }
+namespace DebuggerShared.Debugger { }

@@ -27,5 +27,11 @@ namespace SolvaVex.Infrastructure.Common.Extensions
         {
             return text.IndexOf(value, caseSensitive ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase) >= 0;
         }
+
+        /// <summary>The text on one line: its line breaks taken out.</summary>
+        public static string RemoveNewLines(this string text)
+        {
+            return text.Replace("\r", string.Empty).Replace("\n", string.Empty);
+        }
     }
 }
