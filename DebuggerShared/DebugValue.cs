@@ -225,6 +225,22 @@ namespace DebuggerShared
             }
         }
 
+        /// <summary>Deletes the object ID the debugger shows after the value, with Visual Studio's own command.</summary>
+        public void DeleteObjectId()
+        {
+            if (!HasObjectId())
+            {
+                throw new InvalidOperationException(DisplayName + " has no object ID");
+            }
+            Services.VisualStudioServices.Dte.ExecuteCommand("Debug.DeleteObjectID", GetObjectIdAsText());
+        }
+
+        /// <summary>The value a method just returned, which the debugger shows after stepping over the call (<c>$ReturnValue</c>, "M returned").</summary>
+        public bool IsMethodReturnValue()
+        {
+            return (InternalName ?? string.Empty).StartsWith("$ReturnValue", StringComparison.Ordinal) || DisplayName.EndsWith(" returned", StringComparison.Ordinal);
+        }
+
         private List<DebugValue> LoadedDataMembers
         {
             get

@@ -12,5 +12,8 @@ namespace DebuggerShared.Helpers
 
         /// <summary>Gives the object an ID (or finds the one it has) and returns its text.</summary>
         string MakeObjectId();
+
+        /// <summary>Takes the object's ID away.</summary>
+        void DeleteObjectId();
     }
 }

@@ -28,6 +28,8 @@ namespace SolvaVex.Infrastructure.Common.Extensions
             return text.IndexOf(value, caseSensitive ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
+        public static bool IsNullOrWhiteSpace(this string text) => string.IsNullOrWhiteSpace(text);
+
         /// <summary>The text on one line: its line breaks taken out.</summary>
         public static string RemoveNewLines(this string text)
         {

@@ -37,6 +37,8 @@ namespace DebuggerShared.Commands.Menus
 
         public object CommandParameter { get; set; }
 
+        public bool IsChecked { get; set; }
+
         public IReadOnlyList<MenuItemViewModel> Children { get; set; } = new MenuItemViewModel[0];
 
         public Control CreateControl(double iconWidth, double iconHeight)
@@ -50,6 +52,7 @@ namespace DebuggerShared.Commands.Menus
                 Header = CreateHeader(),
                 Command = Command,
                 CommandParameter = CommandParameter,
+                IsChecked = IsChecked,
                 InputGestureText = InputGestureText ?? string.Empty,
                 Visibility = IsVisible ? Visibility.Visible : Visibility.Collapsed,
                 Icon = CreateIcon(iconWidth, iconHeight)

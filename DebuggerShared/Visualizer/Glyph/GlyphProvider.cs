@@ -22,6 +22,13 @@ namespace DebuggerShared.Visualizer.Glyph
             return new Image { Source = _glyphService.GetGlyph(GetGroup(symbol), GetItem(symbol.DeclaredAccessibility)) };
         }
 
+        public Image DefaultGlyph => new Image { Source = _glyphService.GetGlyph(StandardGlyphGroup.GlyphGroupVariable, StandardGlyphItem.GlyphItemPublic) };
+
+        public Image GetCustomExpressionImage()
+        {
+            return new Image { Source = _glyphService.GetGlyph(StandardGlyphGroup.GlyphGroupMacro, StandardGlyphItem.GlyphItemPublic) };
+        }
+
         private static StandardGlyphGroup GetGroup(ISymbol symbol)
         {
             switch (symbol)

@@ -7,5 +7,11 @@ namespace DebuggerShared.Visualizer.Glyph
     public interface IGlyphProvider
     {
         Image GetGlyph(ISymbol symbol);
+
+        /// <summary>The icon of a watch value that tells nothing more of itself.</summary>
+        Image DefaultGlyph { get; }
+
+        /// <summary>The icon of a custom expression the user added to a type in the watch tree.</summary>
+        Image GetCustomExpressionImage();
     }
 }

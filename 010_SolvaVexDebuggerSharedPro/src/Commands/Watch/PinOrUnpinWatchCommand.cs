@@ -40,6 +40,14 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Watch
             return SafeDebuggerShared.Services.Telemetries.TelemetryAction.Pin;
         }
 
+        // (missing from the source) What ExecuteImpl takes: one node that shows one value, under a root that shows one debugger value.
+        protected override bool CanExecuteImpl(WatchContextData context)
+        {
+            var nodes = context.SelectedNodes.ToList();
+            return nodes.Count == 1 && nodes[0].GetValuesShownInNode().Count() == 1
+                   && nodes[0].Tree.Root.GetValuesShownInNode().Count() == 1 && nodes[0].Tree.Root.GetValuesShownInNode().Single() is DebugValue;
+        }
+
         protected override void ExecuteImpl(WatchContextData context)
         {
             var node = context.SelectedNodes.Single();

@@ -33,7 +33,7 @@ using DiffPlex.DiffBuilder;
 using DiffPlex.DiffBuilder.Model;
 using JetBrains.Annotations;
 using Microsoft.CodeAnalysis;
-using SolvaVex.DebuggerSharedPro.Breakpoints;
+// using SolvaVex.DebuggerSharedPro.Breakpoints; (no source holds this namespace, and nothing here comes from it)
 using SolvaVex.DebuggerSharedPro.Visualizer.ContextMenuProvider.Factory;
 using SolvaVex.DebuggerSharedPro.Visualizer.Pinned;
 using SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Hovering_Data_Tip;
@@ -42,7 +42,7 @@ using SolvaVex.Infrastructure.DataValues;
 using SolvaVex.Infrastructure.ExtensionMethods;
 using SolvaVex.Infrastructure.ExtensionMethods.Strings;
 using SolvaVex.Infrastructure.Roslyn;
-using Xceed.Wpf.DataGrid.Utils;
+// using Xceed.Wpf.DataGrid.Utils; (nothing used here comes from it)
 
 namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model
 {
@@ -104,7 +104,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model
                 _glyphContentControl = new ContentControl();
                 Action setGlyph = () =>
                 {
-                    Image image = IsCustomExpressionNode ? _tree.DebuggerGlyphsService.GetCustomExpressionImage() : (Image)_tree.DebuggerGlyphsService.GetGlyph(GetValuesShownInNode().First() as DebugValue);
+                    Image image = _tree.DebuggerGlyphsService.GetImage(this); // was GetCustomExpressionImage()/GetGlyph(first value): DebuggerGlyphsService.GetImage(node) picks between them
                     _glyphContentControl.Content = image;
                 };
 
