@@ -15,7 +15,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI.Editor
     public class CustomExpressionCompletionSourceProvider : EditorCompletionSourceProviderBase
     {
         [ImportingConstructor]
-        public CustomExpressionCompletionSourceProvider(DebugController debugController, IEditorIntellisenseHintsService intellisenseHintsService, DebuggerShared.Visualizer.Glyph.IGlyphProvider  glyphService) :
+        public CustomExpressionCompletionSourceProvider(DebugController debugController, IEditorIntellisenseHintsService intellisenseHintsService, global::DebuggerShared.Visualizer.Glyph.IGlyphProvider  glyphService) :
             base(new CustomExpressionCompletionStrategy(debugController, intellisenseHintsService, glyphService))
         {
         }
