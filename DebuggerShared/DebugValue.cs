@@ -209,6 +209,38 @@ namespace DebuggerShared
             return "System.Runtime.InteropServices.GCHandle.FromIntPtr(new System.IntPtr(" + address.ToString(CultureInfo.InvariantCulture) + "L)).Target";
         }
 
+        /// <summary>
+        /// Sets the variable or member in the debugged process to <paramref name="newValueText"/> (an expression, as typed in
+        /// the watch), by evaluating the assignment in the current stack frame. A snapshot value cannot be changed.
+        /// </summary>
+        public void ChangeValueAtRuntime(string newValueText)
+        {
+            if (_isSnapshot || string.IsNullOrEmpty(InternalName))
+            {
+                throw new InvalidOperationException(DisplayName + " is not a value of the running process");
+            }
+            if (new VsSDKExpressionEvaluator().EvaluateExpression(InternalName + " = " + newValueText) == null)
+            {
+                throw new SolvaVexException("The debugger could not set " + InternalName + " to " + newValueText);
+            }
+        }
+
+        /// <summary>Deletes the object ID the debugger shows after the value, with Visual Studio's own command.</summary>
+        public void DeleteObjectId()
+        {
+            if (!HasObjectId())
+            {
+                throw new InvalidOperationException(DisplayName + " has no object ID");
+            }
+            Services.VisualStudioServices.Dte.ExecuteCommand("Debug.DeleteObjectID", GetObjectIdAsText());
+        }
+
+        /// <summary>The value a method just returned, which the debugger shows after stepping over the call (<c>$ReturnValue</c>, "M returned").</summary>
+        public bool IsMethodReturnValue()
+        {
+            return (InternalName ?? string.Empty).StartsWith("$ReturnValue", StringComparison.Ordinal) || DisplayName.EndsWith(" returned", StringComparison.Ordinal);
+        }
+
         private List<DebugValue> LoadedDataMembers
         {
             get

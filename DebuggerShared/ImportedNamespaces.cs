@@ -31,3 +31,13 @@ namespace SolvaVex.Infrastructure.Roslyn.Utilities { }
 namespace SolvaVex.DebuggerSharedPro.Converters { }
 // 010's NewSnapshotWindow imports the Options dialog's namespace, whose view model waits for the HUD options (nothing is used from it).
 namespace SolvaVex.DebuggerSharedPro.Visualizer.Dialogs.Options { }
+// 010's watch tree (WatchTreeNode, the watch commands) imports these but calls nothing from them.
+namespace DebuggerShared.DebugCodeInfo { }
+namespace DebuggerShared.Infra { }
+namespace DebuggerShared.Texts { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Hovering_Data_Tip { }
+namespace SolvaVex.Infrastructure.ExtensionMethods.Strings { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.DataGridProxy { }
+namespace DebuggerShared.Visualizer.Session { }
+namespace DebuggerShared.Controller { }
+namespace DebuggerShared.Debugger { }
