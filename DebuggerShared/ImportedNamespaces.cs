@@ -41,3 +41,17 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.DataGridProxy { }
 namespace DebuggerShared.Visualizer.Session { }
 namespace DebuggerShared.Controller { }
 namespace DebuggerShared.Debugger { }
+// 010's breakpoint and tracepoint margin items providers (Editor/TracepointQuickInfo.cs) import these but call nothing from them.
+namespace DebuggerShared.Controls.MethodParameterEdit { }
+namespace DebuggerShared.Snapshots { }
+namespace SolvaVex.Infrastructure.Misc { }
+namespace SolvaVex.Infrastructure.ProfileInfo.Common { }
+namespace DebuggerShared.Components.MethodParameterEdit.Tracepoints { }
+namespace DebuggerShared.Diagnostics { }
+namespace DebuggerShared.Exceptions { }
+namespace DebuggerShared.MethodTracing { }
+namespace DebuggerShared.PerformanceData { }
+namespace DebuggerShared.Points.Picker { }
+namespace DebuggerShared.Spies { }
+namespace DebuggerShared.TracePoints.Clauses { }
+namespace DebuggerShared.Visualizer.BreakPoints { }

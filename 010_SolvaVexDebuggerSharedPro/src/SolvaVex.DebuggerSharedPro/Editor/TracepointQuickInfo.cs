@@ -30,16 +30,16 @@ using DebuggerShared.Points.Picker;
 namespace SolvaVex.DebuggerSharedPro.Visualizer.TracePoints.ContextActions
 {
 
-  public abstract class BreakpointMarginItemsProviderBase<TBreakpointInfo, TBreakpointContext> : DebuggerShared.ContextActions.ContextActionsProvider<TBreakpointContext>, DebuggerShared.QuickActions.IMarginItemsProvider
+  public abstract class BreakpointMarginItemsProviderBase<TBreakpointInfo, TBreakpointContext> : global::DebuggerShared.ContextActions.ContextActionsProvider<TBreakpointContext>, global::DebuggerShared.QuickActions.IMarginItemsProvider
     where TBreakpointInfo : BreakpointInfoBase
     where TBreakpointContext : SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint.BreakpointContextBase<TBreakpointInfo>
   {
-    public event EventHandler<DebuggerShared.ContextActions.MarginItemsChangedEventArgs> MarginItemsChanged = (s, e) => { };
+    public event EventHandler<global::DebuggerShared.ContextActions.MarginItemsChangedEventArgs> MarginItemsChanged = (s, e) => { };
 
     private const int Priority = 3000;
     protected abstract TBreakpointContext CreateBreakpointContext(TBreakpointInfo value);
     internal abstract string GetContextActionIconUri(TBreakpointInfo value);
-    private readonly IDictionary<Guid, DebuggerShared.QuickActions.MarginItem> _contextActions = new Dictionary<Guid, DebuggerShared.QuickActions.MarginItem>();
+    private readonly IDictionary<Guid, global::DebuggerShared.QuickActions.MarginItem> _contextActions = new Dictionary<Guid, global::DebuggerShared.QuickActions.MarginItem>();
 
     protected BreakpointMarginItemsProviderBase(SolvaVex.DebuggerSharedPro.Services.BreakpointsManagerBase<TBreakpointInfo> manager, IEnumerable<IMenuItemBuilder<TBreakpointContext>> menuItemBuilders)
       : base(menuItemBuilders)
@@ -66,7 +66,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.TracePoints.ContextActions
 
     private void OnDeleted(object sender, BreakpointDeletedEventArgs<TBreakpointInfo> e)
     {
-      if (_contextActions.TryGetValue(e.BreakpointInfo.Identifier.Guid, out DebuggerShared.QuickActions.MarginItem contextAction))
+      if (_contextActions.TryGetValue(e.BreakpointInfo.Identifier.Guid, out global::DebuggerShared.QuickActions.MarginItem contextAction))
       {
         _contextActions.Remove(e.BreakpointInfo.Identifier.Guid);
         RaiseMarginItemsChanged(e.BreakpointInfo.Location, e.BreakpointInfo.ActualLocation);
@@ -75,7 +75,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.TracePoints.ContextActions
 
     private void OnUpdated(object sender, BreakpointUpdatedEventArgs<TBreakpointInfo> e)
     {
-      if (_contextActions.TryGetValue(e.OldBreakpointInfo.Identifier.Guid, out DebuggerShared.QuickActions.MarginItem contextAction))
+      if (_contextActions.TryGetValue(e.OldBreakpointInfo.Identifier.Guid, out global::DebuggerShared.QuickActions.MarginItem contextAction))
       {
         _contextActions.Remove(e.OldBreakpointInfo.Identifier.Guid);
         if (!FilterBreakpoint(e.NewBreakpointInfo)) return;
@@ -87,20 +87,20 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.TracePoints.ContextActions
 
     private void OnLocationChanged(object sender, BreakpointLocationChangedEventArgs e)
     {
-      if (e.ActualLocation != null && _contextActions.TryGetValue(e.Identifier.Guid, out DebuggerShared.QuickActions.MarginItem contextAction))
+      if (e.ActualLocation != null && _contextActions.TryGetValue(e.Identifier.Guid, out global::DebuggerShared.QuickActions.MarginItem contextAction))
       {
         var oldLine = contextAction.LineNumber;
         contextAction.LineNumber = e.ActualLocation.Location.Line;
         NormalizedLineSpanCollection lineCollection = new NormalizedLineSpanCollection(new[] { new Microsoft.VisualStudio.Text.Span(oldLine, 1),
                                                                                        new Microsoft.VisualStudio.Text.Span(e.ActualLocation.Location.Line, 1) });
-        MarginItemsChanged(this, new DebuggerShared.ContextActions.MarginItemsChangedEventArgs(e.ActualLocation.FilePath, lineCollection));
+        MarginItemsChanged(this, new global::DebuggerShared.ContextActions.MarginItemsChangedEventArgs(e.ActualLocation.FilePath, lineCollection));
       }
     }
 
     #endregion
 
     #region IMarginItemsProvider
-    public IEnumerable<DebuggerShared.QuickActions.MarginItem> GetMarginItems(string documentFullPath, Microsoft.VisualStudio.Text.Span lines)
+    public IEnumerable<global::DebuggerShared.QuickActions.MarginItem> GetMarginItems(string documentFullPath, Microsoft.VisualStudio.Text.Span lines)
     {
       return from mi in _contextActions.Values
              where mi.DocumentFullPath.IsSameFileName(documentFullPath) && lines.Contains(mi.LineNumber)
@@ -131,7 +131,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.TracePoints.ContextActions
       if (MarginItemsChanged != null)
       {
         NormalizedLineSpanCollection lineCollection = new NormalizedLineSpanCollection(new Microsoft.VisualStudio.Text.Span(actuaLocation.Location.Line, 1));
-        MarginItemsChanged(this, new DebuggerShared.ContextActions.MarginItemsChangedEventArgs(actuaLocation.FilePath, lineCollection));
+        MarginItemsChanged(this, new global::DebuggerShared.ContextActions.MarginItemsChangedEventArgs(actuaLocation.FilePath, lineCollection));
       }
     }
 
@@ -142,6 +142,12 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.TracePoints.ContextActions
   [PartCreationPolicy(CreationPolicy.Shared)]
   public class ConditionalBreakpointMarginItemsProvider : BreakpointMarginItemsProviderBase<BreakpointInfo, SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint.BreakpointContext>
   {
+    [ImportingConstructor]
+    public ConditionalBreakpointMarginItemsProvider(BreakpointsManager manager, [ImportMany] IEnumerable<IMenuItemBuilder<SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint.BreakpointContext>> menuItemBuilders)
+      : base(manager, menuItemBuilders)
+    {
+    }
+
     protected override bool FilterBreakpoint(BreakpointInfo breakpoint)
       => breakpoint.AdditionalData is ConditionalBreakpointAdditionalData;
 
@@ -162,6 +168,12 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.TracePoints.ContextActions
   [PartCreationPolicy(CreationPolicy.Shared)]
   public class SetterBreakpointMarginItemsProvider : BreakpointMarginItemsProviderBase<BreakpointInfo, SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint.BreakpointContext>
   {
+    [ImportingConstructor]
+    public SetterBreakpointMarginItemsProvider(BreakpointsManager manager, [ImportMany] IEnumerable<IMenuItemBuilder<SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint.BreakpointContext>> menuItemBuilders)
+      : base(manager, menuItemBuilders)
+    {
+    }
+
     protected override SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint.BreakpointContext CreateBreakpointContext(BreakpointInfo value)
     => new SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint.BreakpointContext(value);
 
@@ -183,6 +195,12 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.TracePoints.ContextActions
   [PartCreationPolicy(CreationPolicy.Shared)]
   public class TracepointMarginItemsProvider : BreakpointMarginItemsProviderBase<TracepointInfo, SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint.TracepointContext>
   {
+    [ImportingConstructor]
+    public TracepointMarginItemsProvider(TracepointsManager manager, [ImportMany] IEnumerable<IMenuItemBuilder<SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint.TracepointContext>> menuItemBuilders)
+      : base(manager, menuItemBuilders)
+    {
+    }
+
     protected override SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint.TracepointContext CreateBreakpointContext(TracepointInfo value)
       => new SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint.TracepointContext(value);
 
