@@ -55,3 +55,5 @@ namespace DebuggerShared.Points.Picker { }
 namespace DebuggerShared.Spies { }
 namespace DebuggerShared.TracePoints.Clauses { }
 namespace DebuggerShared.Visualizer.BreakPoints { }
+// 010's DisableJustMyCodeDebuggingViewModel imports this but calls nothing from it.
+namespace DebuggerShared.Extension_Methods.Linq_Extensions { }
