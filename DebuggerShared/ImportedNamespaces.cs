@@ -25,3 +25,6 @@ namespace DebuggerShared.Extension_Methods.Visual_Studio { }
 namespace DebuggerShared.Visualizer.FamilyIcons { }
 // 010's GoToMember imports this but calls nothing from it.
 namespace DebuggerShared.Abstractions { }
+// 010's serialization chain (JsonSerializationEngine, JsonDebugPropertyConverter) imports these but takes nothing from them.
+namespace DebuggerShared.Helpers.JsonSerializedDebugValues { }
+namespace DebuggerShared.Visualizer.WatchTree.UI { }

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using ApprovalUtilities.Utilities;
 using DebuggerShared;
 using DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues;
 using DebuggerShared.Helpers;
@@ -210,7 +209,7 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Export
         private async Task PerformExport(string oldFile)
         {
             _formatToExportProgressReports.TryGetValue(Format.Format, out var oldReport);
-            var proxtWithCastedCollection = DebugCollectionProxyNameConverter.GetProxtWithCastedCollection(DebugCollectionProxyNameConverter.GetHirarchyOfNameAndTypeInValue(_value as DebuggerShared.DebugValue));
+            var proxtWithCastedCollection = DebugCollectionProxyNameConverter.GetProxtWithCastedCollection(DebugCollectionProxyNameConverter.GetHirarchyOfNameAndTypeInValue(_value as global::DebuggerShared.DebugValue));
             if (!_jsonSerializationEngine.Serialize(proxtWithCastedCollection, _newDepth, out _jsonFile, true))
             {
                 HandleFailure(oldFile, oldReport, _jsonFile);

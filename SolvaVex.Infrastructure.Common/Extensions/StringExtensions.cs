@@ -2,6 +2,12 @@ namespace SolvaVex.Infrastructure.Common.Extensions
 {
     public static class StringExtensions
     {
+        /// <summary>The text with HTML's special characters written as entities, to show it inside HTML.</summary>
+        public static string EscapeHtml(this string text)
+        {
+            return System.Net.WebUtility.HtmlEncode(text);
+        }
+
         public static string WrapWithQuotationMarks(this string text)
         {
             return "\"" + text + "\"";

@@ -17,8 +17,12 @@ namespace SolvaVex.Infrastructure
 
         protected abstract void OnProcessExited(uint exitCode);
 
+        /// <summary>The process ended while it was watched.</summary>
+        public bool HasExited { get; private set; }
+
         private void OnExited(object sender, EventArgs e)
         {
+            HasExited = true;
             OnProcessExited(unchecked((uint)_process.ExitCode));
         }
 

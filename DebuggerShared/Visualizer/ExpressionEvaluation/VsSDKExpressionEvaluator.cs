@@ -1,4 +1,5 @@
 using DebuggerShared.Services;
+using SolvaVex.Infrastructure.DataValues;
 
 namespace DebuggerShared.Visualizer.ExpressionEvaluation
 {
@@ -14,6 +15,35 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
             return expression != null && expression.IsValidValue
                 ? new DebugValue(new DteExpressionDebugProperty(expression, expressionText), false)
                 : null;
+        }
+
+        /// <summary>
+        /// The value of <paramref name="expressionText"/> evaluated within <paramref name="timeout"/> milliseconds; where the
+        /// debugger could not evaluate it, an <see cref="InvalidDataValue"/> that says whether it timed out or threw, or a
+        /// <see cref="RequiresAllThreadsToRunValue"/>. With <paramref name="backupTimeout"/> an evaluation that timed out is
+        /// tried once more. The debugger's automation evaluates on its own engine with its own thread rules, so
+        /// <paramref name="allowAllThreadsToRun"/> and <paramref name="useVsCoreWhenDebugging"/> choose nothing here.
+        /// </summary>
+        public IDataValue EvaluateExpression(string expressionText, uint timeout, bool allowAllThreadsToRun = false, bool backupTimeout = false, bool useVsCoreWhenDebugging = false)
+        {
+            var expression = VisualStudioServices.DteDebugger.GetExpression(expressionText, true, (int)timeout);
+            if (expression != null && expression.IsValidValue)
+            {
+                return new DebugValue(new DteExpressionDebugProperty(expression, expressionText), false);
+            }
+            var error = expression?.Value ?? string.Empty;
+            var lowerError = error.ToLowerInvariant();
+            if (lowerError.Contains("all threads to run"))
+            {
+                return new RequiresAllThreadsToRunValue(expressionText, expressionText);
+            }
+            var hasTimedOut = lowerError.Contains("timed out") || lowerError.Contains("timeout");
+            if (hasTimedOut && backupTimeout)
+            {
+                return EvaluateExpression(expressionText, timeout, allowAllThreadsToRun, false, useVsCoreWhenDebugging);
+            }
+            return new InvalidDataValue(expressionText, error, expressionText, hasTimedOut: hasTimedOut,
+                hasThrownException: !hasTimedOut && lowerError.Contains("exception"));
         }
     }
 }

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ICSharpCode.AvalonEdit.Document;
+using ICSharpCode.AvalonEdit.Editing;
 
 namespace ICSharpCode.AvalonEdit.Folding
 {
@@ -14,6 +15,18 @@ namespace ICSharpCode.AvalonEdit.Folding
         }
 
         public IEnumerable<NewFolding> AllFoldings => _foldings;
+
+        /// <summary>A folding manager for the text area's document.</summary>
+        public static FoldingManager Install(TextArea textArea)
+        {
+            return new FoldingManager(textArea.TextView.Document);
+        }
+
+        /// <summary>Removes the manager's foldings.</summary>
+        public static void Uninstall(FoldingManager manager)
+        {
+            manager._foldings.Clear();
+        }
 
         /// <summary>Replaces the foldings with new ones, keeping those after <paramref name="firstErrorOffset"/> (where the text does not parse) when it is set.</summary>
         public void UpdateFoldings(IEnumerable<NewFolding> newFoldings, int firstErrorOffset)

@@ -1,5 +1,6 @@
 // Stand-in for AvalonEdit (ICSharpCode.AvalonEdit, not served here): shows a document, one visual line per document
 // line in a fixed-width font, runs its line transformers over each line and its background renderers behind the text.
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
@@ -34,6 +35,10 @@ namespace ICSharpCode.AvalonEdit.Rendering
         public double WideSpaceWidth { get; } = 7;
 
         public Vector ScrollOffset { get; private set; }
+
+        public event EventHandler ScrollOffsetChanged;
+
+        public double DocumentHeight => Document.Lines.Count * DefaultLineHeight;
 
         public ReadOnlyCollection<VisualLine> VisualLines
         {
@@ -71,6 +76,7 @@ namespace ICSharpCode.AvalonEdit.Rendering
         {
             ScrollOffset = offset;
             InvalidateVisual();
+            ScrollOffsetChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected override void OnRender(DrawingContext drawingContext)

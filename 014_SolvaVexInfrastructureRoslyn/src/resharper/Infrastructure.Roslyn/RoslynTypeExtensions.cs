@@ -209,6 +209,14 @@ namespace SolvaVex.Infrastructure.Roslyn
             return combinedNamespace + typeName + type.MetadataName;
         }
 
+        /// <summary>The fully qualified name; a nullable value type written as its underlying type's name and '?' when asked.</summary>
+        public static string GetFullyQualifiedNameWithGlobalPrefix([NotNull] this ITypeSymbol type, bool withQuestionMarkForNulableValueTypes, bool calculateGeneric = true)
+        {
+            return withQuestionMarkForNulableValueTypes && type.IsNullableType()
+                ? ((INamedTypeSymbol)type).TypeArguments[0].GetFullyQualifiedNameWithGlobalPrefix(calculateGeneric) + "?"
+                : type.GetFullyQualifiedNameWithGlobalPrefix(calculateGeneric);
+        }
+
         public static string GetFullyQualifiedNameWithGlobalPrefix([NotNull] this ITypeSymbol type,
             bool calculateGeneric = true)
         {

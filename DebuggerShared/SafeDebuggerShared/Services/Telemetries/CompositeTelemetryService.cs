@@ -17,5 +17,13 @@ namespace SafeDebuggerShared.Services.Telemetries
                 service.TrackAction(action, context);
             }
         }
+
+        public void TrackAction(TelemetryAction action, IDictionary<string, string> properties)
+        {
+            foreach (var service in _services)
+            {
+                service.TrackAction(action, properties);
+            }
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using DebuggerShared.Visualizer.Factory;
 namespace SafeDebuggerShared.Services.Telemetries
 {
@@ -5,5 +6,8 @@ namespace SafeDebuggerShared.Services.Telemetries
     public interface ITelemetryService
     {
         void TrackAction(TelemetryAction action, SolvaVexContext context);
+
+        /// <summary>An action with the details that go with it (an exit code, the property that failed).</summary>
+        void TrackAction(TelemetryAction action, IDictionary<string, string> properties);
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using DebuggerShared.Visualizer.Factory;
 using SolvaVex.Infrastructure.Common.Services;
 
@@ -9,6 +11,11 @@ namespace SafeDebuggerShared.Services.Telemetries
         public void TrackAction(TelemetryAction action, SolvaVexContext context)
         {
             Logger.SolvaVex.Info("Telemetry: " + action + " in " + context);
+        }
+
+        public void TrackAction(TelemetryAction action, IDictionary<string, string> properties)
+        {
+            Logger.SolvaVex.Info("Telemetry: " + action + " (" + string.Join(", ", properties.Select(p => p.Key + ": " + p.Value)) + ")");
         }
     }
 }

@@ -13,6 +13,10 @@ namespace SafeDebuggerShared.Services.Telemetries
         GoToDefinition,
         QuickActionAddBreakpointsToEveryMethod,
         QuickActionRemoveAllBreakpointsInClass,
-        OpenFluentResultsPaneCommand
+        OpenFluentResultsPaneCommand,
+        StackOverflowException,
+        PropertyEvalException,
+        OperationCanceled,
+        OperationTimedOut
     }
 }

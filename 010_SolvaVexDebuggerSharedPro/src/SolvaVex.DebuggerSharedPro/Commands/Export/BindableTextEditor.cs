@@ -117,7 +117,7 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Export
             if (FoldingManager.AllFoldings.Any(f => f.StartOffset < 0))
                 return;
             
-            if (editor.Format.Format == DataFormat.Xml)
+            if (editor.Format.Format == ExportFormats.Xml)
             {
                 var foldingStrategy = new XmlFoldingStrategy();
                 foldingStrategy.UpdateFoldings(FoldingManager, editor.Document);

@@ -246,7 +246,7 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Export
                 {
                     objectCreation = (ObjectCreationExpressionSyntax) SyntaxFactory.ObjectCreationExpression(SyntaxFactory.ParseTypeName(typeName.TrimEnd('?')));
                     var concreteType1 = value.GetConcreteType().GetUnderlyingTypeIfNullable() ?? value.GetConcreteType();
-                    var returnValue = new DotNet_Extensions.SwitchOnITypeSymbolConcreteType<ExpressionSyntax>(concreteType1)
+                    var returnValue = new global::DebuggerShared.Extension_Methods.DotNet_Extensions.SwitchOnITypeSymbolConcreteType<ExpressionSyntax>(concreteType1)
                         .Case<DateTime>(_ => CreateDateTimeCreation((ObjectCreationExpressionSyntax) objectCreation, value))
                         .Case<DateTimeOffset>(_ => GetDateTimeOffsetCreation((ObjectCreationExpressionSyntax) objectCreation, value))
                         .Case<TimeSpan>(_ => CreateArgumentListFromMembersNames((ObjectCreationExpressionSyntax) objectCreation, value, TimeSpanMembers))

@@ -21,7 +21,7 @@ using SolvaVex.Infrastructure.DataValues;
 using SolvaVex.Infrastructure.ExtensionMethods;
 using SolvaVex.Infrastructure.Roslyn;
 using SolvaVex.Newtonsoft.Json;
-using TypeInfo = DebuggerShared.Package.VisualizerShared.TypeInfo;
+using TypeInfo = SolvaVex.Infrastructure.Roslyn.FindingTypes.TypeInfo;
 
 namespace SolvaVex.DebuggerSharedPro.ExtensionMethods.Helpers.JsonSerializedDebugValues
 {
@@ -375,13 +375,13 @@ namespace SolvaVex.DebuggerSharedPro.ExtensionMethods.Helpers.JsonSerializedDebu
             {
                 this._typeNameToTypeSymbol.GetOrCreateValue(value.Type,
                     (_) => GetTypeSymbolByInternalName(value.InternalName) ??
-                           DebuggerShared.Package.VisualizerShared.TypeFinder.GetTypeInfo(value.Type).Symbol);
+                           global::DebuggerShared.Package.VisualizerShared.TypeFinder.GetTypeInfo(value.Type).Symbol);
             }
             else
             {
                 this._typeNameToTypeSymbol.GetOrCreateValue(value.Type, (_) =>
                     GetMemberType(parent, value.DisplayName) ??
-                    DebuggerShared.Package.VisualizerShared.TypeFinder.GetTypeInfo(value.Type).Symbol);
+                    global::DebuggerShared.Package.VisualizerShared.TypeFinder.GetTypeInfo(value.Type).Symbol);
             }
         }
 
@@ -550,10 +550,10 @@ namespace SolvaVex.DebuggerSharedPro.ExtensionMethods.Helpers.JsonSerializedDebu
         private static void CopyMembers(JsonDebugProperty origin, JsonDebugProperty target)
         {
             var membersCollection = origin.GetDataMembersCollection();
-            for (var i = 0; i < membersCollection.Count; ++i)
+            for (var i = 0; i < membersCollection.Count(); ++i)
             {
                 target.AddDataMember(
-                    (JsonDebugProperty) membersCollection.GetExpressionByIndex(i));
+                    (JsonDebugProperty) membersCollection.ElementAt(i));
             }
         }
 
