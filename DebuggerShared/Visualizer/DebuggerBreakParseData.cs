@@ -33,6 +33,9 @@ namespace DebuggerShared.Visualizer
         /// <summary>The debugger's position as an offset into the syntax tree.</summary>
         public int DebuggerPosition { get; }
 
+        /// <summary>The semantic model with the debugger's position in it.</summary>
+        public SolvaVex.Infrastructure.Roslyn.SemanticPosition SemanticPosition => new SolvaVex.Infrastructure.Roslyn.SemanticPosition(SemanticModel, DebuggerPosition);
+
         /// <summary>The most nested method, accessor, local function or lambda that holds the debugger's position.</summary>
         public SyntaxNode DebuggedCodeContext { get; }
 
