@@ -77,6 +77,12 @@ namespace DebuggerShared
         /// <summary>A snapshot copy: the value as it was, not as the debugged process now holds it.</summary>
         public bool IsStale => _isSnapshot;
 
+        /// <summary>A row the debugger shows with no expression that gets it (a grouping such as "Non-Public members").</summary>
+        public bool IsFake => string.IsNullOrEmpty(InternalName);
+
+        /// <summary>A string value's characters, without the quotes and escapes the debugger shows it with.</summary>
+        public string GetRawString() => (string)ParseString(DebuggerValueString ?? string.Empty);
+
         public string DeclaredTypeReference
         {
             get

@@ -28,3 +28,10 @@ namespace DebuggerShared.Abstractions { }
 // 010's serialization chain (JsonSerializationEngine, JsonDebugPropertyConverter) imports these but takes nothing from them.
 namespace DebuggerShared.Helpers.JsonSerializedDebugValues { }
 namespace DebuggerShared.Visualizer.WatchTree.UI { }
+// 010's compare reporter and export menu item import these but take nothing from them.
+namespace DebuggerShared.Visualizer.CompareDiffWindow.DiffBuilder { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.Compare { }
+namespace DebuggerShared.Extensions { }
+namespace DebuggerShared.ParseResults { }
+namespace DebuggerShared.Visualizer.Watches { }
+namespace SolvaVex.DebuggerSharedPro.Fixes { }

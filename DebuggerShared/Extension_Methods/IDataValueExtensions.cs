@@ -32,6 +32,15 @@ namespace DebuggerShared.Extension_Methods
             return typeName.Contains(">d__");
         }
 
+        /// <summary>A value written as a literal: a string, a primitive, a decimal or an enum.</summary>
+        public static bool IsStringOrPrimitiveOrDecimalOrEnum(this IDataValue value)
+        {
+            var type = value.GetConcreteType() ?? value.GetDeclaredType();
+            return type != null
+                ? type.SpecialType == SpecialType.System_String || type.SpecialType == SpecialType.System_Decimal || type.TypeKind == TypeKind.Enum || type.IsPrimitive()
+                : value.IsPrimitive;
+        }
+
         public static bool IsIDictionary(this IDataValue value)
         {
             var type = value.GetConcreteType() ?? value.GetDeclaredType();

@@ -36,6 +36,9 @@ namespace DebuggerShared.Visualizer
         /// <summary>The semantic model with the debugger's position in it.</summary>
         public SolvaVex.Infrastructure.Roslyn.SemanticPosition SemanticPosition => new SolvaVex.Infrastructure.Roslyn.SemanticPosition(SemanticModel, DebuggerPosition);
 
+        /// <summary>The symbols the code can name at the debugger's position (locals, parameters, members, types).</summary>
+        public System.Collections.Immutable.ImmutableArray<ISymbol> SymbolsAvailableAtDebuggerPosition => SemanticModel.LookupSymbols(DebuggerPosition);
+
         /// <summary>The most nested method, accessor, local function or lambda that holds the debugger's position.</summary>
         public SyntaxNode DebuggedCodeContext { get; }
 

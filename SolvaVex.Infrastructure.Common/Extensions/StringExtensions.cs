@@ -8,6 +8,12 @@ namespace SolvaVex.Infrastructure.Common.Extensions
             return System.Net.WebUtility.HtmlEncode(text);
         }
 
+        /// <summary>The last <paramref name="length"/> characters of the text (all of it when it is shorter).</summary>
+        public static string Right(this string text, int length)
+        {
+            return text.Length <= length ? text : text.Substring(text.Length - length);
+        }
+
         public static string WrapWithQuotationMarks(this string text)
         {
             return "\"" + text + "\"";

@@ -4,7 +4,7 @@ using SolvaVex.Infrastructure.DataValues;
 namespace DebuggerShared.Visualizer.ExpressionEvaluation
 {
     /// <summary>Evaluates an expression in the debugger's current stack frame.</summary>
-    public class VsSDKExpressionEvaluator
+    public class VsSDKExpressionEvaluator : IExpressionEvaluator
     {
         public const int EvaluationTimeoutMilliseconds = 5000;
 
@@ -15,6 +15,11 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
             return expression != null && expression.IsValidValue
                 ? new DebugValue(new DteExpressionDebugProperty(expression, expressionText), false)
                 : null;
+        }
+
+        IDataValue IExpressionEvaluator.EvaluateExpression(string expressionText)
+        {
+            return EvaluateExpression(expressionText, EvaluationTimeoutMilliseconds);
         }
 
         /// <summary>

@@ -11,6 +11,12 @@ namespace SolvaVex.Infrastructure.ExtensionMethods
             return source.Where(item => item != null);
         }
 
+        /// <summary>The items of each sequence, one sequence after the other.</summary>
+        public static IEnumerable<T> Concat<T>(this IEnumerable<IEnumerable<T>> sources)
+        {
+            return sources.SelectMany(source => source);
+        }
+
         public static void ForEach<T>(this IEnumerable<T> source, Action<T> action)
         {
             foreach (var item in source)

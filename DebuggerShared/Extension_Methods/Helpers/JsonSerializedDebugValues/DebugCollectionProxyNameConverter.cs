@@ -34,7 +34,7 @@ namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
         }
 
         /// <summary>The value and the values above it, from the root down: each one's name, expression and type.</summary>
-        public static List<(string DisplayName, string InternalName, string Type)> GetHirarchyOfNameAndTypeInValue(DebugValue value)
+        public static List<(string DisplayName, string InternalName, string Type)> GetHirarchyOfNameAndTypeInValue(this DebugValue value)
         {
             var hierarchy = new List<(string DisplayName, string InternalName, string Type)>();
             for (var current = value; current != null; current = current.Parent)
@@ -49,7 +49,7 @@ namespace DebuggerShared.Extension_Methods.Helpers.JsonSerializedDebugValues
         /// debugger reached through a collection's type proxy (an internal class of the collection's library) is taken
         /// from the collection by its index instead, and cast to the item's type.
         /// </summary>
-        public static string GetProxtWithCastedCollection(List<(string DisplayName, string InternalName, string Type)> hierarchy)
+        public static string GetProxtWithCastedCollection(this List<(string DisplayName, string InternalName, string Type)> hierarchy)
         {
             if (hierarchy.Count == 0)
             {

@@ -17,6 +17,8 @@ namespace SafeDebuggerShared.Services.Telemetries
         StackOverflowException,
         PropertyEvalException,
         OperationCanceled,
-        OperationTimedOut
+        OperationTimedOut,
+        Export,
+        ExportToExcel
     }
 }

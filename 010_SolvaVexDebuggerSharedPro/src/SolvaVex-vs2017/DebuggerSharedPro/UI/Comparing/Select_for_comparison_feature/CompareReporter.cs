@@ -1,14 +1,14 @@
 namespace SolvaVex.DebuggerSharedPro.Commands.Compare {
   using ApprovalTests.Reporters;
 
-  using DebuggerShared;
-  using DebuggerShared.Commands.Compare;
+  using global::DebuggerShared;
+  using global::DebuggerShared.Commands.Compare;
 
-  using DebuggerShared.Extension_Methods;
+  using global::DebuggerShared.Extension_Methods;
 
-  using DebuggerShared.Services;
-  using DebuggerShared.Services.ErrorNotification;
-  using DebuggerShared.Visualizer.CompareDiffWindow.DiffBuilder;
+  using global::DebuggerShared.Services;
+  using global::DebuggerShared.Services.ErrorNotification;
+  using global::DebuggerShared.Visualizer.CompareDiffWindow.DiffBuilder;
 
   using SolvaVex.DebuggerSharedPro.Visualizer.Compare;
   using SolvaVex.Infrastructure.Common;

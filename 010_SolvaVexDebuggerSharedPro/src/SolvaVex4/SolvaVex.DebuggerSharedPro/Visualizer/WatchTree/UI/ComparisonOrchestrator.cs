@@ -31,7 +31,7 @@ using SolvaVex.Infrastructure.Common.UI;
 using SolvaVex.Infrastructure.DataValues;
 using SafeDebuggerShared.BugAidSettings;
 using SafeDebuggerShared.Visualizer.WatchTree.UI;
-using VsSDK.Extension_Methods;
+using DebuggerShared.Extension_Methods.IVsTextViewEx;
 
 namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
 {

@@ -40,7 +40,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.ContextMenuProvider.Factory
 			}
 			catch (Exception e)
 			{
-				DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor", e);
+				global::DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor", e);
 			}
 		}
 
