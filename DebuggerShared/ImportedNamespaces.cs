@@ -35,3 +35,13 @@ namespace DebuggerShared.Extensions { }
 namespace DebuggerShared.ParseResults { }
 namespace DebuggerShared.Visualizer.Watches { }
 namespace SolvaVex.DebuggerSharedPro.Fixes { }
+// 010's compare window (ComparisonOrchestrator, the candidate selector and its operands, the compare commands) imports these but takes nothing from them.
+namespace DebuggerShared.Commands.StatementCommands { }
+namespace DebuggerShared.Infrastructure.Commands.Context.EditorContext { }
+namespace DebuggerShared.Visualizer.Infrastructure { }
+namespace SafeDebuggerShared.BugAidSettings { }
+namespace SafeDebuggerShared.ExtensionMethods { }
+namespace SafeDebuggerShared.Services.ErrorHandling { }
+namespace SafeDebuggerShared.Visualizer.WatchTree.UI { }
+namespace SolvaVex.DebuggerSharedPro.Tracepoints { }
+namespace SolvaVex.Infrastructure.DataValues.Debugged { }

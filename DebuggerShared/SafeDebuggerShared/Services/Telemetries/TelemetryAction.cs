@@ -19,6 +19,10 @@ namespace SafeDebuggerShared.Services.Telemetries
         OperationCanceled,
         OperationTimedOut,
         Export,
-        ExportToExcel
+        ExportToExcel,
+        AddComparedValue_WatchTree,
+        CompareSelect,
+        SnapshotSaved,
+        Comparison
     }
 }

@@ -101,7 +101,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
 
             foreach (var expressionPath in customExpressions)
             {
-                dataValue.SavedCustomExpressions[expressionPath.InternalName] = expressionPath.EvaluateFor(dataValue, allowAssignments: false);
+                dataValue.SavedCustomExpressions[expressionPath.InternalName] = expressionPath.EvaluateFor(dataValue, false);
             }
         }
     }

@@ -241,7 +241,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
             var subjectType = subject.GetConcreteType();
             _savedSnapshotsManager.ClearOldSnapshots(_debugController.GetUpdatedParseData(), subjectType);
 
-            var allComparisonCandidates = _comparisonCandidateFinder.GetCandidates(_debugController.GetUpdatedParseData(), subjectType);
+            var allComparisonCandidates = _comparisonCandidateFinder.GetCandidates(_debugController.GetUpdatedParseData(), subjectType, Enumerable.Empty<string>());
             var subjectAsCandidate = new ComparisonCandidate(ComparisonCandidateType.Expression, subject.DisplayName, subject.GetConcreteType(),new Lazy<IDataValue>(()=>subject));
             var viewModel = new ComparisonCandidateSelectorViewModel(new VsSDKExpressionEvaluator(), subjectAsCandidate, this, allComparisonCandidates, _savedSnapshotsManager);
 
