@@ -57,3 +57,23 @@ namespace DebuggerShared.TracePoints.Clauses { }
 namespace DebuggerShared.Visualizer.BreakPoints { }
 // 010's DisableJustMyCodeDebuggingViewModel imports this but calls nothing from it.
 namespace DebuggerShared.Extension_Methods.Linq_Extensions { }
+// 010's serialization chain (JsonSerializationEngine, JsonDebugPropertyConverter) imports these but takes nothing from them.
+namespace DebuggerShared.Helpers.JsonSerializedDebugValues { }
+namespace DebuggerShared.Visualizer.WatchTree.UI { }
+// 010's compare reporter and export menu item import these but take nothing from them.
+namespace DebuggerShared.Visualizer.CompareDiffWindow.DiffBuilder { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.Compare { }
+namespace DebuggerShared.Extensions { }
+namespace DebuggerShared.ParseResults { }
+namespace DebuggerShared.Visualizer.Watches { }
+namespace SolvaVex.DebuggerSharedPro.Fixes { }
+// 010's compare window (ComparisonOrchestrator, the candidate selector and its operands, the compare commands) imports these but takes nothing from them.
+namespace DebuggerShared.Commands.StatementCommands { }
+namespace DebuggerShared.Infrastructure.Commands.Context.EditorContext { }
+namespace DebuggerShared.Visualizer.Infrastructure { }
+namespace SafeDebuggerShared.BugAidSettings { }
+namespace SafeDebuggerShared.ExtensionMethods { }
+namespace SafeDebuggerShared.Services.ErrorHandling { }
+namespace SafeDebuggerShared.Visualizer.WatchTree.UI { }
+namespace SolvaVex.DebuggerSharedPro.Tracepoints { }
+namespace SolvaVex.Infrastructure.DataValues.Debugged { }

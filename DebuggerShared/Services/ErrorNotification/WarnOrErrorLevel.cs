@@ -7,6 +7,7 @@ namespace DebuggerShared.Services.ErrorNotification
         Warn,
         ShowUI,
         High,
-        Critical
+        Critical,
+        ErrorShowToUser
     }
 }

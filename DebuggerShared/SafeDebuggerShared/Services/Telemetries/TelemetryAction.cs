@@ -50,6 +50,16 @@ namespace SafeDebuggerShared.Services.Telemetries
         ShowTracePointWindow,
         TracepointEdit,
         TracepointEditorUpdateAndClose,
-        UpdateBreakpointAndClose
+        UpdateBreakpointAndClose,
+        StackOverflowException,
+        PropertyEvalException,
+        OperationCanceled,
+        OperationTimedOut,
+        Export,
+        ExportToExcel,
+        AddComparedValue_WatchTree,
+        CompareSelect,
+        SnapshotSaved,
+        Comparison
     }
 }
