@@ -77,3 +77,9 @@ namespace SafeDebuggerShared.Services.ErrorHandling { }
 namespace SafeDebuggerShared.Visualizer.WatchTree.UI { }
 namespace SolvaVex.DebuggerSharedPro.Tracepoints { }
 namespace SolvaVex.Infrastructure.DataValues.Debugged { }
+// 010's breakpoint editors (view models and window controllers) import these but call nothing from them.
+namespace SolvaVex.DebuggerSharedPro.UI.BreakpointsPinning { }
+namespace SolvaVex.DebuggerSharedPro.UI.Interfaces { }
+namespace DebuggerShared.UI.VsAdaptations { }
+namespace DebuggerShared.UI.VsImageManagement { }
+namespace SolvaVex.DebuggerSharedPro.VisualStudioManagement.TraceMessages { }

@@ -45,5 +45,16 @@ namespace DebuggerShared.Extension_Methods
             file.GetCurFile(out string path, out uint _);
             return path;
         }
+
+        /// <returns>Where on the screen (in physical pixels) the 1-based line and column of the text view begin: the
+        /// bottom left of that character, below which a window can be placed.</returns>
+        public static System.Windows.Point GetScreenPointFromLineColumn1Based(this IVsTextView textView, SolvaVex.Infrastructure.Common.Services.DebuggerPosition position)
+        {
+            IWpfTextView wpfView = Services.VisualStudioServices.VsEditorAdaptersFactoryService.GetWpfTextView(textView);
+            ITextSnapshotLine line = wpfView.TextSnapshot.GetLineFromLineNumber(position.Line - 1);
+            SnapshotPoint point = line.Start + System.Math.Min(position.Column - 1, line.Length);
+            TextBounds bounds = wpfView.GetTextViewLineContainingBufferPosition(point).GetCharacterBounds(point);
+            return wpfView.VisualElement.PointToScreen(new System.Windows.Point(bounds.Left - wpfView.ViewportLeft, bounds.Bottom - wpfView.ViewportTop));
+        }
     }
 }

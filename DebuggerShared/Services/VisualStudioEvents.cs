@@ -47,6 +47,9 @@ namespace DebuggerShared.Services
         /// <summary>The debugged program or a tracepoint wrote a message to the debug output.</summary>
         public static event EventHandler<DebuggerMessageEventArgs> DebuggerMessage;
 
+        /// <summary>The debugger's current process, thread or stack frame changed.</summary>
+        public static event EventHandler DebuggerContextChanged;
+
         /// <summary>A window (document or tool window) inside Visual Studio got the focus.</summary>
         public static event EventHandler InnerWindowActivated;
 
@@ -70,6 +73,7 @@ namespace DebuggerShared.Services
             monitorSelection?.AdviseSelectionEvents(new WindowFrameSelectionEvents(), out _selectionEventsCookie);
             _debuggerEvents = dte.Events.DebuggerEvents;
             _debuggerEvents.OnEnterBreakMode += OnEnterBreakMode;
+            _debuggerEvents.OnContextChanged += (process, program, thread, frame) => DebuggerContextChanged?.Invoke(null, System.EventArgs.Empty);
             _debuggerEvents.OnEnterRunMode += reason => DebuggerEnterRunMode?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgRunMode, reason));
             _debuggerEvents.OnEnterDesignMode += reason => DebuggerEnterDesignMode?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgDesignMode, reason));
             _debuggerEvents.OnEnterRunMode += reason => DebuggerModeChanged?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgRunMode, reason));

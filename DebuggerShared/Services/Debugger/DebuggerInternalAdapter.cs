@@ -28,6 +28,25 @@ namespace DebuggerShared.Services.Debugger
             set => _debuggerInternal.GetProperty("CurrentStackFrame").SetValue(_shellDebugger, value);
         }
 
+        public uint GetDebuggerOption(DEBUGGER_OPTIONS option)
+        {
+            var arguments = new[] { InternalOption("GetDebuggerOption", option), (object)0u };
+            _debuggerInternal.GetMethod("GetDebuggerOption").Invoke(_shellDebugger, arguments);
+            return (uint)arguments[1];
+        }
+
+        public void SetDebuggerOption(DEBUGGER_OPTIONS option, uint value)
+        {
+            _debuggerInternal.GetMethod("SetDebuggerOption").Invoke(_shellDebugger, new[] { InternalOption("SetDebuggerOption", option), value });
+        }
+
+        // The internal interface takes its own DEBUGGER_OPTIONS enum; its member of the same name is the option.
+        private object InternalOption(string methodName, DEBUGGER_OPTIONS option)
+        {
+            Type optionType = _debuggerInternal.GetMethod(methodName).GetParameters()[0].ParameterType;
+            return Enum.Parse(optionType, option.ToString());
+        }
+
         public IDebugStackFrame2 TopMostStackFrame
         {
             get

@@ -8,5 +8,9 @@ namespace DebuggerShared.Services.Debugger
         IDebugStackFrame2 CurrentStackFrame { get; set; }
 
         IDebugStackFrame2 TopMostStackFrame { get; }
+
+        uint GetDebuggerOption(DEBUGGER_OPTIONS option);
+
+        void SetDebuggerOption(DEBUGGER_OPTIONS option, uint value);
     }
 }

@@ -9,6 +9,7 @@ namespace SolvaVex.DebuggerSharedPro.UI
     using global::DebuggerShared.UI.VsImageManagement;
     using SolvaVex.DebuggerSharedPro.Package;
     using global::DebuggerShared.Extension_Methods;
+    using DotNet_Extensions = global::DebuggerShared.Extension_Methods.DotNet_Extensions;
     using global::DebuggerShared.Helpers;
     using SolvaVex.DebuggerSharedPro.Services;
     using SolvaVex.DebuggerSharedPro.UI.AddSetterBreakpoints;
@@ -237,7 +238,7 @@ namespace SolvaVex.DebuggerSharedPro.UI
                               "'Just My Code' debugger option will be disabled in order to create the breakpoint.";
 
                     var result = SolvaVexMessageBoxWindow.Show(caption: "Creating a Setter Breakpoint",
-                        messageBoxText: msg, button: MessageBoxButton.OKCancel);
+                        messageBoxText: msg, buttons: MessageBoxButton.OKCancel);
 
                     if (MessageBoxResult.OK == result)
                     {

@@ -9,10 +9,11 @@ namespace SolvaVex.DebuggerSharedPro.UI
 
     using global::DebuggerShared.Services.ErrorNotification;
     using global::DebuggerShared.Extension_Methods;
+    using DotNet_Extensions = global::DebuggerShared.Extension_Methods.DotNet_Extensions;
     using global::DebuggerShared.Helpers;
     using global::DebuggerShared.Services;
-    using DebuggerShared.UI.VsAdaptations;
-    using DebuggerShared.Visualizer.ExpressionEvaluation;
+    using global::DebuggerShared.UI.VsAdaptations;
+    using global::DebuggerShared.Visualizer.ExpressionEvaluation;
 
     using SolvaVex.DebuggerSharedPro.Package;
     using SolvaVex.DebuggerSharedPro.Services;

@@ -17,6 +17,7 @@ using SolvaVex.DebuggerSharedPro.UI.BreakpointsPinning;
 using SolvaVex.DebuggerSharedPro.Visualizer.TracePoints;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
+using SolvaVex.Infrastructure.Common.UI.Utils;
 using SolvaVex.Infrastructure.ExtensionMethods;
 using SafeDebuggerShared;
 

@@ -43,7 +43,7 @@ namespace SolvaVex.DebuggerSharedPro.UI.AddSetterBreakpoints
             }
         }
 
-        public bool CanShowIntelliSense => DebugController.CanEvaluateExpressionsNow();
+        public bool CanShowIntelliSense => VisualizerShared.DebugController.CanEvaluateExpressionsNow();
 
         public override BreakpointInfoBase CurrentlyEditedBreakpoint => _controller.CurrentlyEditedBreakpoint;
 
