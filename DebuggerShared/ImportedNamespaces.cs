@@ -83,3 +83,12 @@ namespace SolvaVex.DebuggerSharedPro.UI.Interfaces { }
 namespace DebuggerShared.UI.VsAdaptations { }
 namespace DebuggerShared.UI.VsImageManagement { }
 namespace SolvaVex.DebuggerSharedPro.VisualStudioManagement.TraceMessages { }
+// 010's TracepointEditorViewModel imports these but calls nothing from them.
+namespace DebuggerShared.Package.DesignMode { }
+namespace DebuggerShared.UI.BreakpointsExecptionSettings.Models { }
+namespace DebuggerShared.UI.Localization { }
+namespace DebuggerShared.Visualizer.Expressions { }
+namespace DebuggerShared.Visualizer.StatementPreview { }
+namespace SolvaVex.DebuggerSharedPro.Expressions { }
+namespace SafeDebuggerShared.UI { }
+namespace SafeDebuggerSharedData.Debugging { }

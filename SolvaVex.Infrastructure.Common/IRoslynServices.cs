@@ -11,6 +11,9 @@ namespace SolvaVex.Infrastructure.Common
         /// <summary>The semantic model of a syntax tree, bound in the compilation of the project that holds its file.</summary>
         SemanticModel GetSemanticModel(SyntaxTree syntaxTree);
 
+        /// <summary>The semantic model of a source file's syntax tree (see <see cref="ParseCodeFromFile"/>).</summary>
+        SemanticModel GetSemanticModel(string filePath);
+
         /// <summary>The type of that metadata name in any project's compilation; null where none has it.</summary>
         INamedTypeSymbol GetTypeSymbolByMetadataName(string metadataName);
     }

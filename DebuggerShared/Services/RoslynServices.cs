@@ -34,6 +34,8 @@ namespace DebuggerShared.Services
             return document?.GetSyntaxTreeAsync().Result ?? CSharpSyntaxTree.ParseText(File.ReadAllText(filePath), path: filePath);
         }
 
+        public SemanticModel GetSemanticModel(string filePath) => GetSemanticModel(ParseCodeFromFile(filePath));
+
         public SemanticModel GetSemanticModel(SyntaxTree syntaxTree)
         {
             Document document = FindDocument(syntaxTree.FilePath);

@@ -32,6 +32,9 @@ namespace DebuggerShared.Visualizer.ContextActions
         /// <summary>The weight of the run as an OpenType weight; null takes the menu's own.</summary>
         public int? OpenTypeFontWeight { get; }
 
+        /// <summary>Whether the run's underscores are shown as they are, not taken as an access key.</summary>
+        public bool SuppressMnemonicsSupport { get; set; }
+
         public static implicit operator RichTextFragment(string text) => new RichTextFragment(text);
 
         public override string ToString() => Text;
