@@ -92,3 +92,9 @@ namespace DebuggerShared.Visualizer.StatementPreview { }
 namespace SolvaVex.DebuggerSharedPro.Expressions { }
 namespace SafeDebuggerShared.UI { }
 namespace SafeDebuggerSharedData.Debugging { }
+// 010's breakpoint and tracepoint commands import these but call nothing from them.
+namespace SafeDebuggerShared.Helpers { }
+namespace SafeDebuggerShared.Services.ErrorNotification { }
+namespace SolvaVex.Infrastructure.Common.Utils { }
+namespace DebuggerShared.Services.Telemetries { }
+namespace SolvaVex.DebuggerSharedPro.ContextActions.DeclarationActions { }

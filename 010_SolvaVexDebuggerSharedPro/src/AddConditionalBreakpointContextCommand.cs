@@ -53,6 +53,14 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Context
                    !_controller.IsEditorOpen;
         }
 
+        // A type with [DebuggerDisplay] shows another text than its ToString(), so no condition can be built from what is shown.
+        private static bool HasDebuggerDisplayAttributes(ExpressionTextAndValue context)
+        {
+            ITypeSymbol type = context.Value.GetConcreteType() ?? context.Value.GetDeclaredType();
+            return type != null && System.Linq.Enumerable.Any(type.GetAttributes(),
+                attribute => attribute.AttributeClass?.Name == nameof(System.Diagnostics.DebuggerDisplayAttribute));
+        }
+
         protected override void ExecuteImpl(ExpressionTextAndValue context)
         {
             var breakLineData = _debugController.GetUpdatedParseData();

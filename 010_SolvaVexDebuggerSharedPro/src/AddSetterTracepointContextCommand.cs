@@ -43,7 +43,7 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Context
 
         protected override void ExecuteImpl(ExpressionTextAndValue context)
         {
-            var debugValue = context.Value as DebuggerShared.DebugValue;
+            var debugValue = context.Value as global::DebuggerShared.DebugValue;
             if (debugValue == null)
                 throw new InvalidOperationException("The specified context does not contain a DebugValue!");
 

@@ -8,6 +8,7 @@ namespace DebuggerShared.Services.ErrorNotification
         ShowUI,
         High,
         Critical,
-        ErrorShowToUser
+        ErrorShowToUser,
+        HandledError
     }
 }

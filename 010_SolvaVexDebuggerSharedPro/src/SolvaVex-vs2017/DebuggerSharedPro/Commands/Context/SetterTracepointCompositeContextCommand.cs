@@ -1,6 +1,6 @@
 namespace SolvaVex.DebuggerSharedPro.Commands.Context {
-  using DebuggerShared.Commands.Context;
-  using DebuggerShared.Services.ErrorNotification;
+  using global::DebuggerShared.Commands.Context;
+  using global::DebuggerShared.Services.ErrorNotification;
 
   using JetBrains.Annotations;
 

@@ -21,6 +21,11 @@ namespace SolvaVex.DebuggerSharedPro.Commands.QuickActions.Declaration
             return "WatchMenu_AddToTracepoint";
         }
         
+        protected override RichText GetHeader(DeclarationContextData context)
+        {
+            return MakeHeader("_Trace every call of {0}", false, context.Name);
+        }
+
         protected override MenuItemPriority GetPriority(DeclarationContextData context)
         {
             return MenuItemPriority.Set;
