@@ -98,3 +98,5 @@ namespace SafeDebuggerShared.Services.ErrorNotification { }
 namespace SolvaVex.Infrastructure.Common.Utils { }
 namespace DebuggerShared.Services.Telemetries { }
 namespace SolvaVex.DebuggerSharedPro.ContextActions.DeclarationActions { }
+// 010's line updaters import this but call nothing from it.
+namespace SolvaVex.Infrastructure.WeakEventPattern { }

@@ -34,5 +34,14 @@ namespace DebuggerShared.Extension_Methods.IVsTextViewEx
                 return null;
             }
         }
+
+        /// <summary>The text view of the document of that full path, where it is open in Visual Studio; else null.</summary>
+        public static IVsTextView FromOpenDocumentByFullFilePath(string fullFilePath)
+        {
+            return VsShellUtilities.IsDocumentOpen(ServiceProvider.GlobalProvider, fullFilePath, Guid.Empty,
+                out IVsUIHierarchy _, out uint _, out IVsWindowFrame frame)
+                ? frame.SafeGetTextView()
+                : null;
+        }
     }
 }

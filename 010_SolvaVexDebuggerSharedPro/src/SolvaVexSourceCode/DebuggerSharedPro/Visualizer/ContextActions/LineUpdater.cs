@@ -8,6 +8,7 @@ using Microsoft.VisualStudio.TextManager.Interop;
 using SolvaVex.DebuggerSharedPro.UI;
 using SolvaVex.DebuggerSharedPro.UI.AddSetterBreakpoints;
 using SolvaVex.Infrastructure.ExtensionMethods;
+using SolvaVex.Infrastructure.Common.UI.Utils;
 using SolvaVex.Infrastructure.WeakEventPattern;
 using System;
 using System.Windows;
