@@ -30,18 +30,26 @@ namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
         {
             var snapshot = session.TextView.TextBuffer.CurrentSnapshot;
             var triggerPosition = session.GetTriggerPoint(snapshot).GetValueOrDefault().Position;
-            var parseData = _debugController.GetUpdatedParseData();
+            GetLookupContext(out SemanticModel semanticModel, out int positionInModel);
 
             var completionData = _intellisenseHintsService.GetAvailableSymbols(new IntellisenseSymbolsLookupParams
             {
-                SemanticModel = parseData.SemanticModel,
-                PositionInModel = parseData.DebuggerPosition,
+                SemanticModel = semanticModel,
+                PositionInModel = positionInModel,
                 IntellisenseTargetString = GetTargetString(session, triggerPosition),
                 PositionInTargetString = GetTargetStringPosition(session, triggerPosition)
             });
 
             var applicableTo = snapshot.CreateTrackingSpan(GetWordSpanAt(snapshot, triggerPosition), SpanTrackingMode.EdgeInclusive);
             return new EditorCompletionSet(_contentType, applicableTo, completionData, ConvertSymbolToItem);
+        }
+
+        /// <summary>Where the editor's text is looked up: by default where the debugger stopped.</summary>
+        protected virtual void GetLookupContext(out SemanticModel semanticModel, out int positionInModel)
+        {
+            var parseData = _debugController.GetUpdatedParseData();
+            semanticModel = parseData.SemanticModel;
+            positionInModel = parseData.DebuggerPosition;
         }
 
         protected virtual string GetTargetString(ICompletionSession session, int sessionTriggerPosition)
