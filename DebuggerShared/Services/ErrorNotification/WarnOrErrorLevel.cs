@@ -9,6 +9,7 @@ namespace DebuggerShared.Services.ErrorNotification
         High,
         Critical,
         ErrorShowToUser,
-        HandledError
+        HandledError,
+        Red
     }
 }

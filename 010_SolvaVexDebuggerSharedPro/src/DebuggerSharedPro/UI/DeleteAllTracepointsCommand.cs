@@ -59,7 +59,7 @@ namespace SolvaVex.DebuggerSharedPro.UI
         /// </param>
         public void Execute(object unused)
         {
-            var result = SolvaVexMessageBoxWindow.Show("Delete all Tracepoints", "Are you sure you want to delete all Tracepoints?", string.Empty, string.Empty, MessageBoxButton.OKCancel);
+            var result = SolvaVexMessageBoxWindow.Show("Delete all Tracepoints", "Are you sure you want to delete all Tracepoints?", MessageBoxButton.OKCancel);
 
             if (result == MessageBoxResult.OK)
             {
