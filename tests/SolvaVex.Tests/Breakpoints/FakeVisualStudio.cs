@@ -19,6 +19,7 @@ namespace SolvaVex.Tests.Breakpoints
         public readonly FakeBreakpoints Breakpoints = new FakeBreakpoints();
         public readonly Mock<Debugger4> Debugger = new Mock<Debugger4>();
         public readonly Mock<DTE2> Dte = new Mock<DTE2> { DefaultValue = DefaultValue.Mock };
+        public readonly Mock<IVsDebugger> ShellDebugger = new Mock<IVsDebugger>();
         private readonly Mock<IVsObjectManager2> _objectManager = new Mock<IVsObjectManager2>();
 
         public FakeVisualStudio()
@@ -32,7 +33,7 @@ namespace SolvaVex.Tests.Breakpoints
         public object GetService(Type serviceType)
         {
             if (serviceType == typeof(DTE)) return Dte.Object;
-            if (serviceType == typeof(SVsShellDebugger)) return new Mock<IVsDebugger>().Object;
+            if (serviceType == typeof(SVsShellDebugger)) return ShellDebugger.Object;
             if (serviceType == typeof(SVsObjectManager)) return _objectManager.Object;
             return null;
         }
