@@ -25,3 +25,11 @@ namespace DebuggerShared.Extension_Methods.Visual_Studio { }
 namespace DebuggerShared.Visualizer.FamilyIcons { }
 // 010's GoToMember imports this but calls nothing from it.
 namespace DebuggerShared.Abstractions { }
+// 010's SkipToIterationController imports these (and aliases DebuggerShared.VsDebugger) but takes nothing from them.
+namespace DebuggerShared.Extensions.System_Extensions.String_Extensions { }
+namespace DebuggerShared.Infrastructure { }
+namespace DebuggerShared.VsDebugger { }
+namespace SolvaVex.Infrastructure.Common.Extensions.System_Extensions.String_Extensions { }
+namespace SolvaVex.InternalInfrastructure.Logging.EventsCaptureTool { }
+// 010's ForeachDataView imports this but takes nothing from it.
+namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.VirtualizedControls { }

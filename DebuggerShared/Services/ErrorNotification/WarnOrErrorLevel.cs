@@ -5,6 +5,7 @@ namespace DebuggerShared.Services.ErrorNotification
     {
         Error,
         Warn,
-        ShowUI
+        ShowUI,
+        NonCriticalError
     }
 }

@@ -1,4 +1,6 @@
+using System.Linq;
 using DebuggerShared.Services;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
 
 namespace DebuggerShared.Visualizer.ExpressionEvaluation
 {
@@ -14,6 +16,16 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
             return expression != null && expression.IsValidValue
                 ? new DebugValue(new DteExpressionDebugProperty(expression, expressionText), false)
                 : null;
+        }
+
+        /// <summary>
+        /// Whether the debugger's expression evaluator can evaluate <paramref name="expression"/>: it cannot evaluate lambdas,
+        /// anonymous methods, query expressions, awaits or declarations.
+        /// </summary>
+        public static bool CanEvaluateExpression(ExpressionSyntax expression)
+        {
+            return !expression.DescendantNodesAndSelf().Any(n => n is AnonymousFunctionExpressionSyntax || n is QueryExpressionSyntax
+                                                                  || n is AwaitExpressionSyntax || n is DeclarationExpressionSyntax);
         }
     }
 }

@@ -86,7 +86,7 @@ namespace SafeDebuggerShared.Visualizer.Controller
                 var frame = _stackFrameFinder.TopMostVsSdkFrame;
                 string fileName = frame != null ? _documentInfoProvider.GetDocumentInfo(frame)?.LocalFilePath : null;
                 _parseData = null;
-                BreakStateData = new DebuggerBreakStateData((uint)debugger.CurrentProcess.ProcessID, (uint)debugger.CurrentThread.ID, frame, fileName);
+                BreakStateData = new DebuggerBreakStateData((uint)debugger.CurrentProcess.ProcessID, (uint)debugger.CurrentThread.ID, frame, fileName, GetUpdatedParseData);
                 BreakStateChanged?.Invoke(this, BreakStateData);
             }
             catch (Exception exception)
