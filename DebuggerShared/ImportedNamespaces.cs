@@ -27,3 +27,11 @@ namespace DebuggerShared.Visualizer.FamilyIcons { }
 namespace DebuggerShared.Abstractions { }
 // 010's NewSnapshotWindow imports the Options dialog's namespace, whose view model waits for the HUD options (nothing is used from it).
 namespace SolvaVex.DebuggerSharedPro.Visualizer.Dialogs.Options { }
+// 010's SkipToIterationController imports these (and aliases DebuggerShared.VsDebugger) but takes nothing from them.
+namespace DebuggerShared.Extensions.System_Extensions.String_Extensions { }
+namespace DebuggerShared.Infrastructure { }
+namespace DebuggerShared.VsDebugger { }
+namespace SolvaVex.Infrastructure.Common.Extensions.System_Extensions.String_Extensions { }
+namespace SolvaVex.InternalInfrastructure.Logging.EventsCaptureTool { }
+// 010's ForeachDataView imports this but takes nothing from it.
+namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.VirtualizedControls { }
