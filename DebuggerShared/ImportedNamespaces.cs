@@ -25,6 +25,10 @@ namespace DebuggerShared.Extension_Methods.Visual_Studio { }
 namespace DebuggerShared.Visualizer.FamilyIcons { }
 // 010's GoToMember imports this but calls nothing from it.
 namespace DebuggerShared.Abstractions { }
+// 010's breakpoint editor content type and completion source import this but call nothing from it.
+namespace SolvaVex.Infrastructure.Roslyn.Utilities { }
+// 010's tracepoints window view model imports this but calls nothing from it.
+namespace SolvaVex.DebuggerSharedPro.Converters { }
 // 010's NewSnapshotWindow imports the Options dialog's namespace, whose view model waits for the HUD options (nothing is used from it).
 namespace SolvaVex.DebuggerSharedPro.Visualizer.Dialogs.Options { }
 // 010's SkipToIterationController imports these (and aliases DebuggerShared.VsDebugger) but takes nothing from them.

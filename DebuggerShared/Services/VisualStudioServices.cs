@@ -8,6 +8,7 @@ using EnvDTE90a;
 using Microsoft.VisualStudio.ComponentModelHost;
 using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.TextManager.Interop;
 
 namespace DebuggerShared.Services
 {
@@ -31,6 +32,13 @@ namespace DebuggerShared.Services
 
         public static IVsEditorAdaptersFactoryService VsEditorAdaptersFactoryService => ComponentModel.GetService<IVsEditorAdaptersFactoryService>();
 
+        public static IVsTextManager VsTextManager => (IVsTextManager)GetService(typeof(SVsTextManager));
+
+        public static ToolWindowFactory ToolWindowFactory { get; } = new ToolWindowFactory();
+
+        public static Microsoft.VisualStudio.Text.Operations.ITextBufferUndoManagerProvider TextBufferUndoManagerProvider =>
+            ComponentModel.GetService<Microsoft.VisualStudio.Text.Operations.ITextBufferUndoManagerProvider>();
+
         public static IDebuggerInternalAdapter DebuggerInternal =>
             _debuggerInternal ?? (_debuggerInternal = new DebuggerInternalAdapter(_serviceProvider.GetService(typeof(SVsShellDebugger))));
 
@@ -53,5 +61,8 @@ namespace DebuggerShared.Services
             VisualStudioEvents.InitializeDebugger((IVsDebugger)serviceProvider.GetService(typeof(SVsShellDebugger)));
             VisualStudioEvents.InitializeSolution((IVsSolution)serviceProvider.GetService(typeof(SVsSolution)));
         }
+
+        /// <returns>The running Visual Studio's version, as its DTE gives it ("17.0").</returns>
+        public static Version GetVisualStudioVersion() => Version.Parse(Dte.Version);
     }
 }

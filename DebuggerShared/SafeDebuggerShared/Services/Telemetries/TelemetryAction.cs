@@ -14,6 +14,30 @@ namespace SafeDebuggerShared.Services.Telemetries
         QuickActionAddBreakpointsToEveryMethod,
         QuickActionRemoveAllBreakpointsInClass,
         OpenFluentResultsPaneCommand,
-        BreakOnExceptions
+        BreakOnExceptions,
+        // Breakpoints and tracepoints
+        AddBreakpoint_OnSetProperty,
+        AddConditionalBreakpoint,
+        AddTracePointHere,
+        AddTracepoint_Self,
+        AddWatchToTracePoint,
+        BreakpointEdit,
+        BreakpointRemove,
+        ConditionalBreakpointAdd,
+        DeleteSetterBreakpointContextCommand,
+        DeleteSetterTracepoint,
+        DisableSetterBreakpointContextCommand,
+        DisableSetterTracepointContextCommand,
+        EditSetterBreakpointContextCommand,
+        EditSetterTracepointContextCommand,
+        EnableSetterBreakpointContextCommand,
+        EnableSetterTracepointContextCommand,
+        QuickActionTracepointOnMethodEntry,
+        QuickActionTracepointOnPropertyChange,
+        RemoveTracepoint,
+        ShowTracePointWindow,
+        TracepointEdit,
+        TracepointEditorUpdateAndClose,
+        UpdateBreakpointAndClose
     }
 }
