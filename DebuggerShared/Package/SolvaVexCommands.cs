@@ -19,6 +19,9 @@ namespace DebuggerShared.Package
         public static readonly CommandID BreakOnExceptionsSome = new CommandID(CommandSet, 1051);
         public static readonly CommandID BreakOnExceptionsNone = new CommandID(CommandSet, 1052);
 
+        // Opens the exceptions trail tool window.
+        public static readonly CommandID ExceptionsViewer = new CommandID(CommandSet, 1053);
+
         public static readonly CommandID TracepointsViewer = new CommandID(CommandSet, 1060);
 
         public static Command GetSolvaVexCommandById(int id)

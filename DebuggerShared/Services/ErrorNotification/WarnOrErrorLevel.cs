@@ -8,6 +8,7 @@ namespace DebuggerShared.Services.ErrorNotification
         ShowUI,
         High,
         NonCriticalError,
-        Critical
+        Critical,
+        Settings
     }
 }

@@ -38,6 +38,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         ShowTracePointWindow,
         TracepointEdit,
         TracepointEditorUpdateAndClose,
-        UpdateBreakpointAndClose
+        UpdateBreakpointAndClose,
+        ShowExceptionsWindow
     }
 }

@@ -147,13 +147,13 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Exceptions
 
         private static string GetExceptionObjectId(IDataValue exception, bool toGenerateIfHasNotObjectId)
         {
-            var exceptionAsDebugValue = exception as DebuggerShared.DebugValue;
+            var exceptionAsDebugValue = exception as global::DebuggerShared.DebugValue;
             if (exceptionAsDebugValue == null)
             {
                 return string.Empty;
             }
 
-            var exceptionWithId = VisualStudioServices.DteDebugger.EvaluateWithSideEffects(exceptionAsDebugValue.InternalName, 10000) as DebuggerShared.Helpers.ISupportsObjectId;
+            var exceptionWithId = VisualStudioServices.DteDebugger.EvaluateWithSideEffects(exceptionAsDebugValue.InternalName, 10000) as global::DebuggerShared.Helpers.ISupportsObjectId;
             if (exceptionWithId == null)
             {
                 return string.Empty;
@@ -207,7 +207,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Exceptions
         private static IDataValue GetInnerException(IDataValue dv)
         {
             var memberAsException = dv.GetMemberForComparison("InnerException");
-            return !(memberAsException is DebuggerShared.DebugValue) || memberAsException.IsNull
+            return !(memberAsException is global::DebuggerShared.DebugValue) || memberAsException.IsNull
                 ? null
                 : memberAsException;
         }
