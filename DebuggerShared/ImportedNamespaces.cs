@@ -39,3 +39,13 @@ namespace SolvaVex.Infrastructure.Common.Extensions.System_Extensions.String_Ext
 namespace SolvaVex.InternalInfrastructure.Logging.EventsCaptureTool { }
 // 010's ForeachDataView imports this but takes nothing from it.
 namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.VirtualizedControls { }
+// 010's serialization chain (JsonSerializationEngine, JsonDebugPropertyConverter) imports these but takes nothing from them.
+namespace DebuggerShared.Helpers.JsonSerializedDebugValues { }
+namespace DebuggerShared.Visualizer.WatchTree.UI { }
+// 010's compare reporter and export menu item import these but take nothing from them.
+namespace DebuggerShared.Visualizer.CompareDiffWindow.DiffBuilder { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.Compare { }
+namespace DebuggerShared.Extensions { }
+namespace DebuggerShared.ParseResults { }
+namespace DebuggerShared.Visualizer.Watches { }
+namespace SolvaVex.DebuggerSharedPro.Fixes { }

@@ -2,6 +2,18 @@ namespace SolvaVex.Infrastructure.Common.Extensions
 {
     public static class StringExtensions
     {
+        /// <summary>The text with HTML's special characters written as entities, to show it inside HTML.</summary>
+        public static string EscapeHtml(this string text)
+        {
+            return System.Net.WebUtility.HtmlEncode(text);
+        }
+
+        /// <summary>The last <paramref name="length"/> characters of the text (all of it when it is shorter).</summary>
+        public static string Right(this string text, int length)
+        {
+            return text.Length <= length ? text : text.Substring(text.Length - length);
+        }
+
         public static string WrapWithQuotationMarks(this string text)
         {
             return "\"" + text + "\"";

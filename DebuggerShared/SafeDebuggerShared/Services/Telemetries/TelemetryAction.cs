@@ -39,6 +39,12 @@ namespace SafeDebuggerShared.Services.Telemetries
         TracepointEdit,
         TracepointEditorUpdateAndClose,
         UpdateBreakpointAndClose,
-        ShowExceptionsWindow
+        ShowExceptionsWindow,
+        StackOverflowException,
+        PropertyEvalException,
+        OperationCanceled,
+        OperationTimedOut,
+        Export,
+        ExportToExcel
     }
 }
