@@ -25,6 +25,12 @@ namespace DebuggerShared.Roslyn
             return System.Math.Min(line.Start + System.Math.Max(position.Column - 1, 0), line.End);
         }
 
+        /// <summary>The offset in the tree's text of a line and character (counted from 0).</summary>
+        public static int GetPosition(this SyntaxTree syntaxTree, Microsoft.CodeAnalysis.Text.LinePosition position)
+        {
+            return syntaxTree.GetText().Lines.GetPosition(position);
+        }
+
         /// <summary>Whether the position lies in the range, its ends included.</summary>
         public static bool IsInside(this DebuggerPosition position, (DebuggerPosition Start, DebuggerPosition End) range)
         {

@@ -60,7 +60,7 @@ namespace DebuggerShared.Roslyn
                 .Where(local => local.DeclaringSyntaxReferences.All(reference => reference.Span.Start < position));
         }
 
-        private static bool IsExecutableContext(SyntaxNode node)
+        public static bool IsExecutableContext(this SyntaxNode node)
         {
             return node is BaseMethodDeclarationSyntax || node is AccessorDeclarationSyntax ||
                    node is LocalFunctionStatementSyntax || node is AnonymousFunctionExpressionSyntax ||

@@ -37,6 +37,12 @@ namespace DebuggerShared.Services
         /// <summary>Raised whenever the debugger enters another mode (break, run or design).</summary>
         public static event EventHandler<DebugModeChangedEventArgs> DebuggerModeChanged;
 
+        /// <summary>Raised before the debugger leaves its session for design mode (the user stops or restarts debugging).</summary>
+        public static event EventHandler<DebugModeChangedEventArgs> PreviewDebuggerEnterDesignMode;
+
+        /// <summary>The caret moved in a C# code editor.</summary>
+        public static event EventHandler<CaretPositionEventArgs> CaretPositionChanged;
+
         public static event EventHandler<DebuggerProcessRelatedEventArgs> DebuggerProcessUnloaded;
 
         /// <summary>Raised after every command, as any command may add, change or remove breakpoints.</summary>
@@ -76,6 +82,8 @@ namespace DebuggerShared.Services
             _debuggerEvents.OnEnterDesignMode += reason => DebuggerModeChanged?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgDesignMode, reason));
             _commandEvents = dte.Events.CommandEvents;
             _commandEvents.AfterExecute += (guid, id, customIn, customOut) => BreakpointsChanged?.Invoke(null, System.EventArgs.Empty);
+            RaisePreviewDesignModeBefore("Debug.StopDebugging", dbgEventReason.dbgEventReasonStopDebugging);
+            RaisePreviewDesignModeBefore("Debug.Restart", dbgEventReason.dbgEventReasonStopDebugging);
         }
 
         /// <summary>Listens to the debugger's own events, which tell which process went away.</summary>
@@ -92,6 +100,25 @@ namespace DebuggerShared.Services
         {
             _solutionLoadListener = new SolutionLoadListener();
             solution?.AdviseSolutionEvents(_solutionLoadListener, out _);
+        }
+
+        private static void RaisePreviewDesignModeBefore(string commandName, dbgEventReason reason)
+        {
+            try
+            {
+                GetCommandEventsSubscription(commandName).BeforeCommandExecuted += (sender, e) =>
+                    PreviewDebuggerEnterDesignMode?.Invoke(null, new DebugModeChangedEventArgs(dbgDebugMode.dbgDesignMode, reason));
+            }
+            catch (ArgumentException)
+            {
+                // This Visual Studio has no such command.
+            }
+        }
+
+        /// <summary>Tells that the caret moved (called by the code editors' caret listener).</summary>
+        internal static void RaiseCaretPositionChanged(CaretPositionEventArgs e)
+        {
+            CaretPositionChanged?.Invoke(null, e);
         }
 
         private static void OnEnterBreakMode(dbgEventReason reason, ref dbgExecutionAction executionAction)

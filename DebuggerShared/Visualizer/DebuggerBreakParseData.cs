@@ -42,6 +42,14 @@ namespace DebuggerShared.Visualizer
         /// <summary>The most nested method, accessor, local function or lambda that holds the debugger's position.</summary>
         public SyntaxNode DebuggedCodeContext { get; }
 
+        /// <summary>The statement the debugger stands on (executed next), or null where it stands on none.</summary>
+        public StatementSyntax NextStatementToExecute =>
+            SyntaxTree.GetRoot().FindToken(DebuggerPosition).Parent?.AncestorsAndSelf().OfType<StatementSyntax>().FirstOrDefault();
+
+        /// <summary>Whether the position is inside the code the debugger is stopped in (<see cref="DebuggedCodeContext"/>).</summary>
+        public bool IsInsideDebuggedContext(DebuggerPosition position) =>
+            DebuggedCodeContext != null && DebuggerShared.Roslyn.CodeRangeExtensions.IsInside(position, DebuggerShared.Roslyn.CodeRangeExtensions.GetCodeRange(DebuggedCodeContext));
+
         private static bool IsExecutableContext(SyntaxNode node)
         {
             return node is BaseMethodDeclarationSyntax || node is AccessorDeclarationSyntax ||

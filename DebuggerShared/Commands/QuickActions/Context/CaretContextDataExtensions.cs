@@ -10,8 +10,8 @@ namespace DebuggerShared.Commands.QuickActions.Context
     public static class CaretContextDataExtensions
     {
         /// <summary>
-        /// Whether the expression under the caret is a value the debugger can read without running code of the program:
-        /// a local, parameter, field or property (or an expression of them) of a known type, with no call, object
+        /// Whether the expression under the caret is a value the debugger can read without calling the program's methods:
+        /// a local, parameter, field or property, or an operation on such values, of a known type, with no call, object
         /// creation or assignment in it.
         /// </summary>
         public static bool CanEvaluateExpressionUnderCaret(this CaretContextData context)
@@ -27,8 +27,10 @@ namespace DebuggerShared.Commands.QuickActions.Context
                 return false;
             }
 
+            // A value, or an operation on values (its symbol is the operator); not a type, namespace or method group.
             var symbol = context.SymbolUnderCaret;
-            if (symbol != null && !(symbol is ILocalSymbol || symbol is IParameterSymbol || symbol is IFieldSymbol || symbol is IPropertySymbol))
+            if (symbol != null && !(symbol is ILocalSymbol || symbol is IParameterSymbol || symbol is IFieldSymbol || symbol is IPropertySymbol ||
+                                    symbol is IMethodSymbol method && (method.MethodKind == MethodKind.BuiltinOperator || method.MethodKind == MethodKind.UserDefinedOperator)))
             {
                 return false;
             }
