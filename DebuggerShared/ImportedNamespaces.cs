@@ -39,6 +39,31 @@ namespace SolvaVex.Infrastructure.Common.Extensions.System_Extensions.String_Ext
 namespace SolvaVex.InternalInfrastructure.Logging.EventsCaptureTool { }
 // 010's ForeachDataView imports this but takes nothing from it.
 namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.VirtualizedControls { }
+// 010's watch tree (WatchTreeNode, the watch commands) imports these but calls nothing from them.
+namespace DebuggerShared.DebugCodeInfo { }
+namespace DebuggerShared.Infra { }
+namespace DebuggerShared.Texts { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Hovering_Data_Tip { }
+namespace SolvaVex.Infrastructure.ExtensionMethods.Strings { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.DataGridProxy { }
+namespace DebuggerShared.Visualizer.Session { }
+namespace DebuggerShared.Controller { }
+// 010's breakpoint and tracepoint margin items providers (Editor/TracepointQuickInfo.cs) import these but call nothing from them.
+namespace DebuggerShared.Controls.MethodParameterEdit { }
+namespace DebuggerShared.Snapshots { }
+namespace SolvaVex.Infrastructure.Misc { }
+namespace SolvaVex.Infrastructure.ProfileInfo.Common { }
+namespace DebuggerShared.Components.MethodParameterEdit.Tracepoints { }
+namespace DebuggerShared.Diagnostics { }
+namespace DebuggerShared.Exceptions { }
+namespace DebuggerShared.MethodTracing { }
+namespace DebuggerShared.PerformanceData { }
+namespace DebuggerShared.Points.Picker { }
+namespace DebuggerShared.Spies { }
+namespace DebuggerShared.TracePoints.Clauses { }
+namespace DebuggerShared.Visualizer.BreakPoints { }
+// 010's DisableJustMyCodeDebuggingViewModel imports this but calls nothing from it.
+namespace DebuggerShared.Extension_Methods.Linq_Extensions { }
 // 010's serialization chain (JsonSerializationEngine, JsonDebugPropertyConverter) imports these but takes nothing from them.
 namespace DebuggerShared.Helpers.JsonSerializedDebugValues { }
 namespace DebuggerShared.Visualizer.WatchTree.UI { }
@@ -49,3 +74,28 @@ namespace DebuggerShared.Extensions { }
 namespace DebuggerShared.ParseResults { }
 namespace DebuggerShared.Visualizer.Watches { }
 namespace SolvaVex.DebuggerSharedPro.Fixes { }
+// 010's compare window (ComparisonOrchestrator, the candidate selector and its operands, the compare commands) imports these but takes nothing from them.
+namespace DebuggerShared.Commands.StatementCommands { }
+namespace DebuggerShared.Infrastructure.Commands.Context.EditorContext { }
+namespace DebuggerShared.Visualizer.Infrastructure { }
+namespace SafeDebuggerShared.BugAidSettings { }
+namespace SafeDebuggerShared.ExtensionMethods { }
+namespace SafeDebuggerShared.Services.ErrorHandling { }
+namespace SafeDebuggerShared.Visualizer.WatchTree.UI { }
+namespace SolvaVex.DebuggerSharedPro.Tracepoints { }
+namespace SolvaVex.Infrastructure.DataValues.Debugged { }
+// 010's breakpoint editors (view models and window controllers) import these but call nothing from them.
+namespace SolvaVex.DebuggerSharedPro.UI.BreakpointsPinning { }
+namespace SolvaVex.DebuggerSharedPro.UI.Interfaces { }
+namespace DebuggerShared.UI.VsAdaptations { }
+namespace DebuggerShared.UI.VsImageManagement { }
+namespace SolvaVex.DebuggerSharedPro.VisualStudioManagement.TraceMessages { }
+// 010's TracepointEditorViewModel imports these but calls nothing from them.
+namespace DebuggerShared.Package.DesignMode { }
+namespace DebuggerShared.UI.BreakpointsExecptionSettings.Models { }
+namespace DebuggerShared.UI.Localization { }
+namespace DebuggerShared.Visualizer.Expressions { }
+namespace DebuggerShared.Visualizer.StatementPreview { }
+namespace SolvaVex.DebuggerSharedPro.Expressions { }
+namespace SafeDebuggerShared.UI { }
+namespace SafeDebuggerSharedData.Debugging { }

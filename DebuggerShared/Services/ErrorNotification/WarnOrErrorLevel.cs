@@ -9,6 +9,7 @@ namespace DebuggerShared.Services.ErrorNotification
         High,
         NonCriticalError,
         Critical,
-        Settings
+        Settings,
+        ErrorShowToUser
     }
 }
