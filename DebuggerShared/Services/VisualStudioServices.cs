@@ -30,6 +30,32 @@ namespace DebuggerShared.Services
         /// <summary>Visual Studio is older than Visual Studio 2015 (version 14).</summary>
         public static bool PreVS14 => new Version(Dte.Version).Major < 14;
 
+        /// <summary>The C# language service's debugging information (where a breakpoint may stand), or null.</summary>
+        public static IVsLanguageDebugInfo CSharpLanguageDebugInfo
+        {
+            get
+            {
+                var serviceProvider = Dte as Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
+                Guid languageService = CSharpLanguageServiceId;
+                Guid debugInfo = typeof(IVsLanguageDebugInfo).GUID;
+                if (serviceProvider == null || serviceProvider.QueryService(ref languageService, ref debugInfo, out IntPtr pointer) != 0 || pointer == IntPtr.Zero)
+                {
+                    return null;
+                }
+                try
+                {
+                    return System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(pointer) as IVsLanguageDebugInfo;
+                }
+                finally
+                {
+                    System.Runtime.InteropServices.Marshal.Release(pointer);
+                }
+            }
+        }
+
+        // The C# language service (Roslyn's).
+        private static readonly Guid CSharpLanguageServiceId = new Guid("694DD9B6-B865-4C5B-AD85-86356E9C88DC");
+
         public static IVsEditorAdaptersFactoryService VsEditorAdaptersFactoryService => ComponentModel.GetService<IVsEditorAdaptersFactoryService>();
 
         public static IVsTextManager VsTextManager => (IVsTextManager)GetService(typeof(SVsTextManager));
