@@ -31,6 +31,14 @@ namespace SolvaVex.Infrastructure.Roslyn.Utilities { }
 namespace SolvaVex.DebuggerSharedPro.Converters { }
 // 010's NewSnapshotWindow imports the Options dialog's namespace, whose view model waits for the HUD options (nothing is used from it).
 namespace SolvaVex.DebuggerSharedPro.Visualizer.Dialogs.Options { }
+// 010's SkipToIterationController imports these (and aliases DebuggerShared.VsDebugger) but takes nothing from them.
+namespace DebuggerShared.Extensions.System_Extensions.String_Extensions { }
+namespace DebuggerShared.Infrastructure { }
+namespace DebuggerShared.VsDebugger { }
+namespace SolvaVex.Infrastructure.Common.Extensions.System_Extensions.String_Extensions { }
+namespace SolvaVex.InternalInfrastructure.Logging.EventsCaptureTool { }
+// 010's ForeachDataView imports this but takes nothing from it.
+namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.VirtualizedControls { }
 // 010's watch tree (WatchTreeNode, the watch commands) imports these but calls nothing from them.
 namespace DebuggerShared.DebugCodeInfo { }
 namespace DebuggerShared.Infra { }
@@ -40,7 +48,6 @@ namespace SolvaVex.Infrastructure.ExtensionMethods.Strings { }
 namespace SolvaVex.DebuggerSharedPro.Visualizer.DataGridProxy { }
 namespace DebuggerShared.Visualizer.Session { }
 namespace DebuggerShared.Controller { }
-namespace DebuggerShared.Debugger { }
 // 010's breakpoint and tracepoint margin items providers (Editor/TracepointQuickInfo.cs) import these but call nothing from them.
 namespace DebuggerShared.Controls.MethodParameterEdit { }
 namespace DebuggerShared.Snapshots { }

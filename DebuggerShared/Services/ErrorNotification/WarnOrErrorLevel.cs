@@ -7,7 +7,9 @@ namespace DebuggerShared.Services.ErrorNotification
         Warn,
         ShowUI,
         High,
+        NonCriticalError,
         Critical,
+        Settings,
         ErrorShowToUser,
         HandledError
     }

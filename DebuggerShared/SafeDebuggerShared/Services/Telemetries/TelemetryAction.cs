@@ -51,6 +51,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         TracepointEdit,
         TracepointEditorUpdateAndClose,
         UpdateBreakpointAndClose,
+        ShowExceptionsWindow,
         StackOverflowException,
         PropertyEvalException,
         OperationCanceled,
