@@ -8,7 +8,6 @@ using EnvDTE90a;
 using Microsoft.VisualStudio.ComponentModelHost;
 using Microsoft.VisualStudio.Editor;
 using Microsoft.VisualStudio.Shell.Interop;
-using Microsoft.VisualStudio.TextManager.Interop;
 
 namespace DebuggerShared.Services
 {
@@ -32,8 +31,6 @@ namespace DebuggerShared.Services
 
         /// <returns>A Visual Studio service, or null before the package set up the services.</returns>
         public static object GetService(Type serviceType) => _serviceProvider?.GetService(serviceType);
-
-        public static IVsTextManager VsTextManager => (IVsTextManager)GetService(typeof(SVsTextManager));
 
         /// <returns>The scheduler of Visual Studio's UI thread, on which the package set up the services.</returns>
         public static TaskScheduler GetSynchronizationContext() => _uiScheduler ?? TaskScheduler.FromCurrentSynchronizationContext();
