@@ -25,3 +25,7 @@ namespace DebuggerShared.Extension_Methods.Visual_Studio { }
 namespace DebuggerShared.Visualizer.FamilyIcons { }
 // 010's GoToMember imports this but calls nothing from it.
 namespace DebuggerShared.Abstractions { }
+// 010's JittedCodeEvaluator imports these but calls nothing from them.
+namespace DebuggerApi { }
+namespace SolvaVex.DebuggerContracts.ExpressionParser.LocalsTable { }
+namespace DebuggerShared.Hud.Implementation.FluentAnalysis { }

@@ -13,5 +13,8 @@ namespace SolvaVex.Infrastructure.Common
 
         /// <summary>The type of that metadata name in any project's compilation; null where none has it.</summary>
         INamedTypeSymbol GetTypeSymbolByMetadataName(string metadataName);
+
+        /// <summary>Takes an expression of a method's body out into a new method of its type (as the editor's "Extract Method" does).</summary>
+        ExtractMethodResult ExtractMethod(SyntaxNode expression);
     }
 }

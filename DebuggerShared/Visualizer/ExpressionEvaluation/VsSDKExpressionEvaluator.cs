@@ -1,4 +1,5 @@
 using DebuggerShared.Services;
+using SolvaVex.Infrastructure.DataValues;
 
 namespace DebuggerShared.Visualizer.ExpressionEvaluation
 {
@@ -14,6 +15,20 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
             return expression != null && expression.IsValidValue
                 ? new DebugValue(new DteExpressionDebugProperty(expression, expressionText), false)
                 : null;
+        }
+
+        /// <summary>
+        /// The value of <paramref name="expressionText"/>, or an <see cref="InvalidDataValue"/> holding the debugger's message
+        /// where it cannot evaluate it. <paramref name="useLinqPad"/> asks for LINQPad's evaluator, which this host does not hold.
+        /// </summary>
+        public IDataValue EvaluateExpression(string expressionText, int MillisecondsTimeout, bool useLinqPad)
+        {
+            var expression = VisualStudioServices.DteDebugger.GetExpression(expressionText, true, MillisecondsTimeout);
+            if (expression != null && expression.IsValidValue)
+            {
+                return new DebugValue(new DteExpressionDebugProperty(expression, expressionText), false);
+            }
+            return new InvalidDataValue(expressionText, expression?.Value, expressionText);
         }
     }
 }

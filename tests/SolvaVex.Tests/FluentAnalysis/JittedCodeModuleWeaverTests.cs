@@ -13,6 +13,8 @@ using Xunit;
 
 namespace SolvaVex.Tests.FluentAnalysis
 {
+    // It writes Consts.PEPath, as JittedCodeEvaluatorTests' expression evaluator does: not both at once.
+    [Collection("Visual Studio services")]
     public class JittedCodeModuleWeaverTests
     {
         /// <summary>

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using DebuggerShared.Services;
+using DebuggerShared.Visualizer.FluentAnalysis;
+using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Microsoft.CodeAnalysis.Text;
+using Mono.Cecil;
+using Moq;
+using SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator;
+using SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis;
+using SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.GraphAnalyzer;
+using SolvaVex.Infrastructure.Common;
+using SolvaVex.Infrastructure.Common.Services;
+using SolvaVex.Tests.Breakpoints;
+using Xunit;
+
+namespace SolvaVex.Tests.FluentAnalysis
+{
+    [Collection("Visual Studio services")]
+    public class JittedCodeEvaluatorTests
+    {
+        private static readonly MetadataReference[] References =
+        {
+            MetadataReference.CreateFromFile(typeof(object).Assembly.Location),
+            MetadataReference.CreateFromFile(typeof(Enumerable).Assembly.Location),
+            MetadataReference.CreateFromFile(typeof(FlowGraph).Assembly.Location)
+        };
+
+        private readonly FakeVisualStudio _visualStudio = new FakeVisualStudio();
+        private readonly List<string> _evaluated = new List<string>();
+
+        public JittedCodeEvaluatorTests()
+        {
+            VisualStudioServices.Initialize(_visualStudio);
+            _visualStudio.Debugger.Setup(d => d.GetExpression(It.IsAny<string>(), true, It.IsAny<int>()))
+                .Returns<string, bool, int>((text, autoExpand, timeout) => CompileAsTheExpressionEvaluator(text));
+        }
+
+        private class Workspace : IWorkspaceProviderSpecific
+        {
+            private readonly Microsoft.CodeAnalysis.Workspace _workspace;
+            public Workspace(Microsoft.CodeAnalysis.Workspace workspace) => _workspace = workspace;
+            public Microsoft.CodeAnalysis.Workspace GetWorkspace() => _workspace;
+            public SolvaVexDebuggerMode SolvaVexDebuggerMode => SolvaVexDebuggerMode.VisualStudio;
+        }
+
+        /// <summary>
+        /// Visual Studio's expression evaluator as SolvaVex uses it: it compiles the expression in the stopped frame into
+        /// <c>&lt;&gt;x.&lt;&gt;m0</c>, which SolvaVex keeps at <see cref="Consts.PEPath"/>, and reports an internal error.
+        /// </summary>
+        private EnvDTE.Expression CompileAsTheExpressionEvaluator(string expression)
+        {
+            _evaluated.Add(expression);
+            var source = "public static class X { public static object M0() { return " + expression + "; } }";
+            var compilation = CSharpCompilation.Create("Query" + Guid.NewGuid().ToString("N"), new[] { CSharpSyntaxTree.ParseText(source) },
+                References.Concat(new[] { MetadataReference.CreateFromFile(typeof(Numbers).Assembly.Location) }),
+                new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+            var result = new Mock<EnvDTE.Expression>();
+            using (var stream = new MemoryStream())
+            {
+                var emit = compilation.Emit(stream);
+                result.SetupGet(e => e.Value).Returns(emit.Success ? "Internal error in the expression evaluator." : string.Join(Environment.NewLine, emit.Diagnostics));
+                if (emit.Success)
+                {
+                    stream.Position = 0;
+                    using (var assembly = AssemblyDefinition.ReadAssembly(stream))
+                    {
+                        var type = assembly.MainModule.GetType("X");
+                        type.Name = "<>x";
+                        type.Methods.Single(m => m.Name == "M0").Name = "<>m0";
+                        Directory.CreateDirectory(Path.GetDirectoryName(Consts.PEPath));
+                        assembly.Write(Consts.PEPath);
+                    }
+                }
+            }
+            return result.Object;
+        }
+
+        /// <summary>The debugger evaluates an expression in the stopped frame: an instance method of <see cref="Numbers"/>.</summary>
+        private static object EvaluateInTheFrame(string expression, Numbers frameThis, int[] items)
+        {
+            var source = "public class Frame : SolvaVex.Tests.FluentAnalysis.Numbers { public object Evaluate(int[] items) { return " + expression + "; } }";
+            var compilation = CSharpCompilation.Create("Frame" + Guid.NewGuid().ToString("N"), new[] { CSharpSyntaxTree.ParseText(source) },
+                References.Concat(new[] { MetadataReference.CreateFromFile(typeof(Numbers).Assembly.Location) }),
+                new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+            using (var stream = new MemoryStream())
+            {
+                var emit = compilation.Emit(stream);
+                Assert.True(emit.Success, string.Join(Environment.NewLine, emit.Diagnostics));
+                var frame = (Numbers)Activator.CreateInstance(Assembly.Load(stream.ToArray()).GetType("Frame"));
+                frame.Factor = frameThis.Factor;
+                return frame.GetType().GetMethod("Evaluate").Invoke(frame, new object[] { items });
+            }
+        }
+
+        [Fact]
+        public void QueryIsRewrittenCompiledWovenAndRunByTheDebuggedProgram()
+        {
+            string path = Numbers.SourcePath;
+            var workspace = new AdhocWorkspace();
+            Project project = workspace.AddProject("Debuggee", LanguageNames.CSharp).AddMetadataReferences(References.Take(2));
+            workspace.TryApplyChanges(project.AddDocument("Numbers.cs", SourceText.From(File.ReadAllText(path)), filePath: path).Project.Solution);
+            var roslyn = new RoslynServices(new Workspace(workspace));
+            SyntaxTree tree = roslyn.ParseCodeFromFile(path);
+            SemanticModel model = roslyn.GetSemanticModel(tree);
+            var statement = tree.GetRoot().DescendantNodes().OfType<LocalDeclarationStatementSyntax>().Single();
+            var query = (InvocationExpressionSyntax)new TopMostLinqExpressionFinder().FindTopMostLinqExpressions(statement, model, false).Single();
+            var graphRewriter = new FlowGraphSyntaxRewriter(query, model);
+            graphRewriter.Visit(query);
+
+            var evaluator = new JittedCodeEvaluator(roslyn, new JittedCodeModuleWeaver());
+            evaluator.CreateInvocationToGeneratePE(graphRewriter.BuildGraphNode, query, query, typeof(FlowGraph));
+            JittedCodeEvaluatorResult result = evaluator.GetOrCreateJittedCodeExpression(graphRewriter.BuildGraphNode);
+
+            Assert.Null(result.Error);
+            Assert.Same(result, evaluator.GetOrCreateJittedCodeExpression(graphRewriter.BuildGraphNode));
+            // The query delegate reads its own parameters (the frame's items, and the instance whose Factor the lambda reads).
+            string queryDelegate = _evaluated.Single();
+            Assert.Contains("(global::System.Int32[] items_SolvaVex, global::SolvaVex.Tests.FluentAnalysis.Numbers this_SolvaVex) =>", queryDelegate);
+            Assert.Contains("this_SolvaVex.Factor", queryDelegate);
+
+            var graph = (FlowGraph)EvaluateInTheFrame(result.InvocationExpression, new Numbers { Factor = 3 }, new[] { 1, 2, 3, 4, 5, 6 });
+            Assert.Equal(new[] { 6, 12, 18 }, (List<int>)graph.Result);
+            var analyzer = new FlowGraphAnalyzer(FlowGraphProxy.DeserializeFromFile(graph.SerializeToFile()));
+            Assert.Equal(new[] { 0, 2, 4 }, Enumerable.Range(0, 6).Where(i => analyzer.GetProducedIndexes(1, i).Length == 0));
+        }
+    }
+}
