@@ -29,3 +29,6 @@ namespace DebuggerShared.Abstractions { }
 namespace DebuggerApi { }
 namespace SolvaVex.DebuggerContracts.ExpressionParser.LocalsTable { }
 namespace DebuggerShared.Hud.Implementation.FluentAnalysis { }
+// 010's serialization chain (JsonSerializationEngine, JsonDebugPropertyConverter) imports these but takes nothing from them.
+namespace DebuggerShared.Helpers.JsonSerializedDebugValues { }
+namespace DebuggerShared.Visualizer.WatchTree.UI { }
