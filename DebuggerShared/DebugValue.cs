@@ -259,6 +259,9 @@ namespace DebuggerShared
 
         public override string ToString() => DisplayName + " = " + DebuggerValueString;
 
+        /// <summary>The value as it is: a string's text (unquoted, unescaped), else the debugger's text of the value.</summary>
+        public string GetRawString() => PrimitiveValue as string ?? DebuggerValueString;
+
         private static object ParseChar(string value)
         {
             // The debugger shows a char as its code and the char itself: 65 'A'.

@@ -29,6 +29,8 @@ namespace DebuggerShared.Abstractions { }
 namespace DebuggerApi { }
 namespace SolvaVex.DebuggerContracts.ExpressionParser.LocalsTable { }
 namespace DebuggerShared.Hud.Implementation.FluentAnalysis { }
+// 010's FlowExecutionCachePerPart imports this but takes nothing from it.
+namespace DebuggerShared.Hud.StreamVisualization { }
 // 010's serialization chain (JsonSerializationEngine, JsonDebugPropertyConverter) imports these but takes nothing from them.
 namespace DebuggerShared.Helpers.JsonSerializedDebugValues { }
 namespace DebuggerShared.Visualizer.WatchTree.UI { }

@@ -12,6 +12,12 @@ namespace DebuggerShared.Hud
             Span = span;
         }
 
+        /// <summary>A target drawn at the node's or token's own span.</summary>
+        public VisualizationTarget(SyntaxNodeOrToken syntaxNodeOrToken)
+            : this(syntaxNodeOrToken, syntaxNodeOrToken.Span)
+        {
+        }
+
         public SyntaxNodeOrToken SyntaxNodeOrToken { get; }
 
         public TextSpan Span { get; }

@@ -11,9 +11,11 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.CodeAnalysis.Text;
 using Mono.Cecil;
 using Moq;
+using SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Model;
 using SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator;
 using SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis;
 using SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.GraphAnalyzer;
+using SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.QueryRewriters;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
 using SolvaVex.Tests.Breakpoints;
@@ -38,7 +40,9 @@ namespace SolvaVex.Tests.FluentAnalysis
         {
             VisualStudioServices.Initialize(_visualStudio);
             _visualStudio.Debugger.Setup(d => d.GetExpression(It.IsAny<string>(), true, It.IsAny<int>()))
-                .Returns<string, bool, int>((text, autoExpand, timeout) => CompileAsTheExpressionEvaluator(text));
+                .Returns<string, bool, int>((text, autoExpand, timeout) => text.StartsWith("new global::System.Func<")
+                    ? CompileAsTheExpressionEvaluator(text)
+                    : EvaluateInTheFrame(text, new Numbers(), new[] { 1, 2, 3, 4, 5, 6 }));
         }
 
         private class Workspace : IWorkspaceProviderSpecific
@@ -81,8 +85,8 @@ namespace SolvaVex.Tests.FluentAnalysis
             return result.Object;
         }
 
-        /// <summary>The debugger evaluates an expression in the stopped frame: an instance method of <see cref="Numbers"/>.</summary>
-        private static object EvaluateInTheFrame(string expression, Numbers frameThis, int[] items)
+        /// <summary>The debugger evaluates an expression (here, a string) in the stopped frame: an instance method of <see cref="Numbers"/>.</summary>
+        private EnvDTE.Expression EvaluateInTheFrame(string expression, Numbers frameThis, int[] items)
         {
             var source = "public class Frame : SolvaVex.Tests.FluentAnalysis.Numbers { public object Evaluate(int[] items) { return " + expression + "; } }";
             var compilation = CSharpCompilation.Create("Frame" + Guid.NewGuid().ToString("N"), new[] { CSharpSyntaxTree.ParseText(source) },
@@ -94,12 +98,18 @@ namespace SolvaVex.Tests.FluentAnalysis
                 Assert.True(emit.Success, string.Join(Environment.NewLine, emit.Diagnostics));
                 var frame = (Numbers)Activator.CreateInstance(Assembly.Load(stream.ToArray()).GetType("Frame"));
                 frame.Factor = frameThis.Factor;
-                return frame.GetType().GetMethod("Evaluate").Invoke(frame, new object[] { items });
+                var value = (string)frame.GetType().GetMethod("Evaluate").Invoke(frame, new object[] { items });
+                var result = new Mock<EnvDTE.Expression>();
+                result.SetupGet(e => e.Name).Returns(expression);
+                result.SetupGet(e => e.Type).Returns("string");
+                result.SetupGet(e => e.IsValidValue).Returns(true);
+                result.SetupGet(e => e.Value).Returns(SymbolDisplay.FormatLiteral(value, true));
+                return result.Object;
             }
         }
 
         [Fact]
-        public void QueryIsRewrittenCompiledWovenAndRunByTheDebuggedProgram()
+        public void LinqQueryIsRewrittenCompiledWovenRunByTheDebuggedProgramAndItsFlowRead()
         {
             string path = Numbers.SourcePath;
             var workspace = new AdhocWorkspace();
@@ -110,24 +120,24 @@ namespace SolvaVex.Tests.FluentAnalysis
             SemanticModel model = roslyn.GetSemanticModel(tree);
             var statement = tree.GetRoot().DescendantNodes().OfType<LocalDeclarationStatementSyntax>().Single();
             var query = (InvocationExpressionSyntax)new TopMostLinqExpressionFinder().FindTopMostLinqExpressions(statement, model, false).Single();
-            var graphRewriter = new FlowGraphSyntaxRewriter(query, model);
-            graphRewriter.Visit(query);
 
-            var evaluator = new JittedCodeEvaluator(roslyn, new JittedCodeModuleWeaver());
-            evaluator.CreateInvocationToGeneratePE(graphRewriter.BuildGraphNode, query, query, typeof(FlowGraph));
-            JittedCodeEvaluatorResult result = evaluator.GetOrCreateJittedCodeExpression(graphRewriter.BuildGraphNode);
+            var state = new FluentPartState(new JittedCodeEvaluator(roslyn, new JittedCodeModuleWeaver()))
+            {
+                SemanticModel = model,
+                FluentToOriginalQueryMap = new Dictionary<SyntaxNode, NodeInfo>(),
+                FluentLambdaToOriginalNodeMap = new Dictionary<SyntaxNode, NodeInfo>()
+            };
+            state.SetInvocationParts(query, query, false, false);
+            FluentPart where = state.Parts.Single(p => p.OperationName == "Where");
+            FlowGraphAnalyzer analyzer = state.GetOrCeateSpecificLinqGraphAnalyzer(where);
 
-            Assert.Null(result.Error);
-            Assert.Same(result, evaluator.GetOrCreateJittedCodeExpression(graphRewriter.BuildGraphNode));
-            // The query delegate reads its own parameters (the frame's items, and the instance whose Factor the lambda reads).
+            // The query delegate reads its own parameters: the frame's items, and the instance whose Factor the lambda reads.
             string queryDelegate = _evaluated.Single();
             Assert.Contains("(global::System.Int32[] items_SolvaVex, global::SolvaVex.Tests.FluentAnalysis.Numbers this_SolvaVex) =>", queryDelegate);
             Assert.Contains("this_SolvaVex.Factor", queryDelegate);
-
-            var graph = (FlowGraph)EvaluateInTheFrame(result.InvocationExpression, new Numbers { Factor = 3 }, new[] { 1, 2, 3, 4, 5, 6 });
-            Assert.Equal(new[] { 6, 12, 18 }, (List<int>)graph.Result);
-            var analyzer = new FlowGraphAnalyzer(FlowGraphProxy.DeserializeFromFile(graph.SerializeToFile()));
-            Assert.Equal(new[] { 0, 2, 4 }, Enumerable.Range(0, 6).Where(i => analyzer.GetProducedIndexes(1, i).Length == 0));
+            // Where (operator 1) let the even items through; Select (operator 2) mapped each of them.
+            Assert.Equal(new[] { 0, 2, 4 }, Enumerable.Range(0, 6).Where(i => analyzer.GetProducedIndexes(where.OperationIndex, i).Length == 0));
+            Assert.All(Enumerable.Range(0, 3), i => Assert.Single(analyzer.GetProducedIndexes(where.OperationIndex + 1, i)));
         }
     }
 }

@@ -17,6 +17,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         StackOverflowException,
         PropertyEvalException,
         OperationCanceled,
-        OperationTimedOut
+        OperationTimedOut,
+        FluentActivated
     }
 }

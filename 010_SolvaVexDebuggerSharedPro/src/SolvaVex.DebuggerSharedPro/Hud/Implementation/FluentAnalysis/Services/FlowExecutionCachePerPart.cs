@@ -1,8 +1,8 @@
 namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Services
 {
     using System.Collections.Generic;
-    using DebuggerShared;
-    using DebuggerShared.Hud.StreamVisualization;
+    using global::DebuggerShared;
+    using global::DebuggerShared.Hud.StreamVisualization;
     using Microsoft.CodeAnalysis;
 
     internal class FlowExecutionCachePerPart

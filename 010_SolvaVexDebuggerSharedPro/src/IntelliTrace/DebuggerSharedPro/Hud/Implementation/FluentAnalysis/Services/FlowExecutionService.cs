@@ -140,7 +140,7 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Services
 
             var expression = ParseGetExistingGraphMethod(graphId) +
                              $".GetPayloadsByOperationAndLambdaIndex({operationIndex}, {lambdaIndex})";
-            var evaluationResult = new VsSDKExpressionEvaluator().EvaluateExpression(expression);
+            var evaluationResult = new VsSDKExpressionEvaluator().EvaluateExpression(expression, VsSDKExpressionEvaluator.EvaluationTimeoutMilliseconds);
 
             var error = evaluationResult as InvalidDataValue;
             if (evaluationResult is InvalidDataValue || evaluationResult.RepresentsThrownException)
@@ -172,7 +172,7 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Services
 
             var expression = ParseGetExistingGraphMethod(graphId) +
                              $".GetEdgesPayloadByOperationAndLambdaIndexOrderedBySourceIndex({operationIndex}, {lambdaIndex})";
-            var evaluationResult = new VsSDKExpressionEvaluator().EvaluateExpression(expression);
+            var evaluationResult = new VsSDKExpressionEvaluator().EvaluateExpression(expression, VsSDKExpressionEvaluator.EvaluationTimeoutMilliseconds);
 
             var error = evaluationResult as InvalidDataValue;
             if (error != null)
@@ -202,7 +202,7 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Services
 
             var expression = ParseGetExistingGraphMethod(graphId) +
                              $".GetEdgesPayloadByOperationAndLambdaIndexOrderedByTargetIndex({operationIndex}, {lambdaIndex})";
-            var evaluationResult = new VsSDKExpressionEvaluator().EvaluateExpression(expression);       
+            var evaluationResult = new VsSDKExpressionEvaluator().EvaluateExpression(expression, VsSDKExpressionEvaluator.EvaluationTimeoutMilliseconds);       
 
             var error = evaluationResult as InvalidDataValue;
             if (error != null)
@@ -241,7 +241,7 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Services
             if (!onDemandEnumeratedGraphEdgesPayloadSequence.TryGetValue(edgesStr, out var result))
             {
                 var expression = ParseGetExistingGraphMethod(graphId) + ".GetPayloadsResultsByEdgeIndexes(" + edgesStr + ")";
-                var evaluationResult = new VsSDKExpressionEvaluator().EvaluateExpression(expression);
+                var evaluationResult = new VsSDKExpressionEvaluator().EvaluateExpression(expression, VsSDKExpressionEvaluator.EvaluationTimeoutMilliseconds);
                 var error = evaluationResult as InvalidDataValue;
                 if (error != null)
                 {
@@ -280,7 +280,7 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Services
             if (!onDemandEnumeratedGraphNodesPayloadSequence.TryGetValue(nodesStr, out var result))
             {
                 var expression = ParseGetExistingGraphMethod(graphId) + ".GetPayloadsResultsByNodeIndexes(" + nodesStr + ")";
-                var evaluationResult = new VsSDKExpressionEvaluator().EvaluateExpression(expression);
+                var evaluationResult = new VsSDKExpressionEvaluator().EvaluateExpression(expression, VsSDKExpressionEvaluator.EvaluationTimeoutMilliseconds);
                 var error = evaluationResult as InvalidDataValue;
                 if (error != null)
                 {
