@@ -34,3 +34,11 @@ namespace DebuggerShared.Hud.StreamVisualization { }
 // 010's serialization chain (JsonSerializationEngine, JsonDebugPropertyConverter) imports these but takes nothing from them.
 namespace DebuggerShared.Helpers.JsonSerializedDebugValues { }
 namespace DebuggerShared.Visualizer.WatchTree.UI { }
+// 010's SkipToIterationController imports these (and aliases DebuggerShared.VsDebugger) but takes nothing from them.
+namespace DebuggerShared.Extensions.System_Extensions.String_Extensions { }
+namespace DebuggerShared.Infrastructure { }
+namespace DebuggerShared.VsDebugger { }
+namespace SolvaVex.Infrastructure.Common.Extensions.System_Extensions.String_Extensions { }
+namespace SolvaVex.InternalInfrastructure.Logging.EventsCaptureTool { }
+// 010's ForeachDataView imports this but takes nothing from it.
+namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.VirtualizedControls { }

@@ -1,5 +1,7 @@
+using System.Linq;
 using DebuggerShared.Services;
 using SolvaVex.Infrastructure.DataValues;
+using Microsoft.CodeAnalysis.CSharp.Syntax;
 
 namespace DebuggerShared.Visualizer.ExpressionEvaluation
 {
@@ -54,6 +56,16 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
         public IDataValue EvaluateExpression(string expressionText, int MillisecondsTimeout, bool useLinqPad)
         {
             return EvaluateExpression(expressionText, (uint)MillisecondsTimeout);
+        }
+
+        /// <summary>
+        /// Whether the debugger's expression evaluator can evaluate <paramref name="expression"/>: it cannot evaluate lambdas,
+        /// anonymous methods, query expressions, awaits or declarations.
+        /// </summary>
+        public static bool CanEvaluateExpression(ExpressionSyntax expression)
+        {
+            return !expression.DescendantNodesAndSelf().Any(n => n is AnonymousFunctionExpressionSyntax || n is QueryExpressionSyntax
+                                                                  || n is AwaitExpressionSyntax || n is DeclarationExpressionSyntax);
         }
     }
 }
