@@ -31,6 +31,8 @@ namespace SolvaVex.DebuggerContracts.ExpressionParser.LocalsTable { }
 namespace DebuggerShared.Hud.Implementation.FluentAnalysis { }
 // 010's FlowExecutionCachePerPart imports this but takes nothing from it.
 namespace DebuggerShared.Hud.StreamVisualization { }
+// 010's FluentExceptionAdornmentFactory imports this (its base class stands in DebuggerShared.Hud.InterLine).
+namespace DebuggerShared.Hud.Implementation.Identifier { }
 // 010's serialization chain (JsonSerializationEngine, JsonDebugPropertyConverter) imports these but takes nothing from them.
 namespace DebuggerShared.Helpers.JsonSerializedDebugValues { }
 namespace DebuggerShared.Visualizer.WatchTree.UI { }

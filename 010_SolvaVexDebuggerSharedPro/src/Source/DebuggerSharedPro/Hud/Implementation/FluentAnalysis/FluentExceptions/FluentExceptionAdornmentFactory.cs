@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using DebuggerShared.Hud;
 using DebuggerShared.Hud.Implementation.Identifier;
+using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Model;

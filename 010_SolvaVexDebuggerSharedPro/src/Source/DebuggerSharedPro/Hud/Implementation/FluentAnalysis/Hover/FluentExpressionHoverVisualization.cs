@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
+using Microsoft.Collections.Extensions;
 using DebuggerShared.Hud;
 using DebuggerShared.Hud.Implementation.Simplify.Colorizer;
 using DebuggerShared.Hud.TextBackground;
