@@ -35,6 +35,10 @@ namespace SolvaVex.Tests.FluentAnalysis
 
         private readonly FakeVisualStudio _visualStudio = new FakeVisualStudio();
         private readonly List<string> _evaluated = new List<string>();
+        private string _compileError;
+        private readonly RoslynServices _roslyn;
+        private readonly SemanticModel _model;
+        private readonly InvocationExpressionSyntax _query;
 
         public JittedCodeEvaluatorTests()
         {
@@ -43,6 +47,17 @@ namespace SolvaVex.Tests.FluentAnalysis
                 .Returns<string, bool, int>((text, autoExpand, timeout) => text.StartsWith("new global::System.Func<")
                     ? CompileAsTheExpressionEvaluator(text)
                     : EvaluateInTheFrame(text, new Numbers(), new[] { 1, 2, 3, 4, 5, 6 }));
+            _visualStudio.Dte.SetupGet(d => d.LocaleID).Returns(1033);
+
+            string path = Numbers.SourcePath;
+            var workspace = new AdhocWorkspace();
+            Project project = workspace.AddProject("Debuggee", LanguageNames.CSharp).AddMetadataReferences(References.Take(2));
+            workspace.TryApplyChanges(project.AddDocument("Numbers.cs", SourceText.From(File.ReadAllText(path)), filePath: path).Project.Solution);
+            _roslyn = new RoslynServices(new Workspace(workspace));
+            SyntaxTree tree = _roslyn.ParseCodeFromFile(path);
+            _model = _roslyn.GetSemanticModel(tree);
+            var statement = tree.GetRoot().DescendantNodes().OfType<LocalDeclarationStatementSyntax>().Single();
+            _query = (InvocationExpressionSyntax)new TopMostLinqExpressionFinder().FindTopMostLinqExpressions(statement, _model, false).Single();
         }
 
         private class Workspace : IWorkspaceProviderSpecific
@@ -68,8 +83,8 @@ namespace SolvaVex.Tests.FluentAnalysis
             using (var stream = new MemoryStream())
             {
                 var emit = compilation.Emit(stream);
-                result.SetupGet(e => e.Value).Returns(emit.Success ? "Internal error in the expression evaluator." : string.Join(Environment.NewLine, emit.Diagnostics));
-                if (emit.Success)
+                result.SetupGet(e => e.Value).Returns(_compileError ?? (emit.Success ? "Internal error in the expression evaluator." : string.Join(Environment.NewLine, emit.Diagnostics)));
+                if (emit.Success && _compileError == null)
                 {
                     stream.Position = 0;
                     using (var assembly = AssemblyDefinition.ReadAssembly(stream))
@@ -111,23 +126,13 @@ namespace SolvaVex.Tests.FluentAnalysis
         [Fact]
         public void LinqQueryIsRewrittenCompiledWovenRunByTheDebuggedProgramAndItsFlowRead()
         {
-            string path = Numbers.SourcePath;
-            var workspace = new AdhocWorkspace();
-            Project project = workspace.AddProject("Debuggee", LanguageNames.CSharp).AddMetadataReferences(References.Take(2));
-            workspace.TryApplyChanges(project.AddDocument("Numbers.cs", SourceText.From(File.ReadAllText(path)), filePath: path).Project.Solution);
-            var roslyn = new RoslynServices(new Workspace(workspace));
-            SyntaxTree tree = roslyn.ParseCodeFromFile(path);
-            SemanticModel model = roslyn.GetSemanticModel(tree);
-            var statement = tree.GetRoot().DescendantNodes().OfType<LocalDeclarationStatementSyntax>().Single();
-            var query = (InvocationExpressionSyntax)new TopMostLinqExpressionFinder().FindTopMostLinqExpressions(statement, model, false).Single();
-
-            var state = new FluentPartState(new JittedCodeEvaluator(roslyn, new JittedCodeModuleWeaver()))
+            var state = new FluentPartState(new JittedCodeEvaluator(_roslyn, new JittedCodeModuleWeaver()))
             {
-                SemanticModel = model,
+                SemanticModel = _model,
                 FluentToOriginalQueryMap = new Dictionary<SyntaxNode, NodeInfo>(),
                 FluentLambdaToOriginalNodeMap = new Dictionary<SyntaxNode, NodeInfo>()
             };
-            state.SetInvocationParts(query, query, false, false);
+            state.SetInvocationParts(_query, _query, false, false);
             FluentPart where = state.Parts.Single(p => p.OperationName == "Where");
             FlowGraphAnalyzer analyzer = state.GetOrCeateSpecificLinqGraphAnalyzer(where);
 
@@ -138,6 +143,23 @@ namespace SolvaVex.Tests.FluentAnalysis
             // Where (operator 1) let the even items through; Select (operator 2) mapped each of them.
             Assert.Equal(new[] { 0, 2, 4 }, Enumerable.Range(0, 6).Where(i => analyzer.GetProducedIndexes(where.OperationIndex, i).Length == 0));
             Assert.All(Enumerable.Range(0, 3), i => Assert.Single(analyzer.GetProducedIndexes(where.OperationIndex + 1, i)));
+        }
+
+        [Fact]
+        public void QueryTheExpressionEvaluatorRejectsIsReportedWithItsMessageAndNotRun()
+        {
+            _compileError = "error CS0122: 'Numbers.Factor' is inaccessible due to its protection level";
+            var graphRewriter = new FlowGraphSyntaxRewriter(_query, _model);
+            graphRewriter.Visit(_query);
+            var evaluator = new JittedCodeEvaluator(_roslyn, new JittedCodeModuleWeaver());
+            evaluator.CreateInvocationToGeneratePE(graphRewriter.BuildGraphNode, _query, _query, typeof(FlowGraph));
+
+            JittedCodeEvaluatorResult result = evaluator.GetOrCreateJittedCodeExpression(graphRewriter.BuildGraphNode);
+
+            Assert.Null(result.InvocationExpression);
+            Assert.Equal(_compileError, result.Error.UserMessage);
+            Assert.Same(result, evaluator.GetOrCreateJittedCodeExpression(graphRewriter.BuildGraphNode));
+            Assert.Single(_evaluated);
         }
     }
 }
