@@ -56,8 +56,15 @@ namespace SolvaVex.Tests.FluentAnalysis
             _roslyn = new RoslynServices(new Workspace(workspace));
             SyntaxTree tree = _roslyn.ParseCodeFromFile(path);
             _model = _roslyn.GetSemanticModel(tree);
-            var statement = tree.GetRoot().DescendantNodes().OfType<LocalDeclarationStatementSyntax>().Single();
-            _query = (InvocationExpressionSyntax)new TopMostLinqExpressionFinder().FindTopMostLinqExpressions(statement, _model, false).Single();
+            _query = FindQuery("result");
+        }
+
+        /// <summary>The LINQ query that a local variable of <see cref="Numbers"/> is set to.</summary>
+        private InvocationExpressionSyntax FindQuery(string variableName)
+        {
+            var statement = _model.SyntaxTree.GetRoot().DescendantNodes().OfType<LocalDeclarationStatementSyntax>()
+                .Single(s => s.Declaration.Variables.Single().Identifier.Text == variableName);
+            return (InvocationExpressionSyntax)new TopMostLinqExpressionFinder().FindTopMostLinqExpressions(statement, _model, false).Single();
         }
 
         private class Workspace : IWorkspaceProviderSpecific
@@ -75,7 +82,8 @@ namespace SolvaVex.Tests.FluentAnalysis
         private EnvDTE.Expression CompileAsTheExpressionEvaluator(string expression)
         {
             _evaluated.Add(expression);
-            var source = "public static class X { public static object M0() { return " + expression + "; } }";
+            // Compiled in the frame's namespace (not with its file's using directives), as the expression evaluator does.
+            var source = "namespace SolvaVex.Tests.FluentAnalysis { public static class X { public static object M0() { return " + expression + "; } } }";
             var compilation = CSharpCompilation.Create("Query" + Guid.NewGuid().ToString("N"), new[] { CSharpSyntaxTree.ParseText(source) },
                 References.Concat(new[] { MetadataReference.CreateFromFile(typeof(Numbers).Assembly.Location) }),
                 new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
@@ -89,7 +97,8 @@ namespace SolvaVex.Tests.FluentAnalysis
                     stream.Position = 0;
                     using (var assembly = AssemblyDefinition.ReadAssembly(stream))
                     {
-                        var type = assembly.MainModule.GetType("X");
+                        var type = assembly.MainModule.GetType("SolvaVex.Tests.FluentAnalysis", "X");
+                        type.Namespace = "";
                         type.Name = "<>x";
                         type.Methods.Single(m => m.Name == "M0").Name = "<>m0";
                         Directory.CreateDirectory(Path.GetDirectoryName(Consts.PEPath));
@@ -100,8 +109,20 @@ namespace SolvaVex.Tests.FluentAnalysis
             return result.Object;
         }
 
-        /// <summary>The debugger evaluates an expression (here, a string) in the stopped frame: an instance method of <see cref="Numbers"/>.</summary>
+        /// <summary>The debugger evaluates an expression (here, a string) in the stopped frame.</summary>
         private EnvDTE.Expression EvaluateInTheFrame(string expression, Numbers frameThis, int[] items)
+        {
+            var value = (string)RunInTheFrame(expression, frameThis, items);
+            var result = new Mock<EnvDTE.Expression>();
+            result.SetupGet(e => e.Name).Returns(expression);
+            result.SetupGet(e => e.Type).Returns("string");
+            result.SetupGet(e => e.IsValidValue).Returns(true);
+            result.SetupGet(e => e.Value).Returns(SymbolDisplay.FormatLiteral(value, true));
+            return result.Object;
+        }
+
+        /// <summary>Runs an expression in the stopped frame: an instance method of <see cref="Numbers"/>.</summary>
+        private static object RunInTheFrame(string expression, Numbers frameThis, int[] items)
         {
             var source = "public class Frame : SolvaVex.Tests.FluentAnalysis.Numbers { public object Evaluate(int[] items) { return " + expression + "; } }";
             var compilation = CSharpCompilation.Create("Frame" + Guid.NewGuid().ToString("N"), new[] { CSharpSyntaxTree.ParseText(source) },
@@ -113,13 +134,7 @@ namespace SolvaVex.Tests.FluentAnalysis
                 Assert.True(emit.Success, string.Join(Environment.NewLine, emit.Diagnostics));
                 var frame = (Numbers)Activator.CreateInstance(Assembly.Load(stream.ToArray()).GetType("Frame"));
                 frame.Factor = frameThis.Factor;
-                var value = (string)frame.GetType().GetMethod("Evaluate").Invoke(frame, new object[] { items });
-                var result = new Mock<EnvDTE.Expression>();
-                result.SetupGet(e => e.Name).Returns(expression);
-                result.SetupGet(e => e.Type).Returns("string");
-                result.SetupGet(e => e.IsValidValue).Returns(true);
-                result.SetupGet(e => e.Value).Returns(SymbolDisplay.FormatLiteral(value, true));
-                return result.Object;
+                return frame.GetType().GetMethod("Evaluate").Invoke(frame, new object[] { items });
             }
         }
 
@@ -160,6 +175,26 @@ namespace SolvaVex.Tests.FluentAnalysis
             Assert.Equal(_compileError, result.Error.UserMessage);
             Assert.Same(result, evaluator.GetOrCreateJittedCodeExpression(graphRewriter.BuildGraphNode));
             Assert.Single(_evaluated);
+        }
+
+        [Fact]
+        public void QueryTakenOutOfItsFileKeepsItsStaticUsingsTupleNamesAndAssembly()
+        {
+            InvocationExpressionSyntax query = FindQuery("described");
+            var graphRewriter = new FlowGraphSyntaxRewriter(query, _model);
+            graphRewriter.Visit(query);
+            var evaluator = new JittedCodeEvaluator(_roslyn, new JittedCodeModuleWeaver());
+            evaluator.CreateInvocationToGeneratePE(graphRewriter.BuildGraphNode, query, query, typeof(FlowGraph));
+
+            JittedCodeEvaluatorResult result = evaluator.GetOrCreateJittedCodeExpression(graphRewriter.BuildGraphNode);
+
+            Assert.Null(result.Error);
+            string queryDelegate = _evaluated.Single();
+            Assert.Contains("global::System.Math.Max(", queryDelegate);
+            Assert.Contains("t.Item2 > t.Item1", queryDelegate);
+            var graph = (FlowGraph)RunInTheFrame(result.InvocationExpression, new Numbers { Factor = 3 }, new[] { 1, 2, 3, 4 });
+            string assembly = typeof(Numbers).Assembly.GetName().Name;
+            Assert.Equal(new[] { "1 of " + assembly, "2 of " + assembly }, (List<string>)graph.Result);
         }
     }
 }

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using static System.Math;
 
 namespace SolvaVex.Tests.FluentAnalysis
 {
@@ -16,6 +18,13 @@ namespace SolvaVex.Tests.FluentAnalysis
         {
             var result = items.Where(x => x % 2 == 0).Select(x => x * Factor).ToList();
             return result;
+        }
+
+        public List<string> Describe(int[] items)
+        {
+            var described = items.Select(x => (Value: x, Bigger: Max(x, Factor))).Where(t => t.Bigger > t.Value)
+                .Select(t => t.Value + " of " + Assembly.GetExecutingAssembly().GetName().Name).ToList();
+            return described;
         }
 
         public static string SourcePath => ThisFile();
