@@ -77,6 +77,12 @@ namespace DebuggerShared
         /// <summary>A snapshot copy: the value as it was, not as the debugged process now holds it.</summary>
         public bool IsStale => _isSnapshot;
 
+        /// <summary>A row the debugger shows with no expression that gets it (a grouping such as "Non-Public members").</summary>
+        public bool IsFake => string.IsNullOrEmpty(InternalName);
+
+        /// <summary>A string value's characters, without the quotes and escapes the debugger shows it with.</summary>
+        public string GetRawString() => (string)ParseString(DebuggerValueString ?? string.Empty);
+
         public string DeclaredTypeReference
         {
             get
@@ -258,9 +264,6 @@ namespace DebuggerShared
         public IEnumerable<string> GetMembersNames() => LoadedDataMembers.Select(m => m.DisplayName);
 
         public override string ToString() => DisplayName + " = " + DebuggerValueString;
-
-        /// <summary>The value as it is: a string's text (unquoted, unescaped), else the debugger's text of the value.</summary>
-        public string GetRawString() => PrimitiveValue as string ?? DebuggerValueString;
 
         private static object ParseChar(string value)
         {

@@ -44,3 +44,20 @@ namespace SolvaVex.Infrastructure.Common.Extensions.System_Extensions.String_Ext
 namespace SolvaVex.InternalInfrastructure.Logging.EventsCaptureTool { }
 // 010's ForeachDataView imports this but takes nothing from it.
 namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.VirtualizedControls { }
+// 010's compare reporter and export menu item import these but take nothing from them.
+namespace DebuggerShared.Visualizer.CompareDiffWindow.DiffBuilder { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.Compare { }
+namespace DebuggerShared.Extensions { }
+namespace DebuggerShared.ParseResults { }
+namespace DebuggerShared.Visualizer.Watches { }
+namespace SolvaVex.DebuggerSharedPro.Fixes { }
+// 010's compare window (ComparisonOrchestrator, the candidate selector and its operands, the compare commands) imports these but takes nothing from them.
+namespace DebuggerShared.Commands.StatementCommands { }
+namespace DebuggerShared.Infrastructure.Commands.Context.EditorContext { }
+namespace DebuggerShared.Visualizer.Infrastructure { }
+namespace SafeDebuggerShared.BugAidSettings { }
+namespace SafeDebuggerShared.ExtensionMethods { }
+namespace SafeDebuggerShared.Services.ErrorHandling { }
+namespace SafeDebuggerShared.Visualizer.WatchTree.UI { }
+namespace SolvaVex.DebuggerSharedPro.Tracepoints { }
+namespace SolvaVex.Infrastructure.DataValues.Debugged { }

@@ -6,6 +6,7 @@ namespace DebuggerShared.Services.ErrorNotification
         Error,
         Warn,
         ShowUI,
-        NonCriticalError
+        NonCriticalError,
+        ErrorShowToUser
     }
 }

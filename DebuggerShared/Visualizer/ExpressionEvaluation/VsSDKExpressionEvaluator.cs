@@ -6,7 +6,7 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 namespace DebuggerShared.Visualizer.ExpressionEvaluation
 {
     /// <summary>Evaluates an expression in the debugger's current stack frame.</summary>
-    public class VsSDKExpressionEvaluator
+    public class VsSDKExpressionEvaluator : IExpressionEvaluator
     {
         public const int EvaluationTimeoutMilliseconds = 5000;
 
@@ -17,6 +17,11 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
             return expression != null && expression.IsValidValue
                 ? new DebugValue(new DteExpressionDebugProperty(expression, expressionText), false)
                 : null;
+        }
+
+        IDataValue IExpressionEvaluator.EvaluateExpression(string expressionText)
+        {
+            return EvaluateExpression(expressionText, EvaluationTimeoutMilliseconds);
         }
 
         /// <summary>

@@ -18,6 +18,12 @@ namespace SafeDebuggerShared.Services.Telemetries
         PropertyEvalException,
         OperationCanceled,
         OperationTimedOut,
-        FluentActivated
+        FluentActivated,
+        Export,
+        ExportToExcel,
+        AddComparedValue_WatchTree,
+        CompareSelect,
+        SnapshotSaved,
+        Comparison
     }
 }
