@@ -18,11 +18,14 @@ namespace SolvaVex.Tests.Breakpoints
     {
         public readonly FakeBreakpoints Breakpoints = new FakeBreakpoints();
         public readonly Mock<Debugger4> Debugger = new Mock<Debugger4>();
+        // The members the COM interface Debugger declares apart from Debugger4's (the process, the thread …).
+        public readonly Mock<EnvDTE.Debugger> PlainDebugger;
         public readonly Mock<DTE2> Dte = new Mock<DTE2> { DefaultValue = DefaultValue.Mock };
         private readonly Mock<IVsObjectManager2> _objectManager = new Mock<IVsObjectManager2>();
 
         public FakeVisualStudio()
         {
+            PlainDebugger = Debugger.As<EnvDTE.Debugger>();
             Debugger.SetupGet(d => d.Breakpoints).Returns(Breakpoints);
             Dte.SetupGet(d => d.Debugger).Returns(Debugger.Object);
             IVsLibrary2 library = new Mock<IVsLibrary2>().Object;
@@ -65,6 +68,8 @@ namespace SolvaVex.Tests.Breakpoints
             Breakpoint3 added = string.IsNullOrEmpty(Function)
                 ? Create(dbgBreakpointLocationType.dbgBreakpointLocationTypeFile, File, Line, Column, Condition)
                 : Create(dbgBreakpointLocationType.dbgBreakpointLocationTypeFunction, Function, Line, Column, Condition);
+            Mock.Get(added).SetupGet(b => b.HitCountTarget).Returns(HitCount);
+            Mock.Get(added).SetupGet(b => b.HitCountType).Returns(HitCountType);
             return new FakeBreakpoints(added);
         }
 
