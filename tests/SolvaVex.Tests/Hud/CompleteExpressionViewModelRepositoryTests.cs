@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition;
 using DebuggerShared.Hud.Implementation.Simplify;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
 using Microsoft.CodeAnalysis;
@@ -26,7 +27,7 @@ namespace SolvaVex.Tests.Hud
 }";
 
         [Fact]
-        public void TheValueOfAPartOfTheShownStatementIsFoundThroughTheStatementThatHoldsIt()
+        public void TheValueOfAPartOfTheShownStatementIsFoundThroughTheStatementThatHoldsItAndItsConditionsAreColoured()
         {
             SyntaxTree tree = CSharpSyntaxTree.ParseText(Source);
             SemanticModel model = CSharpCompilation.Create("c", new[] { tree },
@@ -34,12 +35,12 @@ namespace SolvaVex.Tests.Hud
             int position = Source.IndexOf("var r");
             SyntaxNode statement = SimplifyStatementFinder.GetNodeToVisualize(tree, position);
             var locals = new[] { ExpressionWithValue.Create("a", new PrimitiveDataValue(2, "a")), ExpressionWithValue.Create("b", new PrimitiveDataValue(3, "b")),
-                ExpressionWithValue.Create("flag", new PrimitiveDataValue(true, "flag")) }.ToList();
-            var binder = new ExpressionValueBinder(statement, locals, new List<ExpressionWithValue> { new ExpressionWithValue(statement, new PrimitiveDataValue(true, "r")) });
+                ExpressionWithValue.Create("flag", new PrimitiveDataValue(false, "flag")) }.ToList();
+            var binder = new ExpressionValueBinder(statement, locals, new List<ExpressionWithValue> { new ExpressionWithValue(statement, new PrimitiveDataValue(false, "r")) });
             StatementVisualizationResult result = new SimplifyFindExpressionValuesVisitorVS15(CancellationToken.None, model, binder,
                 new DebuggerInvocationResultObtainer(new VsSDKExpressionEvaluator()), new DebuggerRoslynTypeAnalyzer(model, position)).FindValues(statement);
 
-            var repository = new CompleteExpressionViewModelRepository(null, null);
+            var repository = new CompleteExpressionViewModelRepository(null, null, new ValuePrecognitionAnalyzer());
             int updates = 0;
             repository.ViewModelsUpdated += (s, e) => updates++;
             repository.Update(result);
@@ -50,6 +51,9 @@ namespace SolvaVex.Tests.Hud
             Assert.True(repository.IsSimplifyOpen());
             Assert.Equal("5", viewModel.GetExpressionViewModelFor(sum).ExpressionWithValue.Value.ToString());
             Assert.Null(repository.GetCorrespondingViewModel(sum, false));
+            // The comparison was true, flag and the whole condition false; the sum and the assignment are no parts of the condition
+            Assert.Equal(new[] { "a + b > 2" }, viewModel.GreenNodes.Select(v => v.SyntaxNode.ToString()));
+            Assert.Equal(new[] { "a + b > 2 && flag", "flag" }, viewModel.RedNodes.Select(v => v.SyntaxNode.ToString()).OrderBy(t => t));
             Assert.Null(repository.GetCorrespondingViewModel(tree.GetRoot().DescendantNodes().OfType<ReturnStatementSyntax>().Single(), true));
 
             // The debugger ran on: nothing is shown

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading;
+using DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition;
 using DebuggerShared.Services.ErrorNotification;
 using Microsoft.CodeAnalysis;
 using SafeDebuggerShared.Visualizer.Controller;
@@ -22,13 +23,16 @@ namespace DebuggerShared.Hud.Implementation.Simplify
     {
         private readonly DebugController _debugController;
         private readonly SimplifyStatementValuesController _valuesController;
+        private readonly ValuePrecognitionAnalyzer _valuePrecognitionAnalyzer;
         private List<CompleteExpressionViewModel> _viewModels = new List<CompleteExpressionViewModel>();
 
         [ImportingConstructor]
-        public CompleteExpressionViewModelRepository(DebugController debugController, SimplifyStatementValuesController valuesController)
+        public CompleteExpressionViewModelRepository(DebugController debugController, SimplifyStatementValuesController valuesController,
+            ValuePrecognitionAnalyzer valuePrecognitionAnalyzer)
         {
             _debugController = debugController;
             _valuesController = valuesController;
+            _valuePrecognitionAnalyzer = valuePrecognitionAnalyzer;
         }
 
         /// <summary>Raised after the view models were worked out again, or dropped.</summary>
@@ -99,7 +103,7 @@ namespace DebuggerShared.Hud.Implementation.Simplify
         /// <summary>Shows the values of <paramref name="result"/> (none when it is null or failed).</summary>
         internal void Update(StatementVisualizationResult result)
         {
-            ActiveVisualizationViewModel = result != null && result.Succeeded ? new CompleteExpressionViewModel(result) : null;
+            ActiveVisualizationViewModel = result != null && result.Succeeded ? new CompleteExpressionViewModel(result, _valuePrecognitionAnalyzer) : null;
             _viewModels = ActiveVisualizationViewModel == null
                 ? new List<CompleteExpressionViewModel>()
                 : new List<CompleteExpressionViewModel> { ActiveVisualizationViewModel };
