@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
+using Microsoft.Collections.Extensions;
 using Microsoft.CodeAnalysis.Text;
 using SolvaVex.DebuggerSharedPro.Commands.FluentAnalysis;
 using SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Model;
