@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using DebuggerShared;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.FluentAnalysis;
 using Microsoft.CodeAnalysis;
@@ -12,6 +13,7 @@ using Microsoft.CodeAnalysis.Text;
 using Mono.Cecil;
 using Moq;
 using SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Model;
+using SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Services;
 using SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator;
 using SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis;
 using SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.GraphAnalyzer;
@@ -109,15 +111,28 @@ namespace SolvaVex.Tests.FluentAnalysis
             return result.Object;
         }
 
-        /// <summary>The debugger evaluates an expression (here, a string) in the stopped frame.</summary>
+        /// <summary>The debugger evaluates an expression in the stopped frame.</summary>
         private EnvDTE.Expression EvaluateInTheFrame(string expression, Numbers frameThis, int[] items)
         {
-            var value = (string)RunInTheFrame(expression, frameThis, items);
+            return AsExpression(expression, RunInTheFrame(expression, frameThis, items));
+        }
+
+        /// <summary>A value as the debugger's automation shows it: a string quoted, a collection by its items.</summary>
+        private static EnvDTE.Expression AsExpression(string name, object value)
+        {
             var result = new Mock<EnvDTE.Expression>();
-            result.SetupGet(e => e.Name).Returns(expression);
-            result.SetupGet(e => e.Type).Returns("string");
+            var items = value is string || !(value is System.Collections.IEnumerable enumerable)
+                ? new EnvDTE.Expression[0]
+                : enumerable.Cast<object>().Select((item, i) => AsExpression("[" + i + "]", item)).ToArray();
+            result.SetupGet(e => e.Name).Returns(name);
             result.SetupGet(e => e.IsValidValue).Returns(true);
-            result.SetupGet(e => e.Value).Returns(SymbolDisplay.FormatLiteral(value, true));
+            result.SetupGet(e => e.Type).Returns(value is string ? "string" : value is int ? "int" : value.GetType().Name);
+            result.SetupGet(e => e.Value).Returns(value is string text ? SymbolDisplay.FormatLiteral(text, true)
+                : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
+            var members = new Mock<EnvDTE.Expressions>();
+            members.SetupGet(m => m.Count).Returns(items.Length);
+            members.Setup(m => m.GetEnumerator()).Returns(() => items.GetEnumerator());
+            result.SetupGet(e => e.DataMembers).Returns(members.Object);
             return result.Object;
         }
 
@@ -158,6 +173,12 @@ namespace SolvaVex.Tests.FluentAnalysis
             // Where (operator 1) let the even items through; Select (operator 2) mapped each of them.
             Assert.Equal(new[] { 0, 2, 4 }, Enumerable.Range(0, 6).Where(i => analyzer.GetProducedIndexes(where.OperationIndex, i).Length == 0));
             Assert.All(Enumerable.Range(0, 3), i => Assert.Single(analyzer.GetProducedIndexes(where.OperationIndex + 1, i)));
+
+            // The items themselves stay in the debugged program: what Where consumed, what its lambda was called with, what it passed.
+            DebugValue[] results = new FlowExecutionService(state, null).GetPartExecutionResult(where);
+            Assert.Equal(new object[] { 1, 2, 3, 4, 5, 6 }, results[0].DataMembers.Select(v => v.PrimitiveValue));
+            Assert.Equal(new object[] { 1, 2, 3, 4, 5, 6 }, results[1].DataMembers.Select(v => v.PrimitiveValue));
+            Assert.Equal(new object[] { 2, 4, 6 }, results[2].DataMembers.Select(v => v.PrimitiveValue));
         }
 
         [Fact]
