@@ -2,6 +2,14 @@ namespace SolvaVex.Infrastructure.Common.Extensions
 {
     public static class StringExtensions
     {
+        public static bool IsNullOrWhiteSpace(this string text) => string.IsNullOrWhiteSpace(text);
+
+        /// <summary>The text on one line: its line breaks taken out.</summary>
+        public static string RemoveNewLines(this string text)
+        {
+            return text.Replace("\r", string.Empty).Replace("\n", string.Empty);
+        }
+
         public static string WrapWithQuotationMarks(this string text)
         {
             return "\"" + text + "\"";
@@ -26,14 +34,6 @@ namespace SolvaVex.Infrastructure.Common.Extensions
         public static bool Contains(this string text, string value, bool caseSensitive)
         {
             return text.IndexOf(value, caseSensitive ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase) >= 0;
-        }
-
-        public static bool IsNullOrWhiteSpace(this string text) => string.IsNullOrWhiteSpace(text);
-
-        /// <summary>The text on one line: its line breaks taken out.</summary>
-        public static string RemoveNewLines(this string text)
-        {
-            return text.Replace("\r", string.Empty).Replace("\n", string.Empty);
         }
     }
 }

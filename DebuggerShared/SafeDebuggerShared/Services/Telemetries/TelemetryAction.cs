@@ -17,7 +17,6 @@ namespace SafeDebuggerShared.Services.Telemetries
         AddPins,
         CustomExpressionCreation,
         CustomExpressionDelete,
-        ConditionalBreakpointAdd,
         ConditionalSearchClear,
         CopyExpression,
         CopyValue,
