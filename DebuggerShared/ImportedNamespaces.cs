@@ -34,4 +34,3 @@ namespace SolvaVex.Infrastructure.ExtensionMethods.Strings { }
 namespace SolvaVex.DebuggerSharedPro.Visualizer.DataGridProxy { }
 namespace DebuggerShared.Visualizer.Session { }
 namespace DebuggerShared.Controller { }
-namespace DebuggerShared.Debugger { }

@@ -6,7 +6,7 @@ using DebuggerShared;
 using DebuggerShared.Commands;
 using DebuggerShared.Commands.Menus;
 using DebuggerShared.Controller;
-using DebuggerShared.Debugger;
+// using DebuggerShared.Debugger; (no source holds this namespace, and nothing here comes from it)
 using DebuggerShared.Helpers;
 using static DebuggerShared.Services.VisualStudioServices;
 using DebuggerShared.Visualizer.ContextActions;
