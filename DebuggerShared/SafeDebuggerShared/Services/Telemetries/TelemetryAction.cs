@@ -17,6 +17,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         AddPins,
         CustomExpressionCreation,
         CustomExpressionDelete,
+        ConditionalBreakpointAdd,
         ConditionalSearchClear,
         CopyExpression,
         CopyValue,
