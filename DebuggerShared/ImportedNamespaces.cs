@@ -34,3 +34,4 @@ namespace SolvaVex.Infrastructure.ExtensionMethods.Strings { }
 namespace SolvaVex.DebuggerSharedPro.Visualizer.DataGridProxy { }
 namespace DebuggerShared.Visualizer.Session { }
 namespace DebuggerShared.Controller { }
+// (not DebuggerShared.Debugger: declared, it hides EnvDTE's Debugger from code in DebuggerShared.*; MakeObjectIdCommand's using of it is commented out)
