@@ -33,3 +33,13 @@ namespace SolvaVex.Infrastructure.Common.Extensions.System_Extensions.String_Ext
 namespace SolvaVex.InternalInfrastructure.Logging.EventsCaptureTool { }
 // 010's ForeachDataView imports this but takes nothing from it.
 namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.VirtualizedControls { }
+// 010's watch tree (WatchTreeNode, the watch commands) imports these but calls nothing from them.
+namespace DebuggerShared.DebugCodeInfo { }
+namespace DebuggerShared.Infra { }
+namespace DebuggerShared.Texts { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Hovering_Data_Tip { }
+namespace SolvaVex.Infrastructure.ExtensionMethods.Strings { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.DataGridProxy { }
+namespace DebuggerShared.Visualizer.Session { }
+namespace DebuggerShared.Controller { }
+// (not DebuggerShared.Debugger: declared, it hides EnvDTE's Debugger from code in DebuggerShared.*; MakeObjectIdCommand's using of it is commented out)
