@@ -116,3 +116,4 @@ namespace DebuggerShared.Services.Telemetries { }
 namespace SolvaVex.DebuggerSharedPro.ContextActions.DeclarationActions { }
 // 010's line updaters import this but call nothing from it.
 namespace SolvaVex.Infrastructure.WeakEventPattern { }
+// (not DebuggerShared.Debugger: declared, it hides EnvDTE's Debugger from code in DebuggerShared.*; MakeObjectIdCommand's using of it is commented out)
