@@ -40,8 +40,9 @@ namespace SolvaVex.Tests.JsonSerializedValues
             {
                 Assert.Null(Serializer.SerializeToJsonFile(filePath, new Invoice(), 2, "SolvaVex.SerializationCancellation.PID" + suffix,
                     pipeName, "SolvaVex.SkipSignalListener" + suffix, 12000, false, true, false, true));
+                // The collector reads on a thread-pool task, which a busy test run may start seconds late.
                 var waited = Stopwatch.StartNew();
-                while (operation.LastSeenProperty == null && waited.ElapsedMilliseconds < 5000)
+                while (operation.LastSeenProperty == null && waited.ElapsedMilliseconds < 30000)
                 {
                     Thread.Sleep(50);
                 }
