@@ -31,6 +31,25 @@ namespace SolvaVex.Infrastructure.Roslyn.Utilities { }
 namespace SolvaVex.DebuggerSharedPro.Converters { }
 // 010's NewSnapshotWindow imports the Options dialog's namespace, whose view model waits for the HUD options (nothing is used from it).
 namespace SolvaVex.DebuggerSharedPro.Visualizer.Dialogs.Options { }
+// 010's JittedCodeEvaluator imports these but calls nothing from them.
+namespace DebuggerApi { }
+namespace SolvaVex.DebuggerContracts.ExpressionParser.LocalsTable { }
+namespace DebuggerShared.Hud.Implementation.FluentAnalysis { }
+// 010's FlowExecutionCachePerPart imports this but takes nothing from it.
+namespace DebuggerShared.Hud.StreamVisualization { }
+// 010's FluentExceptionAdornmentFactory imports this (its base class stands in DebuggerShared.Hud.InterLine).
+namespace DebuggerShared.Hud.Implementation.Identifier { }
+// 010's serialization chain (JsonSerializationEngine, JsonDebugPropertyConverter) imports these but takes nothing from them.
+namespace DebuggerShared.Helpers.JsonSerializedDebugValues { }
+namespace DebuggerShared.Visualizer.WatchTree.UI { }
+// 010's SkipToIterationController imports these (and aliases DebuggerShared.VsDebugger) but takes nothing from them.
+namespace DebuggerShared.Extensions.System_Extensions.String_Extensions { }
+namespace DebuggerShared.Infrastructure { }
+namespace DebuggerShared.VsDebugger { }
+namespace SolvaVex.Infrastructure.Common.Extensions.System_Extensions.String_Extensions { }
+namespace SolvaVex.InternalInfrastructure.Logging.EventsCaptureTool { }
+// 010's ForeachDataView imports this but takes nothing from it.
+namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.VirtualizedControls { }
 // 010's watch tree (WatchTreeNode, the watch commands) imports these but calls nothing from them.
 namespace DebuggerShared.DebugCodeInfo { }
 namespace DebuggerShared.Infra { }
@@ -40,7 +59,6 @@ namespace SolvaVex.Infrastructure.ExtensionMethods.Strings { }
 namespace SolvaVex.DebuggerSharedPro.Visualizer.DataGridProxy { }
 namespace DebuggerShared.Visualizer.Session { }
 namespace DebuggerShared.Controller { }
-namespace DebuggerShared.Debugger { }
 // 010's breakpoint and tracepoint margin items providers (Editor/TracepointQuickInfo.cs) import these but call nothing from them.
 namespace DebuggerShared.Controls.MethodParameterEdit { }
 namespace DebuggerShared.Snapshots { }
@@ -58,8 +76,6 @@ namespace DebuggerShared.Visualizer.BreakPoints { }
 // 010's DisableJustMyCodeDebuggingViewModel imports this but calls nothing from it.
 namespace DebuggerShared.Extension_Methods.Linq_Extensions { }
 // 010's serialization chain (JsonSerializationEngine, JsonDebugPropertyConverter) imports these but takes nothing from them.
-namespace DebuggerShared.Helpers.JsonSerializedDebugValues { }
-namespace DebuggerShared.Visualizer.WatchTree.UI { }
 // 010's compare reporter and export menu item import these but take nothing from them.
 namespace DebuggerShared.Visualizer.CompareDiffWindow.DiffBuilder { }
 namespace SolvaVex.DebuggerSharedPro.Visualizer.Compare { }
@@ -100,3 +116,4 @@ namespace DebuggerShared.Services.Telemetries { }
 namespace SolvaVex.DebuggerSharedPro.ContextActions.DeclarationActions { }
 // 010's line updaters import this but call nothing from it.
 namespace SolvaVex.Infrastructure.WeakEventPattern { }
+// (not DebuggerShared.Debugger: declared, it hides EnvDTE's Debugger from code in DebuggerShared.*; MakeObjectIdCommand's using of it is commented out)
