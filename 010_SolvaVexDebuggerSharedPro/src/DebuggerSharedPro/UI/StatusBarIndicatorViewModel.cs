@@ -5,7 +5,7 @@ namespace SolvaVex.DebuggerSharedPro.UI
     using System.Globalization;
     using System.Reactive.Linq;
     using global::DebuggerShared.Services.ErrorNotification;
-    using DebuggerShared.Extension_Methods;
+    using global::DebuggerShared.Extension_Methods;
     using global::DebuggerShared.Services;
     using SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint;
     using SolvaVex.Infrastructure.Common.Services;
