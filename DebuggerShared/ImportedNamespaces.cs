@@ -99,3 +99,7 @@ namespace DebuggerShared.Visualizer.StatementPreview { }
 namespace SolvaVex.DebuggerSharedPro.Expressions { }
 namespace SafeDebuggerShared.UI { }
 namespace SafeDebuggerSharedData.Debugging { }
+// 010's HistoricalDataTipMouseHoverHandler imports these but calls nothing from them.
+namespace SolvaVex.DebuggerShared.UI.Tooltips { }
+namespace SolvaVex.Infrastructure.ExceptionHandling { }
+namespace SolvaVex.Infrastructure.ThreadHelpers { }

@@ -1,5 +1,7 @@
 using System;
+using DebuggerShared.Hud.Implementation.Simplify;
 using Microsoft.CodeAnalysis;
+using Microsoft.VisualStudio.TextManager.Interop;
 using SafeDebuggerShared.Visualizer.DataTip_replacement;
 
 namespace DebuggerShared.Visualizer.DataTip_replacement
@@ -16,5 +18,8 @@ namespace DebuggerShared.Visualizer.DataTip_replacement
         event Action<DataTipInfo, SyntaxTree> DataTipShown;
 
         void CloseDataTipIfOpen();
+
+        /// <summary>Shows the data tip of the code at <paramref name="token"/> (Predict's values inside its method, the debugger's elsewhere).</summary>
+        void ShowDataTip(SyntaxTree syntaxTree, SyntaxToken token, SemanticModel semanticModel, IVsTextView activeCodeView, CompleteExpressionViewModelRepository repository);
     }
 }

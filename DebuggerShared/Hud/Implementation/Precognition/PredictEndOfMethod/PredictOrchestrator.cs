@@ -169,6 +169,23 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             }
         }
 
+        /// <summary>
+        /// Whether the code at <paramref name="span"/>, in the file the view shows, lies in the method Predict ran (there
+        /// Predict's own data tips show its values).
+        /// </summary>
+        public bool IsSpanWithinPrediction(Microsoft.CodeAnalysis.Text.TextSpan span, Microsoft.VisualStudio.Text.Editor.ITextView view)
+        {
+            var method = _lastPredicted?.Method;
+            if (!_isPredictEnabled || method == null || string.IsNullOrEmpty(method.SyntaxTree.FilePath) ||
+                !view.TextBuffer.Properties.TryGetProperty(typeof(Microsoft.VisualStudio.Text.ITextDocument), out Microsoft.VisualStudio.Text.ITextDocument document))
+            {
+                return false;
+            }
+
+            return string.Equals(System.IO.Path.GetFullPath(document.FilePath), System.IO.Path.GetFullPath(method.SyntaxTree.FilePath), StringComparison.OrdinalIgnoreCase)
+                   && method.Span.Contains(span);
+        }
+
         private static bool IsLoop(SyntaxNode node)
         {
             return node is ForStatementSyntax || node is ForEachStatementSyntax || node is WhileStatementSyntax || node is DoStatementSyntax;
