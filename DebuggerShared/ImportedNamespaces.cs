@@ -31,6 +31,17 @@ namespace SolvaVex.Infrastructure.Roslyn.Utilities { }
 namespace SolvaVex.DebuggerSharedPro.Converters { }
 // 010's NewSnapshotWindow imports the Options dialog's namespace, whose view model waits for the HUD options (nothing is used from it).
 namespace SolvaVex.DebuggerSharedPro.Visualizer.Dialogs.Options { }
+// 010's JittedCodeEvaluator imports these but calls nothing from them.
+namespace DebuggerApi { }
+namespace SolvaVex.DebuggerContracts.ExpressionParser.LocalsTable { }
+namespace DebuggerShared.Hud.Implementation.FluentAnalysis { }
+// 010's FlowExecutionCachePerPart imports this but takes nothing from it.
+namespace DebuggerShared.Hud.StreamVisualization { }
+// 010's FluentExceptionAdornmentFactory imports this (its base class stands in DebuggerShared.Hud.InterLine).
+namespace DebuggerShared.Hud.Implementation.Identifier { }
+// 010's serialization chain (JsonSerializationEngine, JsonDebugPropertyConverter) imports these but takes nothing from them.
+namespace DebuggerShared.Helpers.JsonSerializedDebugValues { }
+namespace DebuggerShared.Visualizer.WatchTree.UI { }
 // 010's SkipToIterationController imports these (and aliases DebuggerShared.VsDebugger) but takes nothing from them.
 namespace DebuggerShared.Extensions.System_Extensions.String_Extensions { }
 namespace DebuggerShared.Infrastructure { }
@@ -65,8 +76,6 @@ namespace DebuggerShared.Visualizer.BreakPoints { }
 // 010's DisableJustMyCodeDebuggingViewModel imports this but calls nothing from it.
 namespace DebuggerShared.Extension_Methods.Linq_Extensions { }
 // 010's serialization chain (JsonSerializationEngine, JsonDebugPropertyConverter) imports these but takes nothing from them.
-namespace DebuggerShared.Helpers.JsonSerializedDebugValues { }
-namespace DebuggerShared.Visualizer.WatchTree.UI { }
 // 010's compare reporter and export menu item import these but take nothing from them.
 namespace DebuggerShared.Visualizer.CompareDiffWindow.DiffBuilder { }
 namespace SolvaVex.DebuggerSharedPro.Visualizer.Compare { }
@@ -99,6 +108,15 @@ namespace DebuggerShared.Visualizer.StatementPreview { }
 namespace SolvaVex.DebuggerSharedPro.Expressions { }
 namespace SafeDebuggerShared.UI { }
 namespace SafeDebuggerSharedData.Debugging { }
+// 010's breakpoint and tracepoint commands import these but call nothing from them.
+namespace SafeDebuggerShared.Helpers { }
+namespace SafeDebuggerShared.Services.ErrorNotification { }
+namespace SolvaVex.Infrastructure.Common.Utils { }
+namespace DebuggerShared.Services.Telemetries { }
+namespace SolvaVex.DebuggerSharedPro.ContextActions.DeclarationActions { }
+// 010's line updaters import this but call nothing from it.
+namespace SolvaVex.Infrastructure.WeakEventPattern { }
+// (not DebuggerShared.Debugger: declared, it hides EnvDTE's Debugger from code in DebuggerShared.*; MakeObjectIdCommand's using of it is commented out)
 // 010's HistoricalDataTipMouseHoverHandler imports these but calls nothing from them.
 namespace SolvaVex.DebuggerShared.UI.Tooltips { }
 namespace SolvaVex.Infrastructure.ExceptionHandling { }

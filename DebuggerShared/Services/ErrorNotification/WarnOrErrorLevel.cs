@@ -10,6 +10,7 @@ namespace DebuggerShared.Services.ErrorNotification
         NonCriticalError,
         Critical,
         Settings,
-        ErrorShowToUser
+        ErrorShowToUser,
+        HandledError
     }
 }

@@ -19,16 +19,6 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
                 : null;
         }
 
-        /// <summary>
-        /// Whether the debugger's expression evaluator can evaluate <paramref name="expression"/>: it cannot evaluate lambdas,
-        /// anonymous methods, query expressions, awaits or declarations.
-        /// </summary>
-        public static bool CanEvaluateExpression(ExpressionSyntax expression)
-        {
-            return !expression.DescendantNodesAndSelf().Any(n => n is AnonymousFunctionExpressionSyntax || n is QueryExpressionSyntax
-                                                                  || n is AwaitExpressionSyntax || n is DeclarationExpressionSyntax);
-        }
-
         IDataValue IExpressionEvaluator.EvaluateExpression(string expressionText)
         {
             return EvaluateExpression(expressionText, EvaluationTimeoutMilliseconds);
@@ -61,6 +51,26 @@ namespace DebuggerShared.Visualizer.ExpressionEvaluation
             }
             return new InvalidDataValue(expressionText, error, expressionText, hasTimedOut: hasTimedOut,
                 hasThrownException: !hasTimedOut && lowerError.Contains("exception"));
+        }
+
+        /// <summary>
+        /// The value of <paramref name="expressionText"/> evaluated within <paramref name="MillisecondsTimeout"/> milliseconds, or
+        /// an <see cref="InvalidDataValue"/> holding the debugger's message. <paramref name="useLinqPad"/> asks for LINQPad's
+        /// evaluator, which this host does not hold.
+        /// </summary>
+        public IDataValue EvaluateExpression(string expressionText, int MillisecondsTimeout, bool useLinqPad)
+        {
+            return EvaluateExpression(expressionText, (uint)MillisecondsTimeout);
+        }
+
+        /// <summary>
+        /// Whether the debugger's expression evaluator can evaluate <paramref name="expression"/>: it cannot evaluate lambdas,
+        /// anonymous methods, query expressions, awaits or declarations.
+        /// </summary>
+        public static bool CanEvaluateExpression(ExpressionSyntax expression)
+        {
+            return !expression.DescendantNodesAndSelf().Any(n => n is AnonymousFunctionExpressionSyntax || n is QueryExpressionSyntax
+                                                                  || n is AwaitExpressionSyntax || n is DeclarationExpressionSyntax);
         }
     }
 }

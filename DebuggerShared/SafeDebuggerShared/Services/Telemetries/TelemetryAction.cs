@@ -56,6 +56,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         PropertyEvalException,
         OperationCanceled,
         OperationTimedOut,
+        FluentActivated,
         Export,
         ExportToExcel,
         AddComparedValue_WatchTree,
