@@ -117,3 +117,7 @@ namespace SolvaVex.DebuggerSharedPro.ContextActions.DeclarationActions { }
 // 010's line updaters import this but call nothing from it.
 namespace SolvaVex.Infrastructure.WeakEventPattern { }
 // (not DebuggerShared.Debugger: declared, it hides EnvDTE's Debugger from code in DebuggerShared.*; MakeObjectIdCommand's using of it is commented out)
+// 010's HistoricalDataTipMouseHoverHandler imports these but calls nothing from them.
+namespace SolvaVex.DebuggerShared.UI.Tooltips { }
+namespace SolvaVex.Infrastructure.ExceptionHandling { }
+namespace SolvaVex.Infrastructure.ThreadHelpers { }
