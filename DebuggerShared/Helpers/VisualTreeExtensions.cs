@@ -67,15 +67,10 @@ namespace DebuggerShared.Helpers
             }
         }
 
-        /// <returns>The nearest visual ancestor of type T, or null.</returns>
+        /// <returns>The nearest ancestor of type T, or null (<see cref="SolvaVex.Infrastructure.Common.UI.Utils.VisualTreeHelpers.TryFindParent{T}"/>).</returns>
         public static T TryFindParent<T>(this DependencyObject element) where T : DependencyObject
         {
-            DependencyObject parent = VisualTreeHelper.GetParent(element);
-            while (parent != null && !(parent is T))
-            {
-                parent = VisualTreeHelper.GetParent(parent);
-            }
-            return (T)parent;
+            return SolvaVex.Infrastructure.Common.UI.Utils.VisualTreeHelpers.TryFindParent<T>(element);
         }
     }
 }
