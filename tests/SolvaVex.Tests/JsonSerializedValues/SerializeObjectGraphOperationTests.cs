@@ -13,13 +13,16 @@ namespace SolvaVex.Tests.JsonSerializedValues
 {
     public class SerializeObjectGraphOperationTests
     {
+        private static volatile bool TotalSeen;
+
         public class Invoice
         {
             public decimal Total
             {
                 get
                 {
-                    Thread.Sleep(1000);
+                    // A slow getter: it returns once the extension's side has heard of it (or after 30 s).
+                    SpinWait.SpinUntil(() => TotalSeen, 30000);
                     return 12.5m;
                 }
             }
@@ -34,18 +37,16 @@ namespace SolvaVex.Tests.JsonSerializedValues
             string pipeName = operation.PropertyTailName.Substring(0, operation.PropertyTailName.Length - "_PropertyTail".Length);
             string suffix = pipeName.Substring("SolvaVex.PropertyNameCollector".Length);
             var changes = 0;
-            operation.CurrentMessageChanged += (sender, args) => Interlocked.Increment(ref changes);
+            operation.CurrentMessageChanged += (sender, args) =>
+            {
+                Interlocked.Increment(ref changes);
+                TotalSeen = operation.LastSeenProperty?.EndsWith("Total") ?? false;
+            };
 
             using (new PropertyNameCollector(pipeName, operation))
             {
                 Assert.Null(Serializer.SerializeToJsonFile(filePath, new Invoice(), 2, "SolvaVex.SerializationCancellation.PID" + suffix,
                     pipeName, "SolvaVex.SkipSignalListener" + suffix, 12000, false, true, false, true));
-                // The collector reads on a thread-pool task, which a busy test run may start seconds late.
-                var waited = Stopwatch.StartNew();
-                while (operation.LastSeenProperty == null && waited.ElapsedMilliseconds < 30000)
-                {
-                    Thread.Sleep(50);
-                }
             }
             File.Delete(filePath);
 
