@@ -121,3 +121,13 @@ namespace SolvaVex.Infrastructure.WeakEventPattern { }
 namespace SolvaVex.DebuggerShared.UI.Tooltips { }
 namespace SolvaVex.Infrastructure.ExceptionHandling { }
 namespace SolvaVex.Infrastructure.ThreadHelpers { }
+// RevealManager and PredictEndOfMethodViewModel import it and use nothing from it.
+namespace DebuggerShared.SettingsStore { }
+// ForEachControl and ForEachVisualizationController import these and use nothing from them.
+namespace PresentationTriggers { }
+namespace SolvaVex.DebuggerSharedPro.Forms { }
+namespace SolvaVex.Infrastructure.Visualizer { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.ForEach.WatchTree { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.ForEach.ToggleButton { }
+namespace DebuggerShared.Extension_Methods.Solvavex.Infrastructure.DataValues { }
+namespace SolvaVex.DebuggerSharedPro.Commands.ContextMenus { }

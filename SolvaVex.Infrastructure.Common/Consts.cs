@@ -10,6 +10,9 @@ namespace SolvaVex.Infrastructure.Common
         /// <summary>Visual Studio's command that starts debugging.</summary>
         public const string CmdStartDebugging = "Debug.Start";
 
+        /// <summary>Visual Studio's command that opens the Quick Watch window.</summary>
+        public const string CmdQuickWatch = "Debug.QuickWatch";
+
         public static string TempFolder => EnsureFolder(Path.Combine(Path.GetTempPath(), "SolvaVex"));
 
         public static string LogFolder =>

@@ -16,7 +16,12 @@ namespace DebuggerShared.Services
             MINI_DUMP,
             WINDOWS_PHONE,
             WINDOWS_STORE,
-            SILVERLIGHT
+            SILVERLIGHT,
+            NotInDebugMode,
+            DumpFileDebugging = MINI_DUMP,
+            WindowsPhone = WINDOWS_PHONE,
+            Windows8AndUp = WINDOWS_STORE,
+            Silverlight = SILVERLIGHT
         }
 
         private const string ShimAssemblyFileName = "SolvaVex.Debugger.Shim.dll";
@@ -37,6 +42,11 @@ namespace DebuggerShared.Services
             var programName = debugger.CurrentProgram?.Name ?? string.Empty;
             var transportName = (process as Process2)?.Transport?.Name ?? string.Empty;
 
+            if (debugger.CurrentMode != EnvDTE.dbgDebugMode.dbgBreakMode)
+            {
+                reason = CantLoadShimReason.NotInDebugMode;
+                return false;
+            }
             if (processName.EndsWith(".dmp", StringComparison.OrdinalIgnoreCase))
             {
                 reason = CantLoadShimReason.MINI_DUMP;

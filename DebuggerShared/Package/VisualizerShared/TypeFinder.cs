@@ -1,3 +1,4 @@
+using System.ComponentModel.Composition;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer;
 using SafeDebuggerShared.Visualizer.Controller;
@@ -6,7 +7,8 @@ using SolvaVex.Infrastructure.Roslyn.FindingTypes;
 namespace DebuggerShared.Package.VisualizerShared
 {
     /// <summary>Finds the types the debugger names (C# type strings) in the code where the debugger broke.</summary>
-    public static class TypeFinder
+    [Export]
+    public class TypeFinder
     {
         /// <summary>The type of a debugger type string; a type info without symbol outside break mode.</summary>
         public static TypeInfo GetTypeInfo(string typeInCSharp)

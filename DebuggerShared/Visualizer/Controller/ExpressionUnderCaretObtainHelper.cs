@@ -1,9 +1,13 @@
+using DebuggerShared.Extension_Methods;
+using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.TextManager.Interop;
+using SolvaVex.Infrastructure.Common;
+using SolvaVex.Infrastructure.Roslyn;
 
 namespace DebuggerShared.Visualizer.Controller
 {
@@ -29,6 +33,28 @@ namespace DebuggerShared.Visualizer.Controller
         public static string GetSelection(IVsTextView view)
         {
             return view != null && view.GetSelectedText(out string text) == VSConstants.S_OK ? text : null;
+        }
+
+        /// <summary>The active code editor's selection, else the expression (or name) under its caret; null without either.</summary>
+        public static string GetTextUnderCaret(IRoslynServices roslyn)
+        {
+            var view = global::DebuggerShared.Services.VisualStudioServices.VsTextManager?.GetActiveCodeView();
+            if (view == null)
+            {
+                return null;
+            }
+            var selection = GetSelection(view);
+            if (!string.IsNullOrEmpty(selection))
+            {
+                return selection;
+            }
+            var tree = roslyn.ParseCodeFromView(view);
+            if (tree == null || view.GetCaretPos(out int line, out int column) != VSConstants.S_OK)
+            {
+                return null;
+            }
+            var position = tree.GetText().Lines.GetPosition(new Microsoft.CodeAnalysis.Text.LinePosition(line, column));
+            return GetExpressionText(tree, position, CompleteExpressionFinder.GetCompleteExpressionAt(tree, position));
         }
     }
 }

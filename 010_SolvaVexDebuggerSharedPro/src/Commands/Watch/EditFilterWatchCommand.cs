@@ -36,7 +36,7 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Watch
             {
                 exprToEvaluate = $"System.Linq.Enumerable.ToList({exprToEvaluate})";
             }
-            QuickWatchInterceptor.ShowQuickWatch(exprToEvaluate, showResultsAsIterableAfterEvaluating: true);
+            QuickWatchInterceptor.ShowQuickWatch(exprToEvaluate, autoEnterConditionalSearch: true);
         }
 
         public override SafeDebuggerShared.Services.Telemetries.TelemetryAction GetTelemetryAction(WatchContextData context)

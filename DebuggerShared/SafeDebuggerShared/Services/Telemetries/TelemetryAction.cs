@@ -62,6 +62,9 @@ namespace SafeDebuggerShared.Services.Telemetries
         AddComparedValue_WatchTree,
         CompareSelect,
         SnapshotSaved,
-        Comparison
+        Comparison,
+        StarValue,
+        ShowAllInstances,
+        WatchContextMenu_SkipToItem
     }
 }

@@ -37,7 +37,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.ForEach
             }
             catch (Exception ex)
             {
-                DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor", ex, WarnOrErrorLevel.NonCriticalError);
+                global::DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor", ex, WarnOrErrorLevel.NonCriticalError);
             }
         }
 

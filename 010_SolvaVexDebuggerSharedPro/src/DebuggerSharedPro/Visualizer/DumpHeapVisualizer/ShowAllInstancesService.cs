@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows;
 using DebuggerShared.Helpers.Exceptions;
 using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
+using DebuggerShared.Package.VisualizerShared;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.UI;

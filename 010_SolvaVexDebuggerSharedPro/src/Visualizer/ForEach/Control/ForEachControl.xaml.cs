@@ -1,6 +1,7 @@
 using DebuggerShared.Extension_Methods;
 using DebuggerShared.Extension_Methods.DotNet_Extensions;
 using DebuggerShared.Forms;
+using DebuggerShared.Helpers;
 using DebuggerShared.Package.VisualizerShared;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.Factory;
@@ -29,7 +30,6 @@ using SolvaVex.DebuggerSharedPro.Forms;
 using SolvaVex.Infrastructure.ExtensionMethods;
 using SolvaVex.Infrastructure.Visualizer;
 using SolvaVex.InternalInfrastructure.Logging.EventsCaptureTool;
-using ContextMenus = SolvaVex.DebuggerSharedPro.Commands.ContextMenus.ContextMenus;
 
 namespace SolvaVex.DebuggerSharedPro.Visualizer.ForEach.Control
 {
@@ -236,7 +236,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.ForEach.Control
                 watchTree.Root.IsCollectionFilterOn = true; // apply filter to expose members starting with "[", for the IDataCollection
                 var last = watchTree.Root.Children.LastOrDefault();
                 if(last != null)
-                    last.MatchesCollectionFilter = DebuggerShared.DebuggerNameAndValueStringParser.IsCollectionIndex(last.NodeDisplayText);
+                    last.MatchesCollectionFilter = global::DebuggerShared.DebuggerNameAndValueStringParser.IsCollectionIndex(last.NodeDisplayText);
 
 
                 WatchTreeView = watchTree;

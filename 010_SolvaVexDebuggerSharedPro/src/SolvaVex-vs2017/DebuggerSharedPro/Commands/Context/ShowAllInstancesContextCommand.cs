@@ -1,8 +1,8 @@
 namespace SolvaVex.DebuggerSharedPro.Commands.Context {
-  using DebuggerShared.Commands.Context;
+  using global::DebuggerShared.Commands.Context;
 
-  using DebuggerShared.Visualizer;
-  using DebuggerShared.Visualizer.Factory;
+  using global::DebuggerShared.Visualizer;
+  using global::DebuggerShared.Visualizer.Factory;
 
   using JetBrains.Annotations;
 
@@ -11,11 +11,11 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Context {
   using System;
   using System.ComponentModel.Composition;
 
-  using DebuggerShared.Extension_Methods;
-  using DebuggerShared.Services.ErrorNotification;
+  using global::DebuggerShared.Extension_Methods;
+  using global::DebuggerShared.Services.ErrorNotification;
 
   using SafeDebuggerShared.Services.Telemetries;
-  using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
+  using global::DebuggerShared.Visualizer.ContextMenuProvider.Factory;
 
   [PartCreationPolicy(CreationPolicy.Shared)]
   [Export]
