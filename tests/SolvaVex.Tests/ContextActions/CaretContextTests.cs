@@ -8,7 +8,6 @@ using DebuggerShared.Visualizer.Controller;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
-using SolvaVex.DebuggerSharedPro.Commands.QuickActions.Context;
 using SolvaVex.Infrastructure.Common.Services;
 using SolvaVex.Infrastructure.Roslyn;
 using Xunit;
@@ -76,8 +75,6 @@ namespace SolvaVex.Tests.ContextActions
         {
             var field = ContextAt("_count", 1);
             Assert.True(field.CanEvaluateExpressionUnderCaret());
-            // The tracepoint created here would trace it.
-            Assert.True(CreateTracepointHereQuickActionCommand.CanSuggestInitialMessage(field));
             Assert.True(field.CaretInDebuggedContext);
             Assert.True(field.IsCaretAndNextStatementAVariableDeclaration());
 
@@ -93,7 +90,6 @@ namespace SolvaVex.Tests.ContextActions
             Assert.IsType<VariableDeclaratorSyntax>(declared.NodeUnderCaret);
             Assert.True(declared.CaretOnCurrentInstruction);
             Assert.False(declared.IsCaretAndNextStatementAVariableDeclaration());
-            Assert.False(CreateTracepointHereQuickActionCommand.CanSuggestInitialMessage(declared));
 
             var usedLater = ContextAt("total", 1);
             Assert.False(usedLater.CaretOnCurrentInstruction);

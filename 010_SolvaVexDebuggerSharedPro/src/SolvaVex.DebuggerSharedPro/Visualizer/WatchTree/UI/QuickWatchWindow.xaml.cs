@@ -15,11 +15,11 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
             DataContext = viewModel;
             if (viewModel.ExpandFirstLevel)
             {
-                Tree.ItemContainerGenerator.StatusChanged += (sender, args) =>
+                WatchControl.Tree.ItemContainerGenerator.StatusChanged += (sender, args) =>
                 {
-                    foreach (var item in Tree.Items)
+                    foreach (var item in WatchControl.Tree.Items)
                     {
-                        if (Tree.ItemContainerGenerator.ContainerFromItem(item) is TreeViewItem container)
+                        if (WatchControl.Tree.ItemContainerGenerator.ContainerFromItem(item) is TreeViewItem container)
                         {
                             container.IsExpanded = true;
                         }

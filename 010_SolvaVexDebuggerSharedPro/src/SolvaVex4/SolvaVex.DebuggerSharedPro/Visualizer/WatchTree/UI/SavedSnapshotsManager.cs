@@ -36,6 +36,12 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
 
         public event EventHandler<ValueDeletedEventArgs> ValueDeleted = (sender, args) => { };
 
+        /// <summary>Asks for a name and a depth and saves a snapshot of the value (see <see cref="SaveSnapshot"/>).</summary>
+        public void ShowSaveValueWindow(DebugValue value, ComparisonOrchestrator comparisonOrchestrator)
+        {
+            SaveVariableSnapshotWindow.Show(value, this, comparisonOrchestrator);
+        }
+
         /// <summary>Serializes the value <paramref name="depth"/> levels deep in the debugged program and keeps it under the name.</summary>
         public void SaveSnapshot(DebugValue value, int depth, string name)
         {

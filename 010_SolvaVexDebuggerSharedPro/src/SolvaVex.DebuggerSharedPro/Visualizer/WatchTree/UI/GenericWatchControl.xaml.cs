@@ -1,0 +1,30 @@
+using System.Linq;
+using System.Windows.Controls;
+
+namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
+{
+    /// <summary>
+    /// The watch tree's control: the nodes of the <see cref="Model.WatchTree"/> it is given as data context, with their values.
+    /// </summary>
+    public partial class GenericWatchControl : UserControl
+    {
+        public GenericWatchControl()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>Leaves the tree's search mode and clears the filters of the collections it shows.</summary>
+        public void CancelSearchAndDifferencesFilter()
+        {
+            if (!(DataContext is Model.WatchTree tree))
+            {
+                return;
+            }
+            tree.IsInSearchMode = false;
+            foreach (var node in tree.Root.Children.Where(node => node.IsCollectionFilterOn))
+            {
+                node.ClearFilter();
+            }
+        }
+    }
+}
