@@ -14,6 +14,8 @@ namespace DebuggerShared.Package
 
         public static readonly CommandID ContextActions = new CommandID(CommandSet, 1041);
 
+        public static readonly CommandID ShowAllInstances = new CommandID(CommandSet, 1042);
+
         // The "break on exceptions" toolbar button in its three looks: all, some or no CLR exceptions break when thrown.
         public static readonly CommandID BreakOnExceptions = new CommandID(CommandSet, 1050);
         public static readonly CommandID BreakOnExceptionsSome = new CommandID(CommandSet, 1051);

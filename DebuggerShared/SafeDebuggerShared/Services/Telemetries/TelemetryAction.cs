@@ -65,6 +65,9 @@ namespace SafeDebuggerShared.Services.Telemetries
         Comparison,
         StarValue,
         ShowAllInstances,
-        WatchContextMenu_SkipToItem
+        WatchContextMenu_SkipToItem,
+        ShowAllInstans,
+        ShowValueOfFieldColumnInAllInstances,
+        ShowAllInstancesWindow
     }
 }

@@ -86,6 +86,9 @@ namespace SolvaVex.DebuggerSharedPro.Commands.QuickActions.Context
 
         public override TelemetryAction GetTelemetryAction(CaretContextData context) => TelemetryAction.ShowAllInstans;
 
+        protected override bool CanExecuteImpl(CaretContextData context) =>
+            _debugController.CanEvaluateExpressionsNow() && context.SymbolTypeUnderCaret != null && _service.CanShowAllInstances(context.SymbolTypeUnderCaret);
+
         protected override void ExecuteImpl(CaretContextData context)
         {
             _service.Show(context.SymbolTypeUnderCaret.ToDisplayString(SymbolDisplayFormat.CSharpErrorMessageFormat), null);

@@ -37,6 +37,9 @@ namespace SolvaVex.DebuggerSharedPro.Commands.QuickActions.Declaration
             return TelemetryAction.ShowAllInstances;
         }
 
+        protected override bool CanExecuteImpl(DeclarationContextData context) =>
+            _debugController.CanEvaluateExpressionsNow() && context.Declaration is TypeDeclarationSyntax;
+
         protected override void ExecuteImpl(DeclarationContextData context)
         {
             _service.Show(((TypeDeclarationSyntax)context.Declaration).GetFullyQualifiedName(), null);

@@ -66,6 +66,9 @@ namespace SolvaVex.DebuggerSharedPro.Commands.QuickActions.Declaration
         }
 
 
+        protected override bool CanExecuteImpl(DeclarationContextData context) =>
+            _debugController.CanEvaluateExpressionsNow() && context.ContainingType != null && _service.CanShowAllInstances(context.ContainingType);
+
         protected override void ExecuteImpl(DeclarationContextData context)
         {
             _service.Show(context.ContainingType.GetFullyQualifiedName(), context.Name);
