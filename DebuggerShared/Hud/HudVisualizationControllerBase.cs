@@ -20,7 +20,7 @@ namespace DebuggerShared.Hud
     public abstract class HudVisualizationControllerBase : IVisualizationController
     {
         protected readonly OpenTextViewCollection TextViewCollection;
-        protected readonly DebugController DebugController;
+        protected readonly DebugController _debugController;
         protected readonly PredictOrchestrator _predictOrchestrator;
         private readonly DelayedDispatcherActionRunner _delayedActionRunner;
         private readonly IHudVisualization _visualization;
@@ -31,7 +31,7 @@ namespace DebuggerShared.Hud
             IVisualizationCoordinator visualizationCoordinator, PredictOrchestrator predictOrchestrator)
         {
             TextViewCollection = textViewCollection;
-            DebugController = debugController;
+            _debugController = debugController;
             _delayedActionRunner = delayedActionRunner;
             _visualization = visualization;
             VisualizationCoordinator = visualizationCoordinator;
@@ -73,6 +73,9 @@ namespace DebuggerShared.Hud
             }
             HudUpdated?.Invoke(this, EventArgs.Empty);
         }
+
+        /// <summary>A target of the whole node or token.</summary>
+        protected VisualizationTarget CreateTarget(Microsoft.CodeAnalysis.SyntaxNodeOrToken nodeOrToken) => new VisualizationTarget(nodeOrToken);
 
         public void ClearAll()
         {
@@ -125,7 +128,7 @@ namespace DebuggerShared.Hud
 
         public virtual void OnBufferChangedDelayed()
         {
-            if (DebugController.BreakStateData != null)
+            if (_debugController.BreakStateData != null)
             {
                 _delayedActionRunner.Run(RunHudUpdate);
             }

@@ -24,7 +24,7 @@ namespace DebuggerShared.Hud.InterLine
 
         protected override void InitiateHudUpdate()
         {
-            DebuggerBreakParseData parseData = DebugController.GetUpdatedParseData();
+            DebuggerBreakParseData parseData = _debugController.GetUpdatedParseData();
             if (parseData == null)
             {
                 ClearAll();

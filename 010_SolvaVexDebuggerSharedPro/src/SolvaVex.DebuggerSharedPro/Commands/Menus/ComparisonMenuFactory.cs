@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SolvaVex.DebuggerSharedPro.Commands.Compare;
 using DebuggerShared.Visualizer.Factory;
 using SolvaVex.Infrastructure.DataValues;
@@ -50,6 +51,18 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Menus
             {
                 ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor", e);
             }
+        }
+
+        // Missing from the sources (its callers name it): a "compare with" item for each value of the frame it can be compared with.
+        public IEnumerable<MenuItemViewModel> GetMenuItems(CompareContextData context)
+        {
+            var parseData = _debugController.GetUpdatedParseData();
+            if (context == null || parseData == null)
+                return Enumerable.Empty<MenuItemViewModel>();
+            var subject = new Lazy<IDataValue>(context.GetValue);
+            return _comparisonCandidateFinder.GetCandidates(parseData, context.SymbolType, context.Exceptions)
+                .Select(candidate => _comparisonCandidate.Build(new ComparisonContextData(context.SolvaVexContext, context.ExpressionText, subject, candidate)))
+                .ToList();
         }
     }
 }
