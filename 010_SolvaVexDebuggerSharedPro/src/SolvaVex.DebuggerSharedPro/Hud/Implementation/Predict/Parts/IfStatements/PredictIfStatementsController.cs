@@ -7,12 +7,12 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Predict.Parts.IfStatemen
     using System.Linq;
     using Commands.FluentAnalysis;
     using DebuggerShared;
-    using DebuggerShared.Hud;
-    using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
-    using DebuggerShared.Hud.InterLine;
-    using DebuggerShared.Services.ErrorNotification;
-    using DebuggerShared.Visualizer;
-    using DebuggerShared.Visualizer.Suspendables;
+    using global::DebuggerShared.Hud;
+    using global::DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
+    using global::DebuggerShared.Hud.InterLine;
+    using global::DebuggerShared.Services.ErrorNotification;
+    using global::DebuggerShared.Visualizer;
+    using global::DebuggerShared.Visualizer.Suspendables;
     using Microsoft.CodeAnalysis;
     using Microsoft.CodeAnalysis.CSharp.Syntax;
     using Microsoft.CodeAnalysis.Text;

@@ -1,8 +1,8 @@
 namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Predict.Parts.IfStatements
 {
     using System.ComponentModel.Composition;
-    using DebuggerShared.Hud;
-    using DebuggerShared.Hud.InterLine;
+    using global::DebuggerShared.Hud;
+    using global::DebuggerShared.Hud.InterLine;
 
     // ReSharper disable once ClassNeverInstantiated.Global
     // ReSharper disable once UnusedMember.Global

@@ -5,6 +5,7 @@ using System.Linq;
 using DebuggerShared.Extensions;
 using DebuggerShared.Hud;
 using DebuggerShared.Hud.Implementation.Identifier;
+using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Hud.Implementation.Precognition;
 using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
 using DebuggerShared.Hud.Implementation.Simplify;
