@@ -91,6 +91,12 @@ namespace DebuggerShared.Hud
         /// <summary>Whether the feature shows anything with these settings: by default, while values are shown in the code.</summary>
         protected virtual bool ShouldBeEnabled(ElviRioSettings s) => s.GlanceMode != (int)GlanceModeType.DontGlance;
 
+        /// <summary>Starts an update of the targets (on the dispatcher, once the current work is done).</summary>
+        protected void Initiate()
+        {
+            _delayedActionRunner.Run(RunHudUpdate);
+        }
+
         private void RunHudUpdate()
         {
             if (ShouldBeEnabled(ElviRioSettings.Default))

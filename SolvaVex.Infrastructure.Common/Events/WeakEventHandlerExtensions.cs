@@ -13,5 +13,18 @@ namespace SolvaVex.Infrastructure.Common.Events
         {
             return new WeakEventHandler<TArgs>(handler, unsubscribe);
         }
+
+        /// <summary>The same for an event of plain <see cref="EventHandler"/>.</summary>
+        public static EventHandler CreateWeakHandler<TSubscriber>(this TSubscriber subscriber,
+            EventHandler handler, Action<EventHandler> unsubscribe) where TSubscriber : class
+        {
+            EventHandler weakHandler = null;
+            WeakEventHandler<EventArgs> inner = new WeakEventHandler<EventArgs>(
+                (EventHandler<EventArgs>)Delegate.CreateDelegate(typeof(EventHandler<EventArgs>), handler.Target, handler.Method),
+                h => unsubscribe(weakHandler));
+            EventHandler<EventArgs> invoke = inner;
+            weakHandler = (sender, e) => invoke(sender, e);
+            return weakHandler;
+        }
     }
 }
