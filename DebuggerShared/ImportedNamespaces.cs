@@ -131,3 +131,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.ForEach.WatchTree { }
 namespace SolvaVex.DebuggerSharedPro.Visualizer.ForEach.ToggleButton { }
 namespace DebuggerShared.Extension_Methods.Solvavex.Infrastructure.DataValues { }
 namespace SolvaVex.DebuggerSharedPro.Commands.ContextMenus { }
+namespace DebuggerShared.Services.APIsInterceptor { }
+namespace DebuggerShared.Visualizer.Themes { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.Themes { }
+namespace DebuggerShared.Hud.Adornments { }

@@ -25,6 +25,12 @@ namespace DebuggerShared.Roslyn
             return System.Math.Min(line.Start + System.Math.Max(position.Column - 1, 0), line.End);
         }
 
+        /// <summary>The debugger position of an offset in the tree's text.</summary>
+        public static DebuggerPosition GetDebuggerPosition(this SyntaxTree syntaxTree, int position)
+        {
+            return new DebuggerPosition(syntaxTree.GetText().Lines.GetLinePosition(position));
+        }
+
         /// <summary>The offset in the tree's text of a line and character (counted from 0).</summary>
         public static int GetPosition(this SyntaxTree syntaxTree, Microsoft.CodeAnalysis.Text.LinePosition position)
         {

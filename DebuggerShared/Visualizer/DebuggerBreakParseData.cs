@@ -50,6 +50,16 @@ namespace DebuggerShared.Visualizer
         public bool IsInsideDebuggedContext(DebuggerPosition position) =>
             DebuggedCodeContext != null && DebuggerShared.Roslyn.CodeRangeExtensions.IsInside(position, DebuggerShared.Roslyn.CodeRangeExtensions.GetCodeRange(DebuggedCodeContext));
 
+        /// <summary>
+        /// The nodes of type <typeparamref name="T"/> that lie within the debugger's location (from its position to the end
+        /// of its line), in document order, outer nodes before the nodes they hold.
+        /// </summary>
+        public System.Collections.Generic.IEnumerable<T> GetDebuggerLocationContainedNodes<T>() where T : SyntaxNode
+        {
+            TextSpan location = TextSpan.FromBounds(DebuggerPosition, SyntaxTree.GetText().Lines.GetLineFromPosition(DebuggerPosition).End);
+            return SyntaxTree.GetRoot().DescendantNodes(location).OfType<T>().Where(node => location.Contains(node.Span));
+        }
+
         private static bool IsExecutableContext(SyntaxNode node)
         {
             return node is BaseMethodDeclarationSyntax || node is AccessorDeclarationSyntax ||

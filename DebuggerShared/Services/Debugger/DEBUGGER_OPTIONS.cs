@@ -4,6 +4,9 @@ namespace DebuggerShared.Services.Debugger
     public enum DEBUGGER_OPTIONS
     {
         /// <summary>"Just My Code": 1 when on.</summary>
-        DEBUGGER_OPTION_JMC
+        DEBUGGER_OPTION_JMC,
+
+        /// <summary>"Show External Code" in the call stack: 1 when on.</summary>
+        SHOW_EXTERNAL_CODE_BUTTON
     }
 }

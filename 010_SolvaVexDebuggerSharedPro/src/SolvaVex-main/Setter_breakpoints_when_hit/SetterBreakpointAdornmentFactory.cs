@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.Windows;
 using DebuggerShared.Hud;
+using DebuggerShared.Helpers;
 using DebuggerShared.Hud.Adornments;
 using DebuggerShared.Hud.Implementation.Identifier;
 using DebuggerShared.Package.VisualizerShared;
@@ -11,7 +12,7 @@ using DebuggerShared.Services.ErrorNotification;
 namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.SetterBreakpointHit
 {
     [Export]
-    internal class SetterBreakpointAdornmentFactory : InterlineAnnotationAdornmentFactory
+    internal class SetterBreakpointAdornmentFactory : global::DebuggerShared.Hud.InterLine.InterlineAnnotationAdornmentFactory
     {
         private readonly SetterBreakpointHitHandler _setterBreakpointHitHandler;
         [ImportingConstructor]

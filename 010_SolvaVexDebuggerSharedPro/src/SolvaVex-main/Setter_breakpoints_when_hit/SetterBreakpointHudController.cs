@@ -61,7 +61,7 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.SetterBreakpointHit
 
     [Export]
     [Export(typeof(Microsoft.VisualStudio.Text.Tagging.IViewTaggerProvider))]
-    [Microsoft.VisualStudio.Text.Tagging.TagType(typeof(InterLineAdornmentTag))]
+    [Microsoft.VisualStudio.Text.Tagging.TagType(typeof(Microsoft.VisualStudio.Text.Editor.InterLineAdornmentTag))]
     [Microsoft.VisualStudio.Utilities.ContentType("code")]
 
     [Microsoft.VisualStudio.Text.Editor.TextViewRole("PRIMARYDOCUMENT")]

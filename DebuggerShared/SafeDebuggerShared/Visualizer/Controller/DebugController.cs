@@ -95,6 +95,27 @@ namespace SafeDebuggerShared.Visualizer.Controller
             }
         }
 
+        /// <summary>
+        /// Makes the most nested frame of the current thread that has source code (user code, not a library the debugged
+        /// program calls) the debugger's current frame.
+        /// </summary>
+        public void GoToMostNestedUserCodeStackFrame()
+        {
+            Thread thread = VisualStudioServices.DteDebugger.CurrentThread;
+            if (thread == null)
+            {
+                return;
+            }
+            foreach (StackFrame frame in thread.StackFrames)
+            {
+                if (frame is EnvDTE90a.StackFrame2 frameWithSource && !string.IsNullOrEmpty(frameWithSource.FileName) && System.IO.File.Exists(frameWithSource.FileName))
+                {
+                    VisualStudioServices.DteDebugger.CurrentStackFrame = frame;
+                    return;
+                }
+            }
+        }
+
         private void OnEnterRunMode(object sender, DebugModeChangedEventArgs e)
         {
             BreakStateData = null;
