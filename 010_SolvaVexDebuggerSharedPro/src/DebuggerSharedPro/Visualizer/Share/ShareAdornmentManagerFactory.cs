@@ -1,8 +1,8 @@
 namespace SolvaVex.DebuggerSharedPro.Visualizer.Share
 {
     using System.ComponentModel.Composition;
-    using DebuggerShared.Hud.Floating;
-    using DebuggerShared.Visualizer.StatementsVisualization;
+    using global::DebuggerShared.Hud.Floating;
+    using global::DebuggerShared.Visualizer.StatementsVisualization;
     using JetBrains.Annotations;
     using Microsoft.VisualStudio.Text.Editor;
     using Microsoft.VisualStudio.Utilities;
