@@ -131,3 +131,5 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.ForEach.WatchTree { }
 namespace SolvaVex.DebuggerSharedPro.Visualizer.ForEach.ToggleButton { }
 namespace DebuggerShared.Extension_Methods.Solvavex.Infrastructure.DataValues { }
 namespace SolvaVex.DebuggerSharedPro.Commands.ContextMenus { }
+namespace DebuggerShared.Dialogs { }
+namespace DebuggerShared.Commands.BugHit { }

@@ -21,6 +21,9 @@ namespace DebuggerShared.Services
 
         public static DTE2 Dte { get; private set; }
 
+        /// <summary>The package's service provider (the package itself), as the settings are made from it.</summary>
+        public static IServiceProvider Package => _serviceProvider;
+
         public static Debugger4 DteDebugger => (Debugger4)Dte.Debugger;
 
         public static IComponentModel ComponentModel { get; private set; }
