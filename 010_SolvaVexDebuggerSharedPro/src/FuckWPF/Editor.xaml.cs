@@ -225,7 +225,7 @@ namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
             }
         }
 
-        public void Show(bool withFocus)
+        public void Show(bool withFocus = true)
         {
             if (_editorViewHost == null)
             {

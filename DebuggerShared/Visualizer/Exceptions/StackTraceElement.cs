@@ -10,7 +10,7 @@ namespace DebuggerShared.Visualizer.Exceptions
     /// apart: the type, the method (or the property of an accessor), the parameters, and the source location when the
     /// line has one. A line that is not a frame ("--- End of stack trace ... ---") keeps its text as the signature.
     /// </summary>
-    public class StackTraceElement
+    public class StackTraceElement : SolvaVex.DebuggerSharedPro.Visualizer.Exceptions.AbstractStackFrame
     {
         private static readonly Regex FrameLine = new Regex(
             @"^\s*\S+\s+(?<method>[^\s(]+)\s*(?<params>\(.*?\))(\s+\[0x[0-9a-f]+\])?(\s+\S+\s+(?<file>[^<].*):(\S+\s+)?(?<line>\d+)|\s+\S+\s+<.*>:\d+)?\s*$",
@@ -55,21 +55,21 @@ namespace DebuggerShared.Visualizer.Exceptions
             }
         }
 
-        public bool ParsedSuccessfuly { get; }
+        public override bool ParsedSuccessfuly { get; }
 
         /// <summary>
         /// The method's full name without its parameters, or the whole line where it is not a frame.
         /// </summary>
-        public string MethodSignature { get; }
+        public override string MethodSignature { get; }
 
         /// <summary>
         /// The full name of the method's type.
         /// </summary>
-        public string MethodType { get; }
+        public override string MethodType { get; }
 
-        public string MethodOrPropertyName { get; }
+        public override string MethodOrPropertyName { get; }
 
-        public bool IsProperty { get; }
+        public override bool IsProperty { get; }
 
         public string SourceFile { get; }
 
@@ -77,7 +77,7 @@ namespace DebuggerShared.Visualizer.Exceptions
 
         public bool HasSourceFile => SourceFile != null;
 
-        public string GetAllParamsIncludingParanthesis()
+        public override string GetAllParamsIncludingParanthesis()
         {
             return _parameters;
         }
@@ -86,7 +86,7 @@ namespace DebuggerShared.Visualizer.Exceptions
         /// The members (of the frame's type, named as the frame's method) that the frame can be: the property for an
         /// accessor, else the methods whose parameters have the frame's names and types.
         /// </summary>
-        public IList<ISymbol> MatchSymbolsToFrame(IEnumerable<ISymbol> symbols)
+        public override IList<ISymbol> MatchSymbolsToFrame(IEnumerable<ISymbol> symbols)
         {
             if (IsProperty)
             {

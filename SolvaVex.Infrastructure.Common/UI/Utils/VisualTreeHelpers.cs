@@ -35,7 +35,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Utils
         }
 
         /// <summary>The nearest ancestor of type <typeparamref name="T"/> of an element (visual or content element), or null.</summary>
-        public static T TryFindParent<T>(object child) where T : DependencyObject
+        public static T TryFindParent<T>(this object child) where T : DependencyObject
         {
             for (var current = GetParent(child as DependencyObject); current != null; current = GetParent(current))
             {

@@ -139,7 +139,7 @@ namespace SolvaVex.DebuggerSharedPro.ExtensionMethods.Helpers
 
 		protected Popup OpenPopUp(IList < ISymbol > symbols)
 		{
-			var popup = new DebuggerShared.Extension_Methods.Helpers.StackFramePopup
+			var popup = new global::DebuggerShared.Extension_Methods.Helpers.StackFramePopup
 			{
 				DataContext = new StackFramePopupViewModel(symbols)
 			};
