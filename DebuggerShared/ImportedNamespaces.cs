@@ -133,3 +133,6 @@ namespace DebuggerShared.Extension_Methods.Solvavex.Infrastructure.DataValues { 
 namespace SolvaVex.DebuggerSharedPro.Commands.ContextMenus { }
 namespace DebuggerShared.Dialogs { }
 namespace DebuggerShared.Commands.BugHit { }
+namespace DebuggerShared.Transformation.DataToString.Configuration { }
+namespace DebuggerShared.Visualizer.DiffViewer { }
+namespace SolvaVex.DebuggerSharedPro.Services.CompareWindowService { }

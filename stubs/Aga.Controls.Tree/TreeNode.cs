@@ -23,6 +23,9 @@ namespace Aga.Controls.Tree
 
         public bool IsExpanded { get; set; }
 
+        /// <summary>The node's child rows.</summary>
+        public IEnumerable<TreeNode> GetChildren() => Children;
+
         /// <summary>The node's parent, its parent's parent, and so on up to the root row.</summary>
         public IEnumerable<TreeNode> GetParents()
         {

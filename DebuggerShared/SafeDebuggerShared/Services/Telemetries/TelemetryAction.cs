@@ -68,6 +68,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         WatchContextMenu_SkipToItem,
         ShowAllInstans,
         ShowValueOfFieldColumnInAllInstances,
-        ShowAllInstancesWindow
+        ShowAllInstancesWindow,
+        CompareValues
     }
 }
