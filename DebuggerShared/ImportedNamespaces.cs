@@ -135,3 +135,8 @@ namespace DebuggerShared.Services.APIsInterceptor { }
 namespace DebuggerShared.Visualizer.Themes { }
 namespace SolvaVex.DebuggerSharedPro.Visualizer.Themes { }
 namespace DebuggerShared.Hud.Adornments { }
+namespace DebuggerShared.Dialogs { }
+namespace DebuggerShared.Commands.BugHit { }
+namespace DebuggerShared.Transformation.DataToString.Configuration { }
+namespace DebuggerShared.Visualizer.DiffViewer { }
+namespace SolvaVex.DebuggerSharedPro.Services.CompareWindowService { }

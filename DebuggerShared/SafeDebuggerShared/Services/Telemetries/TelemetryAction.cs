@@ -69,6 +69,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         ShowAllInstans,
         ShowValueOfFieldColumnInAllInstances,
         ShowAllInstancesWindow,
-        ShowExceptionTrail
+        ShowExceptionTrail,
+        CompareValues
     }
 }
