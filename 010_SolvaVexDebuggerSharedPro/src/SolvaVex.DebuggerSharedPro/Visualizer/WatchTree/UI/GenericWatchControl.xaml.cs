@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
+using DebuggerShared.Helpers;
+using SolvaVex.Infrastructure.DataValues;
 
 namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
 {
@@ -11,6 +14,18 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
         public GenericWatchControl()
         {
             InitializeComponent();
+        }
+
+        /// <summary>The values the control shows: a watch tree (from MEF, unless it has one) is made to present them.</summary>
+        public IEnumerable<IDataValue> VariablesToShow
+        {
+            get => (DataContext as Model.WatchTree)?.ItemsBeingCompared ?? Enumerable.Empty<IDataValue>();
+            set
+            {
+                var tree = DataContext as Model.WatchTree ?? ViewModelLocator.ResolveViewModel<Model.WatchTree>();
+                tree.SetVariablesBeingPresented(value.ToArray());
+                DataContext = tree;
+            }
         }
 
         /// <summary>Leaves the tree's search mode and clears the filters of the collections it shows.</summary>
