@@ -140,3 +140,8 @@ namespace DebuggerShared.Commands.BugHit { }
 namespace DebuggerShared.Transformation.DataToString.Configuration { }
 namespace DebuggerShared.Visualizer.DiffViewer { }
 namespace SolvaVex.DebuggerSharedPro.Services.CompareWindowService { }
+// 010's EditorIntellisenseHintsService imports these but takes nothing from them.
+namespace SolvaVex.Infrastructure.Common.Extension_Methods.System.Linq { }
+namespace SolvaVex.Debugger.DebuggerApi { }
+namespace SolvaVex.Debugger.DebuggerApi.Conversions { }
+namespace DebuggerShared.Conversions { }

@@ -29,7 +29,7 @@ namespace DebuggerShared.Roslyn
             return node is AnonymousFunctionExpressionSyntax;
         }
 
-        public static IEnumerable<ParameterSyntax> GetExecutableContextParameters(this SyntaxNode context)
+        public static IEnumerable<SyntaxNode> GetExecutableContextParameters(this SyntaxNode context)
         {
             switch (context)
             {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 
 // The project's own copies of the Roslyn workspace helpers that 010's callers reach through
@@ -26,6 +27,44 @@ namespace Microsoft.CodeAnalysis.Shared.Extensions
                     return ((IMethodSymbol)symbol).Arity;
                 default:
                     return 0;
+            }
+        }
+
+        public static bool IsConstructor(this ISymbol symbol)
+        {
+            return (symbol as IMethodSymbol)?.MethodKind == MethodKind.Constructor;
+        }
+
+        public static bool IsExtensionMethod(this ISymbol symbol)
+        {
+            return symbol is IMethodSymbol method && method.IsExtensionMethod;
+        }
+
+        public static bool IsPropertyAccessor(this ISymbol symbol)
+        {
+            var kind = (symbol as IMethodSymbol)?.MethodKind;
+            return kind == MethodKind.PropertyGet || kind == MethodKind.PropertySet;
+        }
+
+        public static bool IsEventAccessor(this ISymbol symbol)
+        {
+            var kind = (symbol as IMethodSymbol)?.MethodKind;
+            return kind == MethodKind.EventAdd || kind == MethodKind.EventRemove || kind == MethodKind.EventRaise;
+        }
+
+        /// <summary>The type parameters in scope in a symbol: its own (a generic method's or type's) and those of its containing symbols.</summary>
+        public static IEnumerable<ITypeParameterSymbol> GetAvailableTypeParameters(this ISymbol symbol)
+        {
+            for (var current = symbol; current != null; current = current.ContainingSymbol)
+            {
+                var typeParameters = (current as IMethodSymbol)?.TypeParameters ?? (current as INamedTypeSymbol)?.TypeParameters;
+                if (typeParameters != null)
+                {
+                    foreach (var typeParameter in typeParameters.Value)
+                    {
+                        yield return typeParameter;
+                    }
+                }
             }
         }
 

@@ -13,5 +13,13 @@ namespace SolvaVex.Infrastructure.Roslyn
         {
             return semanticModel.GetSpeculativeSymbolInfo(position, expression, SpeculativeBindingOption.BindAsExpression);
         }
+
+        /// <summary>
+        /// Binds an expression, as if it were written at the given position, and gets its type
+        /// </summary>
+        public static TypeInfo GetSpeculativeTypeInfo(this SemanticModel semanticModel, int position, ExpressionSyntax expression)
+        {
+            return semanticModel.GetSpeculativeTypeInfo(position, expression, SpeculativeBindingOption.BindAsExpression);
+        }
     }
 }

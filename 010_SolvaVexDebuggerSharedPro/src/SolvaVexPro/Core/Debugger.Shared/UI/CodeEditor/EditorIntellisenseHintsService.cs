@@ -14,7 +14,7 @@ using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 using Microsoft.CodeAnalysis.Shared.Extensions;
-using SolvaVex.DebuggerSharedPro.Infrastructure;
+// using SolvaVex.DebuggerSharedPro.Infrastructure; (declared, it would hide SolvaVex.Infrastructure from SolvaVex.DebuggerSharedPro.*; nothing here is taken from it)
 using SolvaVex.Debugger.DebuggerApi;
 using SolvaVex.Debugger.DebuggerApi.Conversions;
 using static DebuggerShared.Roslyn.Symbol;

@@ -4,7 +4,7 @@ using Microsoft.CodeAnalysis.CSharp.Syntax;
 
 namespace DebuggerShared.Roslyn
 {
-    public static class PositionExtensions
+    public static class ParseDataBuilder
     {
         /// <returns>
         /// A position at which the names the debugger sees there are in scope: on a block's closing brace (where the debugger
