@@ -46,6 +46,8 @@ namespace ICSharpCode.AvalonEdit
 
         public TextArea TextArea { get; }
 
+        public TextEditorOptions Options => TextArea.TextView.Options;
+
         public TextDocument Document
         {
             get => TextArea.TextView.Document;

@@ -1,10 +1,12 @@
 // Stand-in for AvalonEdit (ICSharpCode.AvalonEdit, not served here): shows a document, one visual line per document
-// line in a fixed-width font, runs its line transformers over each line and its background renderers behind the text.
+// line in a fixed-width font, runs its line transformers over each line and its background renderers behind the text, and
+// underlines web and e-mail addresses as links while its options say so.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Media;
 using ICSharpCode.AvalonEdit.Document;
@@ -13,8 +15,18 @@ namespace ICSharpCode.AvalonEdit.Rendering
 {
     public class TextView : FrameworkElement
     {
+        private static readonly Regex LinkRegex = new Regex(@"\b(https?://|ftp://|www\.)[^\s""'<>]*[^\s""'<>.,;:!?)]", RegexOptions.IgnoreCase);
+        private static readonly Regex MailRegex = new Regex(@"\b[\w.%+-]+@[\w-]+(\.[\w-]+)+\b");
+
         private TextDocument _document = new TextDocument();
         private List<VisualLine> _visualLines;
+
+        public TextView()
+        {
+            Options.PropertyChanged += (sender, args) => Redraw();
+        }
+
+        public TextEditorOptions Options { get; } = new TextEditorOptions();
 
         public TextDocument Document
         {
@@ -103,6 +115,27 @@ namespace ICSharpCode.AvalonEdit.Rendering
                     drawingContext.DrawText(new FormattedText(text, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, 12,
                         properties?.ForegroundBrush ?? Brushes.Black), origin);
                 }
+                DrawLinks(drawingContext, Document.Text.Substring(line.Offset, line.Length), i * DefaultLineHeight + DefaultLineHeight - 2);
+            }
+        }
+
+        private void DrawLinks(DrawingContext drawingContext, string lineText, double underlineY)
+        {
+            var links = Enumerable.Empty<Match>();
+            if (Options.EnableHyperlinks)
+            {
+                links = links.Concat(LinkRegex.Matches(lineText).Cast<Match>());
+            }
+            if (Options.EnableEmailHyperlinks)
+            {
+                links = links.Concat(MailRegex.Matches(lineText).Cast<Match>());
+            }
+
+            var pen = new Pen(Brushes.Blue, 1);
+            foreach (var link in links)
+            {
+                drawingContext.DrawLine(pen, new Point(link.Index * WideSpaceWidth, underlineY),
+                    new Point((link.Index + link.Length) * WideSpaceWidth, underlineY));
             }
         }
 
