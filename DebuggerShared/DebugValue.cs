@@ -63,6 +63,9 @@ namespace DebuggerShared
 
         public DebugValue Parent { get; }
 
+        /// <summary>The debugger's property the value reads.</summary>
+        public IVsDebugPropertyAbstraction VsDebugProperty => _property;
+
         public string DisplayName { get; }
 
         /// <summary>The expression that evaluates to the value.</summary>

@@ -17,7 +17,7 @@ using DebuggerShared.Visualizer.Factory;
 using Aga.Controls.Tree;
 using SolvaVex.DebuggerSharedPro.Visualizer.WatchTree;
 using SolvaVex.Infrastructure.ExtensionMethods;
-using MoreLinq;
+using static MoreLinq.Extensions.BatchExtension;
 
 namespace SolvaVex.DebuggerSharedPro.Search
 {

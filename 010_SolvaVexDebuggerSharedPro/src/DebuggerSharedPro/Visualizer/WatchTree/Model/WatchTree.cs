@@ -25,11 +25,11 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model
     /// </summary>
     [Export]
     [PartCreationPolicy(CreationPolicy.NonShared)]
-    public class WatchTree : ObservableObject
+    public partial class WatchTree : ObservableObject
     {
         private readonly RevealManager _revealManager;
         private readonly List<NodeUniqueIdentifier> _expandedNodes = new List<NodeUniqueIdentifier>();
-        private RootTreeNode _root;
+        private WatchTreeNode _root;
 
         [ImportingConstructor]
         internal WatchTree(WatchControlMenuFactory watchControlMenuFactory, ForeseeMenuFactory foreseeMenuFactory,
@@ -102,7 +102,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model
 
         public IEnumerable<NodeUniqueIdentifier> ExpandedNodes => _expandedNodes.ToList();
 
-        public RootTreeNode Root
+        public WatchTreeNode Root
         {
             get => _root;
             private set => Set(ref _root, value);
@@ -115,6 +115,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model
             SpecializedDataValues = values.Select(value => value.SpecializedDataValue).ToList();
             _expandedNodes.Clear();
             SelectedTreeNodes.Clear();
+            ResetSearchState();
             Root = new RootTreeNode(this, null);
         }
 
