@@ -140,3 +140,5 @@ namespace DebuggerShared.Commands.BugHit { }
 namespace DebuggerShared.Transformation.DataToString.Configuration { }
 namespace DebuggerShared.Visualizer.DiffViewer { }
 namespace SolvaVex.DebuggerSharedPro.Services.CompareWindowService { }
+// 010's PredictDataTipInfoObtainer imports this but takes nothing from it (its syntax helpers stand in DebuggerShared.Roslyn).
+namespace DebuggerShared.Roslyn.Extensions { }
