@@ -145,3 +145,5 @@ namespace SolvaVex.Infrastructure.Common.Extension_Methods.System.Linq { }
 namespace SolvaVex.Debugger.DebuggerApi { }
 namespace SolvaVex.Debugger.DebuggerApi.Conversions { }
 namespace DebuggerShared.Conversions { }
+// 010's PredictDataTipInfoObtainer imports this but takes nothing from it (its syntax helpers stand in DebuggerShared.Roslyn).
+namespace DebuggerShared.Roslyn.Extensions { }
