@@ -34,6 +34,39 @@ namespace SolvaVex.Infrastructure.Common.UI.Utils
             return null;
         }
 
+        /// <summary>
+        /// The elements of type <typeparamref name="T"/> among <paramref name="parent"/>'s visual children, or, when
+        /// <paramref name="recursive"/>, in its whole visual subtree (depth first, in child order).
+        /// </summary>
+        public static List<T> FindVisualChildren<T>(DependencyObject parent, bool recursive) where T : DependencyObject
+        {
+            var found = new List<T>();
+            AddVisualChildren(parent, recursive, found);
+            return found;
+        }
+
+        private static void AddVisualChildren<T>(DependencyObject parent, bool recursive, List<T> found) where T : DependencyObject
+        {
+            if (parent == null)
+            {
+                return;
+            }
+
+            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                var child = VisualTreeHelper.GetChild(parent, i);
+                if (child is T match)
+                {
+                    found.Add(match);
+                }
+
+                if (recursive)
+                {
+                    AddVisualChildren(child, true, found);
+                }
+            }
+        }
+
         /// <summary>The nearest ancestor of type <typeparamref name="T"/> of an element (visual or content element), or null.</summary>
         public static T TryFindParent<T>(this object child) where T : DependencyObject
         {
