@@ -19,13 +19,13 @@ class Shop
     {
         int before = 1;
         int unused = 2;
-        Func<int, int> add = extra => { int sum = extra + before + day; /*here*/ return sum; };
+        Func<int, int> add = extra => { int sum = extra + before + day; /*here*/ int later = sum; return later; };
         int after = 3;
     }
 }";
 
         [Fact]
-        public void Inside_a_lambda_of_a_static_method_only_its_own_variables_what_it_captures_and_static_members_are_offered()
+        public void Inside_a_lambda_of_a_static_method_only_its_variables_declared_so_far_what_it_captures_and_static_members_are_offered()
         {
             var tree = CSharpSyntaxTree.ParseText(Source);
             var compilation = CSharpCompilation.Create("Shop", new[] { tree }, new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) });
@@ -40,6 +40,7 @@ class Shop
             var offered = new EditorIntellisenseHintsService().GetAvailableSymbols(lookup).AvailableSymbols.Select(s => s.Name).ToList();
 
             Assert.Subset(offered.ToHashSet(), new[] { "sum", "extra", "before", "day", "_opened", "Open", "Shop", "System" }.ToHashSet());
+            Assert.DoesNotContain("later", offered);
             Assert.DoesNotContain("unused", offered);
             Assert.DoesNotContain("after", offered);
             Assert.DoesNotContain("hour", offered);
