@@ -34,6 +34,37 @@ namespace SolvaVex.Infrastructure.Common.UI.Utils
             return null;
         }
 
+        /// <summary>The nearest ancestor of type <typeparamref name="T"/> of an element (visual or content element), or null.</summary>
+        public static T TryFindParent<T>(this object child) where T : DependencyObject
+        {
+            for (var current = GetParent(child as DependencyObject); current != null; current = GetParent(current))
+            {
+                if (current is T found)
+                {
+                    return found;
+                }
+            }
+
+            return null;
+        }
+
+        private static DependencyObject GetParent(DependencyObject element)
+        {
+            if (element == null)
+            {
+                return null;
+            }
+
+            if (element is ContentElement contentElement)
+            {
+                return ContentOperations.GetParent(contentElement) ?? LogicalTreeHelper.GetParent(contentElement);
+            }
+
+            return element is Visual || element is System.Windows.Media.Media3D.Visual3D
+                ? VisualTreeHelper.GetParent(element)
+                : LogicalTreeHelper.GetParent(element);
+        }
+
         /// <summary>
         /// The elements of type <typeparamref name="T"/> among <paramref name="parent"/>'s visual children, or, when
         /// <paramref name="recursive"/>, in its whole visual subtree (depth first, in child order).
@@ -65,37 +96,6 @@ namespace SolvaVex.Infrastructure.Common.UI.Utils
                     AddVisualChildren(child, true, found);
                 }
             }
-        }
-
-        /// <summary>The nearest ancestor of type <typeparamref name="T"/> of an element (visual or content element), or null.</summary>
-        public static T TryFindParent<T>(this object child) where T : DependencyObject
-        {
-            for (var current = GetParent(child as DependencyObject); current != null; current = GetParent(current))
-            {
-                if (current is T found)
-                {
-                    return found;
-                }
-            }
-
-            return null;
-        }
-
-        private static DependencyObject GetParent(DependencyObject element)
-        {
-            if (element == null)
-            {
-                return null;
-            }
-
-            if (element is ContentElement contentElement)
-            {
-                return ContentOperations.GetParent(contentElement) ?? LogicalTreeHelper.GetParent(contentElement);
-            }
-
-            return element is Visual || element is System.Windows.Media.Media3D.Visual3D
-                ? VisualTreeHelper.GetParent(element)
-                : LogicalTreeHelper.GetParent(element);
         }
     }
 }
