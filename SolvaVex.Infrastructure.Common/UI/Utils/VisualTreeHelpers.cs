@@ -64,5 +64,38 @@ namespace SolvaVex.Infrastructure.Common.UI.Utils
                 ? VisualTreeHelper.GetParent(element)
                 : LogicalTreeHelper.GetParent(element);
         }
+
+        /// <summary>
+        /// The elements of type <typeparamref name="T"/> among <paramref name="parent"/>'s visual children, or, when
+        /// <paramref name="recursive"/>, in its whole visual subtree (depth first, in child order).
+        /// </summary>
+        public static List<T> FindVisualChildren<T>(DependencyObject parent, bool recursive) where T : DependencyObject
+        {
+            var found = new List<T>();
+            AddVisualChildren(parent, recursive, found);
+            return found;
+        }
+
+        private static void AddVisualChildren<T>(DependencyObject parent, bool recursive, List<T> found) where T : DependencyObject
+        {
+            if (parent == null)
+            {
+                return;
+            }
+
+            for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                var child = VisualTreeHelper.GetChild(parent, i);
+                if (child is T match)
+                {
+                    found.Add(match);
+                }
+
+                if (recursive)
+                {
+                    AddVisualChildren(child, true, found);
+                }
+            }
+        }
     }
 }
