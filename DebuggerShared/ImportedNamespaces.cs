@@ -140,3 +140,10 @@ namespace DebuggerShared.Commands.BugHit { }
 namespace DebuggerShared.Transformation.DataToString.Configuration { }
 namespace DebuggerShared.Visualizer.DiffViewer { }
 namespace SolvaVex.DebuggerSharedPro.Services.CompareWindowService { }
+// 010's LINQ analysis UI (the part's adornment factory, the breadcrumbs, the results states) imports these but takes nothing from them.
+namespace DebuggerShared.Hud.Implementation.Settings { }
+namespace DebuggerShared.Hud.Interfaces { }
+namespace DebuggerShared.Hud.Parts { }
+namespace DebuggerShared.Services.Commands { }
+namespace SolvaVex.Infrastructure.DataValues.Extensions { }
+namespace SolvaVex.Infrastructure.Common.Extension_Methods { }

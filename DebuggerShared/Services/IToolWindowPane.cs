@@ -1,3 +1,4 @@
+using System;
 using Microsoft.VisualStudio.Shell.Interop;
 
 // In the namespace its users import; it lives in DebuggerShared because its frame is a Visual Studio shell type.
@@ -9,5 +10,8 @@ namespace SolvaVex.Infrastructure.Common.Services
         T ContentControl { get; }
 
         IVsWindowFrame WindowFrame { get; }
+
+        /// <summary>Raised when the window is hidden or closed.</summary>
+        event EventHandler OnHide;
     }
 }

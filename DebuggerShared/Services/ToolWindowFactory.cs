@@ -48,17 +48,36 @@ namespace DebuggerShared.Services
             return new ToolWindow<T>(control, frame);
         }
 
-        private class ToolWindow<T> : IToolWindowPane<T>
+        private class ToolWindow<T> : IToolWindowPane<T>, IVsWindowFrameNotify
         {
             public ToolWindow(T contentControl, IVsWindowFrame windowFrame)
             {
                 ContentControl = contentControl;
                 WindowFrame = windowFrame;
+                // The frame tells its view helper when it is shown, hidden or closed.
+                windowFrame.SetProperty((int)__VSFPROPID.VSFPROPID_ViewHelper, this);
             }
 
             public T ContentControl { get; }
 
             public IVsWindowFrame WindowFrame { get; }
+
+            public event EventHandler OnHide;
+
+            public int OnShow(int fShow)
+            {
+                if (fShow == (int)__FRAMESHOW.FRAMESHOW_WinHidden || fShow == (int)__FRAMESHOW.FRAMESHOW_WinClosed)
+                {
+                    OnHide?.Invoke(this, System.EventArgs.Empty);
+                }
+                return VSConstants.S_OK;
+            }
+
+            public int OnMove() => VSConstants.S_OK;
+
+            public int OnSize() => VSConstants.S_OK;
+
+            public int OnDockableChange(int fDockable) => VSConstants.S_OK;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace P_F_A
     /// nodes are (i, 0, k), one per call of the lambda; what it produced is (i, number of lambdas, k), joined to the node
     /// it came from. An exception thrown in a lambda is recorded against its operator as a produced node that holds it.
     /// </summary>
-    public static class EnumerableWrapperExtensions
+    public static partial class EnumerableWrapperExtensions
     {
         private static readonly Dictionary<Guid, FlowGraph> _graphs = new Dictionary<Guid, FlowGraph>();
 
@@ -492,7 +492,7 @@ namespace P_F_A
             }
             foreach (var group in keyed.GroupBy(k => k.Item2).ToList())
             {
-                var grouping = group.Select(k => k.Item1).GroupBy(_ => group.Key).Single();
+                var grouping = new LookupWrapper<TKey, T>.Grouping(group.Key, group.Select(k => k.Item1).ToList());
                 sequence.CurrentNode = graph.AddNode(behavior.OperationIndex, 1, grouping);
                 foreach (var member in group)
                 {

@@ -27,7 +27,7 @@ namespace SolvaVex.Infrastructure.Common.Events
             return weakHandler._handler;
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             _unsubscribe(_handler);
         }

@@ -15,16 +15,10 @@ namespace SolvaVex.Infrastructure.Common.Events
         }
 
         /// <summary>The same for an event of plain <see cref="EventHandler"/>.</summary>
-        public static EventHandler CreateWeakHandler<TSubscriber>(this TSubscriber subscriber,
+        public static WeakEventHandler CreateWeakHandler<TSubscriber>(this TSubscriber subscriber,
             EventHandler handler, Action<EventHandler> unsubscribe) where TSubscriber : class
         {
-            EventHandler weakHandler = null;
-            WeakEventHandler<EventArgs> inner = new WeakEventHandler<EventArgs>(
-                (EventHandler<EventArgs>)Delegate.CreateDelegate(typeof(EventHandler<EventArgs>), handler.Target, handler.Method),
-                h => unsubscribe(weakHandler));
-            EventHandler<EventArgs> invoke = inner;
-            weakHandler = (sender, e) => invoke(sender, e);
-            return weakHandler;
+            return new WeakEventHandler(handler, unsubscribe);
         }
     }
 }

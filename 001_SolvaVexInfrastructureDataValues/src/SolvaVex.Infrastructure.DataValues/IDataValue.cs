@@ -5,7 +5,9 @@ namespace SolvaVex.Infrastructure.DataValues
     public enum SpecializedDataValue
     {
         Normal,
-        BooleanRedGreen
+        BooleanRedGreen,
+        // The names the LINQ results views give the same displays: a value as usual, a column of booleans in red/green.
+        Unspecialized = Normal, Masked = BooleanRedGreen, BooleanCollection = BooleanRedGreen
     }
     public interface IDataValue
     {

@@ -40,8 +40,21 @@ namespace DebuggerShared.Services.Debugger
             _debuggerInternal.GetMethod("SetDebuggerOption").Invoke(_shellDebugger, new[] { InternalOption("SetDebuggerOption", option), value });
         }
 
-        // The internal interface takes its own DEBUGGER_OPTIONS enum; its member of the same name is the option.
-        private object InternalOption(string methodName, DEBUGGER_OPTIONS option)
+        public void GetDebuggerStringOption(DEBUGGER_STRING_OPTIONS option, out string value)
+        {
+            var arguments = new[] { InternalOption("GetDebuggerStringOption", option), null };
+            _debuggerInternal.GetMethod("GetDebuggerStringOption").Invoke(_shellDebugger, arguments);
+            value = (string)arguments[1];
+        }
+
+        public void SetDebuggerStringOption(DEBUGGER_STRING_OPTIONS option, string value)
+        {
+            _debuggerInternal.GetMethod("SetDebuggerStringOption").Invoke(_shellDebugger, new[] { InternalOption("SetDebuggerStringOption", option), value });
+        }
+
+        // The internal interface takes its own DEBUGGER_OPTIONS (and DEBUGGER_STRING_OPTIONS) enum; its member of the same
+        // name is the option.
+        private object InternalOption(string methodName, Enum option)
         {
             Type optionType = _debuggerInternal.GetMethod(methodName).GetParameters()[0].ParameterType;
             return Enum.Parse(optionType, option.ToString());

@@ -12,5 +12,9 @@ namespace DebuggerShared.Services.Debugger
         uint GetDebuggerOption(DEBUGGER_OPTIONS option);
 
         void SetDebuggerOption(DEBUGGER_OPTIONS option, uint value);
+
+        void GetDebuggerStringOption(DEBUGGER_STRING_OPTIONS option, out string value);
+
+        void SetDebuggerStringOption(DEBUGGER_STRING_OPTIONS option, string value);
     }
 }

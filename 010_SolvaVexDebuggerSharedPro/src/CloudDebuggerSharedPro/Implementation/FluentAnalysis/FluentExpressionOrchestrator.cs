@@ -11,15 +11,15 @@ using DebuggerShared.Extension_Methods.Helpers;
 using DebuggerShared.Hud;
 using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
 using DebuggerShared.Hud.Implementation.Simplify;
-using DebuggerShared.Pro.Services;
+// using DebuggerShared.Pro.Services; (no source declares it; nothing is taken from it)
 using DebuggerShared.Roslyn;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer;
 using DebuggerShared.Visualizer.FluentAnalysis;
-using SolvaVex.DebuggerShared.Pro.Visualizer.FluentAnalysis.QueryRewriters;
-using SolvaVex.DebuggerShared.Services;
-using SolvaVex.DebuggerShared.Services.JittedCodeEvaluator;
+using SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.QueryRewriters; // the query rewriters' namespace (it named SolvaVex.DebuggerShared.Pro…)
+// using SolvaVex.DebuggerShared.Services; using SolvaVex.DebuggerShared.Services.JittedCodeEvaluator; (no source declares
+// them: JittedCodeEvaluator and ProbeInjector are SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator's, imported below)
 using SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Colorizers;
 using SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.FluentExceptions;
 using SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Hover;

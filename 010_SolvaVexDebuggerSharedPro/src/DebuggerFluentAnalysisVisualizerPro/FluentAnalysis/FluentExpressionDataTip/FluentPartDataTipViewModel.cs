@@ -43,7 +43,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionD
         private SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model.WatchTree _watchTreeViewModel;
         private FluentPart _fluentPartToDisplay;
         private bool _initialized;
-        private WeakEventHandler<FluentPartDataTipViewModel> _listenToPartLocationChangedToken;
+        private WeakEventHandler _listenToPartLocationChangedToken;
         private readonly DisposableBooleanFlag _listenToChanges = true;
 
         /// <summary>
@@ -72,7 +72,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionD
             }
             catch (Exception e)
             {
-                    ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor", e);
+                    global::DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Error in MEF ctor", e);
             }
         }
 

@@ -6,6 +6,7 @@ using DebuggerShared.Commands;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using static DebuggerShared.Services.VisualStudioServices;
+using VisualStudioServices = DebuggerShared.Services.VisualStudioServices; // not Microsoft.VisualStudio's
 using DebuggerShared.Visualizer.Factory;
 
 using Microsoft.VisualStudio;

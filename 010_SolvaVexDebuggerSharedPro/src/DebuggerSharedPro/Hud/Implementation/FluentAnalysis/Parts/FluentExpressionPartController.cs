@@ -6,7 +6,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Reactive.Linq;
 using DebuggerShared;
-using DebuggerShared.Annotations;
+using JetBrains.Annotations;
 using DebuggerShared.Hud;
 using DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition;
 using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;

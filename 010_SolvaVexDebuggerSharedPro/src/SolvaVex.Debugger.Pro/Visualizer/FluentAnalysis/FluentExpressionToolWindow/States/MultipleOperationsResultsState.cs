@@ -8,7 +8,7 @@ using SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Model;
 using SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.GraphAnalyzer;
 using SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model;
 using SolvaVex.Infrastructure.DataValues;
-using ApprovalUtilities.Utilities;
+using SolvaVex.Infrastructure.ExtensionMethods; // for ForEach (it imported ApprovalUtilities.Utilities, which this assembly does not reference)
 
 namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionToolWindow.States
 {
@@ -344,8 +344,8 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
                             foreach (var flowGraphItemInTarget in matchingItemsInTarget)
                             {
                                 unifiedGroup.Add(flowGraphItemInSource.SourceNodeIdentifier, flowGraphItemInTarget.TargetNodeIdentifier,
-                                    new FlowEdge(0, flowGraphItemInSource.Edge.Source, flowGraphItemInTarget.Edge.Target,
-                                        flowGraphItemInTarget.Edge.Result, flowGraphItemInTarget.Edge.RealEdge));
+                                    // The extension's edges hold no item (items stay in the debugged program) and are real by their nodes.
+                                    new FlowEdge(0, flowGraphItemInSource.Edge.Source, flowGraphItemInTarget.Edge.Target));
                             }
                         }
                     }

@@ -45,7 +45,7 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.FluentExc
             }
         }
 
-        protected override bool ShouldBeEnabled(BugAidSettings s)
+        protected override bool ShouldBeEnabled(ElviRioSettings s)
         {
             return true;
         }
@@ -79,10 +79,10 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.FluentExc
             return new VisualizationTarget(brd.SyntaxTree.GetRoot().FindNode(brd.DebuggerPosition, false, false));
         }
 
-        public override void Start()
-        {
-            base.Start();
+        public bool CanWaitForIdle => true;
 
+        public void Start()
+        {
             var starType = typeof(P_F_A.EnumerableWrapperExtensions.LookupWrapper<,>.Grouping);
             var typeName = starType.Name;
             var starredItems = BugAidSettings.Default.GetStarredItemsUniqueIDs(typeName);

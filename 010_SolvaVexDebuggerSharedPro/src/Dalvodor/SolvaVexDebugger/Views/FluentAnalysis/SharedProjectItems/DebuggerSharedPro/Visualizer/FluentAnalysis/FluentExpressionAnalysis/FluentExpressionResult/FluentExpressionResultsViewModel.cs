@@ -6,7 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using JetBrains.Annotations;
-using P_F_A = SolvaVex.Misc.SolvaVexMisc.FluentAnalysis.FluentOperationsAnalysis;
+// P_F_A is the probe's namespace (this alias named a namespace no source holds): using P_F_A = SolvaVex.Misc.SolvaVexMisc.FluentAnalysis.FluentOperationsAnalysis;
 using HudFluentPartChangedEventArgs = SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.FluentPartChangedEventArgs;
 using DebuggerShared.Extension_Methods.Helpers;
 using DebuggerShared.Helpers;
@@ -384,7 +384,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
                         using (_listenToChanges.ToggleIfDefault())
                         {
                             ClearAllConnection();
-                            _ = OperationResultsCurrentState.OnSourceNodeSelected(param);
+                            OperationResultsCurrentState.OnSourceNodeSelected(param);
                         }
                     });
                 }
@@ -405,7 +405,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
                         using (_listenToChanges.ToggleIfDefault())
                         {
                             ClearAllConnection();
-                            _ = OperationResultsCurrentState.OnProjectedNodeSelected(param);
+                            OperationResultsCurrentState.OnProjectedNodeSelected(param);
                         }
                     });
                 }
@@ -426,7 +426,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
                         using (_listenToChanges.ToggleIfDefault())
                         {
                             ClearAllConnection();
-                            _ = OperationResultsCurrentState.OnDestinationNodeSelected(param);
+                            OperationResultsCurrentState.OnDestinationNodeSelected(param);
                         }
                     });
                 }
@@ -451,7 +451,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
                         }
 
                         ClearAllConnection();
-                        _ = OperationResultsCurrentState.UpdateAfterSourceTreeSearchEnded();
+                        OperationResultsCurrentState.UpdateAfterSourceTreeSearchEnded();
                     });
                 }
                 return _updateAfterSourceTreeSearchEndedCommand;
@@ -474,7 +474,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
                             return;
                         }
                         ClearAllConnection();
-                        _ = OperationResultsCurrentState.UpdateAfterProjectionTreeSearchEnded();
+                        OperationResultsCurrentState.UpdateAfterProjectionTreeSearchEnded();
                     });
                 }
                 return _updateAfterProjectionTreeSearchEndedCommand;
@@ -496,7 +496,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
                         {
                             return;
                         }
-                        _ = OperationResultsCurrentState.UpdateAfterDestinationTreeSearchEnded();
+                        OperationResultsCurrentState.UpdateAfterDestinationTreeSearchEnded();
                     });
                 }
                 return _updateAfterDestinationTreeSearchEndedCommand;
@@ -585,7 +585,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
             var graphAnalyzer = _fluentPartState.GetOrCeateSpecificLinqGraphAnalyzer(selectedPart);
             var operatorTypeRepresentation = graphAnalyzer.GetOperatorRepresentation(selectedPart.OperationIndex);
             var operatorExtensionRepresentation =
-                operatorTypeRepresentation?.Representation ?? P_F_A.ExtensionRepresentationType.NoInput;
+                operatorTypeRepresentation?.ResultsRepresentation ?? P_F_A.ExtensionRepresentationType.NoInput;
             if (graphAnalyzer.IsEmpty)
             {
                 OperationResultsCurrentState = new NoResultsState(this);
