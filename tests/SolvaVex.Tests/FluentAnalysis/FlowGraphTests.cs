@@ -52,6 +52,31 @@ namespace SolvaVex.Tests.FluentAnalysis
         }
 
         [Fact]
+        public void EachOperator_IsShownInTheResultsWindowByTheStateMadeForTheValuesItRecorded()
+        {
+            var (_, _, analyzer) = RunQuery("var result = items.Where(x => x > 1).OrderBy(x => -x).Take(2).Count();", new[] { 1, 2, 3, 4 });
+
+            // The source and Count (one value) as the items they consumed; Where and OrderBy with what their lambda gave for
+            // each item; Take as consumed and produced items in their order.
+            Assert.Equal(
+                new[]
+                {
+                    P_F_A.ExtensionRepresentationType.ConsumedSourceOnly,
+                    P_F_A.ExtensionRepresentationType.ConsumedProjectionProduced,
+                    P_F_A.ExtensionRepresentationType.ConsumedProjectionProduced,
+                    P_F_A.ExtensionRepresentationType.ConsumedSourceProducedWithOrder,
+                    P_F_A.ExtensionRepresentationType.ConsumedSourceOnly
+                },
+                Enumerable.Range(0, 5).Select(i => analyzer.GetOperatorRepresentation(i).ResultsRepresentation).ToArray());
+            Assert.True(analyzer.GetOperatorRepresentation(4).PreferDisplayConsumedItems);
+            Assert.False(analyzer.GetOperatorRepresentation(1).PreferDisplayConsumedItems);
+
+            // ToList ends the query in items: consumed and produced.
+            var (_, _, toList) = RunQuery("var result = items.ToList();", new[] { 1, 2 });
+            Assert.Equal(P_F_A.ExtensionRepresentationType.ConsumedSourceHollow, toList.GetOperatorRepresentation(1).ResultsRepresentation);
+        }
+
+        [Fact]
         public void ExceptionInALambda_IsRecordedAgainstItsOperator()
         {
             var (_, graph, analyzer) = RunQuery("var result = items.Where(x => x > 0).Select(x => 10 / (x - 3)).ToList();", new[] { 1, 2, 3, 4 });
