@@ -147,3 +147,10 @@ namespace SolvaVex.Debugger.DebuggerApi.Conversions { }
 namespace DebuggerShared.Conversions { }
 // 010's PredictDataTipInfoObtainer imports this but takes nothing from it (its syntax helpers stand in DebuggerShared.Roslyn).
 namespace DebuggerShared.Roslyn.Extensions { }
+// 010's LINQ analysis UI (the part's adornment factory, the breadcrumbs, the results states) imports these but takes nothing from them.
+namespace DebuggerShared.Hud.Implementation.Settings { }
+namespace DebuggerShared.Hud.Interfaces { }
+namespace DebuggerShared.Hud.Parts { }
+namespace DebuggerShared.Services.Commands { }
+namespace SolvaVex.Infrastructure.DataValues.Extensions { }
+namespace SolvaVex.Infrastructure.Common.Extension_Methods { }
