@@ -7,6 +7,8 @@ using Xunit;
 
 namespace SolvaVex.Tests.Compare
 {
+    // The settings file path is static: the tests that point it elsewhere run one at a time.
+    [Collection("Settings file")]
     public class SavedSnapshotsManagerTests
     {
         [Fact]

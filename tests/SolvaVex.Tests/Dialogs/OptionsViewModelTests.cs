@@ -8,6 +8,7 @@ using Xunit;
 
 namespace SolvaVex.Tests.Dialogs
 {
+    [Collection("Settings file")]
     public class OptionsViewModelTests
     {
         private class CompareTools : ICompareToolsFinder
