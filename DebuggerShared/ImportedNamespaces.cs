@@ -142,3 +142,16 @@ namespace DebuggerShared.Visualizer.DiffViewer { }
 namespace SolvaVex.DebuggerSharedPro.Services.CompareWindowService { }
 // 010's PredictDataTipInfoObtainer imports this but takes nothing from it (its syntax helpers stand in DebuggerShared.Roslyn).
 namespace DebuggerShared.Roslyn.Extensions { }
+// 010's part data tip window and the data tip replacement's provider import these but take nothing from them.
+namespace DebuggerShared.Extension_Methods.EventArgs { }
+namespace SolvaVex.DebuggerShared.Contracts { }
+namespace SolvaVex.DebuggerShared.Services.ErrorNotification { }
+namespace SolvaVex.DebuggerSharedPro.Commands.Common { }
+namespace SolvaVex.DebuggerSharedPro.Debugging.Diagnostics { }
+namespace SolvaVex.DebuggerSharedPro.Debugging.Discovery { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.Predict.ArrayRow { }
+namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchList { }
+namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Live { }
+namespace DebuggerShared.Hud.Implementation.PartDataTip { }
+namespace DebuggerShared.Services.Debugging.DebugEvents { }
+namespace DebuggerShared.Services.Monitoring.MonitoringEvents { }

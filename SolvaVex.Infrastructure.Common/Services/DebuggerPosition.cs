@@ -16,6 +16,8 @@ namespace SolvaVex.Infrastructure.Common.Services
         {
         }
 
+        public static implicit operator DebuggerPosition(LinePosition position) => new DebuggerPosition(position);
+
         public int Line { get; }
 
         public int Column { get; }

@@ -1,3 +1,4 @@
+using System;
 using SolvaVex.Infrastructure.Common.UI;
 
 namespace SolvaVex.DebuggerShared.UI
@@ -8,5 +9,15 @@ namespace SolvaVex.DebuggerShared.UI
     /// </summary>
     public class SolvaVexModelessWindow : SolvaVexWindowBase
     {
+        /// <summary>Called once the window is shown and its content first rendered.</summary>
+        protected virtual void AfterShow()
+        {
+        }
+
+        protected override void OnContentRendered(EventArgs e)
+        {
+            base.OnContentRendered(e);
+            AfterShow();
+        }
     }
 }

@@ -35,7 +35,7 @@ namespace SolvaVex.Infrastructure.Common.UI.Utils
         }
 
         /// <summary>The nearest ancestor of type <typeparamref name="T"/> of an element (visual or content element), or null.</summary>
-        public static T TryFindParent<T>(this object child) where T : DependencyObject
+        public static T TryFindParent<T>(this object child) where T : class
         {
             for (var current = GetParent(child as DependencyObject); current != null; current = GetParent(current))
             {
@@ -46,6 +46,21 @@ namespace SolvaVex.Infrastructure.Common.UI.Utils
             }
 
             return null;
+        }
+
+        /// <summary>The outermost ancestor of type <typeparamref name="T"/> of an element (visual or content element), or null.</summary>
+        public static T TryFindTopParent<T>(this object child) where T : class
+        {
+            T top = null;
+            for (var current = GetParent(child as DependencyObject); current != null; current = GetParent(current))
+            {
+                if (current is T found)
+                {
+                    top = found;
+                }
+            }
+
+            return top;
         }
 
         private static DependencyObject GetParent(DependencyObject element)

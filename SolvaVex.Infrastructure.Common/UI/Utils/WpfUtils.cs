@@ -19,8 +19,11 @@ namespace SolvaVex.Infrastructure.Common.UI.Utils
             wpfY = (int)Math.Round(point.Y);
         }
 
-        /// <summary>Moves the window so that at least <paramref name="visiblePart"/> units of it stay on the screens in each direction.</summary>
-        public static void ConstraintWindowByScreenBoundaries(Window window, int visiblePart)
+        /// <summary>
+        /// Moves the window so that at least <paramref name="visiblePart"/> units of it stay on the screens in each
+        /// direction; gives the window's size.
+        /// </summary>
+        public static Size ConstraintWindowByScreenBoundaries(this Window window, int visiblePart)
         {
             double minLeft = SystemParameters.VirtualScreenLeft + visiblePart - window.ActualWidth;
             double maxLeft = SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth - visiblePart;
@@ -28,6 +31,15 @@ namespace SolvaVex.Infrastructure.Common.UI.Utils
             double maxTop = SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight - visiblePart;
             window.Left = Math.Max(minLeft, Math.Min(maxLeft, window.Left));
             window.Top = Math.Max(minTop, Math.Min(maxTop, window.Top));
+            return new Size(window.ActualWidth, window.ActualHeight);
+        }
+
+        /// <summary>The point, in physical screen pixels, of a point in WPF's device-independent units.</summary>
+        public static Point ConvertFromWpfToPhysicalCoordinate(Point wpfPoint)
+        {
+            Matrix toDevice = FromDevice();
+            toDevice.Invert();
+            return toDevice.Transform(wpfPoint);
         }
 
         // The main window's device transform (the screen's DPI); none outside a WPF application.

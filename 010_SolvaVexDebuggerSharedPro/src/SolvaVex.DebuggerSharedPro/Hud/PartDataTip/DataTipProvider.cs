@@ -16,6 +16,8 @@ using Microsoft.CodeAnalysis;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Editor;
 using SolvaVex.DebuggerSharedPro.Visualizer.Predict.PredictDataTip;
+// A Predict part is a loop of the prediction (as PredictPartViewModel has it).
+using PredictPartState = DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod.PredictLoopState;
 
 namespace SolvaVex.DebuggerSharedPro.Hud.PartDataTip
 {

@@ -57,7 +57,7 @@ namespace SolvaVex.DebuggerSharedPro.Hud.PartDataTip
             }
             catch (Exception ex)
             {
-                DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogException(ex);
+                global::DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogException(ex);
             }
         }
 
@@ -74,7 +74,7 @@ namespace SolvaVex.DebuggerSharedPro.Hud.PartDataTip
                 }
                 catch (Exception ex)
                 {
-                    DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogException(ex);
+                    global::DebuggerShared.Services.ErrorNotification.ErrorNotificationLogger.LogException(ex);
                     return false;
                 }
             }

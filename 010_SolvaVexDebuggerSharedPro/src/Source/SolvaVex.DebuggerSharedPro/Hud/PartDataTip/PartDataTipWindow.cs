@@ -1,3 +1,4 @@
+using nint = System.IntPtr;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -37,6 +38,7 @@ using SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI;
 using SolvaVex.Infrastructure.Common.Interop;
 using SolvaVex.Infrastructure.ExtensionMethods;
 using SolvaVex.Infrastructure.Common.UI;
+using SolvaVex.Infrastructure.Common.UI.Utils;
 using LineSpacingTuple = System.Tuple<double, double>;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.DebuggerSharedPro.Visualizer.Pinned.Control;
