@@ -167,3 +167,8 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Live { }
 namespace DebuggerShared.Hud.Implementation.PartDataTip { }
 namespace DebuggerShared.Services.Debugging.DebugEvents { }
 namespace DebuggerShared.Services.Monitoring.MonitoringEvents { }
+// 010's FluentExpressionOrchestrator imports these but takes nothing from them.
+namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExceptions { }
+namespace SolvaVex.Infrastructure.Common.Threading { }
+namespace SolvaVex.Infrastructure.Common.UI.VSEnvironmentColor { }
+namespace DebuggerShared.Services.VsServices { }

@@ -13,6 +13,13 @@ namespace SolvaVex.Infrastructure.Common
         /// <summary>Visual Studio's command that opens the Quick Watch window.</summary>
         public const string CmdQuickWatch = "Debug.QuickWatch";
 
+        /// <summary>Visual Studio's debugger commands that move or end the debugged program's execution.</summary>
+        public const string CmdStepOver = "Debug.StepOver";
+        public const string CmdStepInto = "Debug.StepInto";
+        public const string CmdRunToCursor = "Debug.RunToCursor";
+        public const string CmdSetNextStatement = "Debug.SetNextStatement";
+        public const string CmdStopDebugging = "Debug.StopDebugging";
+
         public static string TempFolder => EnsureFolder(Path.Combine(Path.GetTempPath(), "SolvaVex"));
 
         public static string LogFolder =>

@@ -50,6 +50,9 @@ namespace DebuggerShared.Visualizer.FluentAnalysis
             }
         }
 
+        /// <summary>Whether a produced item leads back to the items it was made of (not for a source, nor an operator whose results do not follow from what it consumed).</summary>
+        public bool CanNavigateBack => OperationConnection != OperationConnectionType.Independent;
+
         /// <summary>Whether a data tip shows first what the operator consumed: for a source, and where it ends the query.</summary>
         public bool PreferDisplayConsumedItems =>
             Representation == P_F_A.ExtensionRepresentationType.Source ||

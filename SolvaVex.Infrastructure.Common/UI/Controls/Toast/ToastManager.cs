@@ -23,6 +23,14 @@ namespace SolvaVex.Infrastructure.Common.UI.Controls.Toast
             dispatcher?.BeginInvoke((Action)(() => Show(message, Brushes.Firebrick)));
         }
 
+        /// <summary>Tells the user something about <paramref name="subject"/> (why a feature does nothing there, for instance).</summary>
+        public static void Toast(string message, object subject)
+        {
+            Logger.SolvaVex.Info($"{message} ({subject})");
+            Dispatcher dispatcher = Application.Current?.Dispatcher;
+            dispatcher?.BeginInvoke((Action)(() => Show(message, SystemColors.HighlightBrush)));
+        }
+
         private static void Show(string message, Brush accent)
         {
             var window = new Window

@@ -269,7 +269,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
                         .FindEquivalentNodesInDescendantsOrSelf(invocationExpressionSyntax) as InvocationExpressionSyntax;
                 }
 
-                _fluentPartState.SetInvocationParts(flowTracer, linqExpression, intelliTrace: false, useIQueryableSource: isIQueryableSyntax);
+                _fluentPartState.SetInvocationParts(flowTracer, linqExpression, invocationThrowException: false, isIQueryableSyntax: isIQueryableSyntax);
             }
         }
 
@@ -286,7 +286,7 @@ namespace DebuggerShared.Hud.Implementation.FluentAnalysis
             return topMostLinqExpressions;
         }
 
-        private ExpressionSyntax GetLinqExpression(SyntaxNode node)
+        private SyntaxNode GetLinqExpression(SyntaxNode node)
         {
             var linqExpression = node;
 

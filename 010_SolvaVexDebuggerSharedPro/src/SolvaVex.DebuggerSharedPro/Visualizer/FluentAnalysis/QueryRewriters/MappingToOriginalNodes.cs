@@ -34,7 +34,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.QueryRewriters
             return newInitialParent;
         }
 
-        public Dictionary<SyntaxNode, NodeInfo> UpdateOrCreateNodeInfoMappingToOriginalNodes(SyntaxNode parentNode, Dictionary<SyntaxNode, NodeInfo> oldNodeInfoMapping, Dictionary<SyntaxNode, NodeInfo> newNodeInfoMapping, bool isLambdaMapping)
+        public Dictionary<SyntaxNode, NodeInfo> UpdateOrCreateNodeInfoMappingToOriginalNodes(SyntaxNode parentNode, Dictionary<SyntaxNode, NodeInfo> oldNodeInfoMapping, Dictionary<SyntaxNode, NodeInfo> newNodeInfoMapping, bool isLambdaMapping = false)
         {
             Dictionary<SyntaxNode, NodeInfo> newNodeMapping;
             if (newNodeInfoMapping != null)

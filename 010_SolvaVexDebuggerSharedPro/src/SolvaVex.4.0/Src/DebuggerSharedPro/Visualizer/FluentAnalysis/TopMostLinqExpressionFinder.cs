@@ -8,7 +8,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis
 {
 	public class TopMostLinqExpressionFinder
 	{
-		public IEnumerable<SyntaxNode> FindTopMostLinqExpressions([NotNull] SyntaxNode node, [NotNull]SemanticModel semanticModel, bool isFromPredict)
+		public IEnumerable<SyntaxNode> FindTopMostLinqExpressions([NotNull] SyntaxNode node, [NotNull]SemanticModel semanticModel, bool isFromPredict = false)
 		{
 			var topmostQueryComprehensionSyntax = node.DescendantNodesAndSelf().FirstOrDefault(IsTopmostQueryComprehensionSyntax);
 			if (topmostQueryComprehensionSyntax != null)
