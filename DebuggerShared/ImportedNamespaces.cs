@@ -140,3 +140,10 @@ namespace DebuggerShared.Commands.BugHit { }
 namespace DebuggerShared.Transformation.DataToString.Configuration { }
 namespace DebuggerShared.Visualizer.DiffViewer { }
 namespace SolvaVex.DebuggerSharedPro.Services.CompareWindowService { }
+// 010's Predict branch view model (PredictIteratableExpressionViewModel) and if-statement adornment factory import these but take nothing from them.
+namespace DebuggerShared.Hud.Implementation.Common { }
+namespace DebuggerShared.Hud.DocumentControlAdorners { }
+namespace DebuggerShared.Visualizer.Predict.PredictDataTip { }
+namespace DebuggerShared.Visualizer.Predict.PredictDataTip.Explanations { }
+namespace DebuggerShared.Vsx { }
+namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Precognition.PredictEndOfMethod.Parts.Loops { }

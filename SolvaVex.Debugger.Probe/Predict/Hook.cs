@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SolvaVex.Debugger.Probe.Predict
 {
@@ -43,6 +44,38 @@ namespace SolvaVex.Debugger.Probe.Predict
         public static void LogLoopValue(string tag, object value)
         {
             _events.Add(new KeyValuePair<string, object>(tag, value));
+        }
+    
+        /// <summary>
+        /// The branches the if <paramref name="nodeId"/> took, from the calls made since the last submission, each time it
+        /// was reached inside the loops <paramref name="pathFromRootToCurrent"/> (loop node ids, outermost first, as
+        /// running when the if was reached).
+        /// </summary>
+        public static BranchTrueFalseValues GetBranchTrueFalseValues(int nodeId, IReadOnlyList<int> pathFromRootToCurrent)
+        {
+            var running = new List<int>();
+            var booleans = new List<bool>();
+            foreach (KeyValuePair<string, object> call in _events)
+            {
+                string[] tag = call.Key.Split(':');
+                int id = int.Parse(tag[1]);
+                switch (tag[0])
+                {
+                    case "BeginLoop":
+                        running.Add(id);
+                        break;
+                    case "EndLoop":
+                        running.RemoveAt(running.Count - 1);
+                        break;
+                    case "Branch":
+                        if (id == nodeId && running.SequenceEqual(pathFromRootToCurrent))
+                        {
+                            booleans.Add(tag[2] == "1");
+                        }
+                        break;
+                }
+            }
+            return new BranchTrueFalseValues(booleans);
         }
     }
 }

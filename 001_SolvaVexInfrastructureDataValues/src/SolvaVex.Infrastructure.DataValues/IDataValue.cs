@@ -5,7 +5,8 @@ namespace SolvaVex.Infrastructure.DataValues
     public enum SpecializedDataValue
     {
         Normal,
-        BooleanRedGreen
+        BooleanRedGreen,
+        BooleanString
     }
     public interface IDataValue
     {

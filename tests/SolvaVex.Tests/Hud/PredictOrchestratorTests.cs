@@ -4,6 +4,8 @@ using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
+using SolvaVex.Debugger.Probe.Predict;
+using SolvaVex.Infrastructure.DataValues;
 using SolvaVex.DebuggerSharedPro.Hud.Implementation.Predict.Parts;
 using Xunit;
 
@@ -65,6 +67,14 @@ namespace Sample
             int x = 0;
             while (n > 0) { x++; }
             return x;
+        }
+    }
+
+    public class Counter
+    {
+        public int Next(int n)
+        {
+            return n + 1;
         }
     }
 }";
@@ -216,6 +226,70 @@ namespace Sample
             PredictLoopState loop = state.InnerStatesFlatten.Single();
             Assert.True(loop.TotalIterationsOneBased > 100);
             Assert.Equal(loop.TotalIterationsOneBased + "+", loop.TotalIterationsOneBasedString);
+        }
+
+        [Fact]
+        public void TheBranchAndLoopQueriesHandOutTheRecordedValuesByIteration()
+        {
+            var (orchestrator, state, method) = Predict("Sum", 4);
+            PredictLoopState loop = state.InnerStatesFlatten.Single();
+            int ifId = orchestrator.GetNodeId(method.DescendantNodes().OfType<IfStatementSyntax>().Single());
+
+            IDataValue branch = orchestrator.GetBranchTrueFalseValues(loop, ifId).Result;
+            IDataValue booleans = branch.GetMemberForComparison("Booleans");
+            Assert.Equal(new object[] { true, false, true, false }, booleans.DataMembers.Select(b => b.PrimitiveValue));
+            Assert.Equal(new int?[] { 1, 2, 3, 4 }, booleans.DataMembers.Select(b => PredictOrchestrator.ParseIterationNumber(b.DisplayName)));
+            // Each row of "Values" holds what its iteration gave the variables: the second subtracted one from total (0).
+            IDataValue second = branch.GetMemberForComparison("Values").DataMembers[1];
+            Assert.Equal("[2]", second.DisplayName);
+            Assert.Equal(-1, second.GetMemberForComparison("total").PrimitiveValue);
+            // The hook reads the same branches back from the calls the interpreted method made.
+            Assert.Equal(new[] { true, false, true, false }, Hook.GetBranchTrueFalseValues(ifId, loop.PathFromRootToCurrent).Booleans);
+
+            int addedTo = orchestrator.GetNodeId(method.DescendantNodes().OfType<AssignmentExpressionSyntax>().First().Left);
+            IDataValue values = orchestrator.GetAllValuesOfNodeInLoop(loop, addedTo).Result;
+            Assert.Equal(new[] { "[1]", "[3]" }, values.DataMembers.Select(v => v.DisplayName));
+            Assert.Equal(new object[] { 0, 1 }, values.DataMembers.Select(v => v.PrimitiveValue));
+            Assert.Equal(System.Tuple.Create(1, 2), orchestrator.MapLoopVariableIterationsToParentLoopIterations(addedTo, loop.PartId, 2));
+        }
+
+        [Fact]
+        public void InnerLoopBranchesAndValuesStayWithTheirOwnLoop()
+        {
+            var (orchestrator, state, method) = Predict("Nested", new[] { 1, 2, 3, 4 });
+            PredictLoopState rows = state.GetPart(method.DescendantNodes().OfType<ForEachStatementSyntax>().Single());
+            PredictLoopState inner = state.GetPart(method.DescendantNodes().OfType<WhileStatementSyntax>().Single());
+            int ifId = orchestrator.GetNodeId(method.DescendantNodes().OfType<IfStatementSyntax>().Single());
+
+            Assert.Equal(new[] { rows.PartId, inner.PartId }, inner.PathFromRootToCurrent);
+            Assert.Equal(new[] { false, false, true }, Hook.GetBranchTrueFalseValues(ifId, rows.PathFromRootToCurrent).Booleans);
+            Assert.Empty(Hook.GetBranchTrueFalseValues(ifId, inner.PathFromRootToCurrent).Booleans);
+            Assert.Empty(orchestrator.GetBranchTrueFalseValues(inner, ifId).Result.GetMemberForComparison("Booleans").DataMembers);
+        }
+
+        [Fact]
+        public void PredictEndedSaysHowFarThePredictionGot()
+        {
+            Assert.Equal(PredictionResultStatus.Success, StatusOf("Sum", 3));
+            Assert.Equal(PredictionResultStatus.CompleteFailure, StatusOf("Throws", 5));
+            Assert.Equal(PredictionResultStatus.PartialFailure, StatusOf("Endless", 1));
+            // An instance method needs the debugged object: it cannot be run at all.
+            Assert.Equal(PredictionResultStatus.Failure, StatusOf("Next", 1));
+        }
+
+        private static PredictionResultStatus StatusOf(string methodName, params object[] args)
+        {
+            SyntaxTree tree = CSharpSyntaxTree.ParseText(Source);
+            var compilation = CSharpCompilation.Create("Sample", new[] { tree },
+                new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) },
+                new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+            MethodDeclarationSyntax method = tree.GetRoot().DescendantNodes().OfType<MethodDeclarationSyntax>().Single(m => m.Identifier.Text == methodName);
+            var orchestrator = new PredictOrchestrator(new PredictState(), null);
+            PredictEvaluationDoneEventArgs done = null;
+            orchestrator.ExpressionEvaluationDone += (s, e) => done = e;
+            orchestrator.Predict(new PredictedMethod(method, compilation.GetSemanticModel(tree), args));
+            Assert.Equal(done.PredictionResult.Status != PredictionResultStatus.Failure, done.Succeeded);
+            return done.PredictionResult.Status;
         }
     }
 }

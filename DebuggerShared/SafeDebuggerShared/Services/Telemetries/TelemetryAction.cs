@@ -70,6 +70,8 @@ namespace SafeDebuggerShared.Services.Telemetries
         ShowValueOfFieldColumnInAllInstances,
         ShowAllInstancesWindow,
         ShowExceptionTrail,
-        CompareValues
+        CompareValues,
+        SolvaVexHUDPredictBranchIterationSelected,
+        SolvaVexHUDPredictLoopIterationSelect
     }
 }

@@ -34,6 +34,9 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
 
         public int CurrentIterationOneBased { get; internal set; }
 
+        /// <summary>The node ids of the predicted loops this loop stands in, from the outermost down to this one.</summary>
+        public IReadOnlyList<int> PathFromRootToCurrent { get; internal set; } = new int[0];
+
         public bool IsEnabled => _iterations.Count > 0;
 
         /// <summary>The values given to <paramref name="nodeId"/>, iteration by iteration (the last one of each).</summary>

@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using SafeDebuggerShared.Services.Telemetries;
+using SolvaVex.Infrastructure.DataValues;
 using DebuggerShared.Services.ErrorNotification;
 using Ilrun;
 using Ilrun.Tracking;
@@ -34,6 +37,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
         private PredictLoopState _selectedPart;
         private bool _isPredictEnabled = true;
         private PredictedMethod _lastPredicted;
+        private readonly ManualResetEventSlim _predictDone = new ManualResetEventSlim(true);
 
         [ImportingConstructor]
         public PredictOrchestrator(PredictState predictState, [Import(AllowDefault = true)] IPredictedMethodProvider methodProvider)
@@ -55,9 +59,9 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
         /// <summary>Why the last prediction did not run to the end of the method, or null.</summary>
         public string FailureReason { get; private set; }
 
-        public event EventHandler PredictStarted;
-        public event EventHandler PredictEnded;
-        public event EventHandler ExpressionEvaluationDone;
+        public event EventHandler<PredictStartedEventArgs> PredictStarted;
+        public event EventHandler<PredictEndedEventArgs> PredictEnded;
+        public event EventHandler<PredictEvaluationDoneEventArgs> ExpressionEvaluationDone;
         public event EventHandler<PredictStatusEventArgs> PredictStatusChanged;
 
         public void TogglePrediction()
@@ -94,28 +98,133 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
 
         internal void Predict(PredictedMethod method)
         {
-            PredictStarted?.Invoke(this, EventArgs.Empty);
+            _predictDone.Reset();
+            PredictStarted?.Invoke(this, new PredictStartedEventArgs(method));
             _nodes = method.Method.DescendantNodesAndSelf().ToList();
             _selectedPart = null;
             ReturnValue = null;
             FailureReason = null;
             var parts = _nodes.Where(IsLoop).Select(n => new PredictLoopState(GetNodeId(n), n)).ToList();
+            foreach (PredictLoopState part in parts)
+            {
+                part.PathFromRootToCurrent = part.Node.AncestorsAndSelf().Where(IsLoop).Reverse().Select(GetNodeId).ToList();
+            }
             var endValues = new Dictionary<int, object>();
+            PredictionResultStatus status;
             try
             {
                 string assemblyPath = Compile(method);
-                RunAndRecord(method, assemblyPath, parts, endValues);
+                status = RunAndRecord(method, assemblyPath, parts, endValues);
             }
             catch (Exception e)
             {
+                status = PredictionResultStatus.Failure;
                 FailureReason = e.Message;
                 ErrorNotificationLogger.LogErrorWithoutShowingErrorNotificationUI("Predict failed", e);
             }
             EndOfMethodValues = endValues;
             _predictState.SetParts(parts);
+            _predictDone.Set();
+            var result = new PredictionResult(status, FailureReason);
             PredictStatusChanged?.Invoke(this, new PredictStatusEventArgs(_isPredictEnabled, FailureReason));
-            PredictEnded?.Invoke(this, EventArgs.Empty);
-            ExpressionEvaluationDone?.Invoke(this, EventArgs.Empty);
+            PredictEnded?.Invoke(this, new PredictEndedEventArgs(result));
+            ExpressionEvaluationDone?.Invoke(this, new PredictEvaluationDoneEventArgs(result));
+        }
+
+        /// <summary>Returns once no prediction is running (a prediction runs on the thread that asked for it).</summary>
+        public void WaitForPredictToFinish()
+        {
+            _predictDone.Wait();
+        }
+
+        /// <summary>
+        /// The values the node <paramref name="nodeId"/> got in <paramref name="loop"/>, one member per iteration that
+        /// gave it one (the last value of that iteration), named by the iteration ("[3]").
+        /// </summary>
+        public Task<IDataValue> GetAllValuesOfNodeInLoop(PredictLoopState loop, int nodeId)
+        {
+            WaitForPredictToFinish();
+            IEnumerable<IDataValue> values = loop.Iterations
+                .Select((iteration, index) => new { iteration, index })
+                .Where(i => i.iteration.Values.ContainsKey(nodeId))
+                .Select(i => PredictedDataValue.FromObject(GetIterationName(i.index + 1), i.iteration.Values[nodeId].Last()));
+            return Task.FromResult<IDataValue>(PredictedDataValue.Group(GetNodeName(nodeId), values));
+        }
+
+        /// <summary>
+        /// Each time the if <paramref name="ifNodeId"/> was reached in <paramref name="loop"/>: "Values", the values the
+        /// iteration gave its variables, and "Booleans", the branch taken (true for the if's own branch), both named by
+        /// the iteration ("[3]") and in the same order.
+        /// </summary>
+        public Task<IDataValue> GetBranchTrueFalseValues(PredictLoopState loop, int ifNodeId)
+        {
+            WaitForPredictToFinish();
+            var values = new List<IDataValue>();
+            var booleans = new List<IDataValue>();
+            for (int i = 0; i < loop.Iterations.Count; i++)
+            {
+                PredictIteration iteration = loop.Iterations[i];
+                List<bool> branches;
+                if (!iteration.Branches.TryGetValue(ifNodeId, out branches))
+                {
+                    continue;
+                }
+                string name = GetIterationName(i + 1);
+                foreach (bool branch in branches)
+                {
+                    values.Add(PredictedDataValue.Group(name, iteration.Values.Select(v => PredictedDataValue.FromObject(GetNodeName(v.Key), v.Value.Last()))));
+                    booleans.Add(PredictedDataValue.FromObject(name, branch));
+                }
+            }
+            return Task.FromResult<IDataValue>(PredictedDataValue.Group(GetNodeName(ifNodeId),
+                new IDataValue[] { PredictedDataValue.Group("Values", values), PredictedDataValue.Group("Booleans", booleans) }));
+        }
+
+        /// <summary>The iteration number of a value named by its iteration ("[3]" is 3), or null.</summary>
+        public static int? ParseIterationNumber(string name)
+        {
+            int number;
+            string trimmed = name?.Trim();
+            if (trimmed == null || !trimmed.StartsWith("[") || !trimmed.EndsWith("]") ||
+                !int.TryParse(trimmed.Substring(1, trimmed.Length - 2), out number))
+            {
+                return null;
+            }
+            return number;
+        }
+
+        /// <summary>
+        /// Where the node <paramref name="nodeId"/> stands at the iteration <paramref name="parentIterationOneBased"/>
+        /// of the loop <paramref name="parentPartId"/>: how many of the iterations up to it gave the node a value, and
+        /// how many did in all (both one-based counts).
+        /// </summary>
+        public Tuple<int, int> MapLoopVariableIterationsToParentLoopIterations(int nodeId, int parentPartId, int? parentIterationOneBased)
+        {
+            PredictLoopState part = _predictState.InnerStatesFlatten.FirstOrDefault(p => p.PartId == parentPartId);
+            if (part == null)
+            {
+                return Tuple.Create(0, 0);
+            }
+            int total = part.Iterations.Count(i => i.Values.ContainsKey(nodeId));
+            int current = part.Iterations.Take(parentIterationOneBased ?? 0).Count(i => i.Values.ContainsKey(nodeId));
+            return Tuple.Create(current, total);
+        }
+
+        private static string GetIterationName(int iterationOneBased)
+        {
+            return "[" + iterationOneBased + "]";
+        }
+
+        /// <summary>A node as its values are named: a variable by its name, any other node by its text.</summary>
+        private string GetNodeName(int nodeId)
+        {
+            if (nodeId < 0 || nodeId >= _nodes.Count)
+            {
+                return string.Empty;
+            }
+            SyntaxNode node = _nodes[nodeId];
+            var variable = node as VariableDeclaratorSyntax;
+            return variable != null ? variable.Identifier.ValueText : node.ToString();
         }
 
         /// <summary>The id of <paramref name="node"/> in the predicted method (its place among the method's nodes), or -1.</summary>
@@ -161,6 +270,13 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
         }
 
         /// <summary>Shows iteration <paramref name="iterationOneBased"/> of the selected loop (kept within its iterations).</summary>
+        /// <summary>Shows an iteration the user picked (reported with <paramref name="action"/>).</summary>
+        public void UpdateCurrentIterationForSelectedPart(int iterationOneBased, TelemetryAction action)
+        {
+            CompositeTelemetryService.Instance.TrackAction(action);
+            UpdateCurrentIterationForSelectedPart(iterationOneBased);
+        }
+
         public void UpdateCurrentIterationForSelectedPart(int iterationOneBased)
         {
             if (_selectedPart != null)
@@ -212,7 +328,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             return path;
         }
 
-        private void RunAndRecord(PredictedMethod method, string assemblyPath, List<PredictLoopState> parts, Dictionary<int, object> endValues)
+        private PredictionResultStatus RunAndRecord(PredictedMethod method, string assemblyPath, List<PredictLoopState> parts, Dictionary<int, object> endValues)
         {
             var host = new InterpreterHost(new[] { assemblyPath, typeof(Hook).Assembly.Location });
             var vm = new VirtualMachine(host) { MaxInstructionCount = MaxInstructionCount };
@@ -229,6 +345,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             Slot[] args = method.Arguments.Select(a => Utility.GetSlotForObject(vm.SlotFactory, a)).ToArray();
 
             bool cut = false;
+            PredictionResultStatus status = PredictionResultStatus.Success;
             try
             {
                 Slot result = vm.ExecuteMethod(target, new CallArgs(null, args));
@@ -238,10 +355,12 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             {
                 FailureReason = "The method runs too long to predict; the prediction is cut.";
                 cut = true;
+                status = PredictionResultStatus.PartialFailure;
             }
             catch (InterpreterException e)
             {
                 FailureReason = "The method throws: " + e.Message;
+                status = PredictionResultStatus.CompleteFailure;
             }
             finally
             {
@@ -253,6 +372,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             {
                 part.TotalIterationsOneBasedString = part.TotalIterationsOneBased + "+";
             }
+            return status;
         }
 
         private static string GetMetadataName(ITypeSymbol type)
@@ -269,29 +389,35 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
 
         /// <summary>
         /// Reads the calls of the instrumented method back from the tracker: each call left its tag ("kind:node id"),
-        /// and a value call its value after it.
+        /// and a value call its value after it. The calls are replayed into the Hook's events, as a native run leaves them.
         /// </summary>
         private static void Record(ExecutionTracker tracker, List<PredictLoopState> parts, Dictionary<int, object> endValues)
         {
             var running = new Stack<KeyValuePair<PredictLoopState, PredictIteration>>();
+            Hook.StartNewSubmission();
             for (int i = 0; i < tracker.Count; i++)
             {
-                string[] tag = ((string)Decode(tracker[i])).Split(':');
+                string call = (string)Decode(tracker[i]);
+                string[] tag = call.Split(':');
                 int id = int.Parse(tag[1]);
                 PredictIteration iteration = running.Count > 0 ? running.Peek().Value : null;
                 switch (tag[0])
                 {
                     case PredictInstrumenter.BeginLoopKind:
+                        Hook.BeginLoop(call);
                         running.Push(new KeyValuePair<PredictLoopState, PredictIteration>(parts.First(p => p.PartId == id), null));
                         break;
                     case PredictInstrumenter.BeginInsideLoopKind:
+                        Hook.BeginInsideLoop(call);
                         PredictLoopState loop = running.Pop().Key;
                         running.Push(new KeyValuePair<PredictLoopState, PredictIteration>(loop, loop.StartIteration()));
                         break;
                     case PredictInstrumenter.EndLoopKind:
+                        Hook.EndLoop(call);
                         running.Pop();
                         break;
                     case PredictInstrumenter.BranchKind:
+                        Hook.LogEnterBranch(call);
                         if (iteration != null)
                         {
                             PredictIteration.Add(iteration.Branches, id, tag[2] == "1");
@@ -299,6 +425,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
                         break;
                     case PredictInstrumenter.ValueKind:
                         object value = Decode(tracker[++i]);
+                        Hook.LogLoopValue(call, value);
                         endValues[id] = value;
                         if (iteration != null)
                         {

@@ -4,13 +4,13 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
 {
     public class PredictStatusEventArgs : EventArgs
     {
-        public PredictStatusEventArgs(bool isEnabled, string failureReason)
+        public PredictStatusEventArgs(bool isPredictOn, string failureReason)
         {
-            IsEnabled = isEnabled;
+            IsPredictOn = isPredictOn;
             FailureReason = failureReason;
         }
 
-        public bool IsEnabled { get; }
+        public bool IsPredictOn { get; }
 
         /// <summary>Why the last prediction could not run, or null.</summary>
         public string FailureReason { get; }
