@@ -43,6 +43,9 @@ namespace SafeDebuggerShared.Visualizer.Controller
 
         public dbgDebugMode CurrentDebuggerMode => VisualStudioServices.DteDebugger.CurrentMode;
 
+        /// <summary>What the debugged program runs on, read once per debug session when first asked.</summary>
+        public Lazy<DebugSessionInfo> SessionInfo { get; private set; } = new Lazy<DebugSessionInfo>(DebugSessionInfo.ReadFromDebugger);
+
         public bool CanWaitForIdle => false;
 
         public void Start()
@@ -127,6 +130,7 @@ namespace SafeDebuggerShared.Visualizer.Controller
         {
             BreakStateData = null;
             _parseData = null;
+            SessionInfo = new Lazy<DebugSessionInfo>(DebugSessionInfo.ReadFromDebugger);
             EnterDesignMode?.Invoke(this, e);
         }
     }

@@ -1,0 +1,10 @@
+namespace SolvaVex.DebuggerSharedPro.Visualizer.PredictEndOfMethod
+{
+    public partial class PredictEndOfMethodView
+    {
+        public PredictEndOfMethodView()
+        {
+            InitializeComponent();
+        }
+    }
+}
