@@ -38,7 +38,7 @@ namespace SolvaVex.Tests.Hud
                 ExpressionWithValue.Create("flag", new PrimitiveDataValue(false, "flag")) }.ToList();
             var binder = new ExpressionValueBinder(statement, locals, new List<ExpressionWithValue> { new ExpressionWithValue(statement, new PrimitiveDataValue(false, "r")) });
             StatementVisualizationResult result = new SimplifyFindExpressionValuesVisitorVS15(CancellationToken.None, model, binder,
-                new DebuggerInvocationResultObtainer(new VsSDKExpressionEvaluator()), new DebuggerRoslynTypeAnalyzer(model, position)).FindValues(statement);
+                new DebuggerInvocationResultObtainer(new VsSDKExpressionEvaluator(), new BreakStateAllowedSideEffectsMethodRepository(new SafeDebuggerShared.Visualizer.Controller.DebugController(null, null, null))), new DebuggerRoslynTypeAnalyzer(model, position)).FindValues(statement);
 
             var repository = new CompleteExpressionViewModelRepository(null, null, new ValuePrecognitionAnalyzer());
             int updates = 0;

@@ -15,20 +15,22 @@ namespace DebuggerShared.Hud.Implementation.Simplify
 {
     /// <summary>
     /// The values of the parts of the statement the debugger is stopped at (statement visualization, 015/016): the
-    /// locals and arguments of the current frame as the debugger gives them, property reads evaluated by the debugger,
-    /// and the rest computed by the visitor.
+    /// locals and arguments of the current frame as the debugger gives them, property reads (and the method calls the
+    /// user allowed at this break) evaluated by the debugger, and the rest computed by the visitor.
     /// </summary>
     [Export]
     [PartCreationPolicy(CreationPolicy.Shared)]
     public class SimplifyStatementValuesController
     {
         private readonly DebugController _debugController;
+        private readonly BreakStateAllowedSideEffectsMethodRepository _allowedMethods;
         private readonly VsSDKExpressionEvaluator _evaluator = new VsSDKExpressionEvaluator();
 
         [ImportingConstructor]
-        public SimplifyStatementValuesController(DebugController debugController)
+        public SimplifyStatementValuesController(DebugController debugController, BreakStateAllowedSideEffectsMethodRepository allowedMethods)
         {
             _debugController = debugController;
+            _allowedMethods = allowedMethods;
         }
 
         /// <summary>The values of the current statement, or null when the debugger is not stopped in code it can parse.</summary>
@@ -47,7 +49,7 @@ namespace DebuggerShared.Hud.Implementation.Simplify
                 .ToList();
             var binder = new ExpressionValueBinder(node, variables, new List<ExpressionWithValue>());
             var visitor = new SimplifyFindExpressionValuesVisitorVS15(cancellationToken, parseData.SemanticModel, binder,
-                new DebuggerInvocationResultObtainer(_evaluator), new DebuggerRoslynTypeAnalyzer(parseData.SemanticModel, parseData.DebuggerPosition));
+                new DebuggerInvocationResultObtainer(_evaluator, _allowedMethods), new DebuggerRoslynTypeAnalyzer(parseData.SemanticModel, parseData.DebuggerPosition));
             return visitor.FindValues(node);
         }
     }

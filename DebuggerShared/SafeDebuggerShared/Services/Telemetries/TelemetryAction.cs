@@ -72,6 +72,7 @@ namespace SafeDebuggerShared.Services.Telemetries
         ShowExceptionTrail,
         CompareValues,
         SolvaVexHUDPredictBranchIterationSelected,
-        SolvaVexHUDPredictLoopIterationSelect
+        SolvaVexHUDPredictLoopIterationSelect,
+        EvaluateSideEffectOnce
     }
 }
