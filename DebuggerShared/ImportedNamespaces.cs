@@ -147,3 +147,5 @@ namespace DebuggerShared.Visualizer.Predict.PredictDataTip { }
 namespace DebuggerShared.Visualizer.Predict.PredictDataTip.Explanations { }
 namespace DebuggerShared.Vsx { }
 namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Precognition.PredictEndOfMethod.Parts.Loops { }
+// 010's PostExceptionAdornmentFactory imports this but takes nothing from it.
+namespace DebuggerShared.Hud.Identifier { }

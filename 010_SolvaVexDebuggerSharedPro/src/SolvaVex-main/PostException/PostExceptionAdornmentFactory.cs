@@ -1,11 +1,13 @@
 using JetBrains.Annotations;
 using System.ComponentModel.Composition;
 using System.Windows;
+using DebuggerShared.Helpers;
 using DebuggerShared.Hud.Adornments;
 using DebuggerShared.Hud.Identifier;
 using DebuggerShared.Package.VisualizerShared;
 using DebuggerShared.Services;
 using DebuggerShared.Hud.Implementation.Identifier;
+using DebuggerShared.Hud.InterLine;
 
 namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.PostException
 {
@@ -14,7 +16,7 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.PostException
     {
         protected override FrameworkElement CreateView() => new PostExceptionView();
 
-        public override ObservableObject CreateViewModel(DebuggerShared.Hud.VisualizationTarget target)
+        public override ObservableObject CreateViewModel(global::DebuggerShared.Hud.VisualizationTarget target)
         {
 
             var vm = ViewModelLocator.ResolveViewModel<PostExceptionViewModel>();

@@ -5,6 +5,7 @@ using System.Linq;
 using JetBrains.Annotations;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Microsoft.VisualStudio.Text.Editor;
 using DebuggerShared;
 using DebuggerShared.Hud;
 using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;

@@ -1,0 +1,10 @@
+namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.PostException
+{
+    public partial class PostExceptionView
+    {
+        public PostExceptionView()
+        {
+            InitializeComponent();
+        }
+    }
+}
