@@ -4,14 +4,14 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.StatementsVisualization
     using System.Collections.Immutable;
     using System.ComponentModel.Composition;
     using System.Linq;
-    using DebuggerShared.Hud;
-    using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
-    using DebuggerShared.Hud.Implementation.Simplify;
-    using DebuggerShared.Hud.TextBackground;
+    using global::DebuggerShared.Hud;
+    using global::DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
+    using global::DebuggerShared.Hud.Implementation.Simplify;
+    using global::DebuggerShared.Hud.TextBackground;
     using SolvaVex.Infrastructure.ExtensionMethods;
-    using DebuggerShared.Services.ErrorNotification;
+    using global::DebuggerShared.Services.ErrorNotification;
     using SafeDebuggerShared.Visualizer.Controller;
-    using DebuggerShared.Visualizer.StatementsVisualization;
+    using global::DebuggerShared.Visualizer.StatementsVisualization;
     using Hud.Implementation.FluentAnalysis.Model;
 
     [Export(typeof(ITextMarkerEmphasizerWorker)),
@@ -49,7 +49,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.StatementsVisualization
             _fluentPartState.ActiveStateChanged += FluentPartState_ActiveStateChanged;
         }
 
-        void DebugControllerOnEnterDesignMode(object sender, DebuggerShared.Services.EventArgs.DebugModeChangedEventArgs e)
+        void DebugControllerOnEnterDesignMode(object sender, global::DebuggerShared.Services.EventArgs.DebugModeChangedEventArgs e)
         {
             ShowDesignMode();
         }
