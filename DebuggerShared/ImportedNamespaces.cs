@@ -167,3 +167,12 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Live { }
 namespace DebuggerShared.Hud.Implementation.PartDataTip { }
 namespace DebuggerShared.Services.Debugging.DebugEvents { }
 namespace DebuggerShared.Services.Monitoring.MonitoringEvents { }
+// 010's Predict branch view model (PredictIteratableExpressionViewModel) and if-statement adornment factory import these but take nothing from them.
+namespace DebuggerShared.Hud.Implementation.Common { }
+namespace DebuggerShared.Hud.DocumentControlAdorners { }
+namespace DebuggerShared.Visualizer.Predict.PredictDataTip { }
+namespace DebuggerShared.Visualizer.Predict.PredictDataTip.Explanations { }
+namespace DebuggerShared.Vsx { }
+namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Precognition.PredictEndOfMethod.Parts.Loops { }
+// 010's PostExceptionAdornmentFactory imports this but takes nothing from it.
+namespace DebuggerShared.Hud.Identifier { }

@@ -6,6 +6,7 @@ namespace SolvaVex.Infrastructure.DataValues
     {
         Normal,
         BooleanRedGreen,
+        BooleanString,
         // The names the LINQ results views give the same displays: a value as usual, a column of booleans in red/green.
         Unspecialized = Normal, Masked = BooleanRedGreen, BooleanCollection = BooleanRedGreen
     }

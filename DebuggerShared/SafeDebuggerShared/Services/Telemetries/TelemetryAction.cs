@@ -72,6 +72,9 @@ namespace SafeDebuggerShared.Services.Telemetries
         ShowExceptionTrail,
         CompareValues,
         ScrubbingIfStatement,
-        ScrubbingIteratable
+        ScrubbingIteratable,
+        SolvaVexHUDPredictBranchIterationSelected,
+        SolvaVexHUDPredictLoopIterationSelect,
+        EvaluateSideEffectOnce
     }
 }
