@@ -5,7 +5,7 @@ using DebuggerShared.Services;
 namespace DebuggerShared.Hud.InterLine
 {
     /// <summary>Makes the view of an inter-line annotation, bound to a view model of the target it annotates.</summary>
-    public abstract class InterlineAnnotationAdornmentFactory
+    public abstract class InterlineAnnotationAdornmentFactory : DebuggerShared.Hud.Implementation.Identifier.AdornmentFactory
     {
         private readonly Dictionary<VisualizationTarget, FrameworkElement> _views = new Dictionary<VisualizationTarget, FrameworkElement>();
 
@@ -13,8 +13,6 @@ namespace DebuggerShared.Hud.InterLine
         protected virtual bool CacheAdornmentViews => true;
 
         protected abstract FrameworkElement CreateView();
-
-        public abstract ObservableObject CreateViewModel(VisualizationTarget visualizationTarget);
 
         public FrameworkElement CreateAdornment(VisualizationTarget visualizationTarget)
         {

@@ -115,7 +115,7 @@ namespace SolvaVex.DebuggerSharedPro.Hud
         }
 
         private Dictionary<VisualizationTarget, TViewModel> GetVisualizations<TViewModel>(HudVisualizationControllerBase controller,
-            DebuggerShared.Hud.Implementation.Identifier.AdornmentFactory factory)
+            global::DebuggerShared.Hud.Implementation.Identifier.AdornmentFactory factory)
             where TViewModel : ObservableObject
         {
             return controller.Targets.ToDictionary(t => t, t => (TViewModel)factory.CreateViewModel(t));

@@ -131,6 +131,12 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             ExpressionEvaluationDone?.Invoke(this, new PredictEvaluationDoneEventArgs(result));
         }
 
+        /// <summary>The code Predict ran: the method of the last prediction (none before one).</summary>
+        public IEnumerable<SyntaxNode> GetDebuggedContextSyntaxNodes()
+        {
+            return _lastPredicted == null ? Enumerable.Empty<SyntaxNode>() : new SyntaxNode[] { _lastPredicted.Method };
+        }
+
         /// <summary>Returns once no prediction is running (a prediction runs on the thread that asked for it).</summary>
         public void WaitForPredictToFinish()
         {
