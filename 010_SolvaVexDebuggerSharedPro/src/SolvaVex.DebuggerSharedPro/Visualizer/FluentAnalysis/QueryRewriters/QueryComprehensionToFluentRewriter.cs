@@ -23,6 +23,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.QueryRewriters
 
         private readonly ILambdaAnnotationGenerator _lambdaAnnotationGenerator;
         private int _transparentIdentifierCount;
+        private int _nestedQueries;
 
         public Dictionary<SyntaxNode, NodeInfo> FluentToComprehensionMap { get; } = new Dictionary<SyntaxNode, NodeInfo>();
 
@@ -38,15 +39,15 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.QueryRewriters
         public override SyntaxNode VisitQueryExpression(QueryExpressionSyntax node)
         {
             // Queries inside the clauses first; the clauses of 'node' (in its tree) give the keywords and nodes mapped to.
+            _nestedQueries++;
             var visited = (QueryExpressionSyntax)base.VisitQueryExpression(node);
+            _nestedQueries--;
 
             FromClauseSyntax from = node.FromClause;
-            ExpressionSyntax current = visited.FromClause.Expression.WithoutTrivia();
-            FluentToComprehensionMap[current] = new NodeInfo(from.FromKeyword, from);
+            ExpressionSyntax current = Map(visited.FromClause.Expression.WithoutTrivia(), new NodeInfo(from.FromKeyword, from));
             if (from.Type != null)
             {
-                current = Call(current, "Cast", visited.FromClause.Type.WithoutTrivia());
-                FluentToComprehensionMap[current] = new NodeInfo(from.Type);
+                current = Map(Call(current, "Cast", visited.FromClause.Type.WithoutTrivia()), new NodeInfo(from.Type));
             }
 
             var scope = new RangeScope(from.Identifier);
@@ -118,10 +119,9 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.QueryRewriters
                         bool descending = ordering.AscendingOrDescendingKeyword.IsKind(SyntaxKind.DescendingKeyword);
                         string method = (i == 0 ? "OrderBy" : "ThenBy") + (descending ? "Descending" : string.Empty);
                         var lambda = Lambda(scope, visitedOrderings[i].Expression, ordering.Expression, orderBy.OrderByKeyword);
-                        current = Call(current, method, lambda);
-                        FluentToComprehensionMap[current] = i == 0
+                        current = Map(Call(current, method, lambda), i == 0
                             ? new NodeInfo(orderBy.OrderByKeyword, ordering)
-                            : new NodeInfo(ordering);
+                            : new NodeInfo(ordering));
                     }
                     return current;
                 }
@@ -178,7 +178,16 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.QueryRewriters
 
         private ExpressionSyntax Map(ExpressionSyntax call, SyntaxToken keyword, SyntaxNode clause)
         {
-            FluentToComprehensionMap[call] = new NodeInfo(keyword, clause);
+            return Map(call, new NodeInfo(keyword, clause));
+        }
+
+        /// <summary>Maps a call of the outermost query to its clause (the operators of a query inside a clause run in its lambda).</summary>
+        private ExpressionSyntax Map(ExpressionSyntax call, NodeInfo clause)
+        {
+            if (_nestedQueries == 0)
+            {
+                FluentToComprehensionMap[call] = clause;
+            }
             return call;
         }
 
@@ -244,7 +253,8 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.QueryRewriters
             var kept = SyntaxFactory.AnonymousObjectMemberDeclarator(SyntaxFactory.IdentifierName(scope.Parameter));
             AnonymousObjectMemberDeclaratorSyntax added = value is IdentifierNameSyntax identifier && identifier.Identifier.ValueText == newVariable.ValueText
                 ? SyntaxFactory.AnonymousObjectMemberDeclarator(value.WithoutTrivia())
-                : SyntaxFactory.AnonymousObjectMemberDeclarator(SyntaxFactory.NameEquals(SyntaxFactory.IdentifierName(newVariable.WithoutTrivia())), value.WithoutTrivia());
+                : SyntaxFactory.AnonymousObjectMemberDeclarator(SyntaxFactory.NameEquals(SyntaxFactory.IdentifierName(newVariable.WithoutTrivia()),
+                    SyntaxFactory.Token(SyntaxKind.EqualsToken).WithLeadingTrivia(SyntaxFactory.Space).WithTrailingTrivia(SyntaxFactory.Space)), value.WithoutTrivia());
             return SyntaxFactory.AnonymousObjectCreationExpression(SyntaxFactory.SeparatedList(new[] { kept, added },
                     new[] { SyntaxFactory.Token(SyntaxKind.CommaToken).WithTrailingTrivia(SyntaxFactory.Space) }))
                 .WithNewKeyword(SyntaxFactory.Token(SyntaxKind.NewKeyword).WithTrailingTrivia(SyntaxFactory.Space));
