@@ -4,7 +4,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using DebuggerShared.Hud;
 using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
-using DebuggerShared.Hud.Implementation.Simplify.Colorizer;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.Suspendables;
@@ -29,7 +28,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.CodeAnnotations
 
         [ImportingConstructor]
         public FluentExpressionCodeAnnotationService(OpenTextViewCollection textViewCollection, DebugController debugController,
-            DelayedDispatcherActionRunner delayedActionRunner, BoldUnderLinedTextVisualization visualization,
+            DelayedDispatcherActionRunner delayedActionRunner, FluentCodeAnnotationVisualization visualization,
             IFluentPartState fluentPartState, VisualizationCoordinatorFactory visualizationCoordinatorFactory,
             PredictOrchestrator predictOrchestrator)
             : base(textViewCollection, debugController, delayedActionRunner, visualization,
