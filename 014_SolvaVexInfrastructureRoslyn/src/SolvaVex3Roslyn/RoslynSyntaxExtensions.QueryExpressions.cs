@@ -7,10 +7,11 @@ namespace SolvaVex.Infrastructure.Roslyn
 {
     public static partial class RoslynSyntaxExtensions
     {
-        /// <summary>Whether the node is, or holds, a query expression (<c>from … select …</c>).</summary>
+        /// <summary>Whether the node is, or holds, a query expression (<c>from … select …</c>) of its own: not one inside a lambda it holds.</summary>
         public static bool IsQueryComprehensionSyntax(this SyntaxNode node)
         {
-            return node.DescendantNodesAndSelf().OfType<QueryExpressionSyntax>().Any();
+            return node.DescendantNodesAndSelf(descendIntoChildren: n => n == node || !(n is AnonymousFunctionExpressionSyntax))
+                .OfType<QueryExpressionSyntax>().Any();
         }
 
         /// <summary>The node's first ancestor that is not a parenthesis around it.</summary>
