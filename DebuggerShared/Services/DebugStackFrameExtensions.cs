@@ -1,5 +1,6 @@
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Debugger.Interop;
+using SolvaVex.CloudDebugger.Protocol;
 
 namespace DebuggerShared.Services
 {
@@ -14,6 +15,20 @@ namespace DebuggerShared.Services
             }
 
             return context.GetName(enum_GETNAME_TYPE.GN_FILENAME, out string fileName) == VSConstants.S_OK ? fileName : null;
+        }
+
+        /// <summary>The debugger's description of the frame: its function and module names.</summary>
+        public static FRAMEINFO GetFrameInfo(this IDebugStackFrame2 frame)
+        {
+            var info = new FRAMEINFO[1];
+            frame.GetInfo(enum_FRAMEINFO_FLAGS.FIF_FUNCNAME | enum_FRAMEINFO_FLAGS.FIF_MODULE, 0, info);
+            return info[0];
+        }
+
+        /// <summary>The frame as the cloud debugger protocol names it.</summary>
+        public static StackFrameInfo ToStackFrameInfo(this FRAMEINFO info)
+        {
+            return new StackFrameInfo { FunctionName = info.m_bstrFuncName, ModuleName = info.m_bstrModule };
         }
     }
 }

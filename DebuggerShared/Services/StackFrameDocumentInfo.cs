@@ -1,3 +1,5 @@
+using System.IO;
+using SolvaVex.CloudDebugger.Protocol;
 using SolvaVex.Infrastructure.Common.Services;
 using Microsoft.VisualStudio.Debugger.Interop;
 
@@ -30,5 +32,14 @@ namespace DebuggerShared.Services
 
         /// <summary>The source itself when it does not come from a local file, else null.</summary>
         public string SourceText { get; }
+
+        /// <summary>The file the frame's module was built from (<see cref="FilePath"/>).</summary>
+        public string OriginalFilePath => FilePath;
+
+        /// <summary>The source of the frame's document: the source held, else the local file's text.</summary>
+        public string SourceCode => SourceText ?? (LocalFilePath != null && File.Exists(LocalFilePath) ? File.ReadAllText(LocalFilePath) : null);
+
+        /// <summary>The frame's function and module, as the cloud debugger protocol names them.</summary>
+        public StackFrameInfo StackFrameInfo => Frame?.GetFrameInfo().ToStackFrameInfo();
     }
 }

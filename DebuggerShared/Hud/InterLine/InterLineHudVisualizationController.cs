@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Collections.Immutable;
 using System.Linq;
 using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
 using DebuggerShared.Visualizer;
@@ -9,8 +8,9 @@ using SafeDebuggerShared.Visualizer.Controller;
 
 namespace DebuggerShared.Hud.InterLine
 {
-    /// <summary>A HUD feature that shows an annotation between the lines, over each node it picks at the debugger's position.</summary>
-    public abstract class InterLineHudVisualizationController : HudVisualizationControllerBase
+    /// <summary>A HUD feature that shows an annotation between the lines, over each node it picks at the debugger's position
+    /// that no other feature shows something over.</summary>
+    public abstract class InterLineHudVisualizationController : SimpleHudVisualizationController
     {
         protected InterLineHudVisualizationController(OpenTextViewCollection textViewCollection, DebugController debugController,
             DelayedDispatcherActionRunner delayedActionRunner, IHudVisualization visualization,
@@ -22,18 +22,9 @@ namespace DebuggerShared.Hud.InterLine
         /// <summary>The nodes to annotate in the code the debugger stopped in.</summary>
         protected abstract IEnumerable<SyntaxNodeOrToken> GetNodesImpl(DebuggerBreakParseData parseData);
 
-        protected override void InitiateHudUpdate()
+        protected override IEnumerable<SyntaxNodeOrToken> GetNodes(DebuggerBreakParseData parseData)
         {
-            DebuggerBreakParseData parseData = _debugController.GetUpdatedParseData();
-            if (parseData == null)
-            {
-                ClearAll();
-                return;
-            }
-            UpdateCurrentTargets(GetNodesImpl(parseData)
-                .Where(node => VisualizationCoordinator == null || VisualizationCoordinator.CanVisualize(this, node))
-                .Select(node => new VisualizationTarget(node, node.Span))
-                .ToImmutableHashSet());
+            return GetNodesImpl(parseData).Where(node => VisualizationCoordinator == null || VisualizationCoordinator.CanVisualize(this, node));
         }
     }
 }

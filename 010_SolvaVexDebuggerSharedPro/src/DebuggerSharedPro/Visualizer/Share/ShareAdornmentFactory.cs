@@ -3,10 +3,10 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Share
     using System;
     using System.ComponentModel.Composition;
     using System.Windows;
-    using DebuggerShared.Hud;
-    using DebuggerShared.Hud.Floating;
-    using DebuggerShared.Services;
-    using DebuggerShared.Services.ErrorNotification;
+    using global::DebuggerShared.Hud;
+    using global::DebuggerShared.Hud.Floating;
+    using global::DebuggerShared.Services;
+    using global::DebuggerShared.Services.ErrorNotification;
 
     [Export]
     internal class ShareAdornmentFactory : FloatingAdornmentFactory

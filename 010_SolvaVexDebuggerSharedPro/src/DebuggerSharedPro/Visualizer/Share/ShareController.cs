@@ -3,12 +3,12 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Share
     using System.Collections.Generic;
     using System.Collections.Immutable;
     using System.ComponentModel.Composition;
-    using DebuggerShared;
-    using DebuggerShared.Hud;
-    using DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
-    using DebuggerShared.Roslyn;
-    using DebuggerShared.Visualizer;
-    using DebuggerShared.Visualizer.Suspendables;
+    using global::DebuggerShared;
+    using global::DebuggerShared.Hud;
+    using global::DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod;
+    using global::DebuggerShared.Roslyn;
+    using global::DebuggerShared.Visualizer;
+    using global::DebuggerShared.Visualizer.Suspendables;
     using Microsoft.CodeAnalysis;
     using Microsoft.CodeAnalysis.CSharp.Syntax;
     using SolvaVex.Infrastructure.ExtensionMethods;
