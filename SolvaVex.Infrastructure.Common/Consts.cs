@@ -25,6 +25,9 @@ namespace SolvaVex.Infrastructure.Common
         public static string UninstallWatchdogExecutablePath => Path.Combine(UninstallWatchdogPath, UninstallWatchdogExecutableName);
 
         /// <summary>Where the expression evaluator's compiled query (the <c>&lt;&gt;x.&lt;&gt;m0</c> assembly) is written, for the LINQ analysis to weave.</summary>
+        /// <summary>The folder a shared dump is written to (the caller creates it).</summary>
+        public static string GetDumpFolder(string dumpId) => Path.Combine(TempFolder, "Dumps", dumpId);
+
         public static string PEPath => Path.Combine(TempFolder, "SolvaVexQuery.dll");
 
         public static string GetAssemblyPathByType(Type type)

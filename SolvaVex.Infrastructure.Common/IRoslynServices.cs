@@ -5,6 +5,9 @@ namespace SolvaVex.Infrastructure.Common
     /// <summary>Roslyn's view of the code being debugged: the solution's syntax trees, semantic models and types.</summary>
     public interface IRoslynServices
     {
+        /// <summary>The host's workspace: the solution being debugged.</summary>
+        Workspace Workspace { get; }
+
         /// <summary>The syntax tree of a source file, as the solution holds it (with unsaved edits), else as it is on disk.</summary>
         SyntaxTree ParseCodeFromFile(string filePath);
 

@@ -10,6 +10,19 @@ namespace SolvaVex.Infrastructure.Common
     {
         public const string CloudDebuggerServerSetting = "SOLVAVEX_CLOUD_DEBUGGER_SERVER";
 
+        public const string CloudSessionBrowserServerSetting = "SOLVAVEX_CLOUD_SESSION_BROWSER_SERVER";
+
+        /// <summary>The web page that shows a shared session: the setting <see cref="CloudSessionBrowserServerSetting"/>,
+        /// else the cloud debugger server itself.</summary>
+        public static string CloudSessionBrowserServer
+        {
+            get
+            {
+                var server = Environment.GetEnvironmentVariable(CloudSessionBrowserServerSetting);
+                return string.IsNullOrEmpty(server) ? GetCloudDebuggerServer() : server.TrimEnd('/');
+            }
+        }
+
         public static string GetCloudDebuggerServer()
         {
             var server = Environment.GetEnvironmentVariable(CloudDebuggerServerSetting);

@@ -22,6 +22,9 @@ namespace DebuggerShared.Hud
 
         public TextSpan Span { get; }
 
+        /// <summary>The span, under the name the Share state extractor reads it by.</summary>
+        public TextSpan TextSpan => Span;
+
         public override bool Equals(object obj)
         {
             var other = obj as VisualizationTarget;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using Microsoft.CodeAnalysis;
+using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
 namespace DebuggerShared.Roslyn
@@ -58,6 +59,35 @@ namespace DebuggerShared.Roslyn
             var symbols = availableSymbols.IsDefaultOrEmpty ? semanticModel.LookupSymbols(position) : availableSymbols;
             return symbols.OfType<ILocalSymbol>()
                 .Where(local => local.DeclaringSyntaxReferences.All(reference => reference.Span.Start < position));
+        }
+
+        /// <summary>The method, accessor, local function or property body that holds the node (anonymous functions are looked
+        /// through), or null.</summary>
+        public static SyntaxNode GetParentCodeContext(this SyntaxNode node)
+        {
+            return node.AncestorsAndSelf().FirstOrDefault(n => n.IsExecutableContext() && !n.IsAnonymousMethod());
+        }
+
+        /// <summary>The parameters an executable context declares (an indexer's for its accessors); an empty list where it
+        /// declares none.</summary>
+        public static BaseParameterListSyntax GetParameterList(this SyntaxNode context)
+        {
+            switch (context)
+            {
+                case BaseMethodDeclarationSyntax method:
+                    return method.ParameterList;
+                case LocalFunctionStatementSyntax localFunction:
+                    return localFunction.ParameterList;
+                case ParenthesizedLambdaExpressionSyntax lambda:
+                    return lambda.ParameterList;
+                case AnonymousMethodExpressionSyntax anonymousMethod when anonymousMethod.ParameterList != null:
+                    return anonymousMethod.ParameterList;
+                case SimpleLambdaExpressionSyntax simpleLambda:
+                    return SyntaxFactory.ParameterList(SyntaxFactory.SingletonSeparatedList(simpleLambda.Parameter));
+                default:
+                    return context?.AncestorsAndSelf().OfType<IndexerDeclarationSyntax>().FirstOrDefault()?.ParameterList
+                           ?? (BaseParameterListSyntax)SyntaxFactory.ParameterList();
+            }
         }
 
         public static bool IsExecutableContext(this SyntaxNode node)

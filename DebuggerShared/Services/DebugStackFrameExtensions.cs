@@ -17,6 +17,12 @@ namespace DebuggerShared.Services
             return context.GetName(enum_GETNAME_TYPE.GN_FILENAME, out string fileName) == VSConstants.S_OK ? fileName : null;
         }
 
+        /// <summary>A frame of the program's own code: one the debugger has source for (not external or native code).</summary>
+        public static bool IsRealFrame(this IDebugStackFrame2 frame)
+        {
+            return frame != null && frame.GetDocumentContext(out IDebugDocumentContext2 context) == VSConstants.S_OK && context != null;
+        }
+
         /// <summary>The debugger's description of the frame: its function and module names.</summary>
         public static FRAMEINFO GetFrameInfo(this IDebugStackFrame2 frame)
         {

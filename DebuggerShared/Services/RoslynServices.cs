@@ -5,6 +5,7 @@ using System.Linq;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
+using DebuggerShared.Roslyn;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
 
@@ -23,7 +24,9 @@ namespace DebuggerShared.Services
             _workspaceProvider = workspaceProvider;
         }
 
-        private Solution Solution => _workspaceProvider.GetWorkspace().CurrentSolution;
+        public Workspace Workspace => _workspaceProvider.GetWorkspace();
+
+        private Solution Solution => Workspace.CurrentSolution;
 
         public SyntaxTree ParseCodeFromFile(string filePath)
         {
@@ -120,14 +123,7 @@ namespace DebuggerShared.Services
             }
         }
 
-        private Document FindDocument(string filePath)
-        {
-            if (string.IsNullOrEmpty(filePath))
-            {
-                return null;
-            }
-            return Solution.Projects.SelectMany(p => p.Documents).FirstOrDefault(d => SamePath(d.FilePath, filePath));
-        }
+        private Document FindDocument(string filePath) => Workspace.GetDocument(filePath);
 
         private static bool SamePath(string left, string right)
         {

@@ -74,6 +74,9 @@ namespace DebuggerShared.Services
         /// <returns>A Visual Studio service, or null before the package set up the services.</returns>
         public static object GetService(Type serviceType) => _serviceProvider?.GetService(serviceType);
 
+        /// <summary>The service registered as <typeparamref name="TService"/>, as its interface <typeparamref name="TInterface"/>.</summary>
+        public static TInterface GetService<TService, TInterface>() where TInterface : class => GetService(typeof(TService)) as TInterface;
+
         /// <returns>The scheduler of Visual Studio's UI thread, on which the package set up the services.</returns>
         public static TaskScheduler GetSynchronizationContext() => _uiScheduler ?? TaskScheduler.FromCurrentSynchronizationContext();
 

@@ -3,6 +3,8 @@ namespace SolvaVex.CloudDebugger.Protocol
     public enum OzAdornmentPosition
     {
         Top,
-        Bottom
+        Bottom,
+        Above,
+        Inlined
     }
 }

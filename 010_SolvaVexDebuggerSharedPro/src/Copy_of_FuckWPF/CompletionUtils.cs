@@ -53,7 +53,7 @@ namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
 
         private static ISymbol GetSymbol(Completion completion) => (ISymbol) completion.Properties[SymbolKeyName];
 
-        public static string ConvertSymbolToDisplayText(ISymbol symbol)
+        public static string ConvertSymbolToDisplayText(this ISymbol symbol)
         {
             return symbol.Match()
                 .For<string>()
@@ -62,7 +62,7 @@ namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
                 .ValueOrDefault(() => symbol.Name);
         }
 
-        public static string ConvertSymbolToCode(ISymbol symbol)
+        public static string ConvertSymbolToCode(this ISymbol symbol)
         {
             return symbol.Match()
                 .For<string>()

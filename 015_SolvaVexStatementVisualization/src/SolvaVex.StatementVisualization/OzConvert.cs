@@ -33,7 +33,7 @@ namespace SolvaVex.StatementVisualization
         };
     }
 
-    public static OzValueWithSpan ToOzValueWithSpan(IDataValue value, TextSpan textSpan, SyntaxNode container)
+    public static OzValueWithSpan ToOzValueWithSpan(this IDataValue value, TextSpan textSpan, SyntaxNode container)
     {
         return new OzValueWithSpan
         {
@@ -59,7 +59,7 @@ namespace SolvaVex.StatementVisualization
         };
     }
 
-    public static OzTextSpan ToNormalizedOzTextSpan(TextSpan span, SyntaxNode container)
+    public static OzTextSpan ToNormalizedOzTextSpan(this TextSpan span, SyntaxNode container)
     {
         var containerStartLine = container.GetLocation().GetLineSpan().StartLinePosition.Line;
         var locationSpan = container.SyntaxTree.GetLocation(span).GetLineSpan();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using DebuggerShared.Services;
 using DebuggerShared.Services.ErrorNotification;
@@ -6,6 +7,9 @@ using DebuggerShared.Services.EventArgs;
 using DebuggerShared.Visualizer;
 using EnvDTE;
 using Microsoft.CodeAnalysis;
+using VSConstants = Microsoft.VisualStudio.VSConstants;
+using Microsoft.VisualStudio.Debugger.Interop;
+using SolvaVex.CloudDebugger.Protocol;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
 
@@ -56,6 +60,37 @@ namespace SafeDebuggerShared.Visualizer.Controller
         public bool CanEvaluateExpressionsNow()
         {
             return CurrentDebuggerMode == dbgDebugMode.dbgBreakMode && VisualStudioServices.DteDebugger.CurrentStackFrame != null;
+        }
+
+        /// <summary>The frames of the thread the debugger broke in, innermost first, each with its function and module;
+        /// none outside break mode.</summary>
+        public IEnumerable<Tuple<IDebugStackFrame2, StackFrameInfo>> GetCurrentThreadStackTrace()
+        {
+            IDebugThread2 thread = GetCurrentThread();
+            if (thread == null || thread.EnumFrameInfo(enum_FRAMEINFO_FLAGS.FIF_FRAME | enum_FRAMEINFO_FLAGS.FIF_FUNCNAME | enum_FRAMEINFO_FLAGS.FIF_MODULE,
+                    10, out IEnumDebugFrameInfo2 frames) != VSConstants.S_OK)
+            {
+                yield break;
+            }
+            var frameInfo = new FRAMEINFO[1];
+            uint fetched = 0;
+            while (frames.Next(1, frameInfo, ref fetched) == VSConstants.S_OK && fetched == 1)
+            {
+                yield return Tuple.Create(frameInfo[0].m_pFrame, frameInfo[0].ToStackFrameInfo());
+            }
+        }
+
+        /// <summary>The debugged program the debugger broke in, with its modules; null outside break mode.</summary>
+        public DebuggedProcess GetCurrentProcess()
+        {
+            IDebugThread2 thread = GetCurrentThread();
+            return thread != null && thread.GetProgram(out IDebugProgram2 program) == VSConstants.S_OK ? new DebuggedProcess(program) : null;
+        }
+
+        private IDebugThread2 GetCurrentThread()
+        {
+            IDebugStackFrame2 frame = _stackFrameFinder.CurrentVsSdkFrame ?? BreakStateData?.VsStackFrame;
+            return frame != null && frame.GetThread(out IDebugThread2 thread) == VSConstants.S_OK ? thread : null;
         }
 
         /// <summary>The parsed code of the current frame (parsed again after the user switched frames); null outside break mode.</summary>

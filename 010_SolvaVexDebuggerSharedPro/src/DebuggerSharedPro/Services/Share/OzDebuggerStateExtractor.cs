@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using DebuggerShared;
+using DebuggerShared.Extension_Methods;
 using DebuggerShared.Hud;
 using DebuggerShared.Hud.Implementation.Precognition.BooleanPrecognition;
 using DebuggerShared.Hud.Implementation.Precognition.ExceptionPrecognition;
@@ -155,7 +156,7 @@ namespace SolvaVex.DebuggerSharedPro.Services.Share
                     RequestID = Guid.NewGuid(),
                     DebuggedMethods = debuggedMethods,
                     ParametersAcrossMarginsGroups = parametersAcrossMarginsGroups,
-                    ShowValuesEverywhere = ElviRioSettings.Default.GlanceMode == (int)GlanceMode.Everywhere,
+                    ShowValuesEverywhere = ElviRioSettings.Default.GlanceMode == (int)global::DebuggerShared.Settings.GlanceModeType.Everywhere,
                     InstrumentationMillis = (int) predictionResult.InstrumentationTimeSpan.TotalMilliseconds,
                     PredictMillis = (int) predictionResult.PredictTimeSpan.TotalMilliseconds,
                     GetValuesMillis = (int) predictionResult.GetValuesTimeSpan.TotalMilliseconds

@@ -275,7 +275,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Share
             var openSessionInBrowser = $"{ServerConsts.CloudSessionBrowserServer}/?sessionId={sessionId}&email={email}" +
                                        $"&organizationId={organizationId}" +
                                        $"&identityServerKey={key}";
-            Process.Start(openSessionInBrowser);
+            System.Diagnostics.Process.Start(openSessionInBrowser);
         }
 
         private OzDebuggerState GetCurrentState()
