@@ -140,3 +140,14 @@ namespace DebuggerShared.Commands.BugHit { }
 namespace DebuggerShared.Transformation.DataToString.Configuration { }
 namespace DebuggerShared.Visualizer.DiffViewer { }
 namespace SolvaVex.DebuggerSharedPro.Services.CompareWindowService { }
+// The Share files (OzDebuggerStateExtractor, ShareViewModel) import these and take nothing from them.
+namespace DebuggerShared.Package.DataValues { }
+namespace DebuggerShared.Visualizer.Engine.ExpressionEvaluator { }
+namespace DebuggerShared.Visualizer.Engine.Import { }
+namespace DebuggerShared.Visualizer.StatementsVisualization.BooleanGraph { }
+namespace DebuggerShared.Visualizer.StatementsVisualization.InPlaceVisualization { }
+namespace SolvaVex.DebuggerSharedPro.Services.Share.Decoration { }
+namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor.Intellisense { }
+namespace SafeDebuggerShared.Package { }
+namespace SolvaVex.Infrastructure.Common.Converters { }
+namespace DebuggerShared.Hud.Implementation.Precognition.PredictDataTip { }
