@@ -82,7 +82,12 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model
                 return;
             }
             _valuesBeforeSerialization = originals;
-            ItemsBeingCompared = serialized.Select((value, i) => value.ChangeDisplayName(originals[i].DisplayName)).ToList();
+            // The fetcher hands the values back in no fixed order: each keeps the name of the value it was serialized from.
+            ItemsBeingCompared = serialized.Select(value =>
+            {
+                IDataValue original = originals.FirstOrDefault(o => o.InternalName == value.InternalName);
+                return original == null ? value : value.ChangeDisplayName(original.DisplayName);
+            }).ToList();
             IsInSerializationMode = true;
             ReloadTree();
         }
