@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using Microsoft.CodeAnalysis;
-using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
 
 namespace DebuggerShared.Roslyn
@@ -66,28 +65,6 @@ namespace DebuggerShared.Roslyn
         public static SyntaxNode GetParentCodeContext(this SyntaxNode node)
         {
             return node.AncestorsAndSelf().FirstOrDefault(n => n.IsExecutableContext() && !n.IsAnonymousMethod());
-        }
-
-        /// <summary>The parameters an executable context declares (an indexer's for its accessors); an empty list where it
-        /// declares none.</summary>
-        public static BaseParameterListSyntax GetParameterList(this SyntaxNode context)
-        {
-            switch (context)
-            {
-                case BaseMethodDeclarationSyntax method:
-                    return method.ParameterList;
-                case LocalFunctionStatementSyntax localFunction:
-                    return localFunction.ParameterList;
-                case ParenthesizedLambdaExpressionSyntax lambda:
-                    return lambda.ParameterList;
-                case AnonymousMethodExpressionSyntax anonymousMethod when anonymousMethod.ParameterList != null:
-                    return anonymousMethod.ParameterList;
-                case SimpleLambdaExpressionSyntax simpleLambda:
-                    return SyntaxFactory.ParameterList(SyntaxFactory.SingletonSeparatedList(simpleLambda.Parameter));
-                default:
-                    return context?.AncestorsAndSelf().OfType<IndexerDeclarationSyntax>().FirstOrDefault()?.ParameterList
-                           ?? (BaseParameterListSyntax)SyntaxFactory.ParameterList();
-            }
         }
 
         public static bool IsExecutableContext(this SyntaxNode node)

@@ -10,7 +10,5 @@ namespace DebuggerShared.Roslyn
         {
             return node.Ancestors().OfType<T>().FirstOrDefault();
         }
-
-        public static SyntaxNodeOrToken ToSyntaxNodeOrToken(this SyntaxNode node) => node;
     }
 }
