@@ -176,3 +176,14 @@ namespace DebuggerShared.Vsx { }
 namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Precognition.PredictEndOfMethod.Parts.Loops { }
 // 010's PostExceptionAdornmentFactory imports this but takes nothing from it.
 namespace DebuggerShared.Hud.Identifier { }
+// The Share files (OzDebuggerStateExtractor, ShareViewModel) import these and take nothing from them.
+namespace DebuggerShared.Package.DataValues { }
+namespace DebuggerShared.Visualizer.Engine.ExpressionEvaluator { }
+namespace DebuggerShared.Visualizer.Engine.Import { }
+namespace DebuggerShared.Visualizer.StatementsVisualization.BooleanGraph { }
+namespace DebuggerShared.Visualizer.StatementsVisualization.InPlaceVisualization { }
+namespace SolvaVex.DebuggerSharedPro.Services.Share.Decoration { }
+namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor.Intellisense { }
+namespace SafeDebuggerShared.Package { }
+namespace SolvaVex.Infrastructure.Common.Converters { }
+namespace DebuggerShared.Hud.Implementation.Precognition.PredictDataTip { }
