@@ -1,0 +1,20 @@
+using System.ComponentModel.Composition;
+using DebuggerShared.Hud.InterLine;
+using Microsoft.VisualStudio.Text.Editor;
+using Microsoft.VisualStudio.Text.Tagging;
+using Microsoft.VisualStudio.Utilities;
+
+namespace DebuggerShared.Hud.Implementation.Precognition.ExceptionPrecognition
+{
+    [Export]
+    [Export(typeof(IViewTaggerProvider))]
+    [TagType(typeof(InterLineAdornmentTag))]
+    [ContentType("code")]
+    [TextViewRole(PredefinedTextViewRoles.PrimaryDocument)]
+    public class ExceptionPrecognitionTaggerProvider : InterLineHudTaggerProvider
+    {
+        public ExceptionPrecognitionTaggerProvider() : base("ExceptionPrecognition")
+        {
+        }
+    }
+}
