@@ -176,3 +176,5 @@ namespace DebuggerShared.Vsx { }
 namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Precognition.PredictEndOfMethod.Parts.Loops { }
 // 010's PostExceptionAdornmentFactory imports this but takes nothing from it.
 namespace DebuggerShared.Hud.Identifier { }
+// wip-hud6: 010's PinnedVisualization imports this but takes nothing from it.
+namespace DebuggerShared.Services.Interfaces { }

@@ -57,5 +57,12 @@ namespace DebuggerShared.Extension_Methods
 
         /// <returns>The height of a line of the view in pixels.</returns>
         public static int GetLineHeight(this IVsTextView view) => (int)view.GetTextViewHost().TextView.LineHeight;
+
+        /// <returns>The column of the last character of a line (both counted from 1).</returns>
+        public static int GetLastColumnOfLine1Based(this IVsTextLines lines, int line)
+        {
+            lines.GetLengthOfLine(line - 1, out int length);
+            return length;
+        }
     }
 }

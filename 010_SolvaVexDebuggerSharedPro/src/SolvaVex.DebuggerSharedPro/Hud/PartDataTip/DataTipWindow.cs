@@ -6,6 +6,7 @@ using System.Windows.Threading;
 using DebuggerShared.Visualizer.DataTip_replacement;
 using Microsoft.CodeAnalysis.Text;
 using SafeDebuggerShared.Visualizer.DataTip_replacement;
+using SolvaVex.Infrastructure.Common.Services;
 using SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI;
 using SolvaVex.Infrastructure.Common.UI.Utils;
 
@@ -22,8 +23,12 @@ namespace SolvaVex.DebuggerSharedPro.Hud.PartDataTip
         private readonly Func<bool> _allowClosing;
         private readonly DispatcherTimer _mouseWatch;
 
+        /// <summary>Where in the code the last data tip was opened (line and column counted from 1).</summary>
+        public static DebuggerPosition LastDataTipLocation { get; private set; }
+
         public DataTipWindow(DataTipInfo dataTipInfo, int auraSize, Func<bool> allowClosing)
         {
+            LastDataTipLocation = new DebuggerPosition(dataTipInfo.SyntaxTree.GetLineSpan(dataTipInfo.Span).StartLinePosition);
             _dataTipInfo = dataTipInfo;
             _auraSize = auraSize;
             _allowClosing = allowClosing;

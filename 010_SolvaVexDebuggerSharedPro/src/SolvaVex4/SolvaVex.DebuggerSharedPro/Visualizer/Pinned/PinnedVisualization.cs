@@ -5,6 +5,7 @@ using DebuggerShared.Services;
 using DebuggerShared.Services.Interfaces;
 using DebuggerShared.Visualizer;
 using JetBrains.Annotations;
+using SolvaVex.DebuggerSharedPro.Hud.PartDataTip;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.TextManager.Interop;
 using Microsoft.VisualStudio.Utilities;
