@@ -187,3 +187,5 @@ namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor.Intellisense { }
 namespace SafeDebuggerShared.Package { }
 namespace SolvaVex.Infrastructure.Common.Converters { }
 namespace DebuggerShared.Hud.Implementation.Precognition.PredictDataTip { }
+// wip-hud6: 010's PinnedVisualization imports this but takes nothing from it.
+namespace DebuggerShared.Services.Interfaces { }
