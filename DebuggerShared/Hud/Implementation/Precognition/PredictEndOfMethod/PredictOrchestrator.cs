@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
@@ -38,6 +39,9 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
         private bool _isPredictEnabled = true;
         private PredictedMethod _lastPredicted;
         private readonly ManualResetEventSlim _predictDone = new ManualResetEventSlim(true);
+        private PredictionResult _lastResult;
+        private TimeSpan _instrumentationTime, _predictTime, _getValuesTime;
+        private SyntaxNode _ranUpTo;
 
         [ImportingConstructor]
         public PredictOrchestrator(PredictState predictState, [Import(AllowDefault = true)] IPredictedMethodProvider methodProvider)
@@ -73,30 +77,30 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
         /// <summary>
         /// Predicts the method of the current frame; without loops, only when <paramref name="predictAlsoIfNotLoop"/>.
         /// The same method with the same arguments is predicted again only when <paramref name="force"/> is set (the
-        /// HUD controllers call this again when a prediction is done).
+        /// HUD controllers call this again when a prediction is done). Gives the prediction of the method (the last one
+        /// when it is not run again), or a failure saying why nothing was predicted.
         /// </summary>
-        public Task UpdatePrediction(bool force = false, bool predictAlsoIfNotLoop = false)
+        public Task<PredictionResult> UpdatePrediction(bool force = false, bool predictAlsoIfNotLoop = false)
         {
             PredictedMethod method = _isPredictEnabled ? _methodProvider?.GetCurrentMethod() : null;
             if (method == null)
             {
-                return Task.CompletedTask;
+                return Task.FromResult(new PredictionResult(PredictionResultStatus.Failure, _isPredictEnabled ? "There is no method to predict here." : "Predict is off."));
             }
             if (!predictAlsoIfNotLoop && !method.Method.DescendantNodes().Any(IsLoop))
             {
-                return Task.CompletedTask;
+                return Task.FromResult(new PredictionResult(PredictionResultStatus.Failure, "The method has no loop to predict."));
             }
             if (!force && _lastPredicted != null && _lastPredicted.Method == method.Method
-                && _lastPredicted.Arguments.SequenceEqual(method.Arguments))
+                && _lastPredicted.Arguments.SequenceEqual(method.Arguments) && _lastResult != null)
             {
-                return Task.CompletedTask;
+                return Task.FromResult(_lastResult);
             }
             _lastPredicted = method;
-            Predict(method);
-            return Task.CompletedTask;
+            return Task.FromResult(Predict(method));
         }
 
-        internal void Predict(PredictedMethod method)
+        internal PredictionResult Predict(PredictedMethod method)
         {
             _predictDone.Reset();
             PredictStarted?.Invoke(this, new PredictStartedEventArgs(method));
@@ -104,6 +108,9 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             _selectedPart = null;
             ReturnValue = null;
             FailureReason = null;
+            _lastResult = null;
+            _instrumentationTime = _predictTime = _getValuesTime = TimeSpan.Zero;
+            _ranUpTo = null;
             var parts = _nodes.Where(IsLoop).Select(n => new PredictLoopState(GetNodeId(n), n)).ToList();
             foreach (PredictLoopState part in parts)
             {
@@ -125,16 +132,58 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             EndOfMethodValues = endValues;
             _predictState.SetParts(parts);
             _predictDone.Set();
-            var result = new PredictionResult(status, FailureReason);
+            var result = new PredictionResult(status, FailureReason)
+            {
+                InstrumentationTimeSpan = _instrumentationTime,
+                PredictTimeSpan = _predictTime,
+                GetValuesTimeSpan = _getValuesTime,
+                PurpleLineData = status == PredictionResultStatus.Failure ? null : GetPurpleLineData(method.Method, status == PredictionResultStatus.Success ? null : _ranUpTo)
+            };
+            _lastResult = result;
             PredictStatusChanged?.Invoke(this, new PredictStatusEventArgs(_isPredictEnabled, FailureReason));
             PredictEnded?.Invoke(this, new PredictEndedEventArgs(result));
             ExpressionEvaluationDone?.Invoke(this, new PredictEvaluationDoneEventArgs(result));
+            return result;
+        }
+
+        /// <summary>
+        /// The code a prediction ran: the method's body from its start, to its end when the method ran to the end, else
+        /// to the end of <paramref name="ranUpTo"/>, the last node whose run Predict recorded (none: nothing ran).
+        /// </summary>
+        private static PurpleLineData GetPurpleLineData(MethodDeclarationSyntax method, SyntaxNode ranUpTo)
+        {
+            SyntaxNode body = (SyntaxNode)method.Body ?? (SyntaxNode)method.ExpressionBody ?? method;
+            return ranUpTo == null
+                ? new PurpleLineData(body.Span, method)
+                : new PurpleLineData(Microsoft.CodeAnalysis.Text.TextSpan.FromBounds(body.SpanStart, Math.Max(body.SpanStart, ranUpTo.Span.End)), ranUpTo);
         }
 
         /// <summary>The code Predict ran: the method of the last prediction (none before one).</summary>
         public IEnumerable<SyntaxNode> GetDebuggedContextSyntaxNodes()
         {
             return _lastPredicted == null ? Enumerable.Empty<SyntaxNode>() : new SyntaxNode[] { _lastPredicted.Method };
+        }
+
+        /// <summary>
+        /// The methods the predicted method calls whose source is at hand ("go to execution" opens them with the values
+        /// passed), each once, in the order they are called; none before a prediction or while Predict is off.
+        /// </summary>
+        public IEnumerable<SyntaxNode> GetGoToExecutionMethods()
+        {
+            PredictedMethod predicted = _lastPredicted;
+            if (!_isPredictEnabled || predicted == null)
+            {
+                return Enumerable.Empty<SyntaxNode>();
+            }
+            return predicted.Method.DescendantNodes()
+                .Where(n => n is InvocationExpressionSyntax || n is ObjectCreationExpressionSyntax)
+                .Select(n => predicted.SemanticModel.GetSymbolInfo(n).Symbol as IMethodSymbol)
+                .Where(m => m != null)
+                .SelectMany(m => (m.ReducedFrom ?? m).OriginalDefinition.DeclaringSyntaxReferences)
+                .Select(reference => reference.GetSyntax())
+                .Where(n => n is BaseMethodDeclarationSyntax && n != predicted.Method)
+                .Distinct()
+                .ToList();
         }
 
         /// <summary>Returns once no prediction is running (a prediction runs on the thread that asked for it).</summary>
@@ -155,6 +204,20 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
                 .Where(i => i.iteration.Values.ContainsKey(nodeId))
                 .Select(i => PredictedDataValue.FromObject(GetIterationName(i.index + 1), i.iteration.Values[nodeId].Last()));
             return Task.FromResult<IDataValue>(PredictedDataValue.Group(GetNodeName(nodeId), values));
+        }
+
+        /// <summary>
+        /// The values the node <paramref name="nodeId"/> got in the innermost loop that holds it, one member per
+        /// iteration (as above); no members where no predicted loop holds the node.
+        /// </summary>
+        public Task<IDataValue> GetAllValuesOfNodeInLoop(int nodeId)
+        {
+            WaitForPredictToFinish();
+            SyntaxNode loopNode = nodeId >= 0 && nodeId < _nodes.Count ? _nodes[nodeId].Ancestors().FirstOrDefault(IsLoop) : null;
+            PredictLoopState loop = loopNode == null ? null : _predictState.InnerStatesFlatten.FirstOrDefault(p => p.Node == loopNode);
+            return loop != null
+                ? GetAllValuesOfNodeInLoop(loop, nodeId)
+                : Task.FromResult<IDataValue>(PredictedDataValue.Group(GetNodeName(nodeId), Enumerable.Empty<IDataValue>()));
         }
 
         /// <summary>
@@ -315,6 +378,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
 
         private string Compile(PredictedMethod method)
         {
+            Stopwatch watch = Stopwatch.StartNew();
             SyntaxTree tree = method.Method.SyntaxTree;
             MethodDeclarationSyntax instrumented = PredictInstrumenter.Instrument(method.Method, _nodes);
             SyntaxTree newTree = tree.WithRootAndOptions(tree.GetRoot().ReplaceNode(method.Method, instrumented), tree.Options);
@@ -325,6 +389,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
 
             string path = Path.Combine(Path.GetTempPath(), compilation.AssemblyName + ".dll");
             EmitResult result = compilation.Emit(path);
+            _instrumentationTime = watch.Elapsed;
             if (!result.Success)
             {
                 File.Delete(path);
@@ -336,6 +401,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
 
         private PredictionResultStatus RunAndRecord(PredictedMethod method, string assemblyPath, List<PredictLoopState> parts, Dictionary<int, object> endValues)
         {
+            Stopwatch watch = Stopwatch.StartNew();
             var host = new InterpreterHost(new[] { assemblyPath, typeof(Hook).Assembly.Location });
             var vm = new VirtualMachine(host) { MaxInstructionCount = MaxInstructionCount };
             IMethodSymbol symbol = method.SemanticModel.GetDeclaredSymbol(method.Method);
@@ -370,7 +436,11 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             }
             finally
             {
-                Record(host.ExecutionTracker, parts, endValues);
+                _predictTime = watch.Elapsed;
+                watch.Restart();
+                int lastNodeId = Record(host.ExecutionTracker, parts, endValues);
+                _ranUpTo = lastNodeId >= 0 && lastNodeId < _nodes.Count ? _nodes[lastNodeId] : null;
+                _getValuesTime = watch.Elapsed;
                 File.Delete(assemblyPath);
             }
 
@@ -396,16 +466,18 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
         /// <summary>
         /// Reads the calls of the instrumented method back from the tracker: each call left its tag ("kind:node id"),
         /// and a value call its value after it. The calls are replayed into the Hook's events, as a native run leaves them.
+        /// Gives the node id of the last call (-1 when there was none).
         /// </summary>
-        private static void Record(ExecutionTracker tracker, List<PredictLoopState> parts, Dictionary<int, object> endValues)
+        private static int Record(ExecutionTracker tracker, List<PredictLoopState> parts, Dictionary<int, object> endValues)
         {
             var running = new Stack<KeyValuePair<PredictLoopState, PredictIteration>>();
+            int id = -1;
             Hook.StartNewSubmission();
             for (int i = 0; i < tracker.Count; i++)
             {
                 string call = (string)Decode(tracker[i]);
                 string[] tag = call.Split(':');
-                int id = int.Parse(tag[1]);
+                id = int.Parse(tag[1]);
                 PredictIteration iteration = running.Count > 0 ? running.Peek().Value : null;
                 switch (tag[0])
                 {
@@ -440,6 +512,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
                         break;
                 }
             }
+            return id;
         }
 
         private static object Decode(TrackedSlot tracked)
