@@ -42,6 +42,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
         private PredictionResult _lastResult;
         private TimeSpan _instrumentationTime, _predictTime, _getValuesTime;
         private SyntaxNode _ranUpTo;
+        private int _ranUpToPosition;
 
         [ImportingConstructor]
         public PredictOrchestrator(PredictState predictState, [Import(AllowDefault = true)] IPredictedMethodProvider methodProvider)
@@ -111,6 +112,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             _lastResult = null;
             _instrumentationTime = _predictTime = _getValuesTime = TimeSpan.Zero;
             _ranUpTo = null;
+            _ranUpToPosition = -1;
             var parts = _nodes.Where(IsLoop).Select(n => new PredictLoopState(GetNodeId(n), n)).ToList();
             foreach (PredictLoopState part in parts)
             {
@@ -137,7 +139,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
                 InstrumentationTimeSpan = _instrumentationTime,
                 PredictTimeSpan = _predictTime,
                 GetValuesTimeSpan = _getValuesTime,
-                PurpleLineData = status == PredictionResultStatus.Failure ? null : GetPurpleLineData(method.Method, status == PredictionResultStatus.Success ? null : _ranUpTo)
+                PurpleLineData = status == PredictionResultStatus.Failure ? null : GetPurpleLineData(method.Method, status == PredictionResultStatus.Success)
             };
             _lastResult = result;
             PredictStatusChanged?.Invoke(this, new PredictStatusEventArgs(_isPredictEnabled, FailureReason));
@@ -148,14 +150,14 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
 
         /// <summary>
         /// The code a prediction ran: the method's body from its start, to its end when the method ran to the end, else
-        /// to the end of <paramref name="ranUpTo"/>, the last node whose run Predict recorded (none: nothing ran).
+        /// up to where it stopped in the last node whose run Predict recorded (none: nothing ran).
         /// </summary>
-        private static PurpleLineData GetPurpleLineData(MethodDeclarationSyntax method, SyntaxNode ranUpTo)
+        private PurpleLineData GetPurpleLineData(MethodDeclarationSyntax method, bool ranToEnd)
         {
             SyntaxNode body = (SyntaxNode)method.Body ?? (SyntaxNode)method.ExpressionBody ?? method;
-            return ranUpTo == null
+            return ranToEnd
                 ? new PurpleLineData(body.Span, method)
-                : new PurpleLineData(Microsoft.CodeAnalysis.Text.TextSpan.FromBounds(body.SpanStart, Math.Max(body.SpanStart, ranUpTo.Span.End)), ranUpTo);
+                : new PurpleLineData(Microsoft.CodeAnalysis.Text.TextSpan.FromBounds(body.SpanStart, Math.Max(body.SpanStart, _ranUpToPosition)), _ranUpTo ?? method);
         }
 
         /// <summary>The code Predict ran: the method of the last prediction (none before one).</summary>
@@ -438,8 +440,13 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             {
                 _predictTime = watch.Elapsed;
                 watch.Restart();
-                int lastNodeId = Record(host.ExecutionTracker, parts, endValues);
-                _ranUpTo = lastNodeId >= 0 && lastNodeId < _nodes.Count ? _nodes[lastNodeId] : null;
+                string[] lastCall = Record(host.ExecutionTracker, parts, endValues)?.Split(':');
+                _ranUpTo = lastCall == null ? null : _nodes[int.Parse(lastCall[1])];
+                // A loop Predict went into (or round again) ran up to its body's start; any other node to its end.
+                _ranUpToPosition = _ranUpTo == null ? method.Method.SpanStart
+                    : lastCall[0] == PredictInstrumenter.BeginLoopKind || lastCall[0] == PredictInstrumenter.BeginInsideLoopKind
+                        ? _ranUpTo.ChildNodes().OfType<StatementSyntax>().First().SpanStart
+                        : _ranUpTo.Span.End;
                 _getValuesTime = watch.Elapsed;
                 File.Delete(assemblyPath);
             }
@@ -466,18 +473,18 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
         /// <summary>
         /// Reads the calls of the instrumented method back from the tracker: each call left its tag ("kind:node id"),
         /// and a value call its value after it. The calls are replayed into the Hook's events, as a native run leaves them.
-        /// Gives the node id of the last call (-1 when there was none).
+        /// Gives the tag of the last call (null when there was none).
         /// </summary>
-        private static int Record(ExecutionTracker tracker, List<PredictLoopState> parts, Dictionary<int, object> endValues)
+        private static string Record(ExecutionTracker tracker, List<PredictLoopState> parts, Dictionary<int, object> endValues)
         {
             var running = new Stack<KeyValuePair<PredictLoopState, PredictIteration>>();
-            int id = -1;
+            string call = null;
             Hook.StartNewSubmission();
             for (int i = 0; i < tracker.Count; i++)
             {
-                string call = (string)Decode(tracker[i]);
+                call = (string)Decode(tracker[i]);
                 string[] tag = call.Split(':');
-                id = int.Parse(tag[1]);
+                int id = int.Parse(tag[1]);
                 PredictIteration iteration = running.Count > 0 ? running.Peek().Value : null;
                 switch (tag[0])
                 {
@@ -512,7 +519,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
                         break;
                 }
             }
-            return id;
+            return call;
         }
 
         private static object Decode(TrackedSlot tracked)
