@@ -60,6 +60,13 @@ namespace DebuggerShared.Roslyn
                 .Where(local => local.DeclaringSyntaxReferences.All(reference => reference.Span.Start < position));
         }
 
+        /// <summary>The method, accessor, local function or property body that holds the node (anonymous functions are looked
+        /// through), or null.</summary>
+        public static SyntaxNode GetParentCodeContext(this SyntaxNode node)
+        {
+            return node.AncestorsAndSelf().FirstOrDefault(n => n.IsExecutableContext() && !n.IsAnonymousMethod());
+        }
+
         public static bool IsExecutableContext(this SyntaxNode node)
         {
             return node is BaseMethodDeclarationSyntax || node is AccessorDeclarationSyntax ||
