@@ -53,7 +53,18 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
 
         public IPredictState PredictState => _predictState;
 
-        public bool IsPredictEnabled => _isPredictEnabled;
+        /// <summary>Whether Predict runs (the LINQ analysis turns it off while one of its parts is selected).</summary>
+        public bool IsPredictEnabled
+        {
+            get => _isPredictEnabled;
+            set
+            {
+                if (_isPredictEnabled != value)
+                {
+                    TogglePrediction();
+                }
+            }
+        }
 
         /// <summary>What the predicted method returned (null for void, or when it threw).</summary>
         public object ReturnValue { get; private set; }
