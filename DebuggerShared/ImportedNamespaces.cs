@@ -113,7 +113,6 @@ namespace SafeDebuggerShared.Helpers { }
 namespace SafeDebuggerShared.Services.ErrorNotification { }
 namespace SolvaVex.Infrastructure.Common.Utils { }
 namespace DebuggerShared.Services.Telemetries { }
-namespace SolvaVex.DebuggerSharedPro.ContextActions.DeclarationActions { }
 // 010's line updaters import this but call nothing from it.
 namespace SolvaVex.Infrastructure.WeakEventPattern { }
 // (not DebuggerShared.Debugger: declared, it hides EnvDTE's Debugger from code in DebuggerShared.*; MakeObjectIdCommand's using of it is commented out)

@@ -57,11 +57,12 @@ namespace DebuggerShared.QuickActions
             }
         }
 
-        /// <summary>One glyph per line of <paramref name="lines"/> (counted from 1) that some provider has items for: the most important item of the line.</summary>
+        /// <summary>One glyph per line of <paramref name="lines"/> (counted from 1) that some provider offers actions for: the most important item of the line.</summary>
         public IEnumerable<ContextActionsViewModel> GetMarginItems(string documentFullPath, NormalizedLineSpanCollection lines)
         {
             return lines
                 .SelectMany(span => _providers.SelectMany(provider => GetProviderItems(provider, documentFullPath, span)))
+                .Where(item => item.MenuItemViewModels.Any())
                 .GroupBy(item => item.LineNumber)
                 .Select(lineItems => new ContextActionsViewModel(lineItems.OrderByDescending(item => item.Priority).First()));
         }

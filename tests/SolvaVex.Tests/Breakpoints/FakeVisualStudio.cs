@@ -6,6 +6,7 @@ using EnvDTE;
 using EnvDTE80;
 using EnvDTE90a;
 using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.ComponentModelHost;
 using Microsoft.VisualStudio.Debugger.Interop;
 using Microsoft.VisualStudio.Shell.Interop;
 using Moq;
@@ -22,6 +23,7 @@ namespace SolvaVex.Tests.Breakpoints
         public readonly Mock<EnvDTE.Debugger> PlainDebugger;
         public readonly Mock<DTE2> Dte = new Mock<DTE2> { DefaultValue = DefaultValue.Mock };
         public readonly Mock<IVsDebugger> ShellDebugger = new Mock<IVsDebugger>();
+        public readonly Mock<IComponentModel> ComponentModel = new Mock<IComponentModel>();
         private readonly Mock<IVsObjectManager2> _objectManager = new Mock<IVsObjectManager2>();
 
         public FakeVisualStudio()
@@ -37,6 +39,7 @@ namespace SolvaVex.Tests.Breakpoints
         {
             if (serviceType == typeof(DTE)) return Dte.Object;
             if (serviceType == typeof(SVsShellDebugger)) return ShellDebugger.Object;
+            if (serviceType == typeof(SComponentModel)) return ComponentModel.Object;
             if (serviceType == typeof(SVsObjectManager)) return _objectManager.Object;
             return null;
         }

@@ -8,6 +8,7 @@ using DebuggerShared.Visualizer.Controller;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
+using SolvaVex.DebuggerSharedPro.ContextActions.DeclarationActions;
 using SolvaVex.Infrastructure.Common.Services;
 using SolvaVex.Infrastructure.Roslyn;
 using Xunit;
@@ -42,6 +43,9 @@ namespace SolvaVex.Tests.ContextActions
             var caret = new DebuggerPosition(tree.GetLineSpan(new Microsoft.CodeAnalysis.Text.TextSpan(position, 0)).StartLinePosition);
             var context = new CaretContextData
             {
+                CurrentFileSyntaxTree = tree,
+                CurrentFileFullPath = "Shop.cs",
+                CaretLocation = caret,
                 NodeUnderCaret = node,
                 ExpressionUnderCaret = expression,
                 SemanticModel = model,
@@ -57,7 +61,7 @@ namespace SolvaVex.Tests.ContextActions
             if (node is VariableDeclaratorSyntax declarator)
             {
                 context.SymbolUnderCaret = model.GetDeclaredSymbol(declarator);
-                context.SymbolTypeUnderCaret = ((ILocalSymbol)context.SymbolUnderCaret).Type;
+                context.SymbolTypeUnderCaret = (context.SymbolUnderCaret as ILocalSymbol)?.Type;
             }
             return context;
         }
@@ -94,6 +98,22 @@ namespace SolvaVex.Tests.ContextActions
             var usedLater = ContextAt("total", 1);
             Assert.False(usedLater.CaretOnCurrentInstruction);
             Assert.True(usedLater.IsCaretAndNextStatementAVariableDeclaration());
+        }
+
+        [Fact]
+        public void DeclarationActionsAreOfferedOnTheNameOfADeclaredTypeMemberOrFieldOnly()
+        {
+            var type = DeclarationMarginItemsProvider.FindDeclaration(ContextAt("Shop"));
+            Assert.IsType<ClassDeclarationSyntax>(type.Declaration);
+            Assert.Equal("Shop", type.ContainingType.Name);
+            var field = DeclarationMarginItemsProvider.FindDeclaration(ContextAt("_count"));
+            Assert.Equal(("_count", "Shop", "Shop.cs"), (field.Name, field.ContainingType.Name, field.DocumentFullPath));
+            Assert.IsType<MethodDeclarationSyntax>(DeclarationMarginItemsProvider.FindDeclaration(ContextAt("Log", 1)).Declaration);
+
+            Assert.Null(DeclarationMarginItemsProvider.FindDeclaration(ContextAt("Log"))); // a call
+            Assert.Null(DeclarationMarginItemsProvider.FindDeclaration(ContextAt("price"))); // a parameter
+            Assert.Null(DeclarationMarginItemsProvider.FindDeclaration(ContextAt("int"))); // the field's type
+            Assert.Null(DeclarationMarginItemsProvider.FindDeclaration(ContextAt("total"))); // a local
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel.Composition;
 using DebuggerShared.Services.ErrorNotification;
 using DebuggerShared.Visualizer.Exceptions;
 
@@ -8,9 +9,14 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Exceptions
     /// Opens the source of an exception's stack frame at the frame's line. A frame without source, or whose file is
     /// not on this machine, stays where it is (the latter is logged).
     /// </summary>
+    [Export]
     public class ExceptionFrameNavigator
     {
         private readonly ICommandHandler<NavigateToFileCommand> _navigateToFileHandler;
+
+        public ExceptionFrameNavigator() : this(new NavigateToFileCommandHandler())
+        {
+        }
 
         public ExceptionFrameNavigator(ICommandHandler<NavigateToFileCommand> navigateToFileHandler)
         {

@@ -1,19 +1,20 @@
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
+using System.Windows;
 using DebuggerShared;
 using SafeDebuggerShared.Visualizer.Controller;
 using SolvaVex.Infrastructure.DataValues;
 
 namespace SolvaVex.DebuggerSharedPro.Visualizer.Pinned
 {
-	// Keeps the values pinned from the watch tree, one container per root expression; while the debugger runs,
-	// the pinned values stand as placeholders.
+	// Keeps the values pinned from the watch tree, one container per root expression, each drawn in the code by its
+	// visualization below the containers already open; while the debugger runs, the pinned values stand as placeholders.
 	[Export]
 	[PartCreationPolicy(CreationPolicy.Shared)]
 	public class PinnedVisualizationController
 	{
-		private readonly Dictionary<string, PinnedViewModel> _containers = new Dictionary<string, PinnedViewModel>();
+		private readonly Dictionary<string, PinnedVisualization> _containers = new Dictionary<string, PinnedVisualization>();
 
 		[ImportingConstructor]
 		public PinnedVisualizationController(DebugController debugController)
@@ -22,30 +23,39 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Pinned
 			{
 				foreach (var container in _containers.Values)
 				{
-					container.TurnValuesToPlaceholders();
+					container.ViewModel.TurnValuesToPlaceholders();
+				}
+			};
+			debugController.EnterDesignMode += (sender, args) =>
+			{
+				foreach (var container in _containers.Values)
+				{
+					container.OnEnterDesignMode();
 				}
 			};
 		}
 
 		public void AddValue(IDataValue value, string containerId)
 		{
-			if (!_containers.TryGetValue(containerId, out PinnedViewModel container))
+			if (!_containers.TryGetValue(containerId, out PinnedVisualization container))
 			{
-				container = new PinnedViewModel(this, containerId);
+				container = new PinnedVisualization(this, _containers.Values.Select(opened => (FrameworkElement)opened.Control));
+				container.ViewModel.ContainerId = containerId;
 				_containers.Add(containerId, container);
+				container.Draw();
 			}
-			if (!container.HasValue(value))
+			if (!container.ViewModel.HasValue(value))
 			{
-				container.Values.Add(new[] { value });
+				container.ViewModel.Values.Add(new[] { value });
 			}
 		}
 
 		public void RemoveValue(IDataValue value, string containerId)
 		{
-			if (_containers.TryGetValue(containerId, out PinnedViewModel container))
+			if (_containers.TryGetValue(containerId, out PinnedVisualization container))
 			{
-				container.RemoveValue(value);
-				if (container.Values.Count == 0)
+				container.ViewModel.RemoveValue(value);
+				if (container.ViewModel.Values.Count == 0)
 				{
 					RemoveContainer(containerId);
 				}
@@ -54,12 +64,16 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Pinned
 
 		public void RemoveContainer(string containerId)
 		{
-			_containers.Remove(containerId);
+			if (_containers.TryGetValue(containerId, out PinnedVisualization container))
+			{
+				container.Clear();
+				_containers.Remove(containerId);
+			}
 		}
 
 		public bool IsDataValuePinned(DebugValue value)
 		{
-			return value != null && _containers.Values.Any(container => container.HasValue(value));
+			return value != null && _containers.Values.Any(container => container.ViewModel.HasValue(value));
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
 using System.Windows.Controls;
 using DebuggerShared.Helpers;
 using SolvaVex.Infrastructure.DataValues;
@@ -26,6 +27,13 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
                 tree.SetVariablesBeingPresented(value.ToArray());
                 DataContext = tree;
             }
+        }
+
+        // The pin of a node pins or unpins its value.
+        private void OnPinClicked(object sender, RoutedEventArgs e)
+        {
+            var node = (Model.WatchTreeNode)((FrameworkElement)sender).DataContext;
+            node.Tree.PinOrUnpinCommand.Execute(node.GetContextData());
         }
 
         /// <summary>Leaves the tree's search mode and clears the filters of the collections it shows.</summary>

@@ -28,7 +28,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer
         [Order(After = "Text")]
         [TextViewRole(PredefinedTextViewRoles.Interactive)]
         [UsedImplicitly]
-        private AdornmentLayerDefinition _editorAdornmentLayer;
+        private static AdornmentLayerDefinition _editorAdornmentLayer;
 
         public PinnedVisualization(PinnedVisualizationController controller, System.Collections.Generic.IEnumerable<FrameworkElement> openedPinnedControls) : base(new DrawingMechanism(LayerName, openedPinnedControls))
         {
