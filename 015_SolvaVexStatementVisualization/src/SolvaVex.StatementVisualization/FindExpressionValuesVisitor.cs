@@ -383,7 +383,7 @@ namespace SolvaVex.StatementVisualization
 
         private void HandleIndexerExpression(ExpressionSyntax node, BaseArgumentListSyntax argsList, ExpressionSyntax expression, IDataValue expressionValue)
         {
-            var values = argsList.Arguments.Select(a => Evaluate(a.Expression)).ToArray();
+            var values = argsList.Arguments.Select(a => Evaluate(a.Expression) ?? _binder.GetBoundValue(a)).ToArray();
             var expressionTypeSymbol = _semanticModel.GetTypeInfo(expression).Type;
             if (expressionTypeSymbol != null && expressionTypeSymbol.TypeKind == TypeKind.Array)
             {

@@ -1,9 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using DebuggerShared;
+using DebuggerShared.Visualizer.ExpressionEvaluation;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
+using Moq;
 using SolvaVex.Infrastructure.DataValues;
 using SolvaVex.Infrastructure.Roslyn;
 using SolvaVex.Infrastructure.Roslyn.FindingTypes;
@@ -32,6 +35,12 @@ namespace SolvaVex.Tests.StatementVisualization
             var s = ""n="" + a + this + ""!"";
             return r;
         }
+
+        public int Portion(int[] portions, int i)
+        {
+            var p = portions[i] * 2;
+            return p;
+        }
     }
 }";
 
@@ -53,7 +62,7 @@ namespace SolvaVex.Tests.StatementVisualization
         {
             var position = PositionOf(statementStart);
             var node = SimplifyStatementFinder.GetNodeToVisualize(Tree, position);
-            var before = locals.Select(l => ExpressionWithValue.Create(l.Key, new PrimitiveDataValue(l.Value, l.Key))).ToList();
+            var before = locals.Select(l => ExpressionWithValue.Create(l.Key, l.Value as IDataValue ?? new PrimitiveDataValue(l.Value, l.Key))).ToList();
             var after = new List<ExpressionWithValue> { new ExpressionWithValue(node, declaredVariableValueAfter) };
             var binder = new ExpressionValueBinder(node, before, after);
 
@@ -115,6 +124,33 @@ namespace SolvaVex.Tests.StatementVisualization
             var called = Visualize("var s", locals,
                 new Dictionary<string, IDataValue> { { "\"n=\" + a + this + \"!\"", new PrimitiveDataValue("n=1Shop.Pricing!") } }, null);
             Assert.Equal("\"n=1Shop.Pricing!\"", ValueOf(called, "\"n=\" + a + this + \"!\""));
+        }
+
+        /// <summary>A value as the debugger's automation gives it, with its members (an array's items named [0], [1] …)</summary>
+        internal static EnvDTE.Expression Debugged(string name, string type, string value, params EnvDTE.Expression[] members) =>
+            Mock.Of<EnvDTE.Expression>(e => e.Name == name && e.Type == type && e.Value == value && e.IsValidValue && e.DataMembers == Collection(members));
+
+        internal static EnvDTE.Expressions Collection(params EnvDTE.Expression[] items)
+        {
+            var collection = new Mock<EnvDTE.Expressions>();
+            collection.SetupGet(c => c.Count).Returns(items.Length);
+            collection.Setup(c => c.GetEnumerator()).Returns(() => items.GetEnumerator());
+            collection.As<System.Collections.IEnumerable>().Setup(c => c.GetEnumerator()).Returns(() => items.GetEnumerator());
+            return collection.Object;
+        }
+
+        [Fact]
+        public void AnArrayElementIsReadAtTheIndexAVariableHolds()
+        {
+            var portions = Debugged("portions", "int[]", "{int[2]}", Debugged("[0]", "int", "5"), Debugged("[1]", "int", "7"));
+            var result = Visualize("var p", new Dictionary<string, object>
+                {
+                    { "portions", new DebugValue(new DteExpressionDebugProperty(portions, "portions"), false) }, { "i", 1 }
+                },
+                new Dictionary<string, IDataValue>(), null);
+
+            Assert.Equal(7, result.ExpressionValues.Single(ev => ev.Expression.ToString() == "portions[i]").Value.PrimitiveValue);
+            Assert.Equal("14", ValueOf(result, "portions[i] * 2"));
         }
 
         [Fact]
