@@ -1,6 +1,7 @@
 // Stand-in for System.Web.Http.Owin's HttpMessageHandlerAdapter: turns the OWIN request into an HttpRequestMessage,
 // hands it to Web API's HttpServer and writes the HttpResponseMessage back.
 using System;
+using System.IO;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -42,6 +43,9 @@ namespace System.Web.Http.Owin
 
                 using (var response = await invoker.SendAsync(request, CancellationToken.None))
                 {
+                    // A body the action did not read is read to its end while the request still holds it: else
+                    // Mono's HttpListener keeps the connection and reads the rest of it as the next request (400).
+                    await listenerRequest.InputStream.CopyToAsync(Stream.Null);
                     var listenerResponse = listenerContext.Response;
                     listenerResponse.StatusCode = (int)response.StatusCode;
                     listenerResponse.StatusDescription = response.ReasonPhrase;
