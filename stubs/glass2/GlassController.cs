@@ -11,7 +11,7 @@ namespace Glass
     [RoutePrefix("ozcodeapi/glass")]
     public class GlassController : ApiController
     {
-        private const string NoDebugger = "The Glass stand-in has no debugger";
+        internal const string NoDebugger = "The Glass stand-in has no debugger";
 
         [Route("RunProcess")]
         [HttpPost]

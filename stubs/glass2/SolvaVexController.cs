@@ -1,4 +1,5 @@
-// Stand-in for glass2.exe's SolvaVex API: with no debugger there are no snapshots, and a state asked for stays as sent.
+// Stand-in for glass2.exe's SolvaVex API: with no debugger there are no snapshots, and resetting
+// the session or computing a state is refused.
 using System;
 using System.Collections.Generic;
 using System.Web.Http;
@@ -15,16 +16,16 @@ namespace Glass
 
         [Route("ResetDebugSession")]
         [HttpPost]
-        public (bool, string) ResetDebugSession(Guid sessionId) => (true, string.Empty);
+        public (bool, string) ResetDebugSession(Guid sessionId) => (false, GlassController.NoDebugger);
 
         [Route("GetStateOnSteppedIn")]
         [HttpPost]
-        public OzDebuggerState GetStateOnSteppedIn(string methodIdentifier, int line, int column, [FromBody] OzDebuggerState debuggerState) =>
-            debuggerState;
+        public (bool, string) GetStateOnSteppedIn(string methodIdentifier, int line, int column, [FromBody] OzDebuggerState debuggerState) =>
+            (false, GlassController.NoDebugger);
 
         [Route("GetStateOnChangedIteration")]
         [HttpPost]
-        public OzDebuggerState GetStateOnChangedIteration(int predictPartId, string newIterationIndex, [FromBody] OzDebuggerState debuggerState) =>
-            debuggerState;
+        public (bool, string) GetStateOnChangedIteration(int predictPartId, string newIterationIndex, [FromBody] OzDebuggerState debuggerState) =>
+            (false, GlassController.NoDebugger);
     }
 }
