@@ -39,6 +39,18 @@ namespace SolvaVex.Tests.Breakpoints
         }
     }
 }
+namespace Bank
+{
+    class Account
+    {
+        void Deposit(decimal amount) { }
+        void Deposit(int cents) { }
+    }
+    class Audit
+    {
+        void Deposit(decimal amount) { }
+    }
+}
 ";
         private readonly string _file = Path.Combine(Path.GetTempPath(), "Customer-" + Guid.NewGuid().ToString("N") + ".cs");
         private readonly BreakpointLocator _locator;
@@ -87,6 +99,15 @@ namespace SolvaVex.Tests.Breakpoints
                 _locator.LocateBreakpoint(new FunctionBreakpointLocation("Shop.Customer.set_Name", 1, 1)));
             Assert.Equal(new FileLocation(_file, new DebuggerPosition(20, 9)),
                 _locator.LocateBreakpoint(new FunctionBreakpointLocation("Shop.Customer.Rename(string)", 1, 1)));
+        }
+
+        [Theory]
+        [InlineData("Bank.Audit.Deposit(decimal)", 36, 38)] // not another type's method of that name
+        [InlineData("Bank.Account.Deposit(int)", 32, 33)] // the overload of these parameters
+        public void FunctionBreakpointStandsAtItsTypesOverload(string functionName, int line, int column)
+        {
+            Assert.Equal(new FileLocation(_file, new DebuggerPosition(line, column)),
+                _locator.LocateBreakpoint(new FunctionBreakpointLocation(functionName, 1, 1)));
         }
 
         [Theory]

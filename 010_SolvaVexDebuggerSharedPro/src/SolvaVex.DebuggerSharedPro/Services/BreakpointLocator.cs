@@ -113,19 +113,18 @@ namespace SolvaVex.DebuggerSharedPro.Services
         private FileLocation LocateFunction(FunctionBreakpointLocation location)
         {
             string typeName = StripTypeArguments(ParseMemberName(location.FunctionName, out string memberName));
+            int open = (location.FunctionName ?? string.Empty).IndexOf('(');
+            string parameters = open < 0 ? null : location.FunctionName.Substring(open).Replace(" ", string.Empty);
             foreach (SyntaxTree tree in SourceTrees())
             {
-                bool declaresType = tree.GetRoot().DescendantNodes().OfType<BaseTypeDeclarationSyntax>()
-                    .Any(type => typeName.Length == 0 || QualifiedName(type) == typeName);
-                if (!declaresType)
+                foreach (TypeDeclarationSyntax type in tree.GetRoot().DescendantNodes().OfType<TypeDeclarationSyntax>()
+                    .Where(type => typeName.Length == 0 || QualifiedName(type) == typeName))
                 {
-                    continue;
-                }
-
-                FileLocation found = FileLocationFinder.GetMethodOrSetterLocation(tree, memberName);
-                if (found != null)
-                {
-                    return found;
+                    FileLocation found = FileLocationFinder.GetMethodOrSetterLocation(tree, memberName, type, parameters);
+                    if (found != null)
+                    {
+                        return found;
+                    }
                 }
             }
             return null;

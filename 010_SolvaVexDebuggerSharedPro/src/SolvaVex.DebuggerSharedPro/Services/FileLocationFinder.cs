@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using DebuggerShared.Services;
 using SolvaVex.Infrastructure.Common.Services;
@@ -13,20 +14,22 @@ namespace SolvaVex.DebuggerSharedPro.Services
         private const string SetterPrefix = "set_";
 
         /// <param name="memberName">A method name, or <c>set_Name</c> for the setter of the property Name.</param>
+        /// <param name="type">The type whose own members are searched (null: the whole file).</param>
+        /// <param name="parameters">The method's parameter types, <c>(decimal,int)</c> (null: any overload).</param>
         /// <returns>The start of the member's body (the setter's <c>set</c> of an auto-property), or null when the file has no such member.</returns>
-        public static FileLocation GetMethodOrSetterLocation(SyntaxTree syntaxTree, string memberName)
+        public static FileLocation GetMethodOrSetterLocation(SyntaxTree syntaxTree, string memberName, TypeDeclarationSyntax type = null, string parameters = null)
         {
             if (syntaxTree == null || string.IsNullOrEmpty(memberName))
             {
                 return null;
             }
 
-            SyntaxNode root = syntaxTree.GetRoot();
+            IEnumerable<SyntaxNode> members = type?.Members.AsEnumerable() ?? syntaxTree.GetRoot().DescendantNodes();
             SyntaxNodeOrToken? start = null;
             if (memberName.StartsWith(SetterPrefix))
             {
                 string propertyName = memberName.Substring(SetterPrefix.Length);
-                AccessorDeclarationSyntax setter = root.DescendantNodes().OfType<PropertyDeclarationSyntax>()
+                AccessorDeclarationSyntax setter = members.OfType<PropertyDeclarationSyntax>()
                     .Where(property => property.Identifier.ValueText == propertyName && property.AccessorList != null)
                     .SelectMany(property => property.AccessorList.Accessors)
                     .FirstOrDefault(accessor => accessor.IsKind(SyntaxKind.SetAccessorDeclaration));
@@ -37,8 +40,9 @@ namespace SolvaVex.DebuggerSharedPro.Services
             }
             else
             {
-                MethodDeclarationSyntax method = root.DescendantNodes().OfType<MethodDeclarationSyntax>()
-                    .FirstOrDefault(m => m.Identifier.ValueText == memberName && (m.Body != null || m.ExpressionBody != null));
+                MethodDeclarationSyntax method = members.OfType<MethodDeclarationSyntax>()
+                    .FirstOrDefault(m => m.Identifier.ValueText == memberName && (m.Body != null || m.ExpressionBody != null) && (parameters == null
+                        || parameters == "(" + string.Join(",", m.ParameterList.Parameters.Select(p => p.Type.ToString().Replace(" ", string.Empty))) + ")"));
                 if (method != null)
                 {
                     start = BodyStart(method.Body, method.ExpressionBody);
