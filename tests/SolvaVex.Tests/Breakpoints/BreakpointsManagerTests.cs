@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
+using DebuggerShared.UI;
 using DebuggerShared.UI.AddSetterBreakpoints;
 using EnvDTE90a;
 using Moq;
@@ -49,6 +50,20 @@ namespace SolvaVex.Tests.Breakpoints
             _manager.DeleteBreakpoint(_manager.Items.Single());
             Assert.Equal(0, _visualStudio.Breakpoints.Count);
             Assert.Empty(_manager.Items);
+        }
+
+        [Fact]
+        public void SetterTracepointOnAnInstanceIsConditionedOnItsObjectId()
+        {
+            // As made from a value, then limited to its object; the condition is composed as TracepointsManager does
+            // (which builds a WPF view model, so it is not built here).
+            var data = new TracepointAdditionalData { ClassName = "Loop", PropertyName = "Count", CanHaveObjectId = true, ObjectId = "$1" };
+            data.BreakpointKind |= BreakpointInfoKind.WithinConditionalStatement;
+            data.BreakpointTargetType = BreakpointTargetType.ObjectInstance;
+
+            _manager.AddOrUpdateBreakpoint(Guid.NewGuid(), new FunctionBreakpointLocation("Loop.set_Count", 0, 0), data);
+
+            Assert.Equal("(this == $1)", _visualStudio.Breakpoints.Single().Condition);
         }
 
         [Fact]
