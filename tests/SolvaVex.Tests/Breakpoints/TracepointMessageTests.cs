@@ -24,6 +24,17 @@ namespace SolvaVex.Tests.Breakpoints
             Assert.Equal(new[] { "Shop.dll!Shop.Customer.Name.set(string value)", "Shop.dll!Shop.Program.Main()" }, callStack);
         }
 
+        [Fact]
+        public void MessageWithALineBreakIsReadWhole()
+        {
+            string printed = DebuggerExpressionGenerator.GetExpression(3, "two\nlines {x}").Replace("{x}", "4")
+                .Replace("$CALLSTACK", "Shop.dll!Shop.Program.Main()");
+
+            Assert.True(DebuggerExpressionGenerator.TryParse(printed, out _, out string body, out string[] callStack));
+            Assert.Equal("two\nlines 4", body);
+            Assert.Equal(new[] { "Shop.dll!Shop.Program.Main()" }, callStack);
+        }
+
         [Theory]
         [InlineData("The thread 0x1a2b has exited with code 0 (0x0).\r\n")]
         [InlineData("[SolvaVex tracepoint x] not a revision")]

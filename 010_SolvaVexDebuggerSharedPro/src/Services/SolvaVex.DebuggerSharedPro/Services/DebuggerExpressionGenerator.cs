@@ -6,13 +6,14 @@ namespace SolvaVex.DebuggerSharedPro.Services
     /// <summary>
     /// Turns a tracepoint's message, as the user wrote it (expressions in braces), into the message the debugger prints
     /// when the tracepoint is hit, and back. The printed message names the tracepoint by its revision number and ends
-    /// with the call stack: <c>[SolvaVex tracepoint 3] x is {x}</c>, a line break, then <c>$CALLSTACK</c>.
+    /// with the call stack: <c>[SolvaVex tracepoint 3] x is {x}</c>, then <c>$CALLSTACK</c> on its own line after
+    /// the line <c>[SolvaVex call stack]</c> (the message itself may hold line breaks).
     /// </summary>
     public static class DebuggerExpressionGenerator
     {
         private const string Prefix = "[SolvaVex tracepoint ";
         private const string PrefixEnd = "] ";
-        private const string CallStackSeparator = "\n";
+        private const string CallStackSeparator = "\n[SolvaVex call stack]\n";
         private const string CallStackKeyword = "$CALLSTACK";
 
         public static string GetExpression(int revisionNumber, string message)
