@@ -2,7 +2,8 @@ using System;
 
 namespace DebuggerShared.UI
 {
-    /// <summary>What a SolvaVex breakpoint is for; <see cref="IsSetter"/> marks every kind set on a property's setter.</summary>
+    /// <summary>What a SolvaVex breakpoint is for; <see cref="IsSetter"/> marks every kind set on a property's setter
+    /// (a tracepoint made from a value is <see cref="WithinConditionalStatement"/>: on its property's setter).</summary>
     [Flags]
     public enum BreakpointInfoKind
     {
@@ -12,7 +13,7 @@ namespace DebuggerShared.UI
         IsSetter = 4,
         SkipToIteration = 8,
         SkipToIterationSideEffect = 16,
-        WithinConditionalStatement = 32,
+        WithinConditionalStatement = IsSetter | 32,
         Setter = IsSetter | 64,
         SetterBreakpoint = Setter,
         SetterMethod = IsSetter | 128

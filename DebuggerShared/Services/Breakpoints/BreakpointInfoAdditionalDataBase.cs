@@ -8,7 +8,7 @@ namespace DebuggerShared.Services
     public abstract class BreakpointInfoAdditionalDataBase
     {
         [DataMember]
-        public virtual BreakpointInfoKind BreakpointKind { get; set; }
+        public BreakpointInfoKind BreakpointKind { get; set; }
 
         [DataMember]
         public bool IsConditionEnabled { get; set; } = true;

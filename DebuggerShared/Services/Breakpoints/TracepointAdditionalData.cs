@@ -12,13 +12,6 @@ namespace DebuggerShared.Services
             BreakpointKind = UI.BreakpointInfoKind.None;
         }
 
-        /// <summary>A tracepoint that names a property stands on its setter: it keeps the setter flag.</summary>
-        public override UI.BreakpointInfoKind BreakpointKind
-        {
-            get => PropertyName == null ? base.BreakpointKind : base.BreakpointKind | UI.BreakpointInfoKind.IsSetter;
-            set => base.BreakpointKind = value;
-        }
-
         [DataMember]
         public int RevisionNumber { get; set; }
 
