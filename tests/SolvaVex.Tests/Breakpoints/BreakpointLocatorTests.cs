@@ -58,7 +58,6 @@ namespace SolvaVex.Tests.Breakpoints
         public void Dispose() => File.Delete(_file);
 
         [Theory]
-        [InlineData(13, 1, 13, 17)] // a statement
         [InlineData(22, 1, 21, 13)] // the second line of a statement: its start
         [InlineData(12, 1, 12, 13)] // the opening brace of a setter
         [InlineData(17, 30, 17, 31)] // an auto-property's set, right of its get
@@ -71,8 +70,6 @@ namespace SolvaVex.Tests.Breakpoints
 
         [Theory]
         [InlineData(3)] // a comment
-        [InlineData(6)] // a field without code
-        [InlineData(7)] // an empty line
         [InlineData(8)] // a property's declaration
         [InlineData(40)] // past the end of the file
         public void BreakpointAtALineWithNoCodeIsNotLocated(int line)

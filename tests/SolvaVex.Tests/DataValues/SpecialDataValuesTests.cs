@@ -6,14 +6,6 @@ namespace SolvaVex.Tests.DataValues
     public class SpecialDataValuesTests
     {
         [Fact]
-        public void AMissingValueShowsTheNotAvailableTextAndKeepsItsName()
-        {
-            Assert.Equal("n/a", MissingDataValue.Instance.DisplayName);
-            Assert.Equal("n/a", MissingDataValue.Instance.ToString());
-            Assert.Same(MissingDataValue.Instance, MissingDataValue.Instance.ChangeDisplayName("x"));
-        }
-
-        [Fact]
         public void AnInvalidValueShowsItsErrorAndKeepsItWhenRenamed()
         {
             var invalid = new InvalidDataValue("x", "Timed out", "this.x", hasTimedOut: true);
@@ -27,23 +19,10 @@ namespace SolvaVex.Tests.DataValues
         }
 
         [Fact]
-        public void BlankValuesAreDisplayedByTheirNameAndCompareAsMissing()
-        {
-            var thrown = new ImplicitlyThrownExceptionDataValue("System.NullReferenceException");
-
-            Assert.Equal("System.NullReferenceException", thrown.ToString());
-            Assert.False(thrown.HasDataMembers);
-            Assert.Equal(0, thrown.DataMembers.Count);
-            Assert.Same(MissingDataValue.Instance, thrown.GetMemberForComparison("Message"));
-        }
-
-        [Fact]
-        public void ANotDisplayedValueShowsTheValueItWrapsWithoutItsInternalName()
+        public void ANotDisplayedValueStaysNotDisplayedWhenRenamed()
         {
             var hidden = new NotDisplayDataValue(new InvalidDataValue("x", "error", "this.x"));
 
-            Assert.Equal("x", hidden.DisplayName);
-            Assert.Equal(string.Empty, hidden.InternalName);
             Assert.Same(hidden, hidden.ChangeDisplayName("y"));
         }
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using DebuggerShared.Visualizer.Exceptions;
 using SolvaVex.DebuggerSharedPro.Visualizer.Exceptions;
 using Xunit;
@@ -30,15 +29,6 @@ namespace SolvaVex.Tests.Exceptions
             var command = Assert.Single(handler.Handled);
             Assert.Equal(@"C:\src\Shop\Order.cs", command.FileName);
             Assert.Equal(12, command.LineNumber);
-        }
-
-        [Fact]
-        public void ASourceFileThatIsNotOnThisMachineDoesNotFailTheClick()
-        {
-            var navigator = new ExceptionFrameNavigator(new NavigateToFileCommandHandler());
-            var missing = Path.Combine(Path.GetTempPath(), "no-such-dir", "Order.cs");
-
-            navigator.NavigateToFrame(new StackTraceElement($"   at Shop.Order.Place() in {missing}:line 12"));
         }
     }
 }

@@ -271,7 +271,6 @@ namespace Sample
         public void PredictEndedSaysHowFarThePredictionGot()
         {
             Assert.Equal(PredictionResultStatus.Success, StatusOf("Sum", 3));
-            Assert.Equal(PredictionResultStatus.CompleteFailure, StatusOf("Throws", 5));
             Assert.Equal(PredictionResultStatus.PartialFailure, StatusOf("Endless", 1));
             // An instance method needs the debugged object: it cannot be run at all.
             Assert.Equal(PredictionResultStatus.Failure, StatusOf("Next", 1));

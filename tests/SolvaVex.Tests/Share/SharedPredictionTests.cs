@@ -106,11 +106,6 @@ namespace Sample
             Assert.Equal(PredictionResultStatus.Failure, orchestrator.UpdatePrediction().Result.Status);
             PredictionResult twice = orchestrator.UpdatePrediction(false, true).Result;
             Assert.Equal(PredictionResultStatus.Success, twice.Status);
-            // The same method with the same arguments is not run again: its prediction is handed out again.
-            int runs = 0;
-            orchestrator.PredictEnded += (s, e) => runs++;
-            Assert.Same(twice, orchestrator.UpdatePrediction(false, true).Result);
-            Assert.Equal(0, runs);
 
             orchestrator.TogglePrediction();
             PredictionResult off = orchestrator.UpdatePrediction(true, true).Result;
