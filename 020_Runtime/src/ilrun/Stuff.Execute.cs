@@ -473,10 +473,11 @@ namespace Ilrun
             return true;
         }
 
-        /// <summary>A value type read from a local, an argument, a field or an element is a copy of it.</summary>
+        /// <summary>A value type read from a local, an argument, a field or an element is a copy of it (a reference stays itself).</summary>
         private static void CopyValueOnTop(VirtualState state)
         {
-            state.DirectPush(state.DirectPop().MakeValueTypeCopy());
+            Slot value = state.DirectPop();
+            state.DirectPush(value.GetTypeX().IsByRef ? value : value.MakeValueTypeCopy());
         }
 
         private static bool Branch(VirtualState state, VirtualState.ComparisonOperation comparison, int target)

@@ -125,6 +125,9 @@ namespace SolvaVex.Tests.Ilrun
 
         public static int Recurse(int n) { return Recurse(n + 1) + 1; }
 
+        private struct Vec { public int X, Y; public Vec(int x, int y) { X = x; Y = y; } }
+        public static int NewStruct(int x) { return new Vec(x, 2).X * 10 + new Vec(x, 2).Y; }
+
         private static VirtualMachine CreateVirtualMachine(int maxStackDepth = 400)
         {
             return new VirtualMachine(new InterpreterHost(new[] { typeof(InterpreterTests).Assembly.Location }), maxStackDepth);
@@ -158,6 +161,7 @@ namespace SolvaVex.Tests.Ilrun
         [InlineData(nameof(Casts), 3)]
         [InlineData(nameof(Exceptions), 2)]
         [InlineData(nameof(Exceptions), 0)]
+        [InlineData(nameof(NewStruct), 3)]
         public void InterpretedMethodsGiveTheDirectResult(string name, params object[] args)
         {
             object expected = typeof(InterpreterTests).GetMethod(name).Invoke(null, args);
