@@ -197,9 +197,10 @@ namespace Ilrun
             get { return false; }
         }
 
+        /// <summary>A heap object is its own address (its identity); a value or a null has none.</summary>
         public virtual VirtualAddress GetVirtualAddress()
         {
-            throw NotValid("Taking the address");
+            return new VirtualAddress(IsNull() || (GetTypeX().IsValueType && !IsBox) ? null : this);
         }
 
         public virtual void StoreIndirect(Slot value)

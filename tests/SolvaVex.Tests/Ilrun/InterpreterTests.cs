@@ -128,6 +128,13 @@ namespace SolvaVex.Tests.Ilrun
         private struct Vec { public int X, Y; public Vec(int x, int y) { X = x; Y = y; } }
         public static int NewStruct(int x) { return new Vec(x, 2).X * 10 + new Vec(x, 2).Y; }
 
+        public static int SameObject(int n)
+        {
+            object a = new Animal(), b = a, c = new Animal();
+            string s = n.ToString();
+            return (a == b ? 1 : 0) + (a == c ? 2 : 0) + ((object)s == (object)s.ToString() ? 4 : 0);
+        }
+
         private static VirtualMachine CreateVirtualMachine(int maxStackDepth = 400)
         {
             return new VirtualMachine(new InterpreterHost(new[] { typeof(InterpreterTests).Assembly.Location }), maxStackDepth);
@@ -162,6 +169,7 @@ namespace SolvaVex.Tests.Ilrun
         [InlineData(nameof(Exceptions), 2)]
         [InlineData(nameof(Exceptions), 0)]
         [InlineData(nameof(NewStruct), 3)]
+        [InlineData(nameof(SameObject), 7)]
         public void InterpretedMethodsGiveTheDirectResult(string name, params object[] args)
         {
             object expected = typeof(InterpreterTests).GetMethod(name).Invoke(null, args);
