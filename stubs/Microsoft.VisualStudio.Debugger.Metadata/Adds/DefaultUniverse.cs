@@ -195,7 +195,10 @@ namespace System.Reflection.Adds
             System.Type declaring = method.DeclaringType;
             Lmr.Type[] typeArgs = declaring != null && declaring.IsGenericType ? Wrap(declaring.GetGenericArguments()) : null;
             Lmr.Type[] methodArgs = method.IsGenericMethod && !method.IsGenericMethodDefinition ? Wrap(method.GetGenericArguments()) : null;
-            Lmr.MethodBase created = Factory.CreateMethodOrConstructor(WrapModule(method.Module), new Token(method.MetadataToken), typeArgs, methodArgs);
+            // The runtime's methods of an array type have no MethodDef token to create them from.
+            var arrayMethod = declaring != null && declaring.IsArray ? new MetadataOnlyMethodInfo(WrapModule(method.Module), method) : null;
+            Lmr.MethodBase created = arrayMethod == null ? Factory.CreateMethodOrConstructor(WrapModule(method.Module), new Token(method.MetadataToken), typeArgs, methodArgs)
+                : method is ConstructorInfo ? new MetadataOnlyConstructorInfo(arrayMethod) : (Lmr.MethodBase)arrayMethod;
             return (Lmr.MethodBase)m_wrappers.GetOrAdd(method, created);
         }
 

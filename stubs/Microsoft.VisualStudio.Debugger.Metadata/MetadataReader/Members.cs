@@ -39,6 +39,13 @@ namespace Microsoft.MetadataReader
             m_method = resolver.GetMethodDefinition(methodDef, DefaultUniverse.Unwrap(typeArgs), DefaultUniverse.Unwrap(methodArgs));
         }
 
+        /// <summary>A method the runtime gives an array type (.ctor, Get, Set, Address): it has no definition to name it.</summary>
+        internal MetadataOnlyMethodInfo(MetadataOnlyModule resolver, System.Reflection.MethodBase method)
+        {
+            m_resolver = resolver;
+            m_method = method;
+        }
+
         public static Metadata.MethodBase Create(MetadataOnlyModule resolver, Token methodDef, GenericContext context)
         {
             return resolver.Factory.CreateMethodOrConstructor(resolver, methodDef, context.TypeArgs, context.MethodArgs);

@@ -135,6 +135,13 @@ namespace SolvaVex.Tests.Ilrun
             return (a == b ? 1 : 0) + (a == c ? 2 : 0) + ((object)s == (object)s.ToString() ? 4 : 0);
         }
 
+        public static double Matrix(int n)
+        {
+            var m = new double[n, n];
+            for (int i = 0; i < n; i++) { m[i, i] = i + 0.5; m[i, 0] += 2; }
+            return m[n - 1, n - 1] + m[n - 1, 0] + m.GetLength(1);
+        }
+
         private static VirtualMachine CreateVirtualMachine(int maxStackDepth = 400)
         {
             return new VirtualMachine(new InterpreterHost(new[] { typeof(InterpreterTests).Assembly.Location }), maxStackDepth);
@@ -170,6 +177,7 @@ namespace SolvaVex.Tests.Ilrun
         [InlineData(nameof(Exceptions), 0)]
         [InlineData(nameof(NewStruct), 3)]
         [InlineData(nameof(SameObject), 7)]
+        [InlineData(nameof(Matrix), 3)]
         public void InterpretedMethodsGiveTheDirectResult(string name, params object[] args)
         {
             object expected = typeof(InterpreterTests).GetMethod(name).Invoke(null, args);

@@ -227,6 +227,14 @@ namespace Ilrun
 
                 return null;
             }
+            /// <summary>The address of a multi-dimensional array's element (a compound assignment to it, a ref to it).</summary>
+            [MethodHook]
+            public static Slot Address(VirtualMachine vm, MethodBase method, CallArgs args)
+            {
+                int[] indices = args.Args.Select(SlotDecoder.GetAsInt32).ToArray();
+                SlotWrappers.ValidateArrayAccessMD(vm, args.This, indices);
+                return args.This.GetElementAddress(indices);
+            }
             public static Slot InternalSetValue(VirtualMachine vm, MethodBase method, CallArgs args)
             {
                 Slot targetSlot = args.Args[0].LoadIndirect();

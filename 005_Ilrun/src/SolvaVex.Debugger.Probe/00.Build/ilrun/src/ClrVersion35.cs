@@ -244,6 +244,8 @@ namespace Ilrun
                         return MscorlibHooks.System_Array.Get;
                     case "Set":
                         return MscorlibHooks.System_Array.Set;
+                    case "Address":
+                        return MscorlibHooks.System_Array.Address;
                     default:
                         return null;
                 }
