@@ -142,6 +142,14 @@ namespace SolvaVex.Tests.Ilrun
             return m[n - 1, n - 1] + m[n - 1, 0] + m.GetLength(1);
         }
 
+        // Mono's mscorlib: List<T> grows through Array.FastCopy, IndexOf reads RuntimeHelpers.OffsetToStringData.
+        public static int MonoInternalCalls(int n)
+        {
+            var list = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < n; i++) { list.Add(i); }
+            return list[n - 1] * 10 + "abcdef".IndexOf('d');
+        }
+
         private static VirtualMachine CreateVirtualMachine(int maxStackDepth = 400)
         {
             return new VirtualMachine(new InterpreterHost(new[] { typeof(InterpreterTests).Assembly.Location }), maxStackDepth);
@@ -178,6 +186,7 @@ namespace SolvaVex.Tests.Ilrun
         [InlineData(nameof(NewStruct), 3)]
         [InlineData(nameof(SameObject), 7)]
         [InlineData(nameof(Matrix), 3)]
+        [InlineData(nameof(MonoInternalCalls), 5)]
         public void InterpretedMethodsGiveTheDirectResult(string name, params object[] args)
         {
             object expected = typeof(InterpreterTests).GetMethod(name).Invoke(null, args);

@@ -63,6 +63,13 @@ namespace Ilrun
 
                 return Stuff.ExecuteWorker(vm, vm.CallStack.Peek(), args);
             }
+            /// <summary>Mono's FastCopy(Array, Int32, Array, Int32, Int32), an internal call: copies and says it did.</summary>
+            [MethodHook]
+            public static Slot FastCopy(VirtualMachine vm, MethodBase method, CallArgs args)
+            {
+                CopyImpl(vm, method, args);
+                return Utility.GetSlotForBool(vm.SlotFactory, true);
+            }
             private static Slot CopyImpl(VirtualMachine vm, MethodBase method, CallArgs args)
             {
                 Slot sourceArraySlot = args.Args[0];
@@ -729,6 +736,13 @@ namespace Ilrun
                 DefaultHostUtility.InvokeDelegate(vm, cleanupCode, userData, Utility.GetSlotForBool(vm.SlotFactory, caughtProcessExitException));
 
                 return null;
+            }
+
+            /// <summary>Mono's get_OffsetToStringData, an internal call; .NET's says the characters follow the type pointer and the length.</summary>
+            [MethodHook]
+            internal static Slot get_OffsetToStringData(VirtualMachine vm, MethodBase method, CallArgs args)
+            {
+                return Utility.GetSlotForInteger(vm.SlotFactory, IntPtr.Size + sizeof(int));
             }
 
             [MethodHook]

@@ -358,6 +358,7 @@ namespace Ilrun
             methodsToHook.Add(new HookKey("System.Array", "InternalSetValue"), MscorlibHooks.System_Array.InternalSetValue);
             methodsToHook.Add(new HookKey("System.Array", "TrySZReverse"), MscorlibHooks.System_Array.TrySZReverse);
             methodsToHook.Add(new HookKey("System.Array", "Copy"), MscorlibHooks.System_Array.Copy);
+            methodsToHook.Add(new HookKey("System.Array", "FastCopy"), MscorlibHooks.System_Array.FastCopy);
             methodsToHook.Add(new HookKey("System.Array", "GetLowerBound"), MscorlibHooks.System_Array.GetLowerBound);
             methodsToHook.Add(new HookKey("System.Array", "GetUpperBound"), MscorlibHooks.System_Array.GetUpperBound);
             methodsToHook.Add(new HookKey("System.Array", "InternalCreate"), MscorlibHooks.System_Array.InternalCreate);
@@ -413,6 +414,7 @@ namespace Ilrun
             methodsToHook.Add(new HookKey("System.Type", "GetType"), MscorlibHooks.System_Type.GetType);
             methodsToHook.Add(new HookKey("System.Type", "GetTypeCode"), MscorlibHooks.System_Type.GetTypeCode);
             methodsToHook.Add(new HookKey("System.Type", "GetTypeFromHandle"), MscorlibHooks.System_Type.GetTypeFromHandle);
+            methodsToHook.Add(new HookKey("System.Runtime.CompilerServices.RuntimeHelpers", "get_OffsetToStringData"), MscorlibHooks.System_Runtime_CompilerServices_RuntimeHelpers.get_OffsetToStringData);
             methodsToHook.Add(new HookKey("System.Runtime.CompilerServices.RuntimeHelpers", "InitializeArray"), MscorlibHooks.System_Runtime_CompilerServices_RuntimeHelpers.InitializeArray);
             methodsToHook.Add(new HookKey("System.Runtime.CompilerServices.RuntimeHelpers", "IsReferenceOrContainsReferences"), MscorlibHooks.System_Runtime_CompilerServices_RuntimeHelpers.IsReferenceOrContainsReferences);
             methodsToHook.Add(new HookKey("System.Runtime.CompilerServices.RuntimeHelpers", "ExecuteCodeWithGuaranteedCleanup"), MscorlibHooks.System_Runtime_CompilerServices_RuntimeHelpers.ExecuteCodeWithGuaranteedCleanup);
