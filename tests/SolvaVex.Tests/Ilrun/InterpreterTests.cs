@@ -150,6 +150,13 @@ namespace SolvaVex.Tests.Ilrun
             return list[n - 1] * 10 + "abcdef".IndexOf('d');
         }
 
+        public static int Filter(int n)
+        {
+            try { throw new InvalidOperationException("f"); }
+            catch (InvalidOperationException) when (n > 5) { return 1; }
+            catch (Exception) { return 2; }
+        }
+
         private static VirtualMachine CreateVirtualMachine(int maxStackDepth = 400)
         {
             return new VirtualMachine(new InterpreterHost(new[] { typeof(InterpreterTests).Assembly.Location }), maxStackDepth);
@@ -187,6 +194,7 @@ namespace SolvaVex.Tests.Ilrun
         [InlineData(nameof(SameObject), 7)]
         [InlineData(nameof(Matrix), 3)]
         [InlineData(nameof(MonoInternalCalls), 5)]
+        [InlineData(nameof(Filter), 1)]
         public void InterpretedMethodsGiveTheDirectResult(string name, params object[] args)
         {
             object expected = typeof(InterpreterTests).GetMethod(name).Invoke(null, args);

@@ -896,6 +896,7 @@ namespace Ilrun
                         {
                             try
                             {
+                                int ip = m_frame.IP;
                                 ExecuteFilterBlock(clause, exceptionSlot);
                                 if (SlotDecoder.GetAsBoolean(DirectPeek()))
                                 {
@@ -903,6 +904,8 @@ namespace Ilrun
                                     ExecuteCatchBlock(clause, exceptionSlot);
                                     return;
                                 }
+                                // A filter that declines leaves the exception to the next clauses of the try it was thrown in.
+                                m_frame.IP = ip;
                             }
                             catch (InterpreterException e)
                             {
