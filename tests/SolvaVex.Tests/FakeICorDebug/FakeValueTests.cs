@@ -135,6 +135,18 @@ namespace SolvaVex.Tests.FakeICorDebug
         }
 
         [Fact]
+        public void APositionOutsideTheArrayIsAnInvalidArgument()
+        {
+            VirtualMachine vm;
+            FakeProcess process = CreateProcess(out vm);
+            var array = (ICorDebugArrayValue)process.FakeValueFactory.CreateFakeValueForSlot(Run(vm, nameof(Squares), 6));
+            ICorDebugValue element;
+
+            var e = Assert.Throws<CorDebugFailureException>(() => array.GetElementAtPosition(99, out element));
+            Assert.Equal(HResult.E_INVALIDARG, e.HResult);
+        }
+
+        [Fact]
         public void DereferencingNullReferenceReportsBadReference()
         {
             VirtualMachine vm;

@@ -10,9 +10,12 @@ namespace Microsoft.VisualStudio.VIL.DebuggerHost.FakeICorDebug
             return Plumbing.GetAssemblyResolver(slot.GetTypeX()).AppDomain;
         }
 
-        /// <summary>The indices of the element at a position, counted row by row (the last index runs fastest).</summary>
+        /// <summary>The indices of the element at a position, counted row by row (the last index runs fastest); a position
+        /// outside the array is an invalid argument.</summary>
         internal static int[] GetIndicesFromPosition(Slot array, int position)
         {
+            if (position < 0 || position >= array.GetArrayLength())
+                throw new CorDebugFailureException(HResult.E_INVALIDARG);
             int[] dims = array.GetDimensions();
             int[] lowerBounds = array.GetLowerBounds();
             var indices = new int[dims.Length];
