@@ -125,6 +125,38 @@ namespace SolvaVex.Tests.Ilrun
 
         public static int Recurse(int n) { return Recurse(n + 1) + 1; }
 
+        private struct Vec { public int X, Y; public Vec(int x, int y) { X = x; Y = y; } }
+        public static int NewStruct(int x) { return new Vec(x, 2).X * 10 + new Vec(x, 2).Y; }
+
+        public static int SameObject(int n)
+        {
+            object a = new Animal(), b = a, c = new Animal();
+            string s = n.ToString();
+            return (a == b ? 1 : 0) + (a == c ? 2 : 0) + ((object)s == (object)s.ToString() ? 4 : 0);
+        }
+
+        public static double Matrix(int n)
+        {
+            var m = new double[n, n];
+            for (int i = 0; i < n; i++) { m[i, i] = i + 0.5; m[i, 0] += 2; }
+            return m[n - 1, n - 1] + m[n - 1, 0] + m.GetLength(1);
+        }
+
+        // Mono's mscorlib: List<T> grows through Array.FastCopy, IndexOf reads RuntimeHelpers.OffsetToStringData.
+        public static int MonoInternalCalls(int n)
+        {
+            var list = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < n; i++) { list.Add(i); }
+            return list[n - 1] * 10 + "abcdef".IndexOf('d');
+        }
+
+        public static int Filter(int n)
+        {
+            try { throw new InvalidOperationException("f"); }
+            catch (InvalidOperationException) when (n > 5) { return 1; }
+            catch (Exception) { return 2; }
+        }
+
         private static VirtualMachine CreateVirtualMachine(int maxStackDepth = 400)
         {
             return new VirtualMachine(new InterpreterHost(new[] { typeof(InterpreterTests).Assembly.Location }), maxStackDepth);
@@ -158,6 +190,11 @@ namespace SolvaVex.Tests.Ilrun
         [InlineData(nameof(Casts), 3)]
         [InlineData(nameof(Exceptions), 2)]
         [InlineData(nameof(Exceptions), 0)]
+        [InlineData(nameof(NewStruct), 3)]
+        [InlineData(nameof(SameObject), 7)]
+        [InlineData(nameof(Matrix), 3)]
+        [InlineData(nameof(MonoInternalCalls), 5)]
+        [InlineData(nameof(Filter), 1)]
         public void InterpretedMethodsGiveTheDirectResult(string name, params object[] args)
         {
             object expected = typeof(InterpreterTests).GetMethod(name).Invoke(null, args);
