@@ -62,6 +62,15 @@ namespace Sample
             return last;
         }
 
+        public static int ListTotal(int n)
+        {
+            var list = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < n; i++) list.Add(i * 10);
+            int total = 0;
+            foreach (var v in list) total += v;
+            return total;
+        }
+
         public static int Endless(int n)
         {
             int x = 0;
@@ -203,6 +212,23 @@ namespace Sample
             int j = orchestrator.GetNodeId(method.DescendantNodes().OfType<PostfixUnaryExpressionSyntax>().Single().Operand);
             Assert.Equal(new object[] { 1, 1, 2, 1, 2, 3 }, inner.GetValuesOfNode(j));
             Assert.Empty(rows.GetValuesOfNode(j));
+        }
+
+        [Fact]
+        public void AMethodWhoseLocalsHoldObjectsIsPredictedToItsEnd()
+        {
+            var (orchestrator, state, method) = Predict("ListTotal", 4);
+
+            Assert.Null(orchestrator.FailureReason);
+            Assert.Equal(60, orchestrator.ReturnValue);
+            PredictLoopState fill = state.GetPart(method.DescendantNodes().OfType<ForStatementSyntax>().Single());
+            PredictLoopState sum = state.GetPart(method.DescendantNodes().OfType<ForEachStatementSyntax>().Single());
+            Assert.Equal(4, fill.TotalIterationsOneBased);
+            Assert.Equal(4, sum.TotalIterationsOneBased);
+            int total = orchestrator.GetNodeId(method.DescendantNodes().OfType<AssignmentExpressionSyntax>().Single().Left);
+            Assert.Equal(new object[] { 0, 10, 30, 60 }, sum.GetValuesOfNode(total));
+            // The list itself is kept, as a proxy of the object in the interpreter.
+            Assert.NotNull(orchestrator.EndOfMethodValues[orchestrator.GetNodeId(method.DescendantNodes().OfType<VariableDeclaratorSyntax>().First())]);
         }
 
         [Fact]

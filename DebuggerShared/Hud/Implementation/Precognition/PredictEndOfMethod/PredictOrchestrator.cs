@@ -11,6 +11,7 @@ using SolvaVex.Infrastructure.DataValues;
 using DebuggerShared.Services.ErrorNotification;
 using Ilrun;
 using Ilrun.Tracking;
+using System.Reflection.Adds;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
@@ -451,7 +452,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             {
                 _predictTime = watch.Elapsed;
                 watch.Restart();
-                string[] lastCall = Record(host.ExecutionTracker, parts, endValues)?.Split(':');
+                string[] lastCall = Record(vm, host.ExecutionTracker, parts, endValues)?.Split(':');
                 _ranUpTo = lastCall == null ? null : _nodes[int.Parse(lastCall[1])];
                 // A loop Predict went into (or round again) ran up to its body's start; any other node to its end.
                 _ranUpToPosition = _ranUpTo == null ? method.Method.SpanStart
@@ -486,14 +487,14 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
         /// and a value call its value after it. The calls are replayed into the Hook's events, as a native run leaves them.
         /// Gives the tag of the last call (null when there was none).
         /// </summary>
-        private static string Record(ExecutionTracker tracker, List<PredictLoopState> parts, Dictionary<int, object> endValues)
+        private static string Record(VirtualMachine vm, ExecutionTracker tracker, List<PredictLoopState> parts, Dictionary<int, object> endValues)
         {
             var running = new Stack<KeyValuePair<PredictLoopState, PredictIteration>>();
             string call = null;
             Hook.StartNewSubmission();
             for (int i = 0; i < tracker.Count; i++)
             {
-                call = (string)Decode(tracker[i]);
+                call = (string)Decode(vm, tracker[i]);
                 string[] tag = call.Split(':');
                 int id = int.Parse(tag[1]);
                 PredictIteration iteration = running.Count > 0 ? running.Peek().Value : null;
@@ -520,7 +521,7 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
                         }
                         break;
                     case PredictInstrumenter.ValueKind:
-                        object value = Decode(tracker[++i]);
+                        object value = Decode(vm, tracker[++i]);
                         Hook.LogLoopValue(call, value);
                         endValues[id] = value;
                         if (iteration != null)
@@ -533,9 +534,10 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             return call;
         }
 
-        private static object Decode(TrackedSlot tracked)
+        /// <summary>Simple values come out raw, any other object as a proxy kept in the VM.</summary>
+        private static object Decode(VirtualMachine vm, TrackedSlot tracked)
         {
-            return tracked.Value == null ? null : SlotDecoder.GetAsHostObject(tracked.Value);
+            return tracked.Value == null ? null : new ProxyMarshaller(vm).GetAsHostObject(tracked.Value, tracked.Value.TypeUniverse.GetBuiltInType(CorElementType.Object));
         }
     }
 }
