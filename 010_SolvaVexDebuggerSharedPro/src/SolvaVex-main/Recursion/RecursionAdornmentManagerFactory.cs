@@ -9,6 +9,10 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.Recursion
 {
     using Microsoft.VisualStudio.Text.Editor;
 
+    [ContentType("text"), TextViewRole("INTERACTIVE")]
+    [Export]
+    [Export(typeof(IWpfTextViewCreationListener))]
+    [PartCreationPolicy(CreationPolicy.Shared)]
     internal class RecursionAdornmentManagerFactory : FloatingAdornmentManagerFactory
     {
         private const string LayerName = "RecursionHud";
