@@ -1,6 +1,9 @@
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using DebuggerShared;
+using DebuggerShared.Helpers;
 using SolvaVex.DebuggerSharedPro.Search;
 using WatchTreeModel = SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model.WatchTree;
 
@@ -8,7 +11,9 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
 {
     /// <summary>
     /// The watch control of the LINQ analysis' results and part data tips: the watch tree's control, which the LINQ views
-    /// (the results window, the part data tip, their connector) tell apart by its type, with a search box above the tree.
+    /// (the results window, the part data tip, their connector) tell apart by its type, with a search box above the tree:
+    /// Enter searches the values' members (the <see cref="ISearchOrchestrator"/>), again steps to the next result (with
+    /// Shift the previous one), Escape leaves the search.
     /// </summary>
     public class FluentGenericWatchControl : GenericWatchControl
     {
@@ -16,9 +21,48 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
         {
             var tree = (UIElement)Content;
             Content = null;
-            txtSearchBox = new IntelliSearchBox();
+            var searchBox = new IntelliSearchBox();
+            txtSearchBox = searchBox;
             DockPanel.SetDock(txtSearchBox, Dock.Top);
             Content = new DockPanel { Children = { txtSearchBox, tree } };
+            txtSearchBox.KeyDown += (sender, e) => OnSearchBoxKeyDown(searchBox, e);
+            DependencyPropertyDescriptor.FromProperty(IntelliSearchBox.SearchIndexProperty, typeof(IntelliSearchBox))
+                .AddValueChanged(searchBox, (sender, e) => _search?.UpdateSearchIndex(searchBox.SearchIndex, 0));
+        }
+
+        private ISearchOrchestrator _search;
+        private string _searchedText;
+
+        private void OnSearchBoxKeyDown(IntelliSearchBox searchBox, KeyEventArgs e)
+        {
+            if (Model == null || (e.Key != Key.Enter && e.Key != Key.Escape))
+            {
+                return;
+            }
+            e.Handled = true;
+            _search = _search ?? ViewModelLocator.ResolveViewModel<ISearchOrchestrator>();
+            _search.SetWatchTree(Model);
+            if (e.Key == Key.Escape || string.IsNullOrEmpty(searchBox.Text))
+            {
+                _search.QuitSearch(false);
+                _searchedText = null;
+                searchBox.TotalResults = 0;
+                searchBox.SearchIndex = 0;
+            }
+            else if (searchBox.Text == _searchedText && searchBox.TotalResults > 0)
+            {
+                if (Keyboard.Modifiers.HasFlag(ModifierKeys.Shift))
+                    _search.GoToPrevSearchItem(searchBox);
+                else
+                    _search.GoToNextSearchItem(searchBox);
+            }
+            else
+            {
+                _searchedText = searchBox.Text;
+                _search.SearchWithSerialization(_searchedText, ElviRioSettings.Default.SearchDepth, false, _search.IsIndexed);
+                searchBox.TotalResults = Model.TotalSearchResults;
+                searchBox.SearchIndex = searchBox.TotalResults > 0 ? 1 : 0;
+            }
         }
 
         /// <summary>The search box above the tree (a part data tip puts the keyboard focus in it).</summary>
