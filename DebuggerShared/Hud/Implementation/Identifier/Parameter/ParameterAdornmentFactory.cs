@@ -1,12 +1,14 @@
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows;
+using DebuggerShared.Hud.Implementation.Precognition.Commands;
 using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.ExpressionEvaluation;
 using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 using Expression = EnvDTE.Expression;
 using Microsoft.CodeAnalysis.CSharp.Syntax;
+using SolvaVex.DebuggerSharedPro.Commands.Menus;
 using SolvaVex.StatementVisualization;
 
 namespace DebuggerShared.Hud.Implementation.Identifier.Parameter
@@ -18,7 +20,11 @@ namespace DebuggerShared.Hud.Implementation.Identifier.Parameter
     {
         protected override bool CacheAdornmentViews => false;
 
-        protected override FrameworkElement CreateView() => new ExpressionValueView();
+        [Import] internal ISimplifyContextMenuFactory MenuFactory { get; set; }
+
+        [Import] public EvaluateSideEffectOnceContextCommand EvaluateSideEffectOnce { get; set; }
+
+        protected override FrameworkElement CreateView() => new ExpressionValueView(MenuFactory, EvaluateSideEffectOnce);
 
         public override ObservableObject CreateViewModel(VisualizationTarget visualizationTarget)
         {

@@ -1,8 +1,10 @@
 using System.ComponentModel.Composition;
 using System.Windows;
+using DebuggerShared.Hud.Implementation.Precognition.Commands;
 using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Services;
 using Microsoft.CodeAnalysis;
+using SolvaVex.DebuggerSharedPro.Commands.Menus;
 
 namespace DebuggerShared.Hud.Implementation.Simplify.Interline
 {
@@ -13,13 +15,17 @@ namespace DebuggerShared.Hud.Implementation.Simplify.Interline
     {
         private readonly CompleteExpressionViewModelRepository _repository;
 
+        [Import] internal ISimplifyContextMenuFactory MenuFactory { get; set; }
+
+        [Import] public EvaluateSideEffectOnceContextCommand EvaluateSideEffectOnce { get; set; }
+
         [ImportingConstructor]
         public SimplifyAdornmentFactory(CompleteExpressionViewModelRepository repository)
         {
             _repository = repository;
         }
 
-        protected override FrameworkElement CreateView() => new ExpressionValueView();
+        protected override FrameworkElement CreateView() => new ExpressionValueView(MenuFactory, EvaluateSideEffectOnce);
 
         public override ObservableObject CreateViewModel(VisualizationTarget visualizationTarget)
         {

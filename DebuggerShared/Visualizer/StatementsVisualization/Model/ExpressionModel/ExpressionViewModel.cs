@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DebuggerShared.Hud.InterLine;
 using DebuggerShared.Services;
+using DebuggerShared.Visualizer.ContextMenuProvider.Factory;
 using DebuggerShared.Visualizer.Factory;
 using SolvaVex.StatementVisualization;
 
@@ -57,6 +58,10 @@ namespace DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionMode
 
         /// <summary>Where the value is shown, for the menus opened on it.</summary>
         public SolvaVexContext Context => GetContext();
+
+        /// <summary>The context of the menus opened on the value: the expression as the code has it, and its value (none without a value).</summary>
+        public ExpressionTextAndValue GetContextData() =>
+            ExpressionWithValue?.Value == null ? null : new ExpressionTextAndValue(Context, ExpressionText, ExpressionText, ExpressionWithValue.Value);
 
         /// <summary>Whether the magic wand (the value's menu) is offered.</summary>
         public virtual bool ShouldShowWand => true;
