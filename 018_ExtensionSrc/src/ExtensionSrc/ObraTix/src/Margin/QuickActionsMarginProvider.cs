@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using DebuggerShared.Helpers.License;
 using DebuggerShared.QuickActions;
@@ -26,14 +27,17 @@ namespace Visualizer2010.Margin
 
         private readonly ContextActionsVisualizationController _visualizationController;
 
+        private readonly IEnumerable<ILineUpdater> _lineUpdaters;
+
         [ImportingConstructor]
         public QuickActionMarginProvider(ITrialData trialData,
-            ContextActionsVisualizationController visualizationController)
+            ContextActionsVisualizationController visualizationController, [ImportMany] IEnumerable<ILineUpdater> lineUpdaters)
         {
             try
             {
                 _trialData = trialData;
                 _visualizationController = visualizationController;
+                _lineUpdaters = lineUpdaters;
             }
             catch (Exception e)
             {
@@ -49,7 +53,7 @@ namespace Visualizer2010.Margin
             {
                 IWpfTextView textView = wpfTextViewHost.TextView;
 
-                QuickActionMargin margin = textView.Properties.GetOrCreateSingletonProperty(MarginKey, () => new QuickActionMargin());
+                QuickActionMargin margin = textView.Properties.GetOrCreateSingletonProperty(MarginKey, () => new QuickActionMargin(textView, _lineUpdaters));
                 textView.Properties.GetOrCreateSingletonProperty(ControllerKey, () =>
                     new MarginController(textView, margin, _trialData, _visualizationController));
 
