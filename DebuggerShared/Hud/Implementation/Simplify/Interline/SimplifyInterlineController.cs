@@ -31,9 +31,10 @@ namespace DebuggerShared.Hud.Implementation.Simplify.Interline
             _repository.ViewModelsUpdated += (s, e) => Reevaluate();
         }
 
-        /// <summary>Works the shown values out again.</summary>
+        /// <summary>Works the shown values out again (the views of those shown before are bound to the former view models).</summary>
         public void Reevaluate()
         {
+            ClearAll();
             Initiate();
         }
 
