@@ -227,8 +227,8 @@ namespace Sample
             Assert.Equal(4, sum.TotalIterationsOneBased);
             int total = orchestrator.GetNodeId(method.DescendantNodes().OfType<AssignmentExpressionSyntax>().Single().Left);
             Assert.Equal(new object[] { 0, 10, 30, 60 }, sum.GetValuesOfNode(total));
-            // The list itself is kept, as a proxy of the object in the interpreter.
-            Assert.NotNull(orchestrator.EndOfMethodValues[orchestrator.GetNodeId(method.DescendantNodes().OfType<VariableDeclaratorSyntax>().First())]);
+            // The list itself is kept, as a proxy of the object in the interpreter, and shows the interpreter's text.
+            Assert.Equal("System.Collections.Generic.List`1[System.Int32]", orchestrator.EndOfMethodValues[orchestrator.GetNodeId(method.DescendantNodes().OfType<VariableDeclaratorSyntax>().First())].ToString());
         }
 
         [Fact]

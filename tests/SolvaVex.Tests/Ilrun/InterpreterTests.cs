@@ -157,6 +157,12 @@ namespace SolvaVex.Tests.Ilrun
             catch (Exception) { return 2; }
         }
 
+        public static string[] Reflection(int n)
+        {
+            object animal = new Animal(), boxed = n, list = new System.Collections.Generic.List<int>();
+            return new[] { animal.ToString(), boxed.GetType().FullName, typeof(Dog).ToString(), list.ToString(), typeof(Point).GetField("X").Name, typeof(Animal).GetMethod("Speak").Name };
+        }
+
         private static VirtualMachine CreateVirtualMachine(int maxStackDepth = 400)
         {
             return new VirtualMachine(new InterpreterHost(new[] { typeof(InterpreterTests).Assembly.Location }), maxStackDepth);
@@ -195,6 +201,7 @@ namespace SolvaVex.Tests.Ilrun
         [InlineData(nameof(Matrix), 3)]
         [InlineData(nameof(MonoInternalCalls), 5)]
         [InlineData(nameof(Filter), 1)]
+        [InlineData(nameof(Reflection), 3)]
         public void InterpretedMethodsGiveTheDirectResult(string name, params object[] args)
         {
             object expected = typeof(InterpreterTests).GetMethod(name).Invoke(null, args);

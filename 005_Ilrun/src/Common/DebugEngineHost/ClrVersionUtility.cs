@@ -42,7 +42,18 @@ namespace Ilrun
         /// </summary>
         internal static object GetReflectionObject(Slot slot)
         {
-            switch (GetClrVersion(slot.Host).GetReflectionObjectType(slot.GetTypeX()))
+            ClrVersion version = GetClrVersion(slot.Host);
+            ReflectionObjectType kind = version.GetReflectionObjectType(slot.GetTypeX());
+            // The slots the ClrVersion makes itself carry the types it gives for runtime reflection objects.
+            for (ReflectionObjectType t = ReflectionObjectType.Type; kind == ReflectionObjectType.None && t <= ReflectionObjectType.ParameterInfo; t++)
+            {
+                if (slot.GetTypeX().IsKnownType(version.GetTypeForRuntimeReflectionObject(t)))
+                {
+                    kind = t;
+                }
+            }
+
+            switch (kind)
             {
                 case ReflectionObjectType.Type:
                     return slot.GetTypeWorker();
