@@ -71,6 +71,12 @@ namespace Sample
             return total;
         }
 
+        public static int NoLoop(int a)
+        {
+            int b = a * 2;
+            return b + 1;
+        }
+
         public static int Endless(int n)
         {
             int x = 0;
@@ -116,12 +122,14 @@ namespace Sample
             var compilation = CSharpCompilation.Create("Sample", new[] { tree },
                 new[] { MetadataReference.CreateFromFile(typeof(object).Assembly.Location) },
                 new CSharpCompilationOptions(OutputKind.DynamicallyLinkedLibrary));
+            var methods = tree.GetRoot().DescendantNodes().OfType<MethodDeclarationSyntax>().ToList();
             var provider = new SameMethodProvider
             {
-                Method = tree.GetRoot().DescendantNodes().OfType<MethodDeclarationSyntax>().Single(m => m.Identifier.Text == "Sum"),
+                Method = methods.Single(m => m.Identifier.Text == "ListTotal"),
                 Model = compilation.GetSemanticModel(tree)
             };
-            var orchestrator = new PredictOrchestrator(new PredictState(), provider);
+            var state = new PredictState();
+            var orchestrator = new PredictOrchestrator(state, provider);
             int runs = 0;
             orchestrator.PredictEnded += (s, e) => runs++;
             // As the Predict HUD controllers do: a finished prediction makes them ask for it again.
@@ -132,6 +140,14 @@ namespace Sample
 
             orchestrator.UpdatePrediction(force: true);
             Assert.Equal(2, runs);
+
+            // A break in a method without a loop drops the earlier method's loops; back there, they are predicted again.
+            provider.Method = methods.Single(m => m.Identifier.Text == "NoLoop");
+            Assert.Equal(PredictionResultStatus.Failure, orchestrator.UpdatePrediction().Result.Status);
+            Assert.Empty(state.InnerStatesFlatten);
+            provider.Method = methods.Single(m => m.Identifier.Text == "ListTotal");
+            orchestrator.UpdatePrediction();
+            Assert.Equal(new[] { 4, 4 }, state.InnerStatesFlatten.Select(p => p.TotalIterationsOneBased));
         }
 
         [Fact]

@@ -96,13 +96,15 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
         public Task<PredictionResult> UpdatePrediction(bool force = false, bool predictAlsoIfNotLoop = false)
         {
             PredictedMethod method = _isPredictEnabled ? _methodProvider?.GetCurrentMethod() : null;
-            if (method == null)
+            string reason = method == null ? (_isPredictEnabled ? "There is no method to predict here." : "Predict is off.")
+                : !predictAlsoIfNotLoop && !method.Method.DescendantNodes().Any(IsLoop) ? "The method has no loop to predict." : null;
+            if (reason != null)
             {
-                return Task.FromResult(new PredictionResult(PredictionResultStatus.Failure, _isPredictEnabled ? "There is no method to predict here." : "Predict is off."));
-            }
-            if (!predictAlsoIfNotLoop && !method.Method.DescendantNodes().Any(IsLoop))
-            {
-                return Task.FromResult(new PredictionResult(PredictionResultStatus.Failure, "The method has no loop to predict."));
+                // Nothing predicted here: no loops of an earlier prediction stay, and that method is predicted again.
+                _predictState.SetParts(new PredictLoopState[0]);
+                ReturnValue = null;
+                _lastResult = null;
+                return Task.FromResult(new PredictionResult(PredictionResultStatus.Failure, reason));
             }
             if (!force && _lastPredicted != null && _lastPredicted.Method == method.Method
                 && _lastPredicted.Arguments.SequenceEqual(method.Arguments) && _lastResult != null)
