@@ -59,7 +59,7 @@ namespace DebuggerHost
                 .Select(match => new DumpHeapInfo(
                     ConvertFromHex(match.Groups["mt"].Value),
                     Convert.ToInt32(match.Groups["count"].Value),
-                    Convert.ToInt32(match.Groups["totalSize"].Value),
+                    (int)Math.Min(Convert.ToInt64(match.Groups["totalSize"].Value), int.MaxValue),
                     match.Groups["className"].Value.TrimEnd(NewLineChars)
                     ));
         }
