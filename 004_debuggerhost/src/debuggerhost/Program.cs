@@ -55,7 +55,7 @@ namespace DebuggerHost
                 {
                     debugger.Attach(processId);
 
-                    using (var outputFileStream = File.OpenWrite(outputFile))
+                    using (var outputFileStream = File.Create(outputFile))
                     using (var writer = new BinaryWriter(outputFileStream))
                     {
                         var dumpMtCommand = new DumpMtCommand(debugger, writer);
