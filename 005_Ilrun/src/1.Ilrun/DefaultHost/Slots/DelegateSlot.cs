@@ -256,17 +256,21 @@ namespace Ilrun
                 throw new InvalidOperationException("");
 
             Slot[] appendedList;
+            DelegateSlot argsDelegate = argsSlot as DelegateSlot;
+            Slot[] argsList = argsDelegate != null && argsDelegate.m_invocationList != null ? argsDelegate.m_invocationList : new[] { argsSlot };
 
-            //If the current invocation list is null, we will return a combined list of this and argsSlot
+            //If the current invocation list is null, we will return a combined list of this and the invocation list of argsSlot
             if (this.m_invocationList == null)
             {
-                appendedList = new[] { this, argsSlot };
+                appendedList = new Slot[1 + argsList.Length];
+                appendedList[0] = this;
+                Array.Copy(argsList, 0, appendedList, 1, argsList.Length);
             }
-            else // Otherwise, argsSlot is simply appended to the new DelegateSlot's invocation list.
+            else // Otherwise, the invocation list of argsSlot is appended to the new DelegateSlot's invocation list.
             {
-                appendedList = new Slot[this.m_invocationList.Length + 1];
+                appendedList = new Slot[this.m_invocationList.Length + argsList.Length];
                 Array.Copy(this.m_invocationList, appendedList, this.m_invocationList.Length);
-                appendedList[this.m_invocationList.Length] = argsSlot;
+                Array.Copy(argsList, 0, appendedList, this.m_invocationList.Length, argsList.Length);
             }
 
             return new DelegateSlot(this.Host, appendedList, GetTypeX());
