@@ -44,6 +44,7 @@ namespace Ilrun
                     FieldInfo retField = retType.GetField("m_value", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
                     Slot fieldValue = m_value.GetElementAddress(0).ConvertToPointer(m_value.GetTypeX().GetElementType().MakePointerType());
                     vts.SetField(fieldValue, retField);
+                    useInterpreter = false;
                     return vts;
             }
 
