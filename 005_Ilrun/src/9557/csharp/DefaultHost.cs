@@ -454,7 +454,7 @@ namespace Ilrun
             if (maybeMethod == null) return false;
 
             const string methodName = "GetDelegateContinuationsForDebugger";
-            return maybeMethod.GetMember(methodName) != null; // This is a Dev12+ CLR-only method.
+            return maybeMethod.GetMember(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Length > 0; // This is a Dev12+ CLR-only method.
         }
 
         internal int GetOffsetToStringData()
