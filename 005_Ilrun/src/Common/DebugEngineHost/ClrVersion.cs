@@ -141,7 +141,7 @@ namespace Ilrun
             methodsToHook.Add(new HookKey("System.Array", "GetValue"), MscorlibHooks.System_Array.GetValue);
             methodsToHook.Add(new HookKey("System.Array", "Copy"), MscorlibHooks.System_Array.PNCopy);
             methodsToHook.Add(new HookKey("System.Array`1", "CopyTo"), MscorlibHooks.System_Array.CopyTo);
-            methodsToHook.Add(new HookKey("System.Array`1", "CopyTo"), MscorlibHooks.System_Array.CopyTo);
+            methodsToHook[new HookKey("System.Array`1", "CopyTo")] = MscorlibHooks.System_Array.CopyTo;
 
             methodsToHook.Add(new HookKey("System.SpecialLdTokenResult", "HasSpecialLdTokenResultBit"), MscorlibHooks.System_SpecialLdTokenResult.HasSpecialLdTokenResultBit);
 
