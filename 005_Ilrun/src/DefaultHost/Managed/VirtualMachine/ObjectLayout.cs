@@ -16,6 +16,7 @@ namespace Ilrun
     class DefaultObjectLayout : IObjectLayout
     {
         int m_size;
+        int m_alignment = 1;
         bool m_fPrimitiveOrEnum;
         Dictionary<FieldInfo, int> m_offsetDict = new Dictionary<FieldInfo, int>();
 
@@ -112,26 +113,33 @@ namespace Ilrun
             {
                 var cet = Utility.GetRawElementType(type);
                 m_size = Utility.GetPrimitiveTypeSize(cet);
+                m_alignment = m_size;
                 m_fPrimitiveOrEnum = true;
                 return;
             }
 
             int currentOffset = 0;
+            int maxAlignment = 1;
             foreach (FieldInfo field in Utility.GetAllInstanceFields(type, true /* do public and private  */))
             {
                 Microsoft.VisualStudio.Debugger.Metadata.Type fieldType = field.FieldType;
 
                 int fieldSize;
+                int fieldAlignment;
                 if (fieldType.IsValueType)
                 {
-                    fieldSize = new DefaultObjectLayout(fieldType).m_size;
+                    DefaultObjectLayout fieldLayout = new DefaultObjectLayout(fieldType);
+                    fieldSize = fieldLayout.m_size;
+                    fieldAlignment = fieldLayout.m_alignment;
                 }
                 else
                 {
                     fieldSize = Utility.GetPrimitiveTypeSize(CorElementType.I); // object is reference -> 4/8 bytes in 32/64 bit
+                    fieldAlignment = fieldSize;
                 }
                 // get the alignment we need
                 int alignment = GetAlignmentFromFieldSize(fieldSize);
+                maxAlignment = Math.Max(maxAlignment, fieldAlignment);
 
                 // get the final alignment
                 currentOffset = RoundUpToNearestMultiple(currentOffset, alignment);
@@ -149,7 +157,8 @@ namespace Ilrun
             }
             else
             {
-                m_size = currentOffset;
+                m_alignment = maxAlignment;
+                m_size = RoundUpToNearestMultiple(currentOffset, maxAlignment);
             }
         }
 
