@@ -348,7 +348,7 @@ namespace Ilrun
             else if (byteOffset < 0)
             {
                 elementOffset -= ((-byteOffset) + elementSize - 1) / elementSize;
-                byteOffset = (elementSize + byteOffset) % elementSize;
+                byteOffset = ((byteOffset % elementSize) + elementSize) % elementSize;
             }
             return ConvertToPointer(m_type, m_array, elementOffset, byteOffset);
         }
