@@ -176,6 +176,7 @@ namespace Ilrun
             {
                 throw;
             }
+            dirtySince = Host.CurrentMemoryEpoch;
             return true;
         }
 
