@@ -69,7 +69,7 @@ namespace Ilrun
                     MetadataMethodBase buildProperty = versionType.GetMethod("get_Build");
                     int build = SlotDecoder.GetAsInt32(dummyVM.ExecuteMethod(buildProperty, new CallArgs(slot)));
                     int revision = (majorRevison << 16) | (minorRevison & 0xffff);
-                    return new System.Version(major, minor, build, revision);
+                    return build < 0 ? new System.Version(major, minor) : revision < 0 ? new System.Version(major, minor, build) : new System.Version(major, minor, build, revision);
                 }
                 else if (type.IsKnownType(KnownType.System_Globalization_CultureInfo))
                 {
