@@ -193,6 +193,19 @@ namespace Ilrun
             [MethodHook]
             public static Slot Clear(VirtualMachine vm, MethodBase method, CallArgs args)
             {
+                if (args.Args.Length >= 3)
+                {
+                    int index = SlotDecoder.GetAsInt32(args.Args[1]);
+                    int length = SlotDecoder.GetAsInt32(args.Args[2]);
+                    Type elementType = args.Args[0].GetTypeX().GetElementType();
+                    for (int i = 0; i < length; i++)
+                    {
+                        args.Args[0].StoreElement(index + i, VirtualMachine.GetDefaultValueForType(elementType, vm.SlotFactory));
+                    }
+
+                    return Utility.GetSlotForNull(vm.SlotFactory);
+                }
+
                 ((IArraySlot)args.Args[0]).Clear();
                 return Utility.GetSlotForNull(vm.SlotFactory);
             }
@@ -534,7 +547,7 @@ namespace Ilrun
                     throw DefaultHostUtility.GetArgumentExceptionFromResource(vm, "Arg_MustBePrimArray", paramName);
                 }
 
-                if (arraySlot.GetArrayLength() < minLength)
+                if (arraySlot.GetArrayLength() * PrimitiveImpl.GetSize(PrimitiveImpl.GetPrimitiveTypeFromTypeX(arraySlot.GetTypeX().GetElementType())) < minLength)
                 {
                     throw DefaultHostUtility.GetArgumentExceptionFromResource(vm, "Argument_InvalidOffLen", paramName);
                 }
@@ -551,12 +564,12 @@ namespace Ilrun
 
                 if (count > 0)
                 {
-                    Slot sourceArraySlot = srcArraySlot.GetElementAddress(SlotDecoder.GetAsInt32(srcOffsetSlot));
+                    Slot sourceArraySlot = srcArraySlot.GetElementAddress(0);
                     byte[] buffer = new byte[count];
 
                     try
                     {
-                        sourceArraySlot.BulkLoadIndirect(0, buffer, 0, count);
+                        sourceArraySlot.BulkLoadIndirect(SlotDecoder.GetAsInt32(srcOffsetSlot), buffer, 0, count);
                         Slot destArraySlot = dstArraySlot.GetElementAddress(SlotDecoder.GetAsInt32(dstOffsetSlot));
                         destArraySlot.BulkStoreIndirect(buffer, 0, count);
                     }
@@ -731,6 +744,8 @@ namespace Ilrun
                 catch (InterpreterException)
                 {
                     caughtProcessExitException = true;
+                    DefaultHostUtility.InvokeDelegate(vm, cleanupCode, userData, Utility.GetSlotForBool(vm.SlotFactory, caughtProcessExitException));
+                    throw;
                 }
 
                 DefaultHostUtility.InvokeDelegate(vm, cleanupCode, userData, Utility.GetSlotForBool(vm.SlotFactory, caughtProcessExitException));
@@ -3172,7 +3187,7 @@ namespace Ilrun
                         return vm.ExecuteMethod(ctor, new CallArgs());
                     }
 
-                    return Utility.GetSlotForNull(vm.SlotFactory);
+                    return Utility.Box(vm, Utility.InstantiateTypeWithDefaultConstructor(vm, type, false));
                 }
                 else if (args2.Length == 2 && Utility.IsBuiltInType(args2[0], CorElementType.TYPE) && Utility.IsBuiltInType(args2[1], CorElementType.BOOLEAN))
                 {
@@ -3183,7 +3198,7 @@ namespace Ilrun
                     }
 
                     bool nonPublic = SlotDecoder.GetAsBoolean(args.Args[1]);
-                    return Utility.InstantiateTypeWithDefaultConstructor(vm, type, nonPublic);
+                    return Utility.Box(vm, Utility.InstantiateTypeWithDefaultConstructor(vm, type, nonPublic));
                 }
                 else if (args2.Length == 0)
                 {
@@ -3344,7 +3359,7 @@ namespace Ilrun
                     }
                 }
 
-                if (loadException != null)
+                if (loadException != null && objType == null)
                 {
                     throw DefaultHostUtility.GetTypeLoadException(vm, name);
                 }
@@ -4291,7 +4306,7 @@ namespace Ilrun
                     slot = slot.PointerAdd(basePointer * startIndex);
                 }
 
-                while (true)
+                while (length != 0)
                 {
                     char ch = (char)PrimitiveImpl.ConvertUnsafe(SlotDecoder.GetAsPrimitive(slot.LoadIndirect()), PrimitiveType.Char).BoxedValue;
                     if (length == -1 && ch == '\0')
@@ -4388,7 +4403,7 @@ namespace Ilrun
                     throw DefaultHostUtility.GetArgumentOutOfRangeExceptionFromResource(vm, "ArgumentOutOfRange_Count", "count");
                 }
 
-                var result = value.IndexOf((char)chars, startIndex);
+                var result = value.IndexOf((char)chars, startIndex, count);
                 return Utility.GetSlotForInteger(vm.SlotFactory, result);
             }
 
