@@ -28,7 +28,7 @@ namespace Ilrun
 			const string managedMethodType = "System.Runtime.InteropServices._MethodBase";
 			if (method.Name.StartsWith(managedMethodType, StringComparison.OrdinalIgnoreCase))
 			{
-				method = method.DeclaringType.GetMethod(method.Name.Substring(managedMethodType.Length + 1));
+				method = method.DeclaringType.GetMethod(method.Name.Substring(managedMethodType.Length + 1), Array.ConvertAll<ParameterInfo, Type>(method.GetParameters(), p => p.ParameterType));
 			}
 
 			if (method.IsPublic)
