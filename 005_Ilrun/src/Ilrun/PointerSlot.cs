@@ -120,9 +120,11 @@ namespace Ilrun
 			{
 				throw new InterpreterExecutionException("Attempt to dereference null pointer");
 			}
-			byte[] tgtData = new byte[SlotDecoder.GetSize(m_addr.LoadIndirect())];
+			Slot targetSlot = m_addr.LoadIndirect();
+			byte[] tgtData = new byte[SlotDecoder.GetSize(targetSlot)];
+			Utility.GetBytesFromValueType(targetSlot, tgtData, 0, tgtData.Length);
 			value.GetBytes(tgtData, m_offset, 0, m_size);
-			Slot slot = Utility.GetPrimitiveSlotFromBytes(SlotFactory, m_type.GetElementType(), tgtData);
+			Slot slot = DefaultHostUtility.GetValueTypeSlotFromBytes(SlotFactory, targetSlot.GetTypeX(), tgtData, 0, tgtData.Length);
 			Slot slot2 = VirtualMachine.TryAutoMarshalInternal(slot, m_addr.GetTypeX().GetElementType());
 			m_addr.StoreIndirect(slot2);
 		}
