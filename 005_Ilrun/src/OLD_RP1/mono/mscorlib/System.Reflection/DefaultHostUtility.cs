@@ -79,7 +79,14 @@ namespace Ilrun
             {
                 string resourceType;
                 byte[] data;
-                reader.GetResourceData(resourceName, out resourceType, out data);
+                try
+                {
+                    reader.GetResourceData(resourceName, out resourceType, out data);
+                }
+                catch (ArgumentException)
+                {
+                    return null;
+                }
 
                 // String resources are stored with a 7-bit encoded length prefix followed by UTF-8 data
                 using (System.IO.BinaryReader dataReader = new System.IO.BinaryReader(new System.IO.MemoryStream(data), Encoding.UTF8))
