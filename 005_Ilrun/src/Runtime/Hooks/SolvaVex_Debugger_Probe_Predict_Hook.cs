@@ -40,11 +40,13 @@ namespace Ilrun.Hooks.DebuggerProbeHooks
         internal static Slot Record(VirtualMachine vm, MethodBase method, CallArgs args)
         {
             Slot first = null;
+            bool haveFirst = false;
             foreach (Slot arg in args.Args)
             {
-                if (first == null)
+                if (!haveFirst)
                 {
                     first = arg;
+                    haveFirst = true;
                 }
                 Snapshot(vm.Host, arg);
             }
