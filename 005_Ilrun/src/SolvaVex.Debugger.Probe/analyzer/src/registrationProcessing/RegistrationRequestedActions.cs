@@ -196,7 +196,7 @@ namespace Ilrun
                 }
                 return null;
             }
-            if (oldValidMask <= newValidMask)
+            if (oldValidMask <= newValidMask && (!oldSign || newSign))
             {
                 return true;
             }
