@@ -137,7 +137,8 @@ namespace Ilrun
         public override int[] GetUpperBounds()
         {
             var result = new int[m_lowerBounds.Length];
-            Array.Copy(m_lowerBounds, result, result.Length);
+            for (int i = 0; i < result.Length; i++)
+                result[i] = m_lowerBounds[i] + m_dims[i] - 1;
             return result;
         }
 
