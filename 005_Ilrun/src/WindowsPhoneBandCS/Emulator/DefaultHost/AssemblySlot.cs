@@ -66,6 +66,7 @@ namespace Ilrun
                     case "GetFlags":
                         return GetFlagsImpl();
                     case "GetCustomAttributes":
+                        return Utility.GetCustomAttributesAsArraySlot(virtualMachine, m_assembly, callArguments);
                     case "GetVersion":
                         return GetVersionImpl(virtualMachine);
 
