@@ -19,6 +19,7 @@ namespace Ilrun
 	internal abstract class DefaultSlot : Slot
 	{
 		private IObjectLayout m_layout;
+		private IObjectLayout m_elementLayout;
 	    private DefaultHost m_host;
 
         protected DefaultSlot(IHost host)
@@ -208,12 +209,12 @@ namespace Ilrun
 
             Array.Copy(lbounds, indices, dims.Length);
             // Quick check for 0 dimention array.
-            var isZero = true;
+            var isZero = dims.Length == 0;
             foreach (var t in dims)
             {
-                if (t > 0)
+                if (t == 0)
                 {
-                    isZero = false;
+                    isZero = true;
                     break;
                 }
             }
@@ -408,9 +409,9 @@ namespace Ilrun
 	    public override IObjectLayout GetArrayElementLayout()
 	    {
 		    var tElem = GetTypeX().GetElementType();
-		    if (this.m_layout == null)
-			    this.m_layout = new DefaultObjectLayout(tElem);
-		    return this.m_layout;
+		    if (this.m_elementLayout == null)
+			    this.m_elementLayout = new DefaultObjectLayout(tElem);
+		    return this.m_elementLayout;
 	    }
 
 	    internal void InternalSetLayout(IObjectLayout layout)
