@@ -27,7 +27,7 @@ namespace SolvaVex.CloudDebugger.Protocol.Intellisense.SignatureHelp
         {
             return 17 * Name.GetHashCode() +
                 23 * Label.GetHashCode() +
-                31 * Documentation.GetHashCode() +
+                31 * (Documentation == null ? 0 : Documentation.GetHashCode()) +
                 Parameters.Aggregate(37, (current, element) => current + element.GetHashCode());
         }
     }
