@@ -19,9 +19,9 @@ namespace SolvaVex.CloudDebugger.Protocol.Intellisense.SignatureHelp
 
         public override int GetHashCode()
         {
-            return 17 * Name.GetHashCode() +
-                23 * Label.GetHashCode() +
-                31 * Documentation.GetHashCode();
+            return 17 * (Name?.GetHashCode() ?? 0) +
+                23 * (Label?.GetHashCode() ?? 0) +
+                31 * (Documentation?.GetHashCode() ?? 0);
         }
     }
 }
