@@ -1,3 +1,4 @@
+using System;
 using System.IO.MemoryMappedFiles;
 using System.Text;
 
@@ -22,8 +23,13 @@ namespace SolvaVex.Debugger.Shim.SerializeIntoJson
         public void WriteString(string value)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(value);
-            _view.Write(0, bytes.Length);
-            _view.WriteArray(sizeof(int), bytes, 0, bytes.Length);
+            int length = Math.Min(bytes.Length, Capacity - sizeof(int));
+            while (length > 0 && length < bytes.Length && (bytes[length] & 0xC0) == 0x80)
+            {
+                length--;
+            }
+            _view.Write(0, length);
+            _view.WriteArray(sizeof(int), bytes, 0, length);
         }
     }
 }
