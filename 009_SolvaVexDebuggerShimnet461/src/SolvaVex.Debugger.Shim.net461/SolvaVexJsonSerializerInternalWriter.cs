@@ -98,7 +98,7 @@ namespace SolvaVex.Debugger.Shim.SerializeIntoJson
         private bool WasCancellationRequested()
         {
             int newTime = Environment.TickCount;
-            if (_cancellationRequested != null && _lastCancellationCheck + 50 < newTime)
+            if (_cancellationRequested != null && unchecked((uint)(newTime - _lastCancellationCheck)) > 50)
             {
                 _lastCancellationCheck = newTime;
                 return _cancellationRequested.WaitOne(0); // Zero timeout so we return immediately
