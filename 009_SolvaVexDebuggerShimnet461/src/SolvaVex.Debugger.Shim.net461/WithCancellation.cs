@@ -10,14 +10,18 @@ namespace SolvaVex.Debugger.Shim.SerializeIntoJson
             if (function == null) throw new ArgumentNullException(nameof(function));
 
             var mainThread = Thread.CurrentThread;
+            var gate = new object();
+            var completed = false;
             try
             {
                 using (cancellationToken.Register((() =>
                 {
-                   mainThread.Abort();
+                   lock (gate) { if (!completed) mainThread.Abort(); }
                 })))
                 {
-                    return function.Invoke();
+                    var result = function.Invoke();
+                    lock (gate) { completed = true; }
+                    return result;
                 }
             }
             catch (ThreadAbortException)
