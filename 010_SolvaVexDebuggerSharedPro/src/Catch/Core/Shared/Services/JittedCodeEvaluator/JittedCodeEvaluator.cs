@@ -71,8 +71,6 @@ namespace SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator
         {
             return Task.Run(() =>
             {
-                _methodParameters = new List<ParameterSyntax>();
-                _invocationArguments = new List<ArgumentSyntax>();
                 var tree = originalNode.SyntaxTree;
                 var probeDll = Path.Combine(Consts.GetAssemblyPathByType(GetType()), ProbeInjector.DebuggerProbeDllName);
 
@@ -81,7 +79,7 @@ namespace SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator
 
                 var conditionalAccessResult = JittedCodeEvaluatorHelper.HandleConditionalAccessExpression(transformedNode, originalInvocation);
                 SyntaxNode conditionalAccessHandledNode = conditionalAccessResult.Item1;
-                _sourceIsCoditionalAccess = conditionalAccessResult.Item2;
+                bool sourceIsCoditionalAccess = conditionalAccessResult.Item2;
 
                 SyntaxAnnotation annotation = new SyntaxAnnotation();
                 conditionalAccessHandledNode = conditionalAccessHandledNode.WithAdditionalAnnotations(annotation);
@@ -110,7 +108,7 @@ namespace SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator
                 SyntaxNode traversedNode = staticUsingRemover.Visit(makeStaticNode);
                 
                 SyntaxTree newTreeAfterRemoveStaticUsing = newTreeAfterMakeStaticNode.ReplaceNode(makeStaticNode, ref traversedNode).UpdateCompilation(newTreeAfterMakeStaticNode, ref oldCompilation);
-                return new DkOrOzHolder(oldCompilation, newTreeAfterRemoveStaticUsing, traversedNode, result, transformedNodeReturnType);
+                return new DkOrOzHolder(oldCompilation, newTreeAfterRemoveStaticUsing, traversedNode, result, transformedNodeReturnType) { SourceIsCoditionalAccess = sourceIsCoditionalAccess };
             } );
         }
 
@@ -135,6 +133,7 @@ namespace SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator
             }
 
             DkOrOzHolder holder = dkOrOzHolder.Result;
+            _sourceIsCoditionalAccess = holder.SourceIsCoditionalAccess;
             SyntaxNode normalizedNode = JittedCodeEvaluatorHelper.NormalizeGenericParameters(holder);
             SyntaxNode node = JittedCodeEvaluatorHelper.NoramlizeValueTupleNames(holder, normalizedNode);
 
@@ -265,6 +264,7 @@ namespace SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator
         internal readonly SyntaxNode Node;
         internal readonly ExtractMethodResult ExtractResults;
         internal readonly Type ReturnType;
+        internal bool SourceIsCoditionalAccess;
 
         public DkOrOzHolder(Compilation comp, SyntaxTree syntaxTree, SyntaxNode syntaxNode, ExtractMethodResult extractMethodResult, Type transformedNodeReturnType)
         {
