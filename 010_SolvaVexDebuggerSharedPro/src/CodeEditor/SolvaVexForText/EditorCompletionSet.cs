@@ -79,7 +79,7 @@ namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
                 if (CompletionUtils.GetIsExplicitImplementation(selectedCompletion))
                 {
                     var listExplCast = $"(({selectedCompletion.InsertionText.Substring(0, selectedCompletion.InsertionText.LastIndexOf('.'))})";
-                    var explString = selectedCompletion.InsertionText.Substring(listExplCast.Length + 1);
+                    var explString = selectedCompletion.InsertionText.Substring(listExplCast.Length - 2);
                     var located = textBuffer.CurrentSnapshot.GetText().IndexOf(_completionData.TargetText, StringComparison.Ordinal);
                     var startOfNameToComplete = _completionData.TargetExpression.ChildThatContainsPosition(_completionData.PositionInTargetText).SpanStart;
                     var cursorLocationInEditor = located + startOfNameToComplete;
