@@ -29,6 +29,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
             results = new List<IDataValue>();
 
             var serializationRequests = new List<SerializeValueRequest>();
+            var isStaleSerializationSuccessful = true;
 
             foreach (var value in originalValues)
             {
@@ -48,7 +49,8 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
                 {
                     if (debugValue.HasLazyLoadMembers)
                     {
-                        return Serialize(new List<SerializeValueRequest>() { request }, results, indexer,  false);
+                        isStaleSerializationSuccessful &= Serialize(new List<SerializeValueRequest>() { request }, results, indexer,  false);
+                        continue;
                     }
 
                     results.Add(debugValue);
@@ -66,7 +68,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
                 }
             }
 
-            return Serialize(serializationRequests, results, indexer, serializeOnlyFeildsAndProps);
+            return Serialize(serializationRequests, results, indexer, serializeOnlyFeildsAndProps) && isStaleSerializationSuccessful;
         }
 
         public void IndexObjectFeildsAndAutoProps(DebugValue originalValue, LuceneIndexer indexer, int timeout, bool serializeOnlyFeildsAndProps)
