@@ -113,6 +113,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.ForEach
                              p is ForEachStatementSyntax ||
                              p is SwitchStatementSyntax ||
                              p is ForStatementSyntax ||
+                             p is WhileStatementSyntax ||
                              p is DoStatementSyntax)
                          == foreachStatement)
                     return true;
