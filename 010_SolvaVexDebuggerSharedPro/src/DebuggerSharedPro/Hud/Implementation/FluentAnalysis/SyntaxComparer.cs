@@ -41,7 +41,13 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis
         /// </returns>
         public int GetHashCode(Microsoft.CodeAnalysis.SyntaxNode obj)
         {
-            return obj.ToString().GetHashCode();
+            int hash = obj.RawKind;
+            foreach (var token in obj.DescendantTokens())
+            {
+                hash = unchecked((hash * 31) + token.RawKind);
+            }
+
+            return hash;
         }
     }
 }
