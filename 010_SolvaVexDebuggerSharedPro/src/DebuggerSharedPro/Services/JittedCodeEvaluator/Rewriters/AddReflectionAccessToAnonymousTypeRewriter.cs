@@ -31,7 +31,7 @@ namespace SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator.Rewriters
                 {
                     typeToReturn = typeToReturn.Add(GetAnonymousTypeName(namedTypeSymbol));
                 }
-                else if (((IEnumerable<ITypeSymbol>)type.GetType().GetProperty("TypeArguments").GetValue(type)).Any())
+                else if (((IEnumerable<ITypeSymbol>)type.GetType().GetProperty("TypeArguments")?.GetValue(type))?.Any() == true)
                 {
                     typeToReturn = typeToReturn.Add(GetGenericTypeName(namedTypeSymbol));
 
@@ -146,7 +146,7 @@ namespace SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator.Rewriters
                                         SyntaxFactory.SeparatedList<ArgumentSyntax>(
                                             new SyntaxNodeOrToken[]{
                                                 SyntaxFactory.Argument(
-                                                    SyntaxFactory.IdentifierName(node.Expression.ToString())),
+                                                    SyntaxFactory.IdentifierName(memberAccessExpression.Expression.ToString())),
                                                 SyntaxFactory.Token(SyntaxKind.CommaToken),
                                                 SyntaxFactory.Argument(
                                                     SyntaxFactory.LiteralExpression(SyntaxKind.NullLiteralExpression))})))));
@@ -167,7 +167,7 @@ namespace SolvaVex.DebuggerSharedPro.Services.JittedCodeEvaluator.Rewriters
 
             if (type is ITypeParameterSymbol)
             {
-                return SyntaxFactory.ParseName(type.GetFullyQualifiedNameWithGlobalPrefix(true));
+                return SyntaxFactory.IdentifierName(type.Name);
             }
 
             if (type is INamedTypeSymbol namedType && namedType.GetFullyQualifiedMetadataName().StartsWith("System.ValueTuple"))
