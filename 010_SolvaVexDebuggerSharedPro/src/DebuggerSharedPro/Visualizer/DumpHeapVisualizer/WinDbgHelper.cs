@@ -9,6 +9,10 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.DumpHeapVisualizer
   {
     public static string ToWinDbgTypeName(ITypeSymbol type)
     {
+      if (type is IArrayTypeSymbol arrayType)
+      {
+        return $"{ToWinDbgTypeName(arrayType.ElementType)}[{new string(',', arrayType.Rank - 1)}]";
+      }
       if (type is INamedTypeSymbol namedType && namedType.TypeArguments.Any() && !type.IsUnboundGenericType())
       {
         return $"{namedType.GetFullyQualifiedMetadataName()}[{GetTypeArgumentNames(namedType.TypeArguments)}]";
@@ -25,6 +29,11 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.DumpHeapVisualizer
 
     private static string GetModuleName(ITypeSymbol type)
     {
+      if (type is IArrayTypeSymbol arrayType)
+      {
+        return GetModuleName(arrayType.ElementType);
+      }
+
       return type.ContainingAssembly.Name;
     }
   }
