@@ -160,6 +160,11 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
 
         internal void SetSelection(FluentPart fluentPart)
         {
+            if (null == fluentPart)
+            {
+                return;
+            }
+
             if (fluentPart.DestinationIndex.HasValue)
             {
                 SetProducedSelection(fluentPart.DestinationIndex.Value);
@@ -241,7 +246,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
 
         public void UpdateAfterProjectionTreeSearchEnded()
         {
-            if (ExpressionResultsViewModel.SelectedPart.SelectedNodeIdentifier != null)
+            if (ExpressionResultsViewModel?.SelectedPart?.SelectedNodeIdentifier != null)
             {
                 var projectionIndex = ExpressionResultsViewModel.SelectedPart.SelectedNodeIdentifier.IndexInOperatorLambda;
                 UpdateProjectionNodeSelected(projectionIndex);
