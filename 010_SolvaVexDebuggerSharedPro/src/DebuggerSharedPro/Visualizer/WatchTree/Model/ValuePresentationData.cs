@@ -101,10 +101,10 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model
     public void InvalidateValuesToShow()
     {
       _valuesToPresent = null;
-      if (_bindableValuesToPresent == null) return;
-      _bindableValuesToPresent = null;
       _objectText = null;
       PropertyChanged.Fire(this, nameof(ObjectText));
+      if (_bindableValuesToPresent == null) return;
+      _bindableValuesToPresent = null;
       PropertyChanged.Fire(this, nameof(ValuesToPresent));
     }
 
@@ -176,7 +176,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model
 
     public bool LeaveSpaceForMagnifyingGlass
     {
-      get { return VisualizationSource.HasVisualizers || ContainingNode.Tree.IsShowingCollectionAtRoot == false || ContainingNode.Depth != 1; }
+      get { return VisualizationSource?.HasVisualizers == true || ContainingNode.Tree.IsShowingCollectionAtRoot == false || ContainingNode.Depth != 1; }
     }
 
     #region Public Properties
