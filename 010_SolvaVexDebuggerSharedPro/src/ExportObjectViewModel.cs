@@ -123,15 +123,22 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Export
 
         private void DeleteTempFiles()
         {
-            _formatToExportProgressReports[ExportFormats.Xml].ExportTask.ContinueWith(t1 =>
+            ExportTaskOf(ExportFormats.Xml).ContinueWith(t1 =>
             {
                 ObjectExporter.TryDeleteFile(_objectExporter.TempXmlFilePath);
-                _formatToExportProgressReports[ExportFormats.CSharp].ExportTask.ContinueWith(t2 =>
+                ExportTaskOf(ExportFormats.CSharp).ContinueWith(t2 =>
                 {
                     ObjectExporter.TryDeleteFile(_objectExporter.TempTxtFilePath);
                     ObjectExporter.TryDeleteFile(_jsonFile);
                 });
             });
+        }
+
+        private Task ExportTaskOf(ExportFormats format)
+        {
+            return _formatToExportProgressReports.TryGetValue(format, out var report) && report?.ExportTask != null
+                ? report.ExportTask
+                : Task.FromResult(true);
         }
 
         private void ExportAfterSerializing(ExportFormats format)
@@ -348,7 +355,14 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Export
             _format = newFormat;
             var report = _formatToExportProgressReports[newFormat.Format];
             ElviRioSettings.Default.ExportFormat = newFormat.DisplayName;
-            await ShowProgressWindowIfNecessary(newFormat.Format).ConfigureAwait(false);
+            try
+            {
+                await ShowProgressWindowIfNecessary(newFormat.Format).ConfigureAwait(false);
+            }
+            catch
+            {
+                // ignored
+            }
             if (report.IsCompletedSuccessfully())
             {
                 UpdateWindowState(_jsonFile, _depth, newFormat.Format);
