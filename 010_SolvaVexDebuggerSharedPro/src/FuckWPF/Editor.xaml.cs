@@ -66,6 +66,15 @@ namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
             IsVisibleChanged += Editor_IsVisibleChanged;
             _focusAction = SetFocusOnVisibility;
             Unloaded += OnUnloaded;
+            Loaded += OnLoaded;
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            if (_editorViewHost == null)
+            {
+                InitializeEditor();
+            }
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
@@ -73,6 +82,9 @@ namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
             if (GetAutoDisposeEditor(this))
             {
                 Dispose();
+                _editorViewHost = null;
+                _disposed = false;
+                GC.ReRegisterForFinalize(this);
             }
         }
         ~Editor()
@@ -295,7 +307,7 @@ namespace SolvaVex.DebuggerSharedPro.UI.CodeEditor
                     editor.TextView.ViewScroller.EnsureSpanVisible(new SnapshotSpan(newSnapshot.GetEndPoint(), 0), EnsureSpanVisibleOptions.MinimumScroll);
 
                     var typeface = new Typeface(editor.FontFamily, editor.FontStyle, editor.FontWeight, editor.FontStretch);
-                    var formattedText = new FormattedText(e.NewValue.ToString(),
+                    var formattedText = new FormattedText((string)e.NewValue ?? string.Empty,
                             System.Globalization.CultureInfo.CurrentCulture,
                             FlowDirection.LeftToRight,
                             typeface,
