@@ -94,6 +94,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Foresee
             if (breakStateData == null || parseData == null)
             {
                 // We're somewhere that's not debugging or we are not in a supported language
+                _statements = new List<ForEachInfo>();
                 return;
             }
 
