@@ -84,7 +84,7 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Export
                 using (Stream outputStream = new FileStream(TempTxtFilePath, FileMode.Create))
                 {
                     int i = 0;
-                    while (outputStream.Position < result.Length - 1)
+                    while (i * ChunkSize < result.Length)
                     {
                         outputStream.WriteString(result.Substring(i * ChunkSize, Math.Min(ChunkSize, result.Length - i * ChunkSize)));
 
