@@ -35,6 +35,8 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.ForEach
             }
 
             Text = String.Format("Iteration {0} of {1}", Math.Max(0, currentIteration), totalIterationsText);
+            PropertyChanged.Fire(this, GetString.Of(() => IsFailed));
+            PropertyChanged.Fire(this, GetString.Of(() => FailureReason));
         }
 
         [UsedImplicitly]
