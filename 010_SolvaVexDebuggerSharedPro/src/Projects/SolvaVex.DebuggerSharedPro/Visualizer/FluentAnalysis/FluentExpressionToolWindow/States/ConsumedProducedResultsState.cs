@@ -128,10 +128,10 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
                     ? 0
                     : 1;
                 ExpressionResultsViewModel.SelectedDestinationTreeItemsCount = 0;
-                HighlightNodes(ExpressionResultsViewModel.SourceTreeViewModel, consumedNodeIdentifier.IndexInOperatorLambda);
+                HighlightNodes(ExpressionResultsViewModel.SourceTreeViewModel, consumedNodeIdentifier == null ? new int[0] : new[] { consumedNodeIdentifier.IndexInOperatorLambda });
                 HighlightNodes(ExpressionResultsViewModel.DestinationTreeViewModel);
 
-                SelectNode(ExpressionResultsViewModel.SourceTreeViewModel, consumedNodeIdentifier.IndexInOperatorLambda);
+                SelectNode(ExpressionResultsViewModel.SourceTreeViewModel, consumedNodeIdentifier?.IndexInOperatorLambda);
                 SelectNode(ExpressionResultsViewModel.DestinationTreeViewModel, null);
 
                 ExpressionResultsViewModel.FluentOrchestrator.UpdateSelectedIndexesForSelectedPart(consumedNodeIdentifier?.IndexInOperatorLambda, consumedNodeIdentifier, null);
@@ -157,10 +157,10 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
                     : 1;
                 ExpressionResultsViewModel.SelectedSourceTreeItemsCount = 0;
 
-                HighlightNodes(ExpressionResultsViewModel.DestinationTreeViewModel, producedNodeIdentifier.IndexInOperatorLambda);
+                HighlightNodes(ExpressionResultsViewModel.DestinationTreeViewModel, producedNodeIdentifier == null ? new int[0] : new[] { producedNodeIdentifier.IndexInOperatorLambda });
                 HighlightNodes(ExpressionResultsViewModel.SourceTreeViewModel);
 
-                SelectNode(ExpressionResultsViewModel.DestinationTreeViewModel, producedNodeIdentifier.IndexInOperatorLambda);
+                SelectNode(ExpressionResultsViewModel.DestinationTreeViewModel, producedNodeIdentifier?.IndexInOperatorLambda);
                 SelectNode(ExpressionResultsViewModel.SourceTreeViewModel, null);
 
                 ExpressionResultsViewModel.FluentOrchestrator.UpdateSelectedIndexesForSelectedPart(null, producedNodeIdentifier, producedNodeIdentifier?.IndexInOperatorLambda);
