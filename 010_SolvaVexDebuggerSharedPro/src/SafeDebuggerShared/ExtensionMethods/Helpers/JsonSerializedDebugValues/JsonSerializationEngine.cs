@@ -190,8 +190,9 @@ namespace SolvaVex.DebuggerSharedPro.ExtensionMethods.Helpers.JsonSerializedDebu
         {
            
             var context = new SerializeAndDeserializeContext();
+            var result = Serialize(expression, objectGraphDepth, context, useDefaultJsonSerialization);
             filePath = context.Filepath;
-            return Serialize(expression, objectGraphDepth, context, useDefaultJsonSerialization);
+            return result;
         }
 
         public bool Serialize(string expression, int objectGraphDepth, SerializeAndDeserializeContext context, bool useDefaultJsonSerialization)
@@ -386,7 +387,7 @@ namespace SolvaVex.DebuggerSharedPro.ExtensionMethods.Helpers.JsonSerializedDebu
                 case SerializationResult.AllowAllThreadToRunRequired:
                     _serializeObjectGraphOperation.Dispose();
                     context.Reset();
-                    return SerializeInDebugeeInternal(expression, objectGraphDepth, context, timeout, true, isForLameSearch);
+                    return SerializeInDebugeeInternal(expression, objectGraphDepth, context, timeout, true, isForLameSearch, useSolvaVexContractResolver);
             }
 
             return status == SerializationResult.Completed;
