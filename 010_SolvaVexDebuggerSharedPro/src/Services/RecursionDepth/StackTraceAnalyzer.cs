@@ -50,6 +50,7 @@ namespace SolvaVex.DebuggerSharedPro.Services
             }
 
             var runtime = _processes[pid];
+            FlushAll();
             ClrThread thread = runtime.Threads.FirstOrDefault(t => (long)t.OSThreadId == tid);
 
             // Can be null while debugging process (not at breakpoint) or after detaching
@@ -58,8 +59,6 @@ namespace SolvaVex.DebuggerSharedPro.Services
                 return new ClrStackFrame[0];
             }
 
-            FlushAll();
-            
             return thread.StackTrace;
         }
         
@@ -74,14 +73,13 @@ namespace SolvaVex.DebuggerSharedPro.Services
                 return;
             }
 
-            using (var dataTarget = DataTarget.AttachToProcess(pid, timeout, AttachFlag.Passive))
-            {
-                _processes[pid] = dataTarget.ClrVersions[0].CreateRuntime();
-            }
+            var dataTarget = DataTarget.AttachToProcess(pid, timeout, AttachFlag.Passive);
+            _processes[pid] = dataTarget.ClrVersions[0].CreateRuntime();
         }
 
         private void OnDebuggerProcessUnloaded(object sender, global::DebuggerShared.Services.EventArgs.DebuggerProcessRelatedEventArgs e)
         {
+            if (_processes.TryGetValue((int)e.Process.GetProcessID(), out var runtime)) runtime.DataTarget.Dispose();
             _processes.Remove((int)e.Process.GetProcessID());
         }
         
