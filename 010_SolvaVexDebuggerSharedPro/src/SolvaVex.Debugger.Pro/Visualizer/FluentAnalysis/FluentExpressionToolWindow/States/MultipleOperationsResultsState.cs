@@ -42,8 +42,8 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
             _sourceOperationIndex = Math.Min(_selectedPartIndex, _pinnedPartIndex);
             _targetOperationIndex = Math.Max(_selectedPartIndex, _pinnedPartIndex);
 
-            _sourcePart = _fluentPartState.Parts.ElementAt(_sourceOperationIndex);
-            _targetPart = _fluentPartState.Parts.ElementAt(_targetOperationIndex);
+            _sourcePart = _fluentPartState.SelectedInvocationParts.First(p => p.OperationIndex == _sourceOperationIndex);
+            _targetPart = _fluentPartState.SelectedInvocationParts.First(p => p.OperationIndex == _targetOperationIndex);
         }
 
         public override void ShowResults()
@@ -54,10 +54,10 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
             var sourceLoop = ExpressionResultsViewModel.FlowExecutionService.GetPartExecutionResult(_sourcePart);
             var destinationLoop = ExpressionResultsViewModel.FlowExecutionService.GetPartExecutionResult(_targetPart);
 
-            var source = sourceLoop.First().ChangeDisplayName("Source");
-            var destination = destinationLoop.Last().ChangeDisplayName("Result");
-            ExpressionResultsViewModel.ValuesToShowInSourceWatchControl = new IDataValue[] { source };
-            ExpressionResultsViewModel.ValuesToShowInDestinationWatchControl = new IDataValue[] { destination };
+            var source = sourceLoop.FirstOrDefault()?.ChangeDisplayName("Source");
+            var destination = destinationLoop.LastOrDefault()?.ChangeDisplayName("Result");
+            ExpressionResultsViewModel.ValuesToShowInSourceWatchControl = source == null ? EmptyDataValueForeWatchControl : new IDataValue[] { source };
+            ExpressionResultsViewModel.ValuesToShowInDestinationWatchControl = destination == null ? EmptyDataValueForeWatchControl : new IDataValue[] { destination };
 
             _connectionsExist = sourceLoop.Count() > 0 && destinationLoop.Count() > 0;
             AddConnections(null);
@@ -249,11 +249,17 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
             var toUnify = new List<HashSet<FlowGraphGroup>>();
             foreach (var uni in uniSet)
             {
-                var group = toUnify.FirstOrDefault(gr => gr.Contains(uni.Group1) || gr.Contains(uni.Group2));
+                var matchingSets = toUnify.Where(gr => gr.Contains(uni.Group1) || gr.Contains(uni.Group2)).ToList();
+                var group = matchingSets.FirstOrDefault();
                 if (group != null)
                 {
                     group.Add(uni.Group1);
                     group.Add(uni.Group2);
+                    foreach (var other in matchingSets.Skip(1))
+                    {
+                        group.UnionWith(other);
+                        toUnify.Remove(other);
+                    }
                 }
                 else
                 {
@@ -418,7 +424,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
         private void HighlightAndColorizeAccordingToSourceIndex(NodeIdentifier consumedNodeIdentifier, int? targetIndex)
         {
             var operationIndex = Math.Max(1, _sourceOperationIndex);
-            var sourcePart = _fluentPartState.Parts.ElementAt(operationIndex);
+            var sourcePart = _fluentPartState.SelectedInvocationParts.First(p => p.OperationIndex == operationIndex);
             var currGroup = GetGroupFromSourceNode(operationIndex, consumedNodeIdentifier);
             var firstSourceIndex = GetFirstSourceNodeIndexInSameGroup(operationIndex, consumedNodeIdentifier);
 
