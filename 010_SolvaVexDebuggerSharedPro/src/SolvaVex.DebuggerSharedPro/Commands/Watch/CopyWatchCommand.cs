@@ -20,9 +20,9 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Watch
         {
             if (node.Tree.IsCompareMode)
             {
-                return String.Join("\t", new[] {((DebugValue)node.Values[0].ObjectValue).InternalName}.Concat(node.Values.Select(v => v.ObjectValue.PrettyPrint(true))));
+                return String.Join("\t", new[] {(node.Values[0].ObjectValue as DebugValue)?.InternalName}.Concat(node.Values.Select(v => v.ObjectValue.PrettyPrint(true))));
             }
-            return String.Join("\t", ((DebugValue)node.Values[0].ObjectValue).InternalName, node.Values[0].ObjectValue.PrettyPrint(true), node.TypeColumnText);
+            return String.Join("\t", (node.Values[0].ObjectValue as DebugValue)?.InternalName, node.Values[0].ObjectValue.PrettyPrint(true), node.TypeColumnText);
         }
         public override TelemetryAction GetTelemetryAction(SolvaVex.DebuggerSharedPro.Visualizer.ContextMenuProvider.Factory.WatchContextData context) => TelemetryAction.CopyWatchItem;
     }
