@@ -88,6 +88,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Share
         private async void Execute(object o)
         {
             var openingInBrowser = false;
+            var sessionCreated = false;
             try
             {
                 IsBusy = true;
@@ -123,6 +124,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Share
                 if (createNewSession)
                 {
                     var session = _shareSessionManager.CreateSession(snapshot);
+                    sessionCreated = true;
                     sessionId = session.Id;
                     await SendSessionToCloudDebuggerServer(session).ConfigureAwait(false);
                     await _dumpUploaderService.UploadDump(sessionId,dumpId,dumpFilePath,program,pdbs).ConfigureAwait(false);
@@ -143,7 +145,10 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Share
             {
                 if (!openingInBrowser)
                 {
-                    _shareSessionManager.DeleteLastSession();
+                    if (sessionCreated)
+                    {
+                        _shareSessionManager.DeleteLastSession();
+                    }
                     Logger.SolvaVex.Error("Error during Share session ",exception);
                     
                 }
