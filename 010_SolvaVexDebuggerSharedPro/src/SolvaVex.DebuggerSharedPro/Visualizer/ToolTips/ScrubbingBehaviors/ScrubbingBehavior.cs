@@ -471,6 +471,9 @@ namespace SolvaVex.DebuggerSharedPro.Behaviors
 
 			_mouseHook.OnHookCallback -= MouseHookCallback;
 
+			if (_keyNavigationObserver != null)
+				_keyNavigationObserver.OnKeyUp -= KeyNavigationObserverOnKeyUp;
+
 			base.OnDetaching();
 		}
 
