@@ -364,6 +364,10 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI.Behaviors
                 do
                 {
                     newPoss= newPoss + difference;
+                    if (newPoss < 0 || newPoss >= nodes.Count)
+                    {
+                        break;
+                    }
                     TreeListItem listItem = _treeList.ItemContainerGenerator.ContainerFromItem(nodes[newPoss]) as TreeListItem;
                     if (listItem == null)
                     {
