@@ -19,12 +19,12 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI.Converters
 
         private static double Convert(object[] values)
         {
-	        var compareCandidate = (IDataValue) values[1];
+	        var compareCandidate = values[1] as IDataValue;
 	        if (compareCandidate == null)
 		        return 1;
 
 	        return Convert(compareCandidate,
-				((WatchTreeNode) values[0]).Values.FirstOrDefault());
+				(values[0] as WatchTreeNode)?.Values.FirstOrDefault());
         }
 
         private static double Convert(IDataValue compareCandidate, ValuePresentationData mainValuePresentationData)
