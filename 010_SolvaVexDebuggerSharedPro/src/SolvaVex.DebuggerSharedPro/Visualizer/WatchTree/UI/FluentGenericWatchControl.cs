@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -26,8 +27,10 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
             DockPanel.SetDock(txtSearchBox, Dock.Top);
             Content = new DockPanel { Children = { txtSearchBox, tree } };
             txtSearchBox.KeyDown += (sender, e) => OnSearchBoxKeyDown(searchBox, e);
-            DependencyPropertyDescriptor.FromProperty(IntelliSearchBox.SearchIndexProperty, typeof(IntelliSearchBox))
-                .AddValueChanged(searchBox, (sender, e) => _search?.UpdateSearchIndex(searchBox.SearchIndex, 0));
+            var descriptor = DependencyPropertyDescriptor.FromProperty(IntelliSearchBox.SearchIndexProperty, typeof(IntelliSearchBox));
+            EventHandler onSearchIndexChanged = (sender, e) => _search?.UpdateSearchIndex(searchBox.SearchIndex, 0);
+            Loaded += (sender, e) => { descriptor.RemoveValueChanged(searchBox, onSearchIndexChanged); descriptor.AddValueChanged(searchBox, onSearchIndexChanged); };
+            Unloaded += (sender, e) => descriptor.RemoveValueChanged(searchBox, onSearchIndexChanged);
         }
 
         private ISearchOrchestrator _search;
