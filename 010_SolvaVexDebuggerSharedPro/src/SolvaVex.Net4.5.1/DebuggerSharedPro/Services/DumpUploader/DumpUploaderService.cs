@@ -215,7 +215,7 @@ namespace SolvaVex.DebuggerSharedPro.Services.DumpUploader
 				await DataHandler.WriteSignature(source, signature);
 			}
 
-			metaFile.CopyTo(signatureMetaFile.FullName);
+			metaFile.CopyTo(signatureMetaFile.FullName, true);
 
 			using (var source = new FileStream(targetZipFile.FullName, FileMode.Create, FileAccess.Write))
 			{
