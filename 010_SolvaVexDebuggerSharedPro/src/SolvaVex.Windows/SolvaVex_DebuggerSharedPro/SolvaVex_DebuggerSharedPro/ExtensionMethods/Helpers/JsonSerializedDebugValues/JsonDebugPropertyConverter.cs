@@ -380,8 +380,10 @@ namespace SolvaVex.DebuggerSharedPro.ExtensionMethods.Helpers.JsonSerializedDebu
             else
             {
                 this._typeNameToTypeSymbol.GetOrCreateValue(value.Type, (_) =>
-                    GetMemberType(parent, value.DisplayName) ??
-                    global::DebuggerShared.Package.VisualizerShared.TypeFinder.GetTypeInfo(value.Type).Symbol);
+                {
+                    ITypeSymbol concreteType = global::DebuggerShared.Package.VisualizerShared.TypeFinder.GetTypeInfo(value.Type).Symbol;
+                    return concreteType != null && !concreteType.IsErrorType() ? concreteType : GetMemberType(parent, value.DisplayName);
+                });
             }
         }
 
