@@ -43,6 +43,10 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer
 
         public void ClearCachedData()
         {
+            foreach (var assembly in _assemblyCache.Values)
+            {
+                assembly.Dispose();
+            }
             _assemblyCache.Clear();
             _resultsCache.Clear();
         }
