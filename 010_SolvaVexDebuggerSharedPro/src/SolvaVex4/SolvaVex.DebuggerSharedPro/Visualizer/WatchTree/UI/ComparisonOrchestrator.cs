@@ -83,7 +83,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
 
         private void SavedSnapshotsManagerOnValueDeleted(object sender, ValueDeletedEventArgs valueDeletedEventArgs)
         {
-            _comparisonWindowViewModel.Candidates.RemoveWhere(c => c.Name == valueDeletedEventArgs.Name);
+            _comparisonWindowViewModel?.Candidates.RemoveWhere(c => c.Name == valueDeletedEventArgs.Name);
 
             ComparisonOperandViewModel operand = ComparisonOperands.FirstOrDefault(o => o.Expression == valueDeletedEventArgs.Name);
             if (operand != null)
@@ -96,7 +96,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.UI
 
         private void SavedSnapshotsManagerOnValueSaved(object sender, ValueSavedEventArgs valueSavedEventArgs)
         {
-            _comparisonWindowViewModel.Candidates.Add(valueSavedEventArgs.Value);
+            _comparisonWindowViewModel?.Candidates.Add(valueSavedEventArgs.Value);
             ComparisonOperands.ForEach(cop => { cop.UpdateOperand(); });
 
         }
