@@ -71,7 +71,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Probing
             {
                 var rect = new Rect(left, top, size.Width, size.Height);
                 FrameworkElement covered = _openedControls.FirstOrDefault(other => other != control && other.IsVisible
-                    && rect.IntersectsWith(new Rect(Canvas.GetLeft(other), Canvas.GetTop(other), other.ActualWidth, other.ActualHeight)));
+                    && Overlaps(rect, new Rect(Canvas.GetLeft(other), Canvas.GetTop(other), other.ActualWidth, other.ActualHeight)));
                 moved = covered != null;
                 if (moved)
                 {
@@ -79,6 +79,12 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Probing
                 }
             }
             return top;
+        }
+
+        // True where the two rectangles share an area, not just an edge.
+        private static bool Overlaps(Rect a, Rect b)
+        {
+            return a.Left < b.Right && b.Left < a.Right && a.Top < b.Bottom && b.Top < a.Bottom;
         }
     }
 }
