@@ -137,7 +137,12 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.CompareDiffWindow
 
         private void ColorizeModifiedSubPieces(DocumentLine line, DiffPiece edit, List<Piece> chunks)
         {
-            var fullTextCursorPosition = 0;
+            ColorizeModifiedSubPieces(line, edit, chunks, 0);
+        }
+
+        private void ColorizeModifiedSubPieces(DocumentLine line, DiffPiece edit, List<Piece> chunks, int startPosition)
+        {
+            var fullTextCursorPosition = startPosition;
             var text = CurrentContext.Document.GetText(line);
             foreach (var subEdit in edit.SubPieces)
             {
@@ -151,7 +156,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.CompareDiffWindow
                     if (subEdit.Type == ChangeType.Modified)
                     {
                         // To find insert- or delete positions we need to go deeper...
-                        ColorizeModifiedSubPieces(line, subEdit, chunks);
+                        ColorizeModifiedSubPieces(line, subEdit, chunks, fullTextCursorPosition - subEdit.Text.Length);
                     }
                     else
                     {
