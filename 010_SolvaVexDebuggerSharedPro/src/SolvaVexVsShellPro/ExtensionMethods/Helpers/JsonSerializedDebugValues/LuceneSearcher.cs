@@ -123,7 +123,7 @@ namespace SolvaVex.DebuggerSharedPro.ExtensionMethods.Helpers.JsonSerializedDebu
                 .Replace("*", "\\*")
                 .Replace(":", "\\:")
                 .Replace("^", "\\^")
-                .Replace("-", "\\-")
+                .Replace("-", "\\-").Replace("/", "\\/")
                 .Replace("{", "\\{").Replace("}", "\\}");
         }
 
