@@ -593,9 +593,9 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Model
             int start = Math.Min(pinned, hovered);
             int end = Math.Max(pinned, hovered);
 
-            for (int i = start; i <= end; i++)
+            foreach (var part in Parts.Where(p => p.EntireLinqQuery == PinnedPart.EntireLinqQuery && p.OperationIndex >= start && p.OperationIndex <= end))
             {
-                Parts.ElementAt(i).IsHighlightedFromHoveredToPinned = true;
+                part.IsHighlightedFromHoveredToPinned = true;
             }
         }
 
@@ -612,9 +612,9 @@ namespace SolvaVex.DebuggerSharedPro.Hud.Implementation.FluentAnalysis.Model
             int start = Math.Min(pinned, hovered);
             int end = Math.Max(pinned, hovered);
 
-            for (int i = start; i <= end; i++)
+            foreach (var part in Parts.Where(p => p.EntireLinqQuery == PinnedPart.EntireLinqQuery && p.OperationIndex >= start && p.OperationIndex <= end))
             {
-                Parts.ElementAt(i).IsPartFromSelectedToPinned = true;
+                part.IsPartFromSelectedToPinned = true;
             }
         }
 
