@@ -443,7 +443,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model
 
             if (IsInCompareMode)
             {
-                ITypeSymbol commonBaseClass = GetValuesCommonBaseClass();
+                ITypeSymbol commonBaseClass = CommonAncestry.GetCommonBaseClass(listOfObjectValuesShownInColumns.Select(v => v.GetDeterminingType()));
                 // Some classes might have different specific fields (e.g. ConfigureAwaiter), so we will cast all of them to the common type (e.g. ConfiguredTaskAwaitable) before getting the fields 
                 listOfObjectValuesShownInColumns = listOfObjectValuesShownInColumns.Select(  obj => obj.CastTo(commonBaseClass.GetFullyQualifiedMetadataName()) ?? obj).ToList();
             }
@@ -644,7 +644,7 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.WatchTree.Model
                 {
                     var starNode = new ExpressionTreeNode(_tree, this, starredOrUnstarredExpression, true);
                     int nonStarredNodeIndex = Children.FirstIndexWhere((n, i) => n.IsStarred == false);
-                    Children.Insert(nonStarredNodeIndex, starNode);
+                    Children.Insert(nonStarredNodeIndex == -1 ? Children.Count : nonStarredNodeIndex, starNode);
                 }
                 else
                 {
