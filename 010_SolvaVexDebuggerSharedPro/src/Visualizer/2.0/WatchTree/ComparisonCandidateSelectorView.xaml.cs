@@ -35,7 +35,13 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Compare
         public ComparisonCandidateSelectorView()
         {
             InitializeComponent();
-            MouseDown += (sender, args) => DragMove();
+            MouseDown += (sender, args) =>
+            {
+                if (args.ChangedButton == MouseButton.Left && args.LeftButton == MouseButtonState.Pressed)
+                {
+                    DragMove();
+                }
+            };
             DataContextChanged += OnDataContextChanged;
             SizeChanged += (sender, args) =>
             {
