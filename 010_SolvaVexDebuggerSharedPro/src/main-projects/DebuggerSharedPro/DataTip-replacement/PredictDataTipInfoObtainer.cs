@@ -118,6 +118,8 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.DataTip_replacement
                 {
                     return (token.Span, token.ToString(), null, EvaluateSource.EvaluateText);
                 }
+
+                return (default(TextSpan), null, null, EvaluateSource.ExpressionRepository);
             }
 
             if (node.IsAnyLiteralExpression())
