@@ -40,7 +40,9 @@ namespace SolvaVex.GlassTarget.Ipc.Client
             try
             {
                 webClient.PostAsync(api.RunMethod, new MethodIdentifierDto(methodIdentifier)).
-                    ContinueWith(x => continuation(JsonConvert.DeserializeObject<(bool, string)>(x.Result)));
+                    ContinueWith(x => continuation(x.IsFaulted || x.IsCanceled
+                        ? (false, x.Exception?.GetBaseException().Message ?? "The request to the target was cancelled (timed out).")
+                        : JsonConvert.DeserializeObject<(bool, string)>(x.Result)));
             }
             catch (HttpRequestException e)
             {
