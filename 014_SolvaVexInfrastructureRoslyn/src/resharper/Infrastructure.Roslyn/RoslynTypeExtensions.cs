@@ -447,7 +447,7 @@ namespace SolvaVex.Infrastructure.Roslyn
 
             if (type is ITypeParameterSymbol)
             {
-                return SyntaxFactory.ParseName(type.GetFullyQualifiedNameWithGlobalPrefix());
+                return SyntaxFactory.IdentifierName(type.Name);
             }
 
             return SyntaxFactory.ParseTypeName(type.GetFullyQualifiedNameWithGlobalPrefix());
@@ -500,7 +500,7 @@ namespace SolvaVex.Infrastructure.Roslyn
             }
 
             return SyntaxFactory.GenericName(
-                SyntaxFactory.Identifier(genricType.GetFullyQualifiedNameWithGlobalPrefix()),
+                SyntaxFactory.Identifier(genricType.GetFullyQualifiedNameWithGlobalPrefix(calculateGeneric: false)),
                 SyntaxFactory.TypeArgumentList(typesToReturn));
         }
 
