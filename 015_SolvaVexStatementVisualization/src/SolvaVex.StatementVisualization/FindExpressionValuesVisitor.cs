@@ -332,16 +332,16 @@ namespace SolvaVex.StatementVisualization
                 return new PrimitiveDataValue(originTypeSymbol);
 
             //if implements interface defers from descendant
-            if (((IEnumerable<ISymbol>)originTypeSymbol?.AllInterfaces).Contains(targetType, SymbolEqualityComparer.Comparer) ||
+            if (originTypeSymbol != null && (((IEnumerable<ISymbol>)originTypeSymbol.AllInterfaces).Contains(targetType, SymbolEqualityComparer.Comparer) ||
                 //everything COM or dynamic defers from descendant (and better be controlled by users)
                 originTypeSymbol.IsComType() ||
 
                 //Equals: because in the case of dynamic, the two type symbols are the same dynamic thing, but not the symbol
-                originTypeSymbol.Equals(targetType))
+                originTypeSymbol.Equals(targetType)))
 
                 return value;
 
-            if ((originTypeSymbol?.GetInheritanceHierarchy()).Contains(targetType, SymbolEqualityComparer.Comparer) ||
+            if ((originTypeSymbol != null && originTypeSymbol.GetInheritanceHierarchy().Contains(targetType, SymbolEqualityComparer.Comparer)) ||
                 value.IsNull) return value; //The type is in the ancestor hierarchy
 
             // Need to see which numeric enums should be treated as their enum value type instead of "System.Enum"
