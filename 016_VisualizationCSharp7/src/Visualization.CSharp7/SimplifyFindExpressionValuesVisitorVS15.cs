@@ -49,7 +49,8 @@ namespace SolvaVex.StatementVisualization.CSharp7
         public override void VisitBinaryExpression(BinaryExpressionSyntax node)
         {
             if (node.Kind() == SyntaxKind.IsExpression &&
-                node.Right is QualifiedNameSyntax qualifiedNameSyntax)
+                node.Right is QualifiedNameSyntax qualifiedNameSyntax &&
+                !(_semanticModel.GetSymbolInfo(qualifiedNameSyntax).Symbol is ITypeSymbol))
             {
                 var evaluated = Evaluate(node.Left);
                 var comparedTo = qualifiedNameSyntax.Right.Identifier.ValueText.TrimEnumNames();
