@@ -15,6 +15,7 @@ namespace Visualizer2010.Margin
     public class ActiveMarginTracker : IDisposable
     {
         private MarginController _activeMarginController;
+        private ITextView _activeTextView;
 
         public ActiveMarginTracker()
         {
@@ -34,7 +35,9 @@ namespace Visualizer2010.Margin
             if (activeTextViewHost == null) return;
 
             var activeTextView2 = activeTextViewHost.TextView;
-            activeTextView2.Closed += (o, args) => DeactivateMargin();
+            activeTextView2.Closed -= OnTextViewClosed;
+            activeTextView2.Closed += OnTextViewClosed;
+            _activeTextView = activeTextView2;
 
             MarginController marginController = QuickActionMarginProvider.GetController(activeTextView2);
 
@@ -44,6 +47,17 @@ namespace Visualizer2010.Margin
                 _activeMarginController = marginController;
 
                 _activeMarginController?.Activate();
+            }
+        }
+
+        private void OnTextViewClosed(object sender, EventArgs e)
+        {
+            var closedView = sender as ITextView;
+            if (closedView != null) closedView.Closed -= OnTextViewClosed;
+            if (closedView != null && closedView == _activeTextView)
+            {
+                _activeTextView = null;
+                DeactivateMargin();
             }
         }
 
