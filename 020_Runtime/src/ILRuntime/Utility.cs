@@ -637,7 +637,7 @@ namespace Ilrun
             IList<CustomAttributeData> data = member.GetCustomAttributesData();
             for (int i = 0; i < data.Count; ++i)
             {
-                if (filterType == null || ((MemberInfo)data[i].Constructor).DeclaringType.Equals(filterType))
+                if (filterType == null || filterType.IsAssignableFrom(((MemberInfo)data[i].Constructor).DeclaringType))
                 {
                     return true;
                 }
@@ -955,7 +955,7 @@ namespace Ilrun
                 throw vm.GetBuiltInSystemException(KnownType.System_Reflection_TargetInvocationException, null, e.ExceptionSlot);
             }
 
-            if (returnval != null && returnval.IsNull() && returnval.GetTypeX().IsValueType && !returnval.IsBox)
+            if (returnval != null && !returnval.IsNull() && returnval.GetTypeX().IsValueType && !returnval.IsBox)
             {
                 // This means that the method's supposed to return (and be boxed as) a value type from actual reflection 
                 // but it's not a box in the interpreter so box this now.
