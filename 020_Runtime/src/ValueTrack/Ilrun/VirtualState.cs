@@ -741,7 +741,8 @@ namespace Ilrun
         private void ExecuteCatchBlock(TMetadata.ExceptionHandlingClause catchClause, Slot pendingException)
         {
             m_frame.IP = catchClause.HandlerOffset;
-            if (catchClause.Flags == TMetadata.ExceptionHandlingClauseOptions.Clause)
+            if (catchClause.Flags == TMetadata.ExceptionHandlingClauseOptions.Clause ||
+                catchClause.Flags == TMetadata.ExceptionHandlingClauseOptions.Filter)
             {
                 DirectPush(pendingException);
             }
@@ -898,7 +899,7 @@ namespace Ilrun
                             {
                                 int ip = m_frame.IP;
                                 ExecuteFilterBlock(clause, exceptionSlot);
-                                if (SlotDecoder.GetAsBoolean(DirectPeek()))
+                                if (SlotDecoder.GetAsBoolean(DirectPop()))
                                 {
                                     m_vm.Host.OnExceptionUnwind(exceptionSlot, m_vm);
                                     ExecuteCatchBlock(clause, exceptionSlot);
