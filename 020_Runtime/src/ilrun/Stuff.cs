@@ -39,13 +39,18 @@ namespace Ilrun
                 // Enums and their underlying type, and integers of one size, share one stack representation.
                 PrimitiveType target = PrimitiveImpl.GetPrimitiveTypeFromTypeX(type.IsEnum ? Utility.GetUnderlyingEnumType(type) : type);
                 PrimitiveType source = PrimitiveImpl.GetPrimitiveTypeFromTypeX(slotType.IsEnum ? Utility.GetUnderlyingEnumType(slotType) : slotType);
-                return PrimitiveImpl.GetSize(target) == PrimitiveImpl.GetSize(source);
+                return PrimitiveImpl.GetSize(target) == PrimitiveImpl.GetSize(source) && IsFloatingPoint(type) == IsFloatingPoint(slotType);
             }
             if (!doNotLog)
             {
                 Log.WriteLine("IsInst      : {0} is not a {1}", slotType, type);
             }
             return false;
+        }
+
+        private static bool IsFloatingPoint(Type t)
+        {
+            return t.FullName == "System.Single" || t.FullName == "System.Double";
         }
 
         /// <summary>Throws InvalidCastException unless <see cref="IsInst"/> holds.</summary>
