@@ -304,7 +304,10 @@ namespace DebuggerShared
         {
             // The debugger shows a char as its code and the char itself: 65 'A'.
             int quote = value.IndexOf('\'');
-            return quote >= 0 ? (object)value[quote + 1] : (char)int.Parse(value, CultureInfo.InvariantCulture);
+            int end = value.LastIndexOf('\'');
+            return quote >= 0 && end > quote
+                ? (object)Regex.Unescape(value.Substring(quote + 1, end - quote - 1))[0]
+                : quote >= 0 ? (object)value[quote + 1] : (char)int.Parse(value, CultureInfo.InvariantCulture);
         }
 
         private static object ParseString(string value)
