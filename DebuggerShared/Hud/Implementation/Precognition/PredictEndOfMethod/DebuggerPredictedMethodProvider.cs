@@ -76,7 +76,9 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             value = Convert.ChangeType(constant, target, System.Globalization.CultureInfo.InvariantCulture);
             if (negative)
             {
-                value = Convert.ChangeType(-Convert.ToDecimal(value), target, System.Globalization.CultureInfo.InvariantCulture);
+                value = value is double d ? (object)(-d)
+                    : value is float f ? (object)(-f)
+                    : Convert.ChangeType(-Convert.ToDecimal(value), target, System.Globalization.CultureInfo.InvariantCulture);
             }
             return true;
         }
