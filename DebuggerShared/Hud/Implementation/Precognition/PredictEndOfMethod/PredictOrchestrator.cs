@@ -425,11 +425,10 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             {
                 throw new NotSupportedException("Predict runs static methods only here: an instance method needs the debugged object.");
             }
-            string typeName = symbol.ContainingType.ToDisplayString(SymbolDisplayFormat.FullyQualifiedFormat.WithGlobalNamespaceStyle(SymbolDisplayGlobalNamespaceStyle.Omitted)
-                .WithGenericsOptions(SymbolDisplayGenericsOptions.None));
-            Lmr.Type type = host.TypeUniverse.ResolveModule(assemblyPath).GetType(symbol.ContainingType.MetadataName == symbol.ContainingType.Name ? typeName : typeName + "`" + symbol.ContainingType.Arity, true, false);
+            string typeName = GetMetadataName(symbol.ContainingType);
+            Lmr.Type type = host.TypeUniverse.ResolveModule(assemblyPath).GetType(typeName, true, false);
             Lmr.MethodBase target = type.GetMethods().First(m => m.Name == symbol.Name && m.GetParameters().Length == symbol.Parameters.Length &&
-                m.GetParameters().Select(p => p.ParameterType.FullName).SequenceEqual(symbol.Parameters.Select(p => GetMetadataName(p.Type))));
+                m.GetParameters().Zip(symbol.Parameters, (p, s) => p.ParameterType.IsByRef == (s.RefKind != RefKind.None) && IsSameType(p.ParameterType, s.Type)).All(b => b));
             Slot[] args = method.Arguments.Select(a => Utility.GetSlotForObject(vm.SlotFactory, a)).ToArray();
 
             bool cut = false;
@@ -479,9 +478,44 @@ namespace DebuggerShared.Hud.Implementation.Precognition.PredictEndOfMethod
             {
                 return GetMetadataName(array.ElementType) + "[]";
             }
+            if (type.ContainingType != null)
+            {
+                return GetMetadataName(type.ContainingType) + "+" + type.MetadataName;
+            }
             return type.ContainingNamespace == null || type.ContainingNamespace.IsGlobalNamespace
                 ? type.MetadataName
                 : type.ContainingNamespace.ToDisplayString() + "." + type.MetadataName;
+        }
+
+        private static bool IsSameType(Lmr.Type type, ITypeSymbol symbol)
+        {
+            if (type.IsByRef)
+            {
+                return IsSameType(type.GetElementType(), symbol);
+            }
+            var array = symbol as IArrayTypeSymbol;
+            if (array != null)
+            {
+                return type.IsArray && type.GetArrayRank() == array.Rank && IsSameType(type.GetElementType(), array.ElementType);
+            }
+            if (type.IsGenericParameter)
+            {
+                return symbol.TypeKind == TypeKind.TypeParameter && type.Name == symbol.Name;
+            }
+            if (!type.IsGenericType)
+            {
+                return type.FullName == GetMetadataName(symbol);
+            }
+            var named = symbol as INamedTypeSymbol;
+            return named != null && type.GetGenericTypeDefinition().FullName == GetMetadataName(named)
+                && type.GetGenericArguments().Zip(GetAllTypeArguments(named), (t, s) => IsSameType(t, s)).All(b => b);
+        }
+
+        private static IEnumerable<ITypeSymbol> GetAllTypeArguments(INamedTypeSymbol type)
+        {
+            return type.ContainingType == null
+                ? (IEnumerable<ITypeSymbol>)type.TypeArguments
+                : GetAllTypeArguments(type.ContainingType).Concat(type.TypeArguments);
         }
 
         /// <summary>
