@@ -22,7 +22,8 @@ namespace DebuggerShared.Misc
             _action = action;
             _delay = delay;
             _context = SynchronizationContext.Current;
-            _timer = new Timer(OnElapsed, 0, delay, Timeout.InfiniteTimeSpan);
+            _timer = new Timer(OnElapsed, 0, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
+            _timer.Change(delay, Timeout.InfiniteTimeSpan);
         }
 
         /// <summary>Waits the delay again and then runs the action (a wait still running is cancelled).</summary>
