@@ -98,7 +98,9 @@ namespace DebuggerShared.Services
             MethodDeclarationSyntax method = SyntaxFactory.MethodDeclaration(returnType, methodName)
                 .WithModifiers(modifiers)
                 .WithParameterList(SyntaxFactory.ParameterList(SyntaxFactory.SeparatedList(parameters)))
-                .WithBody(SyntaxFactory.Block(SyntaxFactory.ReturnStatement(expressionSyntax.WithoutTrivia())));
+                .WithBody(SyntaxFactory.Block(type != null && type.SpecialType == SpecialType.System_Void
+                    ? (StatementSyntax)SyntaxFactory.ExpressionStatement(expressionSyntax.WithoutTrivia())
+                    : SyntaxFactory.ReturnStatement(expressionSyntax.WithoutTrivia())));
             ExpressionSyntax methodReference = SyntaxFactory.IdentifierName(methodName);
             if (enclosingMethod != null && enclosingMethod.TypeParameters.Length > 0)
             {
