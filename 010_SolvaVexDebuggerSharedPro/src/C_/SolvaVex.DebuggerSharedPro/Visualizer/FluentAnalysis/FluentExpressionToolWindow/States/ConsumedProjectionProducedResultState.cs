@@ -183,10 +183,10 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
                 ExpressionResultsViewModel.SelectedSourceTreeItemsCount = consumedNodeIdentifier?.IndexInOperatorLambda == null ? 0 : 1;
                 ExpressionResultsViewModel.SelectedProjectionTreeItemsCount = 0;
                 ExpressionResultsViewModel.SelectedDestinationTreeItemsCount = 0;
-                HighlightNodes(ExpressionResultsViewModel.SourceTreeViewModel, new[] { consumedNodeIdentifier.IndexInOperatorLambda });
+                HighlightNodes(ExpressionResultsViewModel.SourceTreeViewModel, consumedNodeIdentifier == null ? new int[0] : new[] { consumedNodeIdentifier.IndexInOperatorLambda });
                 HighlightNodes(ExpressionResultsViewModel.ProjectionTreeViewModel, new int[] { });
                 HighlightNodes(ExpressionResultsViewModel.DestinationTreeViewModel, new int[] { });
-                SelectNode(ExpressionResultsViewModel.SourceTreeViewModel, consumedNodeIdentifier.IndexInOperatorLambda);
+                SelectNode(ExpressionResultsViewModel.SourceTreeViewModel, consumedNodeIdentifier?.IndexInOperatorLambda);
                 SelectNode(ExpressionResultsViewModel.ProjectionTreeViewModel, null);
                 SelectNode(ExpressionResultsViewModel.DestinationTreeViewModel, null);
 
@@ -370,10 +370,10 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.FluentAnalysis.FluentExpressionT
                 ExpressionResultsViewModel.SelectedDestinationTreeItemsCount = producedNodeIdentifier?.IndexInOperatorLambda == null ? 0 : 1;
                 ExpressionResultsViewModel.SelectedProjectionTreeItemsCount = 0;
                 ExpressionResultsViewModel.SelectedSourceTreeItemsCount = 0;
-                HighlightNodes(ExpressionResultsViewModel.DestinationTreeViewModel, new[] { producedNodeIdentifier.IndexInOperatorLambda });
+                HighlightNodes(ExpressionResultsViewModel.DestinationTreeViewModel, producedNodeIdentifier == null ? new int[0] : new[] { producedNodeIdentifier.IndexInOperatorLambda });
                 HighlightNodes(ExpressionResultsViewModel.ProjectionTreeViewModel, new int[] { });
                 HighlightNodes(ExpressionResultsViewModel.SourceTreeViewModel, new int[] { });
-                SelectNode(ExpressionResultsViewModel.DestinationTreeViewModel, producedNodeIdentifier.IndexInOperatorLambda);
+                SelectNode(ExpressionResultsViewModel.DestinationTreeViewModel, producedNodeIdentifier?.IndexInOperatorLambda);
                 SelectNode(ExpressionResultsViewModel.ProjectionTreeViewModel, null);
                 SelectNode(ExpressionResultsViewModel.SourceTreeViewModel, null);
 
