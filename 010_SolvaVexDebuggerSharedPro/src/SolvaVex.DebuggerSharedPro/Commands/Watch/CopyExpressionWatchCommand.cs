@@ -14,7 +14,7 @@ namespace SolvaVex.DebuggerSharedPro.Commands.Watch
     {
         protected override string BuildString(WatchTreeNode node)
         {
-            return ((DebugValue)node.Values[0].ObjectValue).InternalName;
+            return (node.Values[0].ObjectValue as DebugValue)?.InternalName;
         }
 
         public override TelemetryAction GetTelemetryAction(SolvaVex.DebuggerSharedPro.Visualizer.ContextMenuProvider.Factory.WatchContextData context) => TelemetryAction.CopyExpression;
