@@ -99,6 +99,7 @@ namespace SolvaVex.Tests.DebuggerHost
             try
             {
                 var file = DumpFile(target.Id);
+                File.WriteAllBytes(file, new byte[64]); // an earlier run's longer dump is replaced, not overwritten in place
 
                 var exitCode = RunDebuggerHost($"{target.Id} DebuggerHostTarget.NoSuchType", out var output);
 

@@ -78,5 +78,18 @@ namespace SolvaVex.Tests.Ipc
 
             Assert.Throws<GlassTargetClientException>(() => noTarget.Handshake());
         }
+
+        [Fact]
+        public void RunMethodWithNoTargetListeningAnswersWithTheFailure()
+        {
+            var noTarget = new GlassTargetClient(FreeLocalPort());
+            var result = new TaskCompletionSource<(bool, string)>();
+
+            noTarget.RunMethod(new MethodIdentifier(typeof(RecordedRun).GetMethod(nameof(RecordedRun.Run))), r => result.SetResult(r));
+
+            Assert.True(result.Task.Wait(TimeSpan.FromSeconds(30)), "no answer");
+            Assert.False(result.Task.Result.Item1);
+            Assert.NotEmpty(result.Task.Result.Item2);
+        }
     }
 }

@@ -170,6 +170,26 @@ namespace SolvaVex.Tests.Share
         }
 
         [Fact]
+        public void ADumpGoesWholeWhenItsProcessSignatureIsEmpty()
+        {
+            var dump = new byte[64 * 1024];
+            new Random(4).NextBytes(dump);
+            var pdb = WriteFile("c.pdb", new byte[10]);
+            Assert.True(Upload(Guid.NewGuid(), Guid.NewGuid(), WriteFile("c1.dmp", dump), pdb).Success);
+            var signature = Path.Combine(Consts.TempFolder, DumpUploaderConfig.Default.SignatureFolder, _processName + "." + DumpUploaderConfig.Default.SignatureFileExtension);
+            File.WriteAllBytes(signature, new byte[0]); // its metadata file stays beside it
+            var nextId = Guid.NewGuid();
+
+            var next = Upload(Guid.NewGuid(), nextId, WriteFile("c2.dmp", dump), pdb);
+
+            Assert.True(next.Success, next.Message);
+            using (var zip = OpenZip(_server.Blobs[$"{nextId}.zip"]))
+            {
+                Assert.Equal(dump, Read(zip, "c2.dmp"));
+            }
+        }
+
+        [Fact]
         public void AFailedUploadIsReportedWithTheServersAnswerAndStaysInThePool()
         {
             _server.BlockStatus = HttpStatusCode.ServiceUnavailable;
