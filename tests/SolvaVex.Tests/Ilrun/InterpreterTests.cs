@@ -163,6 +163,17 @@ namespace SolvaVex.Tests.Ilrun
             return new[] { animal.ToString(), boxed.GetType().FullName, typeof(Dog).ToString(), list.ToString(), typeof(Point).GetField("X").Name, typeof(Animal).GetMethod("Speak").Name };
         }
 
+        public static int BlockCopyAndClear(int n)
+        {
+            int[] a = { 1, 2, 3, 4 }, b = new int[4];
+            Buffer.BlockCopy(a, 4, b, 8, 8);
+            Array.Clear(a, 1, n);
+            return b[2] * 10 + b[3] + a[0] * 10000 + a[3] * 1000;
+        }
+
+        public static int Seven() { return 7; }
+        public static int BoxedReflectionResults(int n) { return (int)Activator.CreateInstance(typeof(int)) + (int)typeof(InterpreterTests).GetMethod(nameof(Seven)).Invoke(null, null) * n; }
+
         private static VirtualMachine CreateVirtualMachine(int maxStackDepth = 400)
         {
             return new VirtualMachine(new InterpreterHost(new[] { typeof(InterpreterTests).Assembly.Location }), maxStackDepth);
@@ -202,6 +213,8 @@ namespace SolvaVex.Tests.Ilrun
         [InlineData(nameof(MonoInternalCalls), 5)]
         [InlineData(nameof(Filter), 1)]
         [InlineData(nameof(Reflection), 3)]
+        [InlineData(nameof(BlockCopyAndClear), 2)]
+        [InlineData(nameof(BoxedReflectionResults), 3)]
         public void InterpretedMethodsGiveTheDirectResult(string name, params object[] args)
         {
             object expected = typeof(InterpreterTests).GetMethod(name).Invoke(null, args);
