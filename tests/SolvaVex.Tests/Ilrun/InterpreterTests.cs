@@ -174,6 +174,17 @@ namespace SolvaVex.Tests.Ilrun
         public static int Seven() { return 7; }
         public static int BoxedReflectionResults(int n) { return (int)Activator.CreateInstance(typeof(int)) + (int)typeof(InterpreterTests).GetMethod(nameof(Seven)).Invoke(null, null) * n; }
 
+        public static int MulticastDelegates(int n)
+        {
+            int calls = 0;
+            Action a = () => calls += 1, b = () => calls += 10, c = () => calls += 100;
+            Action ab = a + b, cab = c + ab;
+            Action rest = cab - ab;
+            cab();
+            rest();
+            return calls * 10 + rest.GetInvocationList().Length * n;
+        }
+
         private static VirtualMachine CreateVirtualMachine(int maxStackDepth = 400)
         {
             return new VirtualMachine(new InterpreterHost(new[] { typeof(InterpreterTests).Assembly.Location }), maxStackDepth);
@@ -215,6 +226,7 @@ namespace SolvaVex.Tests.Ilrun
         [InlineData(nameof(Reflection), 3)]
         [InlineData(nameof(BlockCopyAndClear), 2)]
         [InlineData(nameof(BoxedReflectionResults), 3)]
+        [InlineData(nameof(MulticastDelegates), 2)]
         public void InterpretedMethodsGiveTheDirectResult(string name, params object[] args)
         {
             object expected = typeof(InterpreterTests).GetMethod(name).Invoke(null, args);
