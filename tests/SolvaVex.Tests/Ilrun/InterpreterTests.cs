@@ -185,6 +185,9 @@ namespace SolvaVex.Tests.Ilrun
             return calls * 10 + rest.GetInvocationList().Length * n;
         }
 
+        private struct LongAndByte { public long L; public byte B; }
+        public static unsafe int StructSize(int n) { return sizeof(LongAndByte) * n; }
+
         private static VirtualMachine CreateVirtualMachine(int maxStackDepth = 400)
         {
             return new VirtualMachine(new InterpreterHost(new[] { typeof(InterpreterTests).Assembly.Location }), maxStackDepth);
@@ -227,6 +230,7 @@ namespace SolvaVex.Tests.Ilrun
         [InlineData(nameof(BlockCopyAndClear), 2)]
         [InlineData(nameof(BoxedReflectionResults), 3)]
         [InlineData(nameof(MulticastDelegates), 2)]
+        [InlineData(nameof(StructSize), 2)]
         public void InterpretedMethodsGiveTheDirectResult(string name, params object[] args)
         {
             object expected = typeof(InterpreterTests).GetMethod(name).Invoke(null, args);
