@@ -71,6 +71,13 @@ namespace Sample
             return total;
         }
 
+        public static int Total(System.Collections.Generic.List<int> prices, int n)
+        {
+            int total = 0;
+            for (int i = 0; i < n; i++) total += prices == null ? 10 : prices[i];
+            return total;
+        }
+
         public static int NoLoop(int a)
         {
             int b = a * 2;
@@ -82,6 +89,19 @@ namespace Sample
             int x = 0;
             while (n > 0) { x++; }
             return x;
+        }
+    }
+
+    public static class Outer
+    {
+        public static class Inner
+        {
+            public static int Twice(int n)
+            {
+                int total = 0;
+                for (int i = 0; i < 2; i++) total += n;
+                return total;
+            }
         }
     }
 
@@ -245,6 +265,18 @@ namespace Sample
             Assert.Equal(new object[] { 0, 10, 30, 60 }, sum.GetValuesOfNode(total));
             // The list itself is kept, as a proxy of the object in the interpreter, and shows the interpreter's text.
             Assert.Equal("System.Collections.Generic.List`1[System.Int32]", orchestrator.EndOfMethodValues[orchestrator.GetNodeId(method.DescendantNodes().OfType<VariableDeclaratorSyntax>().First())].ToString());
+        }
+
+        [Fact]
+        public void AMethodOfANestedClassOrTakingAGenericTypeIsPredicted()
+        {
+            var nested = Predict("Twice", 3).Orchestrator;
+            Assert.Null(nested.FailureReason);
+            Assert.Equal(6, nested.ReturnValue);
+            // No list: the default price.
+            var list = Predict("Total", null, 3).Orchestrator;
+            Assert.Null(list.FailureReason);
+            Assert.Equal(30, list.ReturnValue);
         }
 
         [Fact]
