@@ -43,6 +43,8 @@ class Shop
             // A literal and the word var show nothing.
             Assert.Null(DataTipOver("5").text);
             Assert.Null(DataTipOver("var").text);
+            // The name of the method where it is declared shows nothing either.
+            Assert.Null(DataTipOver("Sell").text);
         }
     }
 }
