@@ -30,7 +30,7 @@ namespace SolvaVex.Tests.ForEach
         foreach (var item in items)
         {
             if (item < 0) return item;
-            System.Console.WriteLine(item);
+            System.Console.WriteLine(item); while (item > 9) break; // leaves the while, not the foreach
         }
         return 0;
     }
