@@ -56,6 +56,7 @@ namespace SolvaVex.Tests.Commands
             Assert.Equal(42, id.PrimitiveValue);
             Assert.Equal("Tom \"T\"", order.DataMembers[1].PrimitiveValue);
             Assert.Equal('T', order.DataMembers[2].PrimitiveValue);
+            Assert.Equal('\n', new DebugValue(new Property("c", "c", "char", "10 '\\n'"), false).PrimitiveValue);
             Assert.True(order.DataMembers[3].IsNull);
             Assert.False(order.DataMembers[3].HasDataMembers);
         }
