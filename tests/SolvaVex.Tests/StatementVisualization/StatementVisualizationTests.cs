@@ -41,6 +41,13 @@ namespace SolvaVex.Tests.StatementVisualization
             var p = portions[i] * 2;
             return p;
         }
+
+        public object Tag(int a)
+        {
+            var anon = a > 0 ? new { A = a } : null;
+            var o = (object)anon;
+            return o;
+        }
     }
 }";
 
@@ -151,6 +158,21 @@ namespace SolvaVex.Tests.StatementVisualization
 
             Assert.Equal(7, result.ExpressionValues.Single(ev => ev.Expression.ToString() == "portions[i]").Value.PrimitiveValue);
             Assert.Equal("14", ValueOf(result, "portions[i] * 2"));
+        }
+
+        [Fact]
+        public void ACastOfAValueOfATypeTheCodeCannotNameIsTheValueItself()
+        {
+            // The debugger's name of an anonymous type is not a type at the position.
+            var anon = Debugged("anon", "<>f__AnonymousType0<int>", "null");
+            var result = Visualize("var o", new Dictionary<string, object>
+                {
+                    { "anon", new DebugValue(new DteExpressionDebugProperty(anon, "anon"), false) }
+                },
+                new Dictionary<string, IDataValue>(), null);
+
+            Assert.True(result.Succeeded);
+            Assert.True(result.ExpressionValues.Single(ev => ev.Expression.ToString() == "(object)anon").Value.IsNull);
         }
 
         [Fact]
