@@ -86,6 +86,8 @@ namespace SolvaVex.Tests.Search
                 Assert.Equal(new[] { "0,1,0" }, Locations(searcher, "\"Ada\""));
                 Assert.Empty(searcher.Search(""));
                 Assert.Empty(searcher.Search("*"));
+                // A slash is text to search for, not the start of a regular expression.
+                Assert.Empty(searcher.Search("Haifa/Ada"));
             }
             finally
             {
