@@ -22,10 +22,10 @@ namespace SolvaVex.StatementVisualization
 
         public IDataValue PerformUnaryOperation(IDataValue operand, SyntaxKind unaryOperation)
         {
+            var concreteType = _roslynTypeAnalyzer.GetConcreteType(operand);
             operand = ConvertEnumToPrimitiveRepresentation(operand);
             var unaryResult = _unaryOps[unaryOperation](operand.PrimitiveValue);
 
-            var concreteType = _roslynTypeAnalyzer.GetConcreteType(operand);
             if (concreteType.IsEnum())
             {
                 return new EnumDataValue((INamedTypeSymbol)concreteType, unaryResult, "");

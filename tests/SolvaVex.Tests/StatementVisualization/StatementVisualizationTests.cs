@@ -196,6 +196,7 @@ namespace SolvaVex.Tests.StatementVisualization
             var difference = operators.PerformBinaryOperation(SyntaxKind.SubtractExpression, new List<IDataValue> { Write(), Read() });
             Assert.Equal("1", difference.ToString());
             Assert.Equal(typeof(int).FullName, difference.ConcreteTypeReference);
+            Assert.Equal("Shop.Access", operators.PerformUnaryOperation(Read(), SyntaxKind.BitwiseNotExpression).ConcreteTypeReference);
 
             // Integer division stays integer; a value the debugger could not give leaves the result unknown
             var quotient = operators.PerformBinaryOperation(SyntaxKind.DivideExpression,
