@@ -1,12 +1,15 @@
 using System;
 using System.Linq;
+using DebuggerShared.Commands.Menus;
 using DebuggerShared.Services;
 using DebuggerShared.Visualizer.StatementsVisualization.Model.ExpressionModel;
 using DebuggerShared.UI;
 using DebuggerShared.UI.AddSetterBreakpoints;
 using EnvDTE90a;
 using Moq;
+using SolvaVex.DebuggerSharedPro.Commands.QuickActions.Tracepoint;
 using SolvaVex.DebuggerSharedPro.Services;
+using SolvaVex.DebuggerSharedPro.Visualizer.TracePoints.ContextActions;
 using SolvaVex.Infrastructure.Common;
 using SolvaVex.Infrastructure.Common.Services;
 using Xunit;
@@ -64,6 +67,19 @@ namespace SolvaVex.Tests.Breakpoints
             _manager.AddOrUpdateBreakpoint(Guid.NewGuid(), new FunctionBreakpointLocation("Loop.set_Count", 0, 0), data);
 
             Assert.Equal("(this == $1)", _visualStudio.Breakpoints.Single().Condition);
+        }
+
+        [Fact]
+        public void ASetterBreakpointGetsItsGlyphOnceTheDebuggerGivesItALocation()
+        {
+            var glyphs = new SetterBreakpointMarginItemsProvider(_manager, new IMenuItemBuilder<BreakpointContext>[0]);
+            var bp = new DebuggerBreakpointInfo(new BreakpointIdentifier("SolvaVex", Guid.NewGuid()))
+                { Location = new FunctionBreakpointLocation("Loop.set_Count", 0, 0), AdditionalData = SetterOnInstance(true) };
+            _manager.OnBreakpointAdded(bp);
+            bp.ActualLocation = new FileLocation(@"C:\Loop.cs", new DebuggerPosition(12, 9));
+            _manager.OnBreakpointAdded(bp);
+
+            Assert.Equal(12, glyphs.GetMarginItems(@"C:\Loop.cs", new Microsoft.VisualStudio.Text.Span(0, 20)).Single().LineNumber);
         }
 
         [Fact]

@@ -75,14 +75,11 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.TracePoints.ContextActions
 
     private void OnUpdated(object sender, BreakpointUpdatedEventArgs<TBreakpointInfo> e)
     {
-      if (_contextActions.TryGetValue(e.OldBreakpointInfo.Identifier.Guid, out global::DebuggerShared.QuickActions.MarginItem contextAction))
-      {
-        _contextActions.Remove(e.OldBreakpointInfo.Identifier.Guid);
-        if (!FilterBreakpoint(e.NewBreakpointInfo)) return;
-        if (CreateContextAction(e.NewBreakpointInfo))
-          // The context action wrapper is new. Remove the old breakpoint and requests that the new context action be added.
-          RaiseMarginItemsChanged(e.NewBreakpointInfo.Location, e.NewBreakpointInfo.ActualLocation);
-      }
+      _contextActions.Remove(e.OldBreakpointInfo.Identifier.Guid);
+      if (!FilterBreakpoint(e.NewBreakpointInfo)) return;
+      if (CreateContextAction(e.NewBreakpointInfo))
+        // The context action wrapper is new. Remove the old breakpoint and requests that the new context action be added.
+        RaiseMarginItemsChanged(e.NewBreakpointInfo.Location, e.NewBreakpointInfo.ActualLocation);
     }
 
     private void OnLocationChanged(object sender, BreakpointLocationChangedEventArgs e)
