@@ -52,10 +52,10 @@ namespace SolvaVex.DebuggerSharedPro.Hud.PartDataTip
             }
         }
 
-        internal bool ShowWindowOnIteratablePredictPart(PredictIteratableExpressionViewModel viewModel, FrameworkElement partVisualElement, Func<Key, bool> handleKeyPressed, Func<bool> closeDataTip, Action onDataTipClosed)
+        internal async Task<bool> ShowWindowOnIteratablePredictPart(PredictIteratableExpressionViewModel viewModel, FrameworkElement partVisualElement, Func<Key, bool> handleKeyPressed, Func<bool> closeDataTip, Action onDataTipClosed)
         {
             if (viewModel == null) return false;
-            viewModel.InitializeScrubbing();
+            await viewModel.InitializeScrubbing();
             OpenedOn = viewModel.ExpressionWithValue.Expression;
             return ShowWindow<PredictPartDataTipWindow>(viewModel, partVisualElement, viewModel.ExpressionWithValue.Expression, handleKeyPressed, closeDataTip, () =>
                     {

@@ -36,16 +36,16 @@ namespace SolvaVex.DebuggerSharedPro.Visualizer.Predict.PredictDataTip
             base.OnDataTipClosed();
             AssociatedViewModel.IsDataTipOpen = false;
         }
-        protected override Task<bool> ShowToolTipWindow()
+        protected override async Task<bool> ShowToolTipWindow()
         {
-            var openDataTip = _dataTipProvider.ShowWindowOnIteratablePredictPart(AssociatedViewModel, AssociatedObject,
+            var openDataTip = await _dataTipProvider.ShowWindowOnIteratablePredictPart(AssociatedViewModel, AssociatedObject,
                 HandleKeyPressed, IsEligibleToCloseDataTip, OnDataTipClosed);
             if (openDataTip)
             {
                 AssociatedViewModel.IsDataTipOpen = true;
             }
 
-            return Task.FromResult(openDataTip);
+            return openDataTip;
         }
 
         protected override void UpdateIndex(int indexDelta)
