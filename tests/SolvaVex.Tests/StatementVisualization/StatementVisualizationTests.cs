@@ -189,7 +189,8 @@ namespace SolvaVex.Tests.StatementVisualization
             Assert.Equal("Shop.Access.Read | Shop.Access.Write", readWrite.ToString());
             Assert.Equal("Read | Write", ValueRenderer.RenderValueForDisplay(readWrite, types.GetConcreteType(readWrite)));
 
-            // The operands of an enum operator may be combinations themselves; the difference of two enums is a number
+            // The operands of an enum operator may be combinations themselves; the difference of two enums is a number,
+            // and a unary operator keeps the enum
             var all = operators.PerformBinaryOperation(SyntaxKind.BitwiseOrExpression,
                 new List<IDataValue> { readWrite, new EnumDataValue(access, 4, "execute") });
             Assert.Equal("Shop.Access.Read | Shop.Access.Write | Shop.Access.Execute", all.ToString());
